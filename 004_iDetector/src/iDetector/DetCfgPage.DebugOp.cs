@@ -1,0 +1,10 @@
+using System.Windows;
+using System.Windows.Controls;
+
+namespace iDetector
+{
+    partial class DetCfgPage
+    {
+        
+    }
+}
