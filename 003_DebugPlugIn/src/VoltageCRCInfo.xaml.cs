@@ -67,6 +67,15 @@ namespace DebugPlugIn
             this.IsVisibleChanged += new DependencyPropertyChangedEventHandler(OnVisibleChanged);
         }
 
+        /// <summary>
+        /// The form DetCfgPage uses: the panel bound to the detector straight away.
+        /// </summary>
+        public VoltageCRCInfo(iDetector.Detector det)
+            : this()
+        {
+            InitDetectorInstance(det);
+        }
+
         void OnVisibleChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
             // Visibility changes that happen before InitDetectorInstance has set the detector

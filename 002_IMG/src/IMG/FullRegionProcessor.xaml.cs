@@ -392,7 +392,7 @@ namespace IMG
         private CWLLUT lut;
         private Point m_lastPoint;
         private byte[] mGray8Data;
-        private RegionPainter WriteBitmapQ;
+        private ImagePainter WriteBitmapQ;
         private PainterType CurPainterType;
 
         #region image data
@@ -409,7 +409,7 @@ namespace IMG
         private double m_curAngle = 0.0;
         #endregion
 
-        private RegionImageSrc mImageView;
+        private ImageSrc mImageView;
 
         #region  Image View Painter
 
@@ -443,7 +443,7 @@ namespace IMG
             m_bMouseDown = false;
             SetMaxWindowWidth(0xffff);
 
-            mImageView = new RegionImageSrc();
+            mImageView = new ImageSrc();
             xImageView.SetBinding(Image.SourceProperty, new System.Windows.Data.Binding("Image") { Source = mImageView });
             transform = new RotateTransform();
 
@@ -930,7 +930,7 @@ namespace IMG
                 // Falls back to a default painter if SetDisplaySize has not created one.
                 if(WriteBitmapQ==null)
                 {
-                    WriteBitmapQ = new WritebitmapQueue1();
+                    WriteBitmapQ = new WritebitmapQueue();
                     WriteBitmapQ.InitCompressor(m_width, m_height);
                 }
                 WriteBitmapQ.UpdateData(mGray8Data, m_width, m_height);
@@ -973,7 +973,7 @@ namespace IMG
                 }
                 else
                 {
-                    WriteBitmapQ = new WritebitmapQueue1();
+                    WriteBitmapQ = new WritebitmapQueue();
                 }
             }
             if (!fullpixels)

@@ -507,7 +507,7 @@ namespace IMG
                 if (WriteBitmapQ != null)
                     WriteBitmapQ.Deinit();
                 if (fullpixels == true)
-                    this.WriteBitmapQ = new StaticBitMapSource();
+                    this.WriteBitmapQ = new StaticBitMapSource1();
                 else
                     this.WriteBitmapQ = new WritebitmapQueue();
             }

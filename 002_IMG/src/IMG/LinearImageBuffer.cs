@@ -50,8 +50,8 @@ namespace IMG
             {
                 // Wrap case: the tail of the ring is filled first, then the rest continues from
                 // index 0 and WriteOffset ends after it.
-                WriteOffset = data.Length - remainLength;
                 Array.Copy(data, 0, ImageBuffer, WriteOffset, remainLength);
+                WriteOffset = data.Length - remainLength;
                 Array.Copy(data, remainLength, ImageBuffer, 0, WriteOffset);
             }
             // Saturates at the ring length, which is how readers tell a full, wrapped ring from a

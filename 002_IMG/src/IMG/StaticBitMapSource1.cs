@@ -6,7 +6,7 @@ namespace IMG
     /// <summary>
     /// Builds a fresh immutable 8-bit grey bitmap for every update.
     /// </summary>
-    class StaticBitMapSource1 : RegionPainter
+    class StaticBitMapSource1 : ImagePainter
     {
         private BitmapSource mBitmapSource;
 

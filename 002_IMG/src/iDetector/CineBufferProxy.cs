@@ -171,7 +171,7 @@ namespace iDetector
         /// The frame goes to the buffer whose TFT index equals the image's energy index; frames
         /// with no matching buffer are dropped silently.
         /// </summary>
-        public void WriteData(ref IRayImageData image)
+        public void WriteData(ref TelmeNiaImageData image)
         {
             int tftIndex = image.GetEnergyIndex();
             CineBuffer cine = GetCurCine(tftIndex);
@@ -185,7 +185,7 @@ namespace iDetector
             foreach (var item in _cineList)
                 item.Cine.StopWrite();
         }
-        public IRayVariantMapItem[] ReadParasByIndex(int index)
+        public TelmeNiaVariantMapItem[] ReadParasByIndex(int index)
         {
             CineBuffer cine = GetCurCine(_curTftIndex);
             if (cine == null)
@@ -238,7 +238,7 @@ namespace iDetector
                     item.Cine.ImgHeight = imgHeight;
                     saveCLi.SetMultiDataSource(item.FilePath, para, item.Cine, totalFrames);
                     save_error result = saveCLi.SaveImages2File();
-                    if (result != save_error.NO_ERROR)
+                    if (result != save_error.OK)
                         msg += string.Format("Save failed:{0}; ", result.ToString());
 
                     saveCLi = null;

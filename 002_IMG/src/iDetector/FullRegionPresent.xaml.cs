@@ -92,7 +92,7 @@ namespace iDetector
         /// </summary>
         bool bCalGateCountByHeight = true;
         int nProdType = 0;
-        private RegionRectDelegate mDelegate;
+        private DynamicRectDelegate mDelegate;
         /// <summary>
         /// First gate row of the Left, Center and Right blocks. Every block also covers the next
         /// row, so rows 2–3, 5–6 and 8–9 are used. RegionGroup and RegionList therefore need at
@@ -345,7 +345,7 @@ namespace iDetector
             {
                 RectCreator = new RegionRectCreator();
             }
-            mDelegate = new RegionRectDelegate(MousePressPaint, PaintRegionRect, MouseReleasePaint, null);
+            mDelegate = new DynamicRectDelegate(MousePressPaint, PaintRegionRect, MouseReleasePaint, null);
             // IsChecked is bool?, so an undetermined state counts as off.
             RegisterEvents(myToggleButton.IsChecked == true ? true : false);
         }
@@ -1979,7 +1979,7 @@ namespace iDetector
             {
                 RectCreator = new RegionRectCreator();
             }
-            mDelegate = new RegionRectDelegate(MousePressPaint, PaintRegionRect, MouseReleasePaint, null);
+            mDelegate = new DynamicRectDelegate(MousePressPaint, PaintRegionRect, MouseReleasePaint, null);
             // Setting IsChecked from code raises Checked but not Click, and RegionSelectionChanged
             // listens to Click. So ticking the Left, Center and Right boxes here only mirrors the
             // list and adds no rectangles. A box is ticked when any column of its block's first

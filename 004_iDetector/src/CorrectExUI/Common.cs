@@ -1,6 +1,6 @@
 using iDetector;
 
-namespace CorrectExUI
+namespace iDetector.CorrectExUI
 {
     /// <summary>
     /// Text shown to the user for a file upload in a given mode.

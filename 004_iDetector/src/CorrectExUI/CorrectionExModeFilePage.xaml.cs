@@ -12,7 +12,7 @@ using iDetector;
 using System.Threading.Tasks;
 
 
-namespace CorrectExUI
+namespace iDetector.CorrectExUI
 {
     /// <summary>
     /// Interaction logic for CorrectionExModeFilePage.xaml
@@ -329,7 +329,8 @@ namespace CorrectExUI
                 int nReturn = SdkInvokeProxy.Invoke((int)EM_DETECTOR_FUNC.DETECTOR_FUNC_SET_SUBSET, _mCurMode.Subset);
                 if (0 == nReturn)
                 {
-                    IsSelectModeEqualCurrentMode_TDI(_mCurMode);
+                    // mended: the match result was thrown away; select the row as the area path does
+                    SwitchApplicationMode(_mCurMode);
                 }
             }
         }
@@ -403,7 +404,8 @@ namespace CorrectExUI
                 }
                 if (true == selMode.ExistedDigitalBinning)
                 {
-                    isequal = selMode.DigitalBinning == Instance.Prop_Attr_UROM_DigitalBinning;
+                    // mended: combined with the combwise result instead of overwriting it
+                    isequal = isequal && selMode.DigitalBinning == Instance.Prop_Attr_UROM_DigitalBinning;
                 }
             }
             return isequal;

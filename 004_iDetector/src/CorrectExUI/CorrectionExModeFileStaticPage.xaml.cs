@@ -12,7 +12,7 @@ using iDetector;
 using Microsoft.Win32;
 using System.IO.MemoryMappedFiles;
 
-namespace CorrectExUI
+namespace iDetector.CorrectExUI
 {
     /// <summary>
     /// Interaction logic for CorrectionExModeFileStaticPage.xaml

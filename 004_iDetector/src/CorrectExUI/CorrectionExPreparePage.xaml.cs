@@ -3,7 +3,7 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 
-namespace CorrectExUI
+namespace iDetector.CorrectExUI
 {
     /// <summary>
     /// CorrectionExPreparePage.xaml 的交互逻辑
@@ -13,6 +13,9 @@ namespace CorrectExUI
         Detector Instance;
         CorrectExUI.ViewModel.CorrectionExPreparePageVM correctionExPreparePageVM;
         bool _bCorrectError;
+        // Set by CalibrateEx2Page; handed on to the mode pages of each template window.
+        public ToolTipMsgDel ShowToolTip;
+        public Action UpdateDetPageParams;
 
         /// <summary>
         /// Parameterless constructor skips InitializeComponent and leaves Instance null, so
@@ -39,7 +42,7 @@ namespace CorrectExUI
             xProfessionalMode.IsChecked = true;
             string WorkFlow_CfgPath = Instance.Prop_Attr_WorkDir + "iDetectorConfig.ini";
             // A missing key or file yields 0, which keeps the mode selector hidden.
-            int WorkFlow_CalibOptimizeMode_Enable = IniParser.GetPrivateProfileInt("WorkFlow", "CalibOptimizeMode_Enable", 0, WorkFlow_CfgPath);
+            int WorkFlow_CalibOptimizeMode_Enable = (int)IniParser.GetPrivateProfileInt("WorkFlow", "CalibOptimizeMode_Enable", 0, WorkFlow_CfgPath);
             switch ((Enm_ProdType)Instance.Prop_Attr_UROM_ProductNo)
             {
                 case Enm_ProdType.HF43_SP_CMOS_PS_Chipsy:
@@ -71,6 +74,9 @@ namespace CorrectExUI
             {
                 try
                 {
+                    wnd._modeFilePage.ShowToolTip = wnd._modeFileStaticPage.ShowToolTip = ShowToolTip;
+                    wnd._modeFilePage.UpdateDetPageParams += UpdateDetPageParams;
+                    wnd._modeFileStaticPage.UpdateDetPageParams += UpdateDetPageParams;
                     wnd.ShowDialog();
                     // The break-error flag is read after the dialog closes; if ShowDialog throws,
                     // the previous value of _bCorrectError is kept.

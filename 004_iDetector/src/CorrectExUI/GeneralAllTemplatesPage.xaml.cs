@@ -3,7 +3,7 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 
-namespace CorrectExUI
+namespace iDetector.CorrectExUI
 {
     public partial class GeneralAllTemplatesPage : UserControl
     {

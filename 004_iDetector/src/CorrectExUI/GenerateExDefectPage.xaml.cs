@@ -3,9 +3,9 @@ using System.Windows;
 using System.Windows.Controls;
 using iDetector;
 using CorrectUI.ViewModel;
-using CorrectExUI.ViewModel;
+using iDetector.CorrectExUI.ViewModel;
 
-namespace CorrectExUI
+namespace iDetector.CorrectExUI
 {
     /// <summary>
     /// GenerateExDefectPage.xaml 的交互逻辑

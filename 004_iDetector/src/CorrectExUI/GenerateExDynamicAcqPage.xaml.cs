@@ -5,9 +5,9 @@ using System.Windows;
 using System.Windows.Controls;
 using iDetector;
 using CorrectUI.ViewModel;
-using CorrectExUI.ViewModel;
+using iDetector.CorrectExUI.ViewModel;
 
-namespace CorrectExUI
+namespace iDetector.CorrectExUI
 {
     /// <summary>
     /// GenerateExDynamicAcqPage.xaml 的交互逻辑

@@ -1,15 +1,12 @@
 using CorrectUI;
-using CorrectUI.Acquire;
 using CorrectUI.ViewModel;
 using Cinema;
-using Data;
-using FpdCalibrationCtrl;
 using iDetector;
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using CorrectExUI.ViewModel;
-namespace CorrectExUI
+using iDetector.CorrectExUI.ViewModel;
+namespace iDetector.CorrectExUI
 {
     /// <summary>
     /// GenerateDynamicGainDefectPage.xaml 的交互逻辑
@@ -74,6 +71,9 @@ namespace CorrectExUI
             generateExDynamicGainDefectPageVM.ClosePlaybar += ClosePlaybar;
             this.DataContext = generateExDynamicGainDefectPageVM;
             generateExDynamicGainDefectPageVM.ShowImage += ShowImage;
+            // joined: the view model starts and stops the group's cine recording
+            generateExDynamicGainDefectPageVM.StartStoreImage += StartStoreCineData;
+            generateExDynamicGainDefectPageVM.StopStoreImage += StopStoreCineData;
             // This handler is hooked only here, so Clear must unhook it with the same method or
             // the page keeps reacting after being cleared.
             this.IsVisibleChanged += new DependencyPropertyChangedEventHandler(VisibleChanged);

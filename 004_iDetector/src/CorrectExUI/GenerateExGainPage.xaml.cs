@@ -1,13 +1,10 @@
-using CorrectUI.Acquire;
 using CorrectUI.ViewModel;
-using Data;
-using FpdCalibrationCtrl;
 using iDetector;
 using System.Windows;
 using System.Windows.Controls;
-using CorrectExUI.ViewModel;
+using iDetector.CorrectExUI.ViewModel;
 
-namespace CorrectExUI
+namespace iDetector.CorrectExUI
 {
     /// <summary>
     /// GenerateGainPage.xaml 的交互逻辑

@@ -1,9 +1,9 @@
 using System.Windows;
 using System.Windows.Controls;
-using CorrectExUI.ViewModel;
+using iDetector.CorrectExUI.ViewModel;
 using iDetector;
 
-namespace CorrectExUI
+namespace iDetector.CorrectExUI
 {
     /// <summary>
     /// GenerateOffsetPage.xaml 的交互逻辑

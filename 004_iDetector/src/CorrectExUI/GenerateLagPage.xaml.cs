@@ -1,10 +1,10 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using CorrectExUI.ViewModel;
+using iDetector.CorrectExUI.ViewModel;
 using CorrectUI.ViewModel;
 
-namespace CorrectExUI
+namespace iDetector.CorrectExUI
 {
     /// <summary>
     /// GenerateLagPage.xaml 的交互逻辑

@@ -1,17 +1,17 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using CorrectExUI.ViewModel;
+using iDetector.CorrectExUI.ViewModel;
 using CorrectUI.ViewModel;
 
-namespace CorrectExUI
+namespace iDetector.CorrectExUI
 {
     /// <summary>
     /// GenerateRegistrationPage.xaml 的交互逻辑
     /// </summary>
     public partial class GenerateRegistrationPage : UserControl
     {
-        private iDetector.DetectorInfo Instance = null;
+        private iDetector.DetectorInfo Instance; // mended: a struct cannot be null
         private GenerateRegistrationPageVM GenPageVM;
         private bool bEnableSkip;
         public GenerateRegistrationPage(iDetector.DetectorInfo instance)

@@ -1,12 +1,12 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using CorrectExUI.ViewModel;
+using iDetector.CorrectExUI.ViewModel;
 using CorrectUI.ViewModel;
 using iDetector;
 using IMG;
 
-namespace CorrectExUI
+namespace iDetector.CorrectExUI
 {
     /// <summary>
     /// OptimizeGenerateGainDefectPage.xaml 的交互逻辑

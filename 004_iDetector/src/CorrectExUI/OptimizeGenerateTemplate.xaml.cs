@@ -1,25 +1,10 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
-using CorrectExUI.ViewModel;
-using CorrectUI.Common;
-using CorrectUI.Utillties;
-using CorrectUI.Work;
-using DataModel.Entity;
-using FpdCoreDataModel.DataType;
-using iDetector.BaseClass;
-using iDetector.Messages;
-using iDetector.Tasks.Work;
-using Compressor.Common.Utillties;
-using CorrectUI.Controls;
-using DataModel.Service;
-using iDetector.ServiceTools.Properties;
-using DbLinq.Data.Linq;
-using DataModel.Utilities;
-using Compressor.Common;
+using iDetector.CorrectExUI.ViewModel;
 using CorrectUI;
 
-namespace CorrectExUI
+namespace iDetector.CorrectExUI
 {
     /// <summary>
     /// OptimizeGenerateTemplate.xaml 的交互逻辑

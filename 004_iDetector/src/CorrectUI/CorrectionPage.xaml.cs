@@ -3,7 +3,6 @@ using System.Windows.Controls;
 using System.Windows.Navigation;
 using iDetector;
 using CorrectUI.ViewModel;
-using CorrectUI.Resource;
 
 
 namespace CorrectUI

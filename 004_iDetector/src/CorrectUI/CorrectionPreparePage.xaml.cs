@@ -1,6 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
 using CorrectUI.ViewModel;
+using iDetector;
 
 namespace CorrectUI
 {

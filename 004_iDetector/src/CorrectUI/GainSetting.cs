@@ -3,7 +3,6 @@ using System.Collections.Generic;
 
 using iDetector;
 using CorrectUI.ViewModel;
-using CorrectUI.Resource;
 
 namespace CorrectUI
 {

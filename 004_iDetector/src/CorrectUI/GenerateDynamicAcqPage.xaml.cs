@@ -90,7 +90,7 @@ namespace CorrectUI
             {
                 xDynamicGainAcqPage.xImageView.xPlayerBar.SetDataContext(mCinePlayCtrl);
                 xDynamicGainAcqPage.xImageView.xPlayerBar.Start();
-                mCinePlayCtrl.HandleEvent(Enum_PlayerEvent.Event_Play);
+                mCinePlayCtrl.HandleEvent(Enum_PlayerEvent.Player_Start);
             }
         }
 

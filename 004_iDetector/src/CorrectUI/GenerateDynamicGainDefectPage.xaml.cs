@@ -86,7 +86,7 @@ namespace CorrectUI
             {
                 xDynamicGainDefectAcqPage.xImageView.xPlayerBar.SetDataContext(mCinePlayCtrl);
                 xDynamicGainDefectAcqPage.xImageView.xPlayerBar.Start();
-                mCinePlayCtrl.HandleEvent(Enum_PlayerEvent.Event_Play);
+                mCinePlayCtrl.HandleEvent(Enum_PlayerEvent.Player_Start);
             }
         }
 

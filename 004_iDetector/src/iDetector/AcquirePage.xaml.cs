@@ -2855,6 +2855,8 @@ namespace iDetector
                 SWDefectRB.IsChecked = false;
                 HWDefectRB.IsChecked = false;
             }
+            // Lag has only a SW radio, on bit 0x80000 (see SetLagCorrection).
+            SWLagRB.IsChecked = (option & 0x80000) == 0x80000;
             if ((option & 0x1000000) == 0x1000000)
             {
                 SWGridRmRB.IsChecked = true;
@@ -3045,6 +3047,44 @@ namespace iDetector
         }
 
         /// <summary>
+        /// Sets SW lag correction. The first commit names no lag bit; the SW bit left free
+        /// between gain (0x40000) and defect (0x100000) is used.
+        /// </summary>
+        /// <param name="bReset">是否清除</param>
+        /// <returns>执行结果</returns>
+        private int SetLagCorrection(bool bReset)
+        {
+            int ret = 2;
+            if (null == Instance)
+            {
+                return ret;
+            }
+            int option = Instance.Prop_Attr_CurrentCorrectOption;
+            option = option & ~0x80000;
+            if (!bReset)
+            {
+                if (SWLagRB.IsChecked == true)
+                {
+                    option |= 0x80000;
+                }
+                else
+                {
+                    return 0;
+                }
+            }
+            else
+            {
+                SWLagRB.IsChecked = false;
+            }
+            ret = SdkInvokeProxy.Invoke(6, option);
+            if (5 == ret)
+            {
+                MessageBox.Show("Cannot set correction mode in current state!", "warning", MessageBoxButton.OK, MessageBoxImage.Exclamation);
+            }
+            return ret;
+        }
+
+        /// <summary>
         /// 设置去栅格校正
         /// </summary>
         /// <param name="bReset">是否清除</param>
@@ -3180,6 +3220,20 @@ namespace iDetector
             }
         }
 
+        private void OnSelectLagMode(object sender, RoutedEventArgs e)
+        {
+            int ret = SetLagCorrection(false);
+            if (1 == ret)
+            {
+                ShowMessageBox("Set Correction", "Setting correction option");
+                return;
+            }
+            if (ret != 0)
+            {
+                ResetCorrectionRadioStatus();
+            }
+        }
+
         private void OnSelectGridRmMode(object sender, RoutedEventArgs e)
         {
             int ret = SetGridRmCorrection(false);
@@ -3247,6 +3301,10 @@ namespace iDetector
             else if (checkBox.Equals(defectCB))
             {
                 ret = SetDefectCorrection(checkBox.IsChecked == false);
+            }
+            else if (checkBox.Equals(lagCB))
+            {
+                ret = SetLagCorrection(checkBox.IsChecked == false);
             }
             else if (checkBox.Equals(gridRmCB))
             {
@@ -3475,7 +3533,7 @@ namespace iDetector
                     ClearBtn.Visibility = Visibility.Visible;
                     SingleAcqBtn.Visibility = Visibility.Visible;
                     PrepAcqBtn.Visibility = Visibility.Visible;
-                    SingleAcqBtn.Visibility = Visibility.Visible;
+                    StartAcqBtn.Visibility = Visibility.Visible;
                     StopAcqBtn.Visibility = Visibility.Visible;
                     SeqAcq.Visibility = Visibility.Visible;
                     OQCSeqSave.Visibility = Visibility.Visible;

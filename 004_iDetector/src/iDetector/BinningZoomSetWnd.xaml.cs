@@ -1,7 +1,7 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using FPD.Detector;
+// using FPD.Detector; dropped: no such namespace exists in the program.
 using System.ComponentModel;
 using System.Runtime.InteropServices;
 
@@ -104,12 +104,16 @@ namespace iDetector
             Enm_Binning eBinning = (Enm_Binning)(_comboBinning.SelectedItem as EnumDisplayItem).Val;
             Enm_Zoom eZoom = (Enm_Zoom)(_comboZoom.SelectedItem as EnumDisplayItem).Val;
 
+            // The choice is written to the detector's RAM; Result tells the page the command was
+            // accepted, and the page waits for its feedback.
+            SdkInterface.SetAttr(_det.ID, (int)Enm_AttrId.Attr_UROM_BinningMode_W, (int)eBinning);
+            SdkInterface.SetAttr(_det.ID, (int)Enm_AttrId.Attr_UROM_ZoomMode_W, (int)eZoom);
+            Result = (1 == new SDKInvokeProxy(_det, new Shell(this)).Invoke(DetectorAttrID.RAM_Write_Attrs));
             Close();
         }
 
         private void Button_Click_Cancel(object sender, RoutedEventArgs e)
         {
-            // Only Cancel assigns Result here; OK closes the window without setting it.
             Result = false;
             this.Close();
         }

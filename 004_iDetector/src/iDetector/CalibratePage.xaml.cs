@@ -245,7 +245,7 @@ namespace iDetector
             bool bMeetCondition = false;
             int nFreqMs = Instance.Prop_Attr_UROM_SequenceIntervalTime;
             //1、PGA，ZOOM，Binning，SequenceInterval
-            if (selMode.PGA == Instance.Prop_Attr_UROM_PGA &&
+            if (selMode.PGA == Instance.Prop_Attr_UROM_PGA.ToString() &&
                 selMode.Zoom == Instance.Prop_Attr_UROM_ZoomMode &&
                 selMode.Binning == Instance.Prop_Attr_UROM_BinningMode &&
                 0 != selMode.Freq)

@@ -144,6 +144,10 @@ namespace iDetector
 
                                 throw new Exception("DataBase File is Not Vaild.");
                             }
+                            // The previous file stays loaded under its own path; the rejected
+                            // path is reported as for a missing file.
+                            cn.Open();
+                            throw new Exception("DataBase File is Not Vaild.");
                         }
                         else
                         {
@@ -153,8 +157,7 @@ namespace iDetector
                         }
                         
                     }
-                    // This point is reached by a valid strPath and also by a successful fallback
-                    // to the previous file. In both cases SQLitePath is then set to strPath.
+                    // Only a valid strPath reaches this point.
                     cn.Open();
 
                     // 记录加载成功的路径

@@ -720,7 +720,7 @@ namespace iDetector
 			            // they work on the same subset.
 			            if (bIsActiveSubset)
                         {
-							SubsetInfo CurSubset;
+							string CurSubset; // mended: GetActiveSubset/SetCurSubset use the subset's name (string)
 							if (this._tabCalibration.Items.Contains(_modeFileStaticPage))
 								CurSubset = this._modeFileStaticPage.GetActiveSubset();
 							else

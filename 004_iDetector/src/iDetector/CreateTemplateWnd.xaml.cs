@@ -299,7 +299,7 @@ namespace iDetector
             if (this.CurPage is CorrectUI.CorrectionPreparePage)
             {
                 CorrectUI.CorrectionPreparePage prepare = this.CurPage as CorrectUI.CorrectionPreparePage;
-                prepare.InitDetectorInfo(new CorrectUI.DetectorInfo(Instance, new Shell(this)));
+                prepare.InitDetectorInfo(new DetectorInfo(Instance, new Shell(this)));
             }
             else if (this.CurPage is CorrectUI.GenerateOffsetPage)
             {

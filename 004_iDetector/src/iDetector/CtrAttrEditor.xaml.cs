@@ -80,6 +80,8 @@ namespace iDetector
             _colWriteVal.Width = new System.Windows.GridLength(style.nWriteColWidth);
             _colEdit.Width = new System.Windows.GridLength(style.nEditorColWidth);
             _colSetButton.Width = new System.Windows.GridLength(style.nBtnColWidth);
+            // The check-box choice the caller gives in the style is taken here.
+            _bCheckBoxForIntType = style.bCheckBoxForIntType;
 
             if (_bCheckBoxForIntType)
             {

@@ -195,29 +195,11 @@ namespace iDetector
         ReadInput
     }
 
-	public delegate void SensorEventHandler(object sender);
+	// SensorEventHandler stands in CtrSensorEditor.xaml.cs (the copy its events use); this second copy is dropped.
 	#endregion
 
 	#region Generic Attributes
-	public enum Enm_EditorType
-	{
-		/// <summary>
-		/// 整数编辑框
-		/// </summary>
-		EDIT_INT,
-		/// <summary>
-		/// 浮点数编辑框
-		/// </summary>
-		EDIT_FLT,
-		/// <summary>
-		/// 字符串编辑框
-		/// </summary>
-		EDIT_STR,
-		/// <summary>
-		/// 枚举编辑框
-		/// </summary>
-		EDIT_ENM
-	};
+	// Enm_EditorType stands in CtrCfgEditor.cs (EDIT_ENM = 0, the copy its editor uses); this second copy is dropped.
 
 	/// <summary>
 	/// A value written to an attribute; type selects which of nValue or strValue applies.
@@ -264,7 +246,13 @@ namespace iDetector
 public enum Enm_Wifi_Frequency
 {
     Enm_Wifi_Freq_2GHz,
-    Enm_Wifi_Freq_5GHz
+    Enm_Wifi_Freq_5GHz,
+    // The spellings the channel table, the channel database and the Wi-Fi page use.
+    _2_4G = Enm_Wifi_Freq_2GHz,
+    _5_8G = Enm_Wifi_Freq_5GHz,
+    Low_Frequency = Enm_Wifi_Freq_2GHz,
+    High_Frequency = Enm_Wifi_Freq_5GHz,
+    __Enm_Wifi_Frequency5G = Enm_Wifi_Freq_5GHz
 }
 
 public enum Enm_Wifi_BandWidth
@@ -272,7 +260,16 @@ public enum Enm_Wifi_BandWidth
 	Enm_Wifi_Band_HT20,
 	Enm_Wifi_Band_HT40_Plus,
 	Enm_Wifi_Band_HT40_Minus,
-	Enm_Wifi_Band_HT80
+	Enm_Wifi_Band_HT80,
+	// The spellings the channel table and the channel database use.
+	standard = Enm_Wifi_Band_HT20,
+	_40M_Plus = Enm_Wifi_Band_HT40_Plus,
+	_40M_minus = Enm_Wifi_Band_HT40_Minus,
+	_80M = Enm_Wifi_Band_HT80,
+	BandWidth_20M = Enm_Wifi_Band_HT20,
+	BandWidth_40MPlus = Enm_Wifi_Band_HT40_Plus,
+	BandWidth_40MMinus = Enm_Wifi_Band_HT40_Minus,
+	BandWidth_80M = Enm_Wifi_Band_HT80
 }
 
 public struct LowFrequencyChannel
@@ -303,8 +300,8 @@ public struct CountryChannels
 namespace iDetector
 {
     /// <summary>
-    /// Same name and namespace as the struct in PopWndProg.cs; the two declarations cannot be built
-    /// into the same assembly. Packed: 20 + 4 + 4 + 2 + 4 + 2 + 4 + 8 + 80 = 128 bytes, the same
+    /// Same name as the struct in PopWndProg.cs, which lives in iDetector.PopupWnds; each window
+    /// uses its own. Packed: 20 + 4 + 4 + 2 + 4 + 2 + 4 + 8 + 80 = 128 bytes, the same
     /// total as that struct.
     /// </summary>
     [System.Runtime.InteropServices.StructLayout(System.Runtime.InteropServices.LayoutKind.Sequential, Pack = 1)]

@@ -5,7 +5,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Threading;
 using System.Runtime.InteropServices;
-using DataModelLib;
+// using DataModelLib; dropped: no such namespace exists in the program.
 
 namespace iDetector
 {
@@ -135,7 +135,7 @@ namespace iDetector
                 {
                     lock (LoadPanelLocker)
                     {
-                        AttrVisibilityManager.EnumAttrViewManager.InitEnumAttrViewManager((UInt32)Instance.Prop_Cfg_ProductNo, Instance.Prop_Attr_WorkDir);
+                        AttrVisibilityManager.EnumAttrViewManager.InitEnumAttrViewManager((int)Instance.Prop_Cfg_ProductNo, Instance.Prop_Attr_WorkDir);
                     }
                 })).Start();
         }
@@ -269,8 +269,8 @@ namespace iDetector
 
                     // Called only for these two models here. For models not listed in the switch,
                     // AddSeneorItem adds the hall sensor when the product configuration enables
-                    // it.
-                    AddHallSensor();
+                    // it. Added after AddSeneorItem's handler loops, so its read handler is joined here.
+                    AddHallSensor().ReadHandler += ReadSensorValue;
                     if (int.MaxValue == nAttrAuth)
                     {
                         itemLwRiskShockThreshold.Visibility = System.Windows.Visibility.Visible;
@@ -430,7 +430,7 @@ namespace iDetector
                     // Models not listed above take their tab visibility from the product
                     // configuration file. When there is no entry, the images and Wi-Fi tabs are
                     // hidden.
-                    if (AttrVisibilityManager.VisibilityManager.Instance.IsProductCfgExisted((uint)Instance.Prop_Attr_UROM_ProductNo))
+                    if (AttrVisibilityManager.VisibilityManager.Instance.IsProductCfgExisted((int)Instance.Prop_Attr_UROM_ProductNo))
                     {
                         _imagesTab.Visibility = AttrVisibilityManager.VisibilityManager.Instance.IsDetPageButtonVisible(Instance, _imagesTab.Name) ? Visibility.Visible : Visibility.Collapsed;
                         _wifiTab.Visibility = AttrVisibilityManager.VisibilityManager.Instance.IsDetPageButtonVisible(Instance, _wifiTab.Name) ? Visibility.Visible : Visibility.Collapsed;
@@ -475,8 +475,8 @@ namespace iDetector
         /// </summary>
         private void PromptAttrInfo(int attrId)
         {
-            AttrInfo attrInfo;
-            SdkInterface.GetAttrInfo(Instance.ID, attrId, out attrInfo);
+            AttrInfo attrInfo = new AttrInfo();
+            SdkInterface.GetAttrInfo(Instance.ID, attrId, ref attrInfo);
             xAttrInfoBlock.Text = string.Format("name: {0}\ntype: {1}\nuint: {2}\nrange: [{3}, {4}]\ndesp: {5}",
                 attrInfo.strName,
                 (attrInfo.bIsEnum == 1) ? attrInfo.strEnumTypeName : attrInfo.nDataType.ToString(),
@@ -577,7 +577,7 @@ namespace iDetector
                     _sensorPanel.Children.Add(itemBattery2);
                     break;
                 default:
-                    if (AttrVisibilityManager.VisibilityManager.Instance.IsProductCfgExisted((uint)Instance.Prop_Attr_UROM_ProductNo) && AttrVisibilityManager.VisibilityManager.Instance.IsDetPageButtonVisible(Instance,"EnableHallSensor"))
+                    if (AttrVisibilityManager.VisibilityManager.Instance.IsProductCfgExisted((int)Instance.Prop_Attr_UROM_ProductNo) && AttrVisibilityManager.VisibilityManager.Instance.IsDetPageButtonVisible(Instance,"EnableHallSensor"))
                     {
                         AddHallSensor();
                     }
@@ -730,10 +730,11 @@ namespace iDetector
         /// A read-only row on its own command id. The Hall_Sensor event finds it through
         /// ParseSensorItem.
         /// </summary>
-        private void AddHallSensor()
+        private CtrSensorEditor AddHallSensor()
         {
             CtrSensorEditor hall = new CtrSensorEditor("Hall Sensor", SensorType.ReadOnly, 2039);
             _sensorPanel.Children.Add(hall);
+            return hall;
         }
         /// <summary>
         /// Returns the first sensor row whose read command matches, or null when none does. Callers
@@ -741,7 +742,8 @@ namespace iDetector
         /// </summary>
         private CtrSensorEditor ParseSensorItem(int cmdId)
         {
-            foreach (CtrSensorEditor item in this._sensorPanel.Children)
+            // The panel also holds labels, buttons and the CRC panel: only sensor rows are matched.
+            foreach (CtrSensorEditor item in this._sensorPanel.Children.OfType<CtrSensorEditor>())
             {
                 if (item.ReadCmd == cmdId)
                     return item;
@@ -1159,6 +1161,9 @@ namespace iDetector
             this.bCanExit = bEnable;
             if (true == bEnable && Visibility.Visible == this.Visibility && null != this.Instance)
                 this.Instance.TASK = "No Task";
+            // A finished command also ends the timed "Setting BinningZoom..." box.
+            if (bEnable)
+                CloseMessageBox();
         }
 
         /// <summary>
@@ -1172,7 +1177,7 @@ namespace iDetector
             for (int i = 0; i < attrIDs.Length; i++)
             {
                 // item is never used. The loop relies only on cacheValues.
-                AttrCacheCenter.AttrCacheItem item = Instance.AttrChangingMonitor.FindItem(attrIDs[i]);
+                AttrMonitorItem item = Instance.AttrChangingMonitor.FindItem(attrIDs[i]);
 
                 foreach (UIElement child in this._attrsPanel.Children)
                 {

@@ -6,10 +6,8 @@ using System.Windows.Data;
 using System.Windows.Documents;
 using System.Windows.Markup;
 using System.Windows.Threading;
-using FPD.SDK.Kit.Common;
 using iDetector.AttrVisibilityManager;
 using iDetector.CorrectExUI.ViewModel;
-using iPlugin;
 
 namespace iDetector
 {

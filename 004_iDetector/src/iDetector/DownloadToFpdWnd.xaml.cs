@@ -5,7 +5,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
 
-using CorrectExUI;
+using iDetector.CorrectExUI;
 
 
 namespace iDetector

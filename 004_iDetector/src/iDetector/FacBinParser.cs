@@ -203,15 +203,15 @@ namespace iDetector
         }
 
         /// <summary>
-        /// Copies the first pos.Length bytes of data into the image. This means data must hold at
-        /// least that many bytes, and any extra bytes are ignored. For example, a four-byte int
+        /// Copies the first pos.Length bytes of data into the image; shorter data fills only its
+        /// own length, and any extra bytes are ignored. For example, a four-byte int
         /// written to a two-byte field keeps only its first two bytes, which are the low-order
-        /// bytes on little-endian machines. The mask is set to 0xFF over the same range only for
+        /// bytes on little-endian machines. The mask is set to 0xFF over the field's range only for
         /// variable fields.
         /// </summary>
         private void SetValue(byte[] data, AttrPos pos)
         {
-            Array.Copy(data, 0, m_data, pos.Offset, pos.Length);
+            Array.Copy(data, 0, m_data, pos.Offset, Math.Min(data.Length, pos.Length));
             if (pos.Variable > 0)
             {
                 for (int i = pos.Offset; i < pos.Offset + pos.Length; i++)
@@ -401,8 +401,7 @@ namespace iDetector
                                 if (nAttrID == 3250 || nAttrID == 3748)
                                 {//IP6
                                     // The UTF-8 bytes of the text are stored in reversed order. At
-                                    // most 16 bytes are copied, and the text must supply at least
-                                    // that many.
+                                    // most 16 bytes are copied.
                                     byte[] buf = new byte[strVal.Length];
                                     buf = System.Text.UTF8Encoding.UTF8.GetBytes(strVal);
                                     Array.Reverse(buf);
@@ -411,8 +410,7 @@ namespace iDetector
                                 else
                                 {
                                     // Other strings are stored as their raw UTF-8 bytes, truncated
-                                    // to the field length. The text must be at least as long in
-                                    // bytes as the field.
+                                    // to the field length.
                                     byte[] buf = System.Text.UTF8Encoding.UTF8.GetBytes(strVal);
                                     SetValue(buf, pos);
                                 }

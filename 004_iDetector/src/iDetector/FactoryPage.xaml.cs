@@ -48,6 +48,7 @@ namespace iDetector
 			_bIsLoaded = false;
             this._bSubmitChanges = false;
             this._AcquiredMAC = -1;
+            this.bDisplayAcquireMAC = true;
 			Loaded += new RoutedEventHandler(OnLoaded);
 			IsVisibleChanged += new DependencyPropertyChangedEventHandler(OnIsVisibleChanged);
 			_monitorAttrs = new List<int>();
@@ -579,7 +580,8 @@ namespace iDetector
 				// the displayed label. Then the SDK minimum value. The default passed here is the
 				// current read text, so cnt is 0 only when the key is missing and that text is
 				// empty.
-				int cnt = IniParser.GetPrivateProfileString(INIAPPName_New, DictFactoryAttr[ctrl.ReadAttrID], ctrl._txtRead.Text.ToString(), strVal, 128, strPath);
+				string strKey;
+				int cnt = DictFactoryAttr.TryGetValue(ctrl.ReadAttrID, out strKey) ? IniParser.GetPrivateProfileString(INIAPPName_New, strKey, ctrl._txtRead.Text.ToString(), strVal, 128, strPath) : 0;
 				// The old section is keyed by display label, so renaming a label in InitAttribute
 				// stops older INI files from matching that field.
 				if (cnt == 0) cnt = IniParser.GetPrivateProfileString(INIAPPName, ctrl._dispName.Text.ToString(), ctrl._txtRead.Text.ToString(), strVal, 128, strPath);
@@ -647,8 +649,15 @@ namespace iDetector
 			    foreach(UIElement child in this._attrsPanel.Children)
 				{
 					CtrAttrEditor ctrl;
+					string strKey;
 					if(null != (ctrl = child as CtrAttrEditor))
-						IniParser.WritePrivateProfileString(INIAPPName_New, DictFactoryAttr[ctrl.ReadAttrID], ctrl._txtRead.Text.ToString(), saveFileDialog.FileName);
+					{
+						// Rows without an SDK field name go to the old section, keyed by label.
+						if (DictFactoryAttr.TryGetValue(ctrl.ReadAttrID, out strKey))
+							IniParser.WritePrivateProfileString(INIAPPName_New, strKey, ctrl._txtRead.Text.ToString(), saveFileDialog.FileName);
+						else
+							IniParser.WritePrivateProfileString(INIAPPName, ctrl._dispName.Text.ToString(), ctrl._txtRead.Text.ToString(), saveFileDialog.FileName);
+					}
 				}		    
 			}
 		}

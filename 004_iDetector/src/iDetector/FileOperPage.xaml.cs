@@ -7,13 +7,11 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Documents;
 using System.Windows.Input;
-using FpdDataModel.IrDetector.Base;
 using IMG;
 using IMG.Process;
 using Microsoft.Win32;
 namespace iDetector
 {
-    public delegate void UpdateTitleDel(string title);
     /// <summary>
     /// FileOperPage.xaml 的交互逻辑
     /// </summary>
@@ -571,8 +569,7 @@ namespace iDetector
             {
                 defectMapWnd.UpdatePosition();
             }
-            // Calls the preview handler of the base class, not OnMouseLeftButtonDown.
-            base.OnPreviewMouseLeftButtonDown(e);
+            base.OnMouseLeftButtonDown(e);
         }
 
         public void OnLocationChanged()

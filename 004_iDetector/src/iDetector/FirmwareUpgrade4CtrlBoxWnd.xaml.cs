@@ -125,7 +125,7 @@ namespace iDetector
 
         /// <summary>
         /// Polls the control box for progress every timeUpdateDelay ms and ends the upgrade on
-        /// timeout, a negative progress, or 100.
+        /// timeout or a negative progress; at 100 the next part starts, or the upgrade ends.
         /// </summary>
         private void TimerUpdate_Tick(object sender, EventArgs e)
         {
@@ -172,7 +172,10 @@ namespace iDetector
 
                 if (progress == 100)
                 {
-                    Unload();
+                    // The part is done: the next one starts, or the upgrade ends after the last.
+                    UpdateCallback();
+                    if (!bIsUpgradeFinish)
+                        return;
 
                     AsyncInvokeMethod asyncInvokeSuccess = new AsyncInvokeMethod(this.AsyncNotifyUpgradeResultSuccess);
                     asyncInvokeSuccess();
@@ -453,11 +456,11 @@ namespace iDetector
                 return -3;
             }
 
-            IRayCmdParam[] reqParam = new IRayCmdParam[1];
+            TelmeNiaCmdParam[] reqParam = new TelmeNiaCmdParam[1];
 
-            reqParam[0].pt = IRAY_PARAM_TYPE.IRAY_Param_Custom_Input;
+            reqParam[0].pt = TELMENIA_PARAM_TYPE.IRAY_Param_Custom_Input;
 
-            reqParam[0].var.vt = IRAY_VAR_TYPE.IRAY_Var_STR;
+            reqParam[0].var.vt = TELMENIA_VAR_TYPE.IRAY_Var_STR;
             reqParam[0].var.val.strVal = txtFullPath.Text;
 
             // Invoke Update Command

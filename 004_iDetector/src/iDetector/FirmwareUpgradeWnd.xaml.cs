@@ -2,7 +2,6 @@ using System;
 using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
-using iDetector.Properties;
 using System.Runtime.InteropServices;
 
 namespace iDetector

@@ -120,7 +120,7 @@ namespace iDetector
                 // The combo box stays locked while lines are drawn, so the entry used here can't
                 // change until the box is unchecked. SelectedIndex indexes gateLineInfoList
                 // directly; this holds because AddGicComBox adds exactly one item per entry, in
-                // list order. With nothing selected the index is -1 and the list indexer throws.
+                // list order; the first entry is selected when the box is filled.
                 GicComBox.IsEnabled = false;
                 //启用GIC线绘制              
                 ImageViewCtrl.StartGICLine(true, this.gateLineInfoList[GicComBox.SelectedIndex].nHeight, this.gateLineInfoList[GicComBox.SelectedIndex].nGateSize, this.gateLineInfoList[GicComBox.SelectedIndex].nGateEdge);
@@ -178,6 +178,7 @@ namespace iDetector
                 }
                               
             }
+            AfeComBox.SelectedIndex = Len > 0 ? 0 : -1;
         }
         /*添加GicComBox的显示*/
         private void AddGicComBox()
@@ -198,6 +199,7 @@ namespace iDetector
                     GicComBox.Items.Add(gateLineInfoList[i].nGateSize + "*" + gCount);
                 }                
             }
+            GicComBox.SelectedIndex = Len > 0 ? 0 : -1;
         }
     }
 }

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
-using DataModel;
+// (using DataModel dropped: FPDCorrFileList is in iDetector)
 namespace iDetector
 {
     /// <summary>

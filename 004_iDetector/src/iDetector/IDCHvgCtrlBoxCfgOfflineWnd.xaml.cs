@@ -11,12 +11,6 @@ using System.Windows.Media;
 
 namespace iDetector {
     /// <summary>
-    /// Mirrors the library callback with an object in place of the pointer; OnCtrlboxCallback
-    /// always passes null there.
-    /// </summary>
-    public delegate void CtrlboxCallbackEventHandler_WithParam(int nEventID, int nParam1, int nParam2, int nPtrParamLen, object pParam);
-
-    /// <summary>
     /// IDCHvgCtrlBoxCfgOfflineWnd.xaml 的交互逻辑
     /// </summary>
     public partial class IDCHvgCtrlBoxCfgOfflineWnd : Window, INotifyPropertyChanged {
@@ -128,6 +122,7 @@ namespace iDetector {
             IDCCtrlBoxInterface.RegisterScanNotify(this.ScanCallback);
 
             UpdateProgressTimer = new UITimer(100, UpdateProgress);
+            UpdateProgressTimer.Start();
 
             int nAuthGroup = 0;
             SdkInterface.GetAuthority(ref nAuthGroup);
@@ -139,7 +134,7 @@ namespace iDetector {
             }
 
             m_CtrlboxRom = new IDCCtrlBoxParams();
-            m_CtrlboxRom.byReserved = new byte[90];
+            m_CtrlboxRom.byReserved = new byte[80];
 
             SNEdit = new CtrCfgEditor("Serial Number", Enm_EditorType.EDIT_STR, !adminUser);
             SNEdit.Height = 32;
@@ -194,6 +189,7 @@ namespace iDetector {
                 return;
             }
             else { // Is Unvisiable
+                UpdateProgressTimer.Stop();
                 IDCCtrlBoxInterface.UnInitLibrary();
             }
         }
@@ -330,7 +326,7 @@ namespace iDetector {
         #endregion
 
         private bool IsValidIP(string IPAddress) {
-            Regex verifyIP = new Regex(@"^(2[0-4]\d|25[0-5]|1\d{2}|[1-9]\d|[1-9]).((\d{1,2}|1\d{2}|2[0-4]\d|25[0-5])\.){2}(2[0-4]\d|25[0-5]|1\d{2}|[1-9]\d|[1-9])$");
+            Regex verifyIP = new Regex(@"^(2[0-4]\d|25[0-5]|1\d{2}|[1-9]\d|[1-9])\.((\d{1,2}|1\d{2}|2[0-4]\d|25[0-5])\.){2}(2[0-4]\d|25[0-5]|1\d{2}|[1-9]\d|[1-9])$");
             if (!verifyIP.IsMatch(IPAddress)) {
                 return false;
             }
@@ -366,7 +362,7 @@ namespace iDetector {
 
         private void ShowMsg(string strMsg, bool bShowBox = false) {
             // FFF drops trailing zeros, so the fraction shows as ".5" or not at all.
-            ProgressMsg = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.FFF ") + strMsg;
+            _InnerProgressMsg = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.FFF ") + strMsg;
             if (bShowBox) {
                 MessageBox.Show(strMsg);
             }
@@ -387,7 +383,7 @@ namespace iDetector {
 
         private void btnWrite_Click(object sender, RoutedEventArgs e) {
             IDCCtrlBoxParams set = new IDCCtrlBoxParams();
-            set.byReserved = new byte[90];
+            set.byReserved = new byte[80];
 
             TelmeNiaVariant value = new TelmeNiaVariant();
             SNEdit.GetValue(ref value);

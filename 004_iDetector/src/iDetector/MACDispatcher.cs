@@ -121,6 +121,10 @@ namespace iDetector
 
         private void UpdateTimestamp2DB()
         {
+            if (curLogonUserInfo == null)//心跳在登录前已启动
+            {
+                return;
+            }
             curLogonUserInfo.Timestamp = System.DateTime.Now.Ticks;
             DBMacDispatch.SubmitChanges();
         }
@@ -757,6 +761,10 @@ namespace iDetector
                     break;
                 }
             }
+            if (tbAvailable == null)
+            {
+                return (int)ErrorCode.MacDispatchAvailableMacIsNULL;
+            }
             //从可用表删除条目
             try
             {
@@ -770,13 +778,13 @@ namespace iDetector
                 isError = (int)ErrorCode.MacDispatchSubmitChangesError;
             }
             //向数据库写工作记录
-            TBOperatorRecord tb = new TBOperatorRecord();
-            tb.FkNUserID = (byte)curLogonUserInfo.PKNUserID;
-            tb.FkNmaCID = tbAvailable.PKNmaCID;
-            tb.NoPType = (sbyte)OperationType.OP_USEMAC;
-            tb.DTopTime = System.DateTime.Now;
+            TBOperatorRecord tbRecord = new TBOperatorRecord();
+            tbRecord.FkNUserID = (byte)curLogonUserInfo.PKNUserID;
+            tbRecord.FkNmaCID = tbAvailable.PKNmaCID;
+            tbRecord.NoPType = (sbyte)OperationType.OP_USEMAC;
+            tbRecord.DTopTime = System.DateTime.Now;
 
-            DBMacDispatch.TBOperatorRecord.InsertOnSubmit(tb);
+            DBMacDispatch.TBOperatorRecord.InsertOnSubmit(tbRecord);
             try
             {
                 DBMacDispatch.SubmitChanges();

@@ -92,7 +92,7 @@ namespace iDetector
 
             if (Utility.IsFileExisted(@"res\logo.ico"))
             {
-                this.Icon = new BitmapImage(new Uri(@"res\logo.ico", UriKind.Relative));
+                this.Icon = new BitmapImage(new Uri(System.IO.Path.GetFullPath(@"res\logo.ico")));
             }
             this.Title = ParseAssemblyInfo.AssemblyTitle;
 
@@ -635,7 +635,7 @@ namespace iDetector
                     // The monitor task calls ConnectFailed if no event stops it within
                     // ConnectTimeout.
                     nResult = SdkInterface.Invoke(item.Instance.ID, 2, null, 0);
-                    if (nResult == (int)ErrorCode.ERROR_TASK_PENDING)
+                    if (nResult == (int)ErrorCode.ERROR_TASK_PENDING || nResult == (int)ErrorCode.NO_ERROR)
                     {
 						// Start the connection monitor timer
 						TerminateConnectTimer();
@@ -649,12 +649,13 @@ namespace iDetector
                         detPage.Visibility = Visibility.Hidden;
                         item.Page = detPage;
                         AddPage(ref detPage);
+                        // A connect that is done at once is handled as its connection event.
+                        if (nResult == (int)ErrorCode.NO_ERROR)
+                        {
+                            ProcessEvent(item.Instance, (int)IMGSDK.EventEnum.EN_DETECTOR_CONNECTION_EVENT, (int)Enm_Connect_State.Conn_Normal, 0, "");
+                        }
                         // Returns with the list view still disabled. It is re-enabled by the
                         // connection event, an attribute-change error or the timeout.
-                        return;
-                    }
-                    else if (nResult == (int)ErrorCode.NO_ERROR)
-                    {
                         return;
                     }
                     else 
@@ -863,6 +864,7 @@ namespace iDetector
                             break;
                         }
                         this.Cursor = Cursors.Wait;
+                        CloseUserControlPage(profile.Page);
                         _detMgr.Destroy(profile.Instance.ID);
                         RemovePage(profile.Page);
                         this.Cursor = Cursors.Arrow;
@@ -907,6 +909,9 @@ namespace iDetector
         {
             this.Dispatcher.BeginInvoke(new Action(() =>
             {
+                _detMgr.ScanResultNotify -= OnScanResult;
+                bScanning = false;
+                _homePage._btnScan.IsEnabled = true;
                 ShowScanResultInDisplayList();
             }));
         }
@@ -950,13 +955,9 @@ namespace iDetector
             {
                 return;
             }
-            // Detaches the tooltip handlers from the current page, which may not be the page
-            // passed in. The page stays in the container.
-            if (_currDetPage != null)
-            {
-                _currDetPage.ShowToolTip -= ToolTipMessage;
-                _currDetPage._acqPage.ShowToolTip -= ToolTipMessage;
-            }
+            page.ShowToolTip -= ToolTipMessage;
+            page._acqPage.ShowToolTip -= ToolTipMessage;
+            _gridPageContainer.Children.Remove(page);
 
             GC.Collect();
         }
@@ -1365,8 +1366,7 @@ namespace iDetector
 
 
 
-                            // _currDetPage is the page AddPage set during this connect.
-                            _currDetPage.InitSubPageParam();
+                            item.Page.InitSubPageParam();
 
                             _btnAcq_Click(null, null);
 
@@ -1511,9 +1511,9 @@ namespace iDetector
 
             UpdateButtonState(true);
 
-            if (_currDetPage != null)
+            if (item.Page != null)
             {
-                _currDetPage._acqPage.NotifyConnectionBroken();
+                item.Page._acqPage.NotifyConnectionBroken();
             }
 
             // Falls back to home only when the affected detector's page is the one shown.
@@ -1550,9 +1550,9 @@ namespace iDetector
             item.State = DetectorState.Unknown;
         
 
-            if (_currDetPage != null)
+            if (item.Page != null)
             {
-                _currDetPage._acqPage.NotifyConnectionBroken();
+                item.Page._acqPage.NotifyConnectionBroken();
             }
 
             if (_currDetPage == item.Page)
@@ -1586,10 +1586,10 @@ namespace iDetector
                 _homePage.UpdateConnectInfo(item.curConnInfo);
             }
 
-            if (_currDetPage != null)
+            if (item.Page != null)
             {
-                _currDetPage._acqPage.NotifyReconnected();
-				_currDetPage._detCfgPage.NotifyReconnected();
+                item.Page._acqPage.NotifyReconnected();
+				item.Page._detCfgPage.NotifyReconnected();
             }
         }
 

@@ -4,9 +4,9 @@ namespace iDetector
 {
     public struct CombineImage
     {
-        public IRayImageData NewImage;
-        public IRayImage OriImage;
-        public CombineImage(IRayImageData img1, IRayImage img2)
+        public TelmeNiaImageData NewImage;
+        public TelmeNiaImage OriImage;
+        public CombineImage(TelmeNiaImageData img1, TelmeNiaImage img2)
         {
             NewImage = img1; OriImage = img2;
         }

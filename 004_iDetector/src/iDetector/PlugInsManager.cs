@@ -54,7 +54,8 @@ namespace iDetector
 
         public static void Destory()
         {
-            foreach (PlugInsManager ins in plugList)
+            // Clear removes each instance from plugList, so a copy of the list is walked.
+            foreach (PlugInsManager ins in plugList.ToList())
             {
                 ins.Clear();
             }

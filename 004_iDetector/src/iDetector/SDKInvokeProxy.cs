@@ -10,6 +10,19 @@ namespace iDetector
     /// </summary>
     public class SDKInvokeProxy
     {
+        public enum Enm_InvokeType
+        {
+            Asy_DownLoad = 1101,
+            Asy_UpLoad,
+            Asy_Select,
+            Asy_UpdateHWPreOffset,
+            Asy_UpdateHWFreqCoeff,
+            Asy_ReverseVCOM,
+            Asy_Reset,
+            Asy_ReUpgrade,
+            Asy_Get,
+        }
+
         Detector mDetector;
         Shell shell;
 

@@ -314,18 +314,18 @@ namespace iDetector
         }
 
         /// <summary>
-        /// Closing is always cancelled and the window is only hidden, so it can be shown again with
-        /// its connection and timer still running.
+        /// Closing disconnects the sync box and only hides the window, so the main window can show
+        /// it again (the Close button hides it with the connection kept).
         /// </summary>
         private void SyncboxWnd1_Closing(object sender, System.ComponentModel.CancelEventArgs e)
         {
+            SyncboxDisconnect();
             e.Cancel = true;
             this.Visibility = Visibility.Hidden;
         }
 
         /// <summary>
-        /// Closed cannot follow the cancelled Closing above, so this disconnect only runs if that
-        /// handler is changed.
+        /// Runs when the owner closes this window at shutdown.
         /// </summary>
         private void SyncboxWnd1_Closed(object sender, EventArgs e)
         {

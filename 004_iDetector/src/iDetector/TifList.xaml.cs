@@ -1,12 +1,11 @@
 using System.Windows.Controls;
-using FPD.Detector;
 
 namespace iDetector
 {
     /// <summary>
     /// Element in Tag List for DataView
     /// </summary>
-    public class TifList : UserControl
+    public partial class TifList : UserControl
     {
         /// <summary>
         /// Tif Tag name
@@ -45,6 +44,7 @@ namespace iDetector
         /// <param name="value">Tag Value</param>
         public TifList(Enm_ImageTag id, string name,string value="")
         {
+            InitializeComponent();
             // A two-column grid holds the tag name in column 0 and its value in column 1, and each
             // label is fixed at 100 x 30.
             Framework = new Grid();

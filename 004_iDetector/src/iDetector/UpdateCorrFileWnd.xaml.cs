@@ -154,7 +154,7 @@ namespace iDetector
             ArrayList commBoxList = new ArrayList(2);
             this.xFileType.ItemsSource = commBoxList;
             this.xFileType.DisplayMemberPath = "Name";
-            this.xFileType.SelectedValue = "Value";
+            this.xFileType.SelectedValuePath = "Value"; // mended: was SelectedValue, the path was meant
 
             commBoxList.Add(new ListItem() { Name = Enm_FileTypes.Enm_File_Gain.ToString(), Value = (int)Enm_FileTypes.Enm_File_Gain });
             commBoxList.Add(new ListItem() { Name = Enm_FileTypes.Enm_File_Defect.ToString(), Value = (int)Enm_FileTypes.Enm_File_Defect });
@@ -163,7 +163,7 @@ namespace iDetector
 
         private void OnOpenPath(object sender, RoutedEventArgs e)
         {
-            FileDialog dlg;
+            Microsoft.Win32.FileDialog dlg; // qualified: iDetector.FileDialog (image view) shares the short name
 
             if (Enm_WndType.Download == mType)
             {

@@ -1,4 +1,4 @@
-using CorrectExUI;
+using iDetector.CorrectExUI;
 using System.Windows;
 using System.Windows.Controls;
 

@@ -78,9 +78,7 @@ namespace iDetector
             set
             {
                 _CapSelVisibility = value;
-                // Raises "CapSelVisibility", not the property name "CapSelVisible", so bindings to
-                // CapSelVisible are not refreshed.
-                base.NotifyPropertyChanged("CapSelVisibility");
+                base.NotifyPropertyChanged("CapSelVisible");
             }
             get
             {
@@ -420,8 +418,8 @@ namespace iDetector
                     byte[] mapvalue = new byte[100];
                     fs.Read(mapvalue, 0, mapvalue.Length);
                     fs.Close();
-                    int version = (int)mapvalue[98];
-                    return version;
+                    int nVersion = (int)mapvalue[98];
+                    return nVersion;
                 }
                 catch
                 { return 0; }

@@ -444,7 +444,7 @@ namespace iDetector
             set
             {
                 _WiFiDHCPBoxVisible = value;
-                NotifyPropertyChanged("_WiFiDHCPBoxVisible");
+                NotifyPropertyChanged("WiFiDHCPBoxVisible");
             }
         }
 
@@ -1106,7 +1106,7 @@ namespace iDetector
             {
                 // Any failure here turns the letter-code database off for the page, so channels
                 // fall back to the built-in table.
-                Log.Instance().Write("Load Run Path DataBase File Error:{0}", ex.InnerException.Message);
+                Log.Instance().Write("Load Run Path DataBase File Error:{0}", (ex.InnerException ?? ex).Message);
                 bCountryCodeSuportDataBase = false;
                 return;
             }
@@ -1739,10 +1739,11 @@ namespace iDetector
 
         public void OnSdkCallback(Detector sender, int nEventID, int nEventLevel, string strMsg, int nParam1, int nParam2, int nPtrParamLen, IntPtr pParam)        {
             // SDK callbacks can arrive off the UI thread, so all handling is marshalled to the
-            // dispatcher before touching bound collections.
+            // dispatcher before touching bound collections. The scan reply (event 13) is copied
+            // here, while pParam is still valid.
+            String xmlData = (13 == nEventID) ? Marshal.PtrToStringAuto(pParam) : null;
             UIUser.Dispatcher.BeginInvoke(new Action(() =>
             {
-                 String xmlData;
 
                 switch (nEventID)
                 {
@@ -1773,7 +1774,6 @@ namespace iDetector
                     //WIFI列表
                     case 13:
                         // Event 13 delivers the scan result as an XML string through pParam.
-                        xmlData = Marshal.PtrToStringAuto(pParam);
                         this.ParseWirelessNetworkInfo(xmlData);
                         break;
                     case 5:

@@ -18,14 +18,15 @@ namespace iDetector
 
         /// <summary>
         /// One-based index into PGAList. When the energy selector is hidden the mode has a single
-        /// PGA, so this returns 1, which picks PGAList[0].
+        /// PGA, so this returns 1, which picks PGAList[0]. The selector holds single-bit energy
+        /// values (1, 2, 4...), so the bit position gives the index: 4 gives 3.
         /// </summary>
         public int EnergyIndex
         {
             get
             {
                 if (xEnergySelector.Visibility != Visibility.Visible) return 1;
-                return (int)_comboTft.SelectedValue;
+                return (int)Math.Log((int)_comboTft.SelectedValue, 2) + 1;
             }
         }
         public int EditPGA
@@ -118,7 +119,8 @@ namespace iDetector
             var VisibilityManager = iDetector.AttrVisibilityManager.VisibilityManager.Instance;
 
             // Linear-image detectors edit integration time in the Freq box and hide binning. The
-            // value is still compared against and returned as EditFreq in btnOK_Click.
+            // value is compared against the integration time and returned as EditFreq in
+            // btnOK_Click.
             if (VisibilityManager.IsAcqPageButtonVisible(DetInstance, "IsLinearImage"))
             {
                 xFreqLabel.Content = "IntegrateTime";
@@ -176,7 +178,7 @@ namespace iDetector
             }
             {
                 Double freq;
-                EditFreq = editInfo.Freq;
+                EditFreq = xBinninUIPanel.Visibility == Visibility.Collapsed ? editInfo.IntegrateTime : editInfo.Freq;
                 if (Double.TryParse(_txtFreq.Text, out freq))
                 {
                     // Treats differences below 0.0001 as unchanged so that float noise does not

@@ -34,15 +34,14 @@ namespace IMG.Process
         }
         public byte[] GetAverage()
         {
-            if(_sumData == null)
+            if(_sumData == null || _framenumber == 0)
             {
                 return null;
             }
             byte[] data = new byte[_sumData.Length * 2];
             for (int i = 0; i < _sumData.Length; i++)
             {
-                // Integer division truncates, e.g. sums 3+4 over 2 frames give 3. With no frames
-                // counted this divides by zero.
+                // Integer division truncates, e.g. sums 3+4 over 2 frames give 3.
                 Array.Copy(BitConverter.GetBytes((ushort)(_sumData[i] / _framenumber)), 0, data, i * 2, 2);
             }
             return data;

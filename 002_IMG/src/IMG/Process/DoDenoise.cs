@@ -148,7 +148,8 @@ namespace IMG.Process
 
         public override void Process(byte[] data,int frameIndex)
         {
-            ProcessImage(data, frameIndex);
+            // The proxy passes 0-based indices; ProcessImage counts frames from 1.
+            ProcessImage(data, frameIndex + 1);
         }
 
         /// <summary>

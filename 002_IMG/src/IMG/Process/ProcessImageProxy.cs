@@ -1,4 +1,3 @@
-using FidPackage;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,4 +1,4 @@
-namespace CorrectExUI.ViewModel
+namespace iDetector.CorrectExUI.ViewModel
 {
     /// <summary>
     /// Starts at 1, so a zero default value matches no member.

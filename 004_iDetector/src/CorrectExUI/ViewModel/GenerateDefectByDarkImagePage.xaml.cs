@@ -11,7 +11,7 @@ using System.Runtime.InteropServices;
 using iDetector;
 
 
-namespace CorrectExUI.ViewModel
+namespace iDetector.CorrectExUI.ViewModel
 {
     /// <summary>
     /// 暗场生成缺陷模版 ViewModel
@@ -557,7 +557,7 @@ namespace CorrectExUI.ViewModel
             string sFname = Instance.Detector.Prop_Attr_WorkDir + "iDetectorConfig.ini";
             // Download to the detector is offered only when EnableDownloadFactoryDefect is exactly
             // 1; the default is 0.
-            bool bDownLoad = IniParser.GetPrivateProfileInt("System", "EnableDownloadFactoryDefect", (uint)0, sFname) == 1u;
+            bool bDownLoad = IniParser.GetPrivateProfileInt("System", "EnableDownloadFactoryDefect", 0, sFname) == 1u;
             if (bDownLoad)
             {
                 string defectName = CorrectionExModeFilePage.GetDefectName(Instance.Detector);

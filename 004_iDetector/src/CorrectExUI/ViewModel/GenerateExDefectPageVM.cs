@@ -5,7 +5,7 @@ using System.IO;
 using System.Windows.Forms;
 using Microsoft.Win32;
 
-namespace CorrectExUI.ViewModel
+namespace iDetector.CorrectExUI.ViewModel
 {
     /// <summary>
     /// View model for the defect calibration screen. Up to MaxDoseCount dose levels, each with its

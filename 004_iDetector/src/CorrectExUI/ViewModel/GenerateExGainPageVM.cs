@@ -9,7 +9,7 @@ using System.Windows.Controls;
 using System.Windows.Markup;
 using DetectorCorrect;
 
-namespace CorrectExUI.ViewModel
+namespace iDetector.CorrectExUI.ViewModel
 {
     class GenerateExGainPageVM : GenerateExStaticTemplate
     {
@@ -42,7 +42,7 @@ namespace CorrectExUI.ViewModel
             CurGenerationType = GenerationType.Generation_Gain;
             InitList();
             SetOffsetType(true);
-            InitCheckDownload((uint)CorrectTemplate.GenerateTemplateType.TemplateType_Gain);
+            InitCheckDownload((int)CorrectTemplate.GenerateTemplateType.TemplateType_Gain);
             InitCheckFactoryMode(Enm_FileTypes.Enm_FileType_Gain2);
             // MaxGainPoints is known only after InitList has read the configuration, so this check
             // must stay after it.
@@ -313,7 +313,7 @@ namespace CorrectExUI.ViewModel
                 // A return of 1 means the change is pending. Completion arrives later through the
                 // SDK callback, so a timeout dialog waits for it. Any other non-zero result
                 // releases the timer and the subscription. A return of 0 does neither.
-                int ret = DetInstance.Detector.Invoke((uint)Enm_DetectorFunMap.enm_Fun_Map_SetTempOffsetMethod, setOffsetType);
+                int ret = DetInstance.Detector.Invoke((int)Enm_DetectorFunMap.enm_Fun_Map_SetTempOffsetMethod, setOffsetType);
                 if (1 == ret)
                 {
                     CloseCreateWnd = new DlgTaskTimeOut("Initialization", "Initializing for gain...",
@@ -329,7 +329,7 @@ namespace CorrectExUI.ViewModel
             {
                 Log.Instance().Write("Start GainInit");
                 // Factory mode uses the factory gain init. Otherwise it uses the Gain2 init.
-                InitForCreateTemplate(FacModeIsChecked ? (uint)Enm_DetectorFunMap.enm_Fun_Map_InitFactoryGain : (uint)Enm_DetectorFunMap.enm_Fun_Map_InitGain2, "GAIN");
+                InitForCreateTemplate(FacModeIsChecked ? (int)Enm_DetectorFunMap.enm_Fun_Map_InitFactoryGain : (int)Enm_DetectorFunMap.enm_Fun_Map_InitGain2, "GAIN");
                 if (InitedStatus)
                 {
                     InitList();
@@ -365,12 +365,12 @@ namespace CorrectExUI.ViewModel
             if (MaxGainPoints > 1 && group_index_div > 0)
             {
                 EnableBackGainPointBtn = false;
-                return DetInstance.InvokeProxy.Invoke((uint)Enm_DetectorFunMap.enm_Fun_Map_SelectImage,
+                return DetInstance.InvokeProxy.Invoke((int)Enm_DetectorFunMap.enm_Fun_Map_SelectImage,
                                     frameIndex / group_index_div, frameIndex % group_index_div);
             }
             else
             {
-                return DetInstance.InvokeProxy.Invoke((uint)Enm_DetectorFunMap.enm_Fun_Map_SelectImage, 0, frameIndex);
+                return DetInstance.InvokeProxy.Invoke((int)Enm_DetectorFunMap.enm_Fun_Map_SelectImage, 0, frameIndex);
             }
 
         }
@@ -532,7 +532,7 @@ namespace CorrectExUI.ViewModel
                 }
                 BackGainPointBtnVisibility = false;
             }
-            InitCheckDownload(FacModeIsChecked?3:(uint)CorrectTemplate.GenerateTemplateType.TemplateType_Gain);
+            InitCheckDownload(FacModeIsChecked?3:(int)CorrectTemplate.GenerateTemplateType.TemplateType_Gain);
         }
 
         private bool CanCreateTemplate()
@@ -596,7 +596,7 @@ namespace CorrectExUI.ViewModel
                 Thread.Sleep(500);
             }
             Log.Instance().Write("Start GainInit");
-            InitForCreateTemplate(FacModeIsChecked ? (uint)Enm_DetectorFunMap.enm_Fun_Map_InitFactoryGain : (uint)Enm_DetectorFunMap.enm_Fun_Map_InitGain2, "GAIN");
+            InitForCreateTemplate(FacModeIsChecked ? (int)Enm_DetectorFunMap.enm_Fun_Map_InitFactoryGain : (int)Enm_DetectorFunMap.enm_Fun_Map_InitGain2, "GAIN");
             if (InitedStatus)
             {
                 InitList();

@@ -5,7 +5,7 @@ using System.Windows.Threading;
 using iDetector;
 using System.Windows.Forms;
 
-namespace CorrectExUI.ViewModel
+namespace iDetector.CorrectExUI.ViewModel
 {
     /// <summary>
     /// View model for the grid calibration screen: a single-stage template whose brightness target

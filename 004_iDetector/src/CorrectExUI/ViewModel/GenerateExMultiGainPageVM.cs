@@ -8,11 +8,10 @@ using IPC = System.Runtime.InteropServices.Marshal;
 
 
 using System.Runtime.Remoting.Messaging;
-using DbLinq;
 
 using iDetector;
 
-namespace CorrectExUI.ViewModel
+namespace iDetector.CorrectExUI.ViewModel
 {
     /// <summary>
     /// View model for the multi-gain calibration page: builds one exposure stage per configured

@@ -1,4 +1,4 @@
-namespace CorrectExUI.ViewModel
+namespace iDetector.CorrectExUI.ViewModel
 {
     using iDetector;
     using System;

@@ -3,15 +3,12 @@ using System.Windows;
 using iDetector;
 using System.Runtime.InteropServices;
 using System.Threading;
-using DbLinq.Data.Linq;
-using FpdDataModel;
-using FpdDataModel.Linq;
 using System.Xml.XPath;
 using System.Collections.Generic;
 using System.IO;
 
 
-namespace CorrectExUI.ViewModel
+namespace iDetector.CorrectExUI.ViewModel
 {
     /// <summary>
     /// View-model base for one calibration page: it walks through exposure groups, checks each

@@ -5,9 +5,8 @@ using iDetector;
 using IPC = System.Runtime.InteropServices.Marshal;
 using System.Threading;
 using System.Runtime.Remoting.Messaging;
-using DbLinq;
 
-namespace CorrectExUI.ViewModel
+namespace iDetector.CorrectExUI.ViewModel
 {
     /// <summary>
     /// View model for lag calibration: Start enters lag mode, then dark acquisition (timed) and
@@ -417,6 +416,12 @@ namespace CorrectExUI.ViewModel
                                    int nPtrParamLen, IntPtr pParam)
         {
             ExtendDetector.NotifyEvent(nEventID, nParam1, nParam2);
+            // Mended: the abort is signalled here, on the SDK thread. Queued to the UI thread it
+            // could only run after AbortCalibration's WaitOne there had timed out (3 s every cancel).
+            if ((int)Enm_CallbackEvent.CBEvent_Abort == nEventID && null != this.AbortFinished)
+            {
+                this.AbortFinished.Set();
+            }
 
             // Marshalled to the UI thread. Only the abort event acts; the other cases are
             // placeholders.
@@ -438,7 +443,6 @@ namespace CorrectExUI.ViewModel
                     switch (nEventID)
                     {
                         case (int)Enm_CallbackEvent.CBEvent_Abort:
-                            this.AbortFinished.Set();
                             break;
                         case (int)Enm_CallbackEvent.CBEvent_SingleFrame:
                             break;

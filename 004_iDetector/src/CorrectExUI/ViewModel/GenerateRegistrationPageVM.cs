@@ -1,12 +1,10 @@
-using DataCenter;
-using CommandCenter;
 using iDetector;
 using System;
 using System.Threading;
 using System.Windows.Threading;
 
 
-namespace CorrectExUI.ViewModel
+namespace iDetector.CorrectExUI.ViewModel
 {
     class GenerateRegistrationPageVM : NotifyObject
     {
@@ -126,7 +124,7 @@ namespace CorrectExUI.ViewModel
         public GenerateRegistrationPageVM(DetectorInfo instance)
         {
             Instance = instance;
-            timer = new UITimer(1, new Action(TimerTick));
+            timer = new UITimer(1000, new Action(TimerTick)); // mended: the countdown ticks once a second (was 1 ms)
             ButtonEnable(false);
 
             bCorrectTemplating = false;

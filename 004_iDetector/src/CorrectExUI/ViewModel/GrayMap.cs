@@ -1,4 +1,4 @@
-namespace CorrectExUI.ViewModel
+namespace iDetector.CorrectExUI.ViewModel
 {
     /// <summary>
     /// 校正模板采图时，用于设置AEC参数，限制模板KV与图像灰度的映射关系

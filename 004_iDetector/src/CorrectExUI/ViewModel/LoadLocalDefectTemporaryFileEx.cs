@@ -2,7 +2,7 @@ using System;
 using System.Windows;
 
 
-namespace CorrectExUI.ViewModel
+namespace iDetector.CorrectExUI.ViewModel
 {
     /// <summary>
     /// 加载本地模板数据

@@ -1,7 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
 
-namespace CorrectExUI.ViewModel
+namespace iDetector.CorrectExUI.ViewModel
 {
     /// <summary>
     /// Values start at 1, so a default zero is not a valid member.

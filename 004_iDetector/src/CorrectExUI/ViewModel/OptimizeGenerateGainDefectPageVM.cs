@@ -3,7 +3,7 @@ using System.Windows;
 using System.Windows.Threading;
 using iDetector;
 
-namespace CorrectExUI.ViewModel
+namespace iDetector.CorrectExUI.ViewModel
 {
     class OptimizeGenerateGainDefectPageVM : OptimizeGenerateTemplateVM
     {

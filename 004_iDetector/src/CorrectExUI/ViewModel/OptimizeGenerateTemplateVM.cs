@@ -9,7 +9,7 @@ using System.Threading;
 using System.IO;
 using System.Windows.Threading;
 
-namespace CorrectExUI.ViewModel
+namespace iDetector.CorrectExUI.ViewModel
 {
     /// <summary>
     /// Base view model for the gain-and-defect template screen. The protected constructor means it
@@ -1282,6 +1282,16 @@ namespace CorrectExUI.ViewModel
         protected void SetSuggestedKv(string KvInfo)
         {
             SuggestedKvValue = KvInfo;
+        }
+
+        // Mended: the hooks OptimizeGenerateGainDefectPageVM overrides, declared as in GenerateExTemplatePageVM.
+        protected virtual void SetSuggestedKv()
+        {
+        }
+
+        protected virtual int SelectImage(int frameIndex)
+        {
+            return 0;
         }
 
         /// <summary>

@@ -8,7 +8,7 @@ using iDetector;
 using System.Threading;
 using System.Windows.Threading;
 
-namespace CorrectExUI.ViewModel
+namespace iDetector.CorrectExUI.ViewModel
 {
     /// <summary>
     /// 加载本地模板数据

@@ -4,7 +4,6 @@ using System.Windows.Navigation;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using CorrectUI;
-using FPD.UserDataModel;
 using iDetector;
 
 namespace CorrectUI.ViewModel

@@ -1043,15 +1043,19 @@ namespace CorrectUI.ViewModel
             // DoseList holds two entries per dose level, so entry i belongs to DoseStudyList[i /
             // 2]. Coefficients are computed and saved only after the odd (second) entry of a pair.
             // For example, index 5 is the second shot of level 3: it uses DoseStudyList[2] and
-            // writes the keys Coeff3 and Intercept3.
+            // writes the keys Coeff3 and Intercept3. DoseFactor is a struct, so each gray value is
+            // written back into the list.
             if (0 == DoseSelectedIndex % 2)
             {
                 DoseFactor df = DoseStudyList[DoseSelectedIndex / 2];
+                df.Gray1 = grayValue;
+                DoseStudyList[DoseSelectedIndex / 2] = df;
             }
             else
             {
                 DoseFactor df = DoseStudyList[DoseSelectedIndex / 2];
                 df.Gray2 = grayValue;
+                DoseStudyList[DoseSelectedIndex / 2] = df;
                 Coefficient c = StudyAlgorithm.CalculateCoeff(df);
                 DoseAlgorithm.UpdateCoeff(df.KV, c.Coeff, c.Intercept);
                 UpdateIniFile(DoseSelectedIndex / 2, c.Coeff, c.Intercept);

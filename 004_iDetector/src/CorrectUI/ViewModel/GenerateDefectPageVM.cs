@@ -1,5 +1,5 @@
-using FPD.UserDataModel;
 using iDetector;
+using iDetector.CorrectExUI.ViewModel;
 using System;
 using System.IO;
 using System.Linq;

@@ -1,8 +1,8 @@
 using System;
 using System.Linq;
 using iDetector;
+using iDetector.CorrectExUI.ViewModel;
 using System.Windows.Navigation;
-using CorrectionModule;
 
 namespace CorrectUI.ViewModel
 {

@@ -1,11 +1,10 @@
 using System;
 using iDetector;
+using iDetector.CorrectExUI.ViewModel;
 using System.Windows.Navigation;
 using System.Windows;
 using Microsoft.Win32;
-using CorrectUI.SubWindow;
 using System.IO;
-using CorrectionModule;
 using System.Windows.Threading;
 using System.ComponentModel;
 

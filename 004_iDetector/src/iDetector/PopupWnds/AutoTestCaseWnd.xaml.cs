@@ -1,8 +1,6 @@
-using iDetector.Properties;
 using System;
 using System.Windows;
 using System.Xml;
-using ViewImageData.CSharp;
 using System.Windows.Controls;
 using System.Runtime.InteropServices;
 using System.Xml.XPath;
@@ -638,9 +636,9 @@ namespace iDetector.PopupWnds
                 case EventNotify.FPD_ImageGainCorrected:
                 case EventNotify.FPD_ImageReadyPreview:
                     {
-                        IRayImage info = (IRayImage)Marshal.PtrToStructure(pParam, typeof(IRayImage));
-                        IRayImageData data = new IRayImageData(ref info);
-                        this.Dispatcher.BeginInvoke(this.SdkEventHandler, sender, nEventID, nEventLevel, strMsg, nParam1, nParam2, nPtrParamLen, (IRayImageData)data);
+                        TelmeNiaImage info = (TelmeNiaImage)Marshal.PtrToStructure(pParam, typeof(TelmeNiaImage));
+                        TelmeNiaImageData data = new TelmeNiaImageData(ref info);
+                        this.Dispatcher.BeginInvoke(this.SdkEventHandler, sender, nEventID, nEventLevel, strMsg, nParam1, nParam2, nPtrParamLen, (TelmeNiaImageData)data);
                         break;
                     }
                 default:

@@ -1,4 +1,3 @@
-using CalibManager;
 using Microsoft.Win32;
 using System;
 using System.Data.Linq;
@@ -6,8 +5,6 @@ using System.Diagnostics;
 using System.Windows;
 using System.Windows.Controls;
 
-using DbLinq.Data.Linq;
-using DbLinq.MySql;
 
 namespace iDetector.PopupWnds
 {

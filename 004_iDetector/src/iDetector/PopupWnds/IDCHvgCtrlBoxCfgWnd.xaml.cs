@@ -108,7 +108,7 @@ namespace iDetector.PopupWnds
             // an array present.
             Params.byReserved = new byte[98];
 
-            IRayVariant varValue = new IRayVariant();
+            TelmeNiaVariant varValue = new TelmeNiaVariant();
 
             #region Set Serial Number
             this.SNEdit.GetValue(ref varValue);

@@ -1,7 +1,5 @@
 using System;
 using System.Collections.ObjectModel;
-using DataModel.Windows;
-using DataModel;
 using System.Windows;
 using System.Windows.Controls;
 

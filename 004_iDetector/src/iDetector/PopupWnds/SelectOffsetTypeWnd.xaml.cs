@@ -15,10 +15,11 @@ namespace iDetector.PopupWnds
         private Detector Instance = null;
 
         /// <summary>
-        /// Result read by the caller after the dialog returns true; it keeps NONE when the dialog
-        /// closes without a choice.
+        /// Result read by the caller after the dialog returns true; it keeps None when the dialog
+        /// closes without a choice. (Mended: members were spelled NONE / PRESET_OFFSET_PRE_HW /
+        /// PRESET_OFFSET_POST_SW; the enum's None / HWPreOffset / SWPostOffset are used.)
         /// </summary>
-        public int _setCorrectOption = (int)PresetOffsetOption.NONE;
+        public int _setCorrectOption = (int)PresetOffsetOption.None;
 
         public SelectOffsetTypeWnd(Detector detector)
         {
@@ -31,14 +32,14 @@ namespace iDetector.PopupWnds
 
         private void btnOk_Click(object sender, RoutedEventArgs e)
         {
-            PresetOffsetOption lCorrectOption = PresetOffsetOption.NONE;
+            PresetOffsetOption lCorrectOption = PresetOffsetOption.None;
             if (this.xSWPreOffsetRB.IsChecked == true)
             {
-                lCorrectOption = PresetOffsetOption.PRESET_OFFSET_PRE_HW;
+                lCorrectOption = PresetOffsetOption.HWPreOffset;
             }
             else if (this.xSWPostOffsetRB.IsChecked == true)
             {
-                lCorrectOption = PresetOffsetOption.PRESET_OFFSET_POST_SW;
+                lCorrectOption = PresetOffsetOption.SWPostOffset;
             }
 
             // Mask covering bits 0-1 and 16-17 of the current correct option.
@@ -64,13 +65,13 @@ namespace iDetector.PopupWnds
                 _setCorrectOption = Instance.Prop_Attr_CurrentCorrectOption & nCorrectOptionMask;
             }
 
-            else if (lCorrectOption != PresetOffsetOption.NONE)
+            else if (lCorrectOption != PresetOffsetOption.None)
             {
                 _setCorrectOption = (int)lCorrectOption;
             }
             else
             {
-                _setCorrectOption = (int)PresetOffsetOption.PRESET_OFFSET_PRE_HW;
+                _setCorrectOption = (int)PresetOffsetOption.HWPreOffset;
             }
 
             // Setting DialogResult closes the modal window and returns true from ShowDialog.

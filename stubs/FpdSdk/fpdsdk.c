@@ -1,0 +1,2017 @@
+/*
+ * fpdsdk.c - plain stand-in for the detector SDK's native library (FpdSdk), a device driver
+ * that cannot be had here. Built with: gcc -shared -fPIC -pthread -o libFpdSdk.so fpdsdk.c
+ *
+ * What it does:
+ * - Create(workdir) makes a detector from <workdir>/config.ini (Cfg_ProductNo, Cfg_SN and the
+ *   other Cfg_ keys); backslashes in paths are taken as '/'. It keeps an attribute table per
+ *   detector (the IDs of Enm_AttrId and SdkInterface.Attr_FROM_*, mirrored in g_attrs).
+ * - The "network" is the settings file FpdSdk.ini in the current directory (or the file named
+ *   by FPDSDK_SETTINGS): sections [Detector1], [Detector2]... with SN, IP, ProductNo; section
+ *   [SDK] Authority (default 0). ScanOnce answers those detectors; connect succeeds for a
+ *   listed SN with the same product number, else ends with EN_DETECTOR_ATTRIB_CHANGED
+ *   (AttrChange_CurState, 34 not found / 23 product mismatch).
+ * - Commands that talk to the detector return "pending" and report from a thread of their own:
+ *   connect, disconnect, single acquisition (an image of Width x Height, a gradient shifted by
+ *   the frame number), factory ROM read/write. One task at a time per detector; Abort makes
+ *   the running acquisition end with a task-canceled event.
+ * - Defect templates are files: "DFT1", width, height (uint16), width*height defect bytes,
+ *   16 bytes coordinates, 256 bytes comments, 16 bytes FPD mode coordinates.
+ */
+#include <ctype.h>
+#include <stddef.h>
+#include <pthread.h>
+#include <stdio.h>
+#include <stdlib.h>
+#include <string.h>
+#include <unistd.h>
+
+#include "fpdsdk.h"
+
+#define MAX_DETECTORS 16
+#define MAX_PATH_LEN 1024
+#define SETTINGS_FILE "FpdSdk.ini"
+#define TASK_CANCELED (-1)  /* result of an aborted task */
+
+typedef struct
+{
+    int nAttrID;
+    const char* pszName;
+    int nDataType;
+    int bIsWritable;
+    int bIsConfigItem;
+    const char* pszEnumTypeName;
+} AttrDesc;
+
+typedef struct
+{
+    int nVal;
+    const char* pszName;
+} EnumDesc;
+
+typedef struct
+{
+    const char* pszEnumTypeName;
+    const EnumDesc* pItems;
+    int nCount;
+} EnumListDesc;
+
+typedef struct
+{
+    int nProdNo;
+    const char* pszName;
+    int nFullWidth;
+    int nFullHeight;
+    int nPhysicalPixelSize;
+    int nGateSize;
+    int nGateEdge;
+    int nAfeChSize;
+} ProdDesc;
+
+/* ---------- tables: mirror the C# enums (Enm_AttrId, SdkInterface.Attr_FROM_*, Enm_ProdType,
+   and the enums named below); enum lists the C# side does not define are listed here ---------- */
+
+static const AttrDesc g_attrs[] =
+{
+    { 101, "Attr_Prod_FullWidth", VT_INT, 0, 0, NULL },
+    { 102, "Attr_Prod_FullHeight", VT_INT, 0, 0, NULL },
+    { 103, "Attr_Prod_PhysicalPixelSize", VT_INT, 0, 0, NULL },
+    { 104, "Attr_Prod_PhysicalGateSize", VT_INT, 0, 0, NULL },
+    { 105, "Attr_Prod_PhysicalAfeChSize", VT_INT, 0, 0, NULL },
+    { 106, "Attr_Prod_PhysicalGateTopEdgeSize", VT_INT, 0, 0, NULL },
+    { 107, "Attr_Prod_PhysicalGateBottomEdgeSize", VT_INT, 0, 0, NULL },
+    { 108, "Attr_Prod_DriveMode", VT_INT, 0, 0, NULL },
+    { 109, "Attr_Prod_DummyTop", VT_INT, 0, 0, NULL },
+    { 110, "Attr_Prod_DummyBottom", VT_INT, 0, 0, NULL },
+    { 111, "Attr_Prod_DummyLeft", VT_INT, 0, 0, NULL },
+    { 112, "Attr_Prod_DummyRight", VT_INT, 0, 0, NULL },
+    { 1001, "Cfg_ProductNo", VT_INT, 1, 1, NULL },
+    { 1002, "Cfg_DefaultSubset", VT_STRING, 1, 1, NULL },
+    { 1003, "Cfg_CalibrationFlow", VT_INT, 1, 1, NULL },
+    { 1004, "Cfg_Calib_GenGainWithCompatibleMode", VT_INT, 1, 1, NULL },
+    { 1005, "Cfg_Calib_FactoryInSubset", VT_INT, 1, 1, NULL },
+    { 1006, "Cfg_Calib_GainPoints_FactoryMode", VT_INT, 1, 1, NULL },
+    { 1007, "Cfg_Calib_GainPoints_FactoryMode_I", VT_INT, 1, 1, NULL },
+    { 1008, "Cfg_ClearAcqParam_DelayTime", VT_INT, 1, 1, NULL },
+    { 1009, "Cfg_FWUpdTimeOut", VT_FLOAT, 1, 1, NULL },
+    { 1010, "Cfg_FwUpgradeMethod", VT_INT, 1, 1, NULL },
+    { 1011, "Cfg_MultiGainEnable", VT_INT, 1, 1, NULL },
+    { 1012, "Cfg_LogLevel", VT_INT, 1, 1, "Enm_LogLevel" },
+    { 1013, "Cfg_MultiEnergy_Process", VT_INT, 1, 1, NULL },
+    { 1014, "Cfg_ResetTimeout", VT_INT, 1, 1, NULL },
+    { 1015, "Cfg_RetransferImageEnable", VT_INT, 1, 1, NULL },
+    { 1016, "Cfg_SkipFirmwareCheck", VT_INT, 1, 1, NULL },
+    { 2001, "Attr_UROM_ProductNo", VT_INT, 0, 0, NULL },
+    { 2002, "Attr_UROM_MainVersion", VT_STRING, 0, 0, NULL },
+    { 2003, "Attr_UROM_ReadVersion", VT_STRING, 0, 0, NULL },
+    { 2004, "Attr_UROM_McuVersion", VT_STRING, 0, 0, NULL },
+    { 2005, "Attr_UROM_ArmVersion", VT_STRING, 0, 0, NULL },
+    { 2006, "Attr_UROM_KernelVersion", VT_STRING, 0, 0, NULL },
+    { 2013, "Attr_UROM_IntegrateTime", VT_INT, 0, 0, NULL },
+    { 2014, "Attr_UROM_ZoomMode", VT_INT, 0, 0, "Enm_Zoom" },
+    { 2018, "Attr_UROM_SequenceIntervalTime", VT_INT, 0, 0, NULL },
+    { 2019, "Attr_UROM_TriggerMode", VT_INT, 0, 0, "Enm_TriggerMode" },
+    { 2020, "Attr_UROM_DynamicFlag", VT_INT, 0, 0, NULL },
+    { 2023, "Attr_UROM_SetDelayTime", VT_INT, 0, 0, NULL },
+    { 2025, "Attr_UROM_ExpWindowTime", VT_INT, 0, 0, NULL },
+    { 2030, "Attr_UROM_PGA", VT_INT, 0, 0, "Enm_PGA" },
+    { 2032, "Attr_UROM_PrepCapMode", VT_INT, 0, 0, NULL },
+    { 2034, "Attr_UROM_FluroSync", VT_INT, 0, 0, NULL },
+    { 2045, "Attr_UROM_HWOffsetType", VT_INT, 0, 0, NULL },
+    { 2047, "Attr_UROM_BinningMode", VT_INT, 0, 0, "Enm_Binning" },
+    { 2050, "Attr_UROM_ExpMode", VT_INT, 0, 0, "Enm_ExpMode" },
+    { 2062, "Attr_UROM_SerialNo", VT_STRING, 0, 0, NULL },
+    { 2073, "Attr_UROM_ROIColStartPos", VT_INT, 0, 0, NULL },
+    { 2074, "Attr_UROM_ROIColEndPos", VT_INT, 0, 0, NULL },
+    { 2075, "Attr_UROM_ROIRowStartPos", VT_INT, 0, 0, NULL },
+    { 2076, "Attr_UROM_ROIRowEndPos", VT_INT, 0, 0, NULL },
+    { 2078, "Attr_UROM_InnerSubFlow", VT_INT, 0, 0, NULL },
+    { 2095, "Attr_UROM_CofPGA", VT_INT, 0, 0, NULL },
+    { 2125, "Attr_UROM_DongleVersion", VT_STRING, 0, 0, NULL },
+    { 2126, "Attr_UROM_FactoryMapMethod", VT_INT, 0, 0, NULL },
+    { 2127, "Attr_UROM_FreesyncSubFlow", VT_INT, 0, 0, NULL },
+    { 2128, "Attr_UROM_ProductConfigCode", VT_STRING, 0, 0, NULL },
+    { 2129, "Attr_UROM_SequenceIntervalTime_HighPrecision", VT_INT, 0, 0, NULL },
+    { 2130, "Attr_UROM_SubProductNo", VT_INT, 0, 0, NULL },
+    { 2131, "Attr_UROM_ImageEnergyType", VT_INT, 0, 0, NULL },
+    { 2132, "Attr_UROM_IntegrationMethod", VT_INT, 0, 0, NULL },
+    { 2133, "Attr_UROM_XCombWiseType", VT_INT, 0, 0, NULL },
+    { 2134, "Attr_UROM_YCombWiseType", VT_INT, 0, 0, NULL },
+    { 2135, "Attr_UROM_DigitalBinning", VT_INT, 0, 0, NULL },
+    { 2136, "Attr_UROM_ShockMcuVersion", VT_STRING, 0, 0, NULL },
+    { 2137, "Attr_UROM_SyncExpTime", VT_FLOAT, 0, 0, NULL },
+    { 2138, "Attr_UROM_SyncInClearFlow", VT_INT, 0, 0, NULL },
+    { 2139, "Attr_UROM_TDIScanDirection", VT_INT, 0, 0, NULL },
+    { 2505, "Attr_UROM_SequenceIntervalTime_W", VT_INT, 1, 0, NULL },
+    { 2506, "Attr_UROM_TriggerMode_W", VT_INT, 1, 0, "Enm_TriggerMode" },
+    { 2510, "Attr_UROM_SetDelayTime_W", VT_INT, 1, 0, NULL },
+    { 2512, "Attr_UROM_ExpWindowTime_W", VT_INT, 1, 0, NULL },
+    { 2513, "Attr_UROM_PGA_W", VT_INT, 1, 0, "Enm_PGA" },
+    { 2514, "Attr_UROM_PrepCapMode_W", VT_INT, 1, 0, NULL },
+    { 2523, "Attr_UROM_PreviewImgMode_W", VT_INT, 1, 0, NULL },
+    { 2528, "Attr_UROM_ExpMode_W", VT_INT, 1, 0, "Enm_ExpMode" },
+    { 2544, "Attr_UROM_HWOffsetType_W", VT_INT, 1, 0, NULL },
+    { 2552, "Attr_UROM_InnerSubFlow_W", VT_INT, 1, 0, NULL },
+    { 2569, "Attr_UROM_ImageEnergyType_W", VT_INT, 1, 0, NULL },
+    { 2583, "Attr_UROM_BinningMode_W", VT_INT, 1, 0, "Enm_Binning" },
+    { 2584, "Attr_UROM_DynaOffsetEnable_W", VT_INT, 1, 0, NULL },
+    { 2585, "Attr_UROM_ZoomMode_W", VT_INT, 1, 0, "Enm_Zoom" },
+    { 3001, "Attr_FROM_ProductNo", VT_INT, 0, 0, NULL },
+    { 3002, "Attr_FROM_BinningMode", VT_INT, 0, 0, "Enm_Binning" },
+    { 3501, "Attr_FROM_SerialNo_W", VT_STRING, 1, 0, NULL },
+    { 3502, "Attr_FROM_TriggerMode_W", VT_INT, 1, 0, NULL },
+    { 3503, "Attr_FROM_SetDelayTime_W", VT_INT, 1, 0, NULL },
+    { 3504, "Attr_FROM_ExpWindowTime_W", VT_INT, 1, 0, NULL },
+    { 3505, "Attr_FROM_PrepCapMode_W", VT_INT, 1, 0, NULL },
+    { 3506, "Attr_FROM_InnerSubFlow_W", VT_INT, 1, 0, NULL },
+    { 4500, "Attr_Wifi_Enable", VT_INT, 1, 0, "Enm_Switch" },
+    { 4501, "Attr_Wifi_AP_ApModeEn", VT_INT, 1, 0, "Enm_Switch" },
+    { 4502, "Attr_Wifi_AP_SSID", VT_STRING, 1, 0, NULL },
+    { 4503, "Attr_Wifi_AP_Key", VT_STRING, 1, 0, NULL },
+    { 4504, "Attr_Wifi_AP_SecuritySel", VT_INT, 1, 0, "Enm_Wifi_Security" },
+    { 4505, "Attr_Wifi_AP_FrequencySel", VT_INT, 1, 0, "Enm_Wifi_Frequency" },
+    { 4506, "Attr_Wifi_AP_CountryCode", VT_INT, 1, 0, "Enm_Wifi_CountryCode" },
+    { 4507, "Attr_Wifi_AP_BandWidthSel", VT_INT, 1, 0, "Enm_Wifi_BandWidth" },
+    { 4508, "Attr_Wifi_AP_ChannelSel", VT_INT, 1, 0, "Enm_Wifi_Channel" },
+    { 4509, "Attr_Wifi_AP_DhcpServerEn", VT_INT, 1, 0, "Enm_Switch" },
+    { 4510, "Attr_Wifi_Client_ListNum", VT_INT, 1, 0, NULL },
+    { 4511, "Attr_Wifi_Client_CurrentSel_W", VT_INT, 1, 0, NULL },
+    { 4512, "Attr_Wifi_Client_CurrentSel", VT_INT, 1, 0, NULL },
+    { 4513, "Attr_Wifi_AP_CountryCode_ByLetter", VT_STRING, 1, 0, NULL },
+    { 4514, "Attr_Wifi_AP_5GTransmitPower_W", VT_INT, 1, 0, "Enm_Wifi_TransmitPower" },
+    { 4515, "Attr_Wifi_AP_5GTransmitPower", VT_INT, 1, 0, "Enm_Wifi_TransmitPower" },
+    { 4520, "Attr_Wifi_Client0_SSID", VT_STRING, 1, 0, NULL },
+    { 4521, "Attr_Wifi_Client0_Key", VT_STRING, 1, 0, NULL },
+    { 4522, "Attr_Wifi_Client1_SSID", VT_STRING, 1, 0, NULL },
+    { 4523, "Attr_Wifi_Client1_Key", VT_STRING, 1, 0, NULL },
+    { 4524, "Attr_Wifi_Client2_SSID", VT_STRING, 1, 0, NULL },
+    { 4525, "Attr_Wifi_Client2_Key", VT_STRING, 1, 0, NULL },
+    { 4526, "Attr_Wifi_Client3_SSID", VT_STRING, 1, 0, NULL },
+    { 4527, "Attr_Wifi_Client3_Key", VT_STRING, 1, 0, NULL },
+    { 4528, "Attr_Wifi_Client4_SSID", VT_STRING, 1, 0, NULL },
+    { 4529, "Attr_Wifi_Client4_Key", VT_STRING, 1, 0, NULL },
+    { 4530, "Attr_Wifi_Client5_SSID", VT_STRING, 1, 0, NULL },
+    { 4531, "Attr_Wifi_Client5_Key", VT_STRING, 1, 0, NULL },
+    { 4532, "Attr_Wifi_Client6_SSID", VT_STRING, 1, 0, NULL },
+    { 4533, "Attr_Wifi_Client6_Key", VT_STRING, 1, 0, NULL },
+    { 4534, "Attr_Wifi_Client7_SSID", VT_STRING, 1, 0, NULL },
+    { 4535, "Attr_Wifi_Client7_Key", VT_STRING, 1, 0, NULL },
+    { 4536, "Attr_Wifi_Client8_SSID", VT_STRING, 1, 0, NULL },
+    { 4537, "Attr_Wifi_Client8_Key", VT_STRING, 1, 0, NULL },
+    { 4538, "Attr_Wifi_Client9_SSID", VT_STRING, 1, 0, NULL },
+    { 4539, "Attr_Wifi_Client9_Key", VT_STRING, 1, 0, NULL },
+    { 4540, "Attr_Wifi_EnableDelayTime", VT_INT, 1, 0, NULL },
+    { 4600, "Attr_WifiStatu_LinkedAP", VT_STRING, 0, 0, NULL },
+    { 4601, "Attr_WifiStatu_WorkingBand", VT_INT, 0, 0, NULL },
+    { 4602, "Attr_WifiStatu_WorkingSignalIntensity", VT_INT, 0, 0, NULL },
+    { 4603, "Attr_WifiStatu_WorkingLinkQuality", VT_INT, 0, 0, NULL },
+    { 4604, "Attr_WifiStatu_WorkingTxPower", VT_INT, 0, 0, NULL },
+    { 5001, "Attr_WorkDir", VT_STRING, 0, 0, NULL },
+    { 5002, "Attr_State", VT_INT, 0, 0, NULL },
+    { 5003, "Attr_ConnState", VT_INT, 0, 0, NULL },
+    { 5004, "Attr_Authority", VT_INT, 0, 0, NULL },
+    { 5005, "Attr_FsmState", VT_INT, 0, 0, NULL },
+    { 5006, "Attr_CurrentTask", VT_INT, 0, 0, NULL },
+    { 5007, "Attr_CurrentTransaction", VT_INT, 0, 0, NULL },
+    { 5008, "Attr_TransactionProgress", VT_FLOAT, 0, 0, NULL },
+    { 5009, "Attr_Width", VT_INT, 0, 0, NULL },
+    { 5010, "Attr_Height", VT_INT, 0, 0, NULL },
+    { 5011, "Attr_CurrentSubset", VT_STRING, 0, 0, NULL },
+    { 5012, "Attr_CurrentCorrectOption", VT_INT, 0, 0, NULL },
+    { 5013, "Attr_ImageTransProgress", VT_FLOAT, 0, 0, NULL },
+    { 5014, "Attr_FWUpdateProgress", VT_FLOAT, 0, 0, NULL },
+    { 5015, "Attr_NetworkInterface", VT_INT, 0, 0, "Enm_NetworkInterface" },
+    { 5016, "Attr_IDC_State", VT_INT, 0, 0, NULL },
+    { 5017, "Attr_RdResult_T1", VT_FLOAT, 0, 0, NULL },
+    { 5018, "Attr_RdResult_T2", VT_FLOAT, 0, 0, NULL },
+    { 5019, "Attr_RdResult_Humidity", VT_FLOAT, 0, 0, NULL },
+    { 5020, "Attr_RdResult_RiskA_Shock_Threshold", VT_FLOAT, 0, 0, NULL },
+    { 5021, "Attr_RdResult_RiskB_Shock_Threshold", VT_FLOAT, 0, 0, NULL },
+    { 5022, "Attr_RdResult_RiskC_Shock_Threshold", VT_FLOAT, 0, 0, NULL },
+    { 5023, "Attr_RdResult_RiskB2A_Shock_Threshold", VT_FLOAT, 0, 0, NULL },
+    { 5024, "Attr_RdResult_RiskC2B_Shock_Threshold", VT_FLOAT, 0, 0, NULL },
+    { 5025, "Attr_RdResult_RiskD2C_Shock_Threshold", VT_FLOAT, 0, 0, NULL },
+    { 5026, "Attr_HallSensorValue", VT_INT, 0, 0, NULL },
+    { 5027, "Attr_OffsetTotalFrames", VT_INT, 0, 0, NULL },
+    { 5028, "Attr_OffsetValidityState", VT_INT, 0, 0, NULL },
+    { 5029, "Attr_GainTotalFrames", VT_INT, 0, 0, NULL },
+    { 5030, "Attr_GainValidFrames", VT_INT, 0, 0, NULL },
+    { 5031, "Attr_GainValidityState", VT_INT, 0, 0, NULL },
+    { 5032, "Attr_DefectTotalFrames", VT_INT, 0, 0, NULL },
+    { 5033, "Attr_DefectValidFrames", VT_INT, 0, 0, NULL },
+    { 5034, "Attr_DefectValidityState", VT_INT, 0, 0, NULL },
+    { 5035, "Attr_LagTotalFrames", VT_INT, 0, 0, NULL },
+    { 5036, "Attr_LagValidFrames", VT_INT, 0, 0, NULL },
+    { 5037, "Attr_Battery_Remaining", VT_INT, 0, 0, NULL },
+    { 5038, "Attr_Battery_ChargingStatus", VT_INT, 0, 0, NULL },
+    { 5039, "Attr_Battery_Exist", VT_INT, 0, 0, NULL },
+    { 5040, "Attr_Battery_ExternalPower", VT_INT, 0, 0, NULL },
+    { 5041, "Attr_MultiGainPointNumber", VT_INT, 0, 0, NULL },
+    { 5042, "Attr_HwTmpl_MultiEnergy_Offset_Exist", VT_INT, 0, 0, NULL },
+    { 5043, "Attr_HwTmpl_MultiEnergy_Offset_ElapsedHours", VT_INT, 0, 0, NULL },
+    { 5044, "Attr_HwTmpl_MultiEnergy_Offset_ExpWindowTime", VT_INT, 0, 0, NULL },
+    { 5102, "Attr_Battery_2nd_Exist", VT_INT, 0, 0, NULL },
+    { 5103, "Attr_Battery_2nd_Remaining", VT_INT, 0, 0, NULL },
+    { 5104, "Attr_Battery_2nd_ChargingStatus", VT_INT, 0, 0, NULL },
+    { 5201, "Attr_AcqParam_Mode_W", VT_INT, 1, 0, NULL },
+    { 5202, "Attr_AcqParam_Binning_W", VT_INT, 1, 0, NULL },
+    { 5203, "Attr_AcqParam_Zoom_W", VT_INT, 1, 0, NULL },
+    { 5204, "Attr_AcqParam_PGA_W", VT_INT, 1, 0, NULL },
+    { 5205, "Attr_AcqParam_CofPGA_W", VT_INT, 1, 0, NULL },
+    { 5206, "Attr_AcqParam_SetDelayTime_W", VT_INT, 1, 0, NULL },
+    { 5207, "Attr_AcqParam_FluroSync_W", VT_INT, 1, 0, NULL },
+    { 5208, "Attr_AcqParam_IntegrationMethod_W", VT_INT, 1, 0, NULL },
+    { 5209, "Attr_AcqParam_SequenceIntervalTime_HighPrecision_W", VT_INT, 1, 0, NULL },
+    { 5210, "Attr_AcqParam_OffsetType_W", VT_INT, 1, 0, NULL },
+    { 5211, "Attr_AcqParam_HWCorrectionEnable_W", VT_INT, 1, 0, NULL },
+    { 5212, "Attr_AcqParam_HWPreoffsetAcqNumber_W", VT_INT, 1, 0, NULL },
+    { 5213, "Attr_AcqParam_HWPreoffsetDiscardNumberBeforeAcq_W", VT_INT, 1, 0, NULL },
+    { 5214, "Attr_AcqParam_NumberOfFramesDiscardedInSequenceAcquire_W", VT_INT, 1, 0, NULL },
+    { 5215, "Attr_AcqParam_ROIColStartPos_W", VT_INT, 1, 0, NULL },
+    { 5216, "Attr_AcqParam_ROIColEndPos_W", VT_INT, 1, 0, NULL },
+    { 5217, "Attr_AcqParam_ROIRowStartPos_W", VT_INT, 1, 0, NULL },
+    { 5218, "Attr_AcqParam_ROIRowEndPos_W", VT_INT, 1, 0, NULL },
+    { 5500, "Attr_Network_LAN_IP_Addr", VT_STRING, 1, 0, NULL },
+    { 5501, "Attr_Network_WLAN_IP_Addr", VT_STRING, 1, 0, NULL },
+    { 5698, "Attr_Network_WLAN_DHCPEnable", VT_INT, 1, 0, "Enm_Switch" },
+    { 5699, "Attr_Network_LAN_DHCPEnable", VT_INT, 1, 0, "Enm_Switch" },
+    { 8001, "Attr_FROM_SrcMAC_W_SetVal", VT_STRING, 1, 0, NULL },
+    { 8003, "Attr_FROM_SerialNo_W_SetVal", VT_STRING, 1, 0, NULL },
+    { 8005, "Attr_FROM_SubProductNo", VT_INT, 0, 0, NULL },
+    { 8006, "Attr_FROM_SubProductNo_W_SetVal", VT_INT, 1, 0, NULL },
+    { 8007, "Attr_FROM_SubProductVersion_R_GetVal", VT_STRING, 0, 0, NULL },
+    { 8008, "Attr_FROM_ProductConfigCode", VT_STRING, 0, 0, NULL },
+    { 8009, "Attr_FROM_ProductConfigCode_W_SetVal", VT_STRING, 1, 0, NULL },
+    { 8010, "Attr_FROM_BatchId", VT_INT, 0, 0, NULL },
+    { 8011, "Attr_FROM_BatchId_W_SetVal", VT_INT, 1, 0, NULL },
+    { 8012, "Attr_FROM_ArmVersion", VT_STRING, 0, 0, NULL },
+    { 8013, "Attr_FROM_KernelVersion", VT_STRING, 0, 0, NULL },
+    { 8014, "Attr_FROM_MainFwVersion", VT_STRING, 0, 0, NULL },
+    { 8015, "Attr_FROM_MainMbCpuVersion", VT_STRING, 0, 0, NULL },
+    { 8016, "Attr_FROM_ReadFwVersion", VT_STRING, 0, 0, NULL },
+    { 8017, "Attr_FROM_MainFwBuildTime", VT_STRING, 0, 0, NULL },
+    { 8018, "Attr_FROM_MainMbCpuBuildTime", VT_STRING, 0, 0, NULL },
+    { 8019, "Attr_FROM_ReadFwBuildTime", VT_STRING, 0, 0, NULL },
+    { 8020, "Attr_FROM_McuFwBuildTime", VT_STRING, 0, 0, NULL },
+    { 8021, "Attr_FROM_CbxFwBuildTime", VT_STRING, 0, 0, NULL },
+    { 8022, "Attr_FROM_McuFwVersion", VT_STRING, 0, 0, NULL },
+    { 8023, "Attr_FROM_ProtocolVer_Host", VT_INT, 0, 0, NULL },
+    { 8024, "Attr_FROM_ProtocolVer_Edition", VT_INT, 0, 0, NULL },
+    { 8025, "Attr_FROM_SrcIP_W", VT_STRING, 1, 0, NULL },
+    { 8026, "Attr_FROM_SrcIP_W_SetVal", VT_STRING, 1, 0, NULL },
+    { 8027, "Attr_FROM_SrcMAC_W", VT_STRING, 1, 0, NULL },
+    { 8028, "Attr_FROM_DestPort_W", VT_INT, 1, 0, NULL },
+    { 8029, "Attr_FROM_DestPort_W_SetVal", VT_INT, 1, 0, NULL },
+    { 8030, "Attr_FROM_DestIP_W", VT_STRING, 1, 0, NULL },
+    { 8031, "Attr_FROM_DestIP_W_SetVal", VT_STRING, 1, 0, NULL },
+    { 8032, "Attr_FROM_DestMAC_W", VT_STRING, 1, 0, NULL },
+    { 8033, "Attr_FROM_DestMAC_W_SetVal", VT_STRING, 1, 0, NULL },
+    { 8034, "Attr_FROM_SyncBoxIP_W", VT_STRING, 1, 0, NULL },
+    { 8035, "Attr_FROM_SyncBoxIP_W_SetVal", VT_STRING, 1, 0, NULL },
+    { 8036, "Attr_FROM_CbxIp_W", VT_INT, 1, 0, NULL },
+    { 8037, "Attr_FROM_CbxIp_W_SetVal", VT_INT, 1, 0, NULL },
+    { 8039, "Attr_FROM_TriggerMode_W_SetVal", VT_INT, 1, 0, NULL },
+    { 8040, "Attr_FROM_FluroSyncSwitch_W", VT_INT, 1, 0, NULL },
+    { 8041, "Attr_FROM_FluroSyncSwitch_W_SetVal", VT_INT, 1, 0, NULL },
+    { 8042, "Attr_FROM_DynamicMode", VT_INT, 0, 0, NULL },
+    { 8043, "Attr_FROM_DynamicMode_W", VT_INT, 1, 0, NULL },
+    { 8044, "Attr_FROM_BinningMode_W", VT_INT, 1, 0, "Enm_Binning" },
+    { 8045, "Attr_FROM_BinningMode_W_SetVal", VT_INT, 1, 0, "Enm_Binning" },
+    { 8046, "Attr_FROM_ZoomMode_W", VT_INT, 1, 0, "Enm_Zoom" },
+    { 8047, "Attr_FROM_ZoomMode_W_SetVal", VT_INT, 1, 0, "Enm_Zoom" },
+    { 8049, "Attr_FROM_PrepCapMode_W_SetVal", VT_INT, 1, 0, NULL },
+    { 8050, "Attr_FROM_SelfCapEnable_W", VT_INT, 1, 0, NULL },
+    { 8051, "Attr_FROM_SelfCapEnable_W_SetVal", VT_INT, 1, 0, NULL },
+    { 8052, "Attr_FROM_RowPreDelayTime_W", VT_INT, 1, 0, NULL },
+    { 8053, "Attr_FROM_RowPreDelayTime_W_SetVal", VT_INT, 1, 0, NULL },
+    { 8054, "Attr_FROM_RowPostDelayTime_W", VT_INT, 1, 0, NULL },
+    { 8055, "Attr_FROM_RowPostDelayTime_W_SetVal", VT_INT, 1, 0, NULL },
+    { 8056, "Attr_FROM_IntegrateTime_W", VT_INT, 1, 0, NULL },
+    { 8057, "Attr_FROM_IntegrateTime_W_SetVal", VT_INT, 1, 0, NULL },
+    { 8058, "Attr_FROM_LevelSignal_W", VT_INT, 1, 0, NULL },
+    { 8059, "Attr_FROM_LevelSignal_W_SetVal", VT_INT, 1, 0, NULL },
+    { 8060, "Attr_FROM_SelfClear_W", VT_INT, 1, 0, NULL },
+    { 8061, "Attr_FROM_SelfClear_W_SetVal", VT_INT, 1, 0, NULL },
+    { 8062, "Attr_FROM_SelfClear_SpanTime_W", VT_INT, 1, 0, NULL },
+    { 8063, "Attr_FROM_SelfClear_SpanTime_W_SetVal", VT_INT, 1, 0, NULL },
+    { 8064, "Attr_FROM_SequenceIntervalTime_W", VT_INT, 1, 0, NULL },
+    { 8065, "Attr_FROM_SequenceIntervalTime_W_SetVal", VT_INT, 1, 0, NULL },
+    { 8066, "Attr_FROM_TubeReadyTime_W", VT_INT, 1, 0, NULL },
+    { 8067, "Attr_FROM_TubeReadyTime_W_SetVal", VT_INT, 1, 0, NULL },
+    { 8069, "Attr_FROM_SetDelayTime_W_SetVal", VT_INT, 1, 0, NULL },
+    { 8070, "Attr_FROM_AcquireDelayTime_W", VT_INT, 1, 0, NULL },
+    { 8071, "Attr_FROM_AcquireDelayTime_W_SetVal", VT_INT, 1, 0, NULL },
+    { 8073, "Attr_FROM_ExpWindowTime_W_SetVal", VT_INT, 1, 0, NULL },
+    { 8074, "Attr_FROM_SyncExpTime", VT_FLOAT, 0, 0, NULL },
+    { 8075, "Attr_FROM_ExpTimeValidPercent", VT_INT, 0, 0, NULL },
+    { 8076, "Attr_FROM_ExpTimeValidPercent_W_SetVal", VT_INT, 1, 0, NULL },
+    { 8077, "Attr_FROM_VT_W", VT_INT, 1, 0, NULL },
+    { 8078, "Attr_FROM_VT_W_SetVal", VT_INT, 1, 0, NULL },
+    { 8079, "Attr_FROM_COFPGA_W", VT_INT, 1, 0, NULL },
+    { 8080, "Attr_FROM_COFPGA_W_SetVal", VT_INT, 1, 0, NULL },
+    { 8081, "Attr_FROM_PGA_W", VT_INT, 1, 0, NULL },
+    { 8082, "Attr_FROM_PGA_W_SetVal", VT_INT, 1, 0, NULL },
+    { 8083, "Attr_FROM_OffsetType_W", VT_INT, 1, 0, NULL },
+    { 8084, "Attr_FROM_OffsetType_W_SetVal", VT_INT, 1, 0, NULL },
+    { 8085, "Attr_FROM_ExpMode_W", VT_INT, 1, 0, NULL },
+    { 8086, "Attr_FROM_ExpMode_W_SetVal", VT_INT, 1, 0, NULL },
+    { 8087, "Attr_FROM_PreMode_W", VT_INT, 1, 0, NULL },
+    { 8088, "Attr_FROM_PreMode_W_SetVal", VT_INT, 1, 0, NULL },
+    { 8089, "Attr_FROM_PowSeriesCorrectEnable_W", VT_INT, 1, 0, NULL },
+    { 8090, "Attr_FROM_PowSeriesCorrectEnable_W_SetVal", VT_INT, 1, 0, NULL },
+    { 8091, "Attr_FROM_Clear_Times", VT_INT, 0, 0, NULL },
+    { 8092, "Attr_FROM_Clear_Times_W_SetVal", VT_INT, 1, 0, NULL },
+    { 8093, "Attr_FROM_AEC_PreMain_TimeGap", VT_INT, 0, 0, NULL },
+    { 8094, "Attr_FROM_AEC_PreMain_TimeGap_W_SetVal", VT_INT, 1, 0, NULL },
+    { 8095, "Attr_FROM_DynOffset_GapTime", VT_INT, 0, 0, NULL },
+    { 8096, "Attr_FROM_DynOffset_GapTime_W_SetVal", VT_INT, 1, 0, NULL },
+    { 8097, "Attr_FROM_DynOffsetMode", VT_INT, 0, 0, NULL },
+    { 8098, "Attr_FROM_DynOffsetMode_W_SetVal", VT_INT, 1, 0, NULL },
+    { 8099, "Attr_FROM_ImagePktGapTime", VT_INT, 0, 0, NULL },
+    { 8100, "Attr_FROM_ImagePktGapTime_W_SetVal", VT_INT, 1, 0, NULL },
+    { 8101, "Attr_FROM_OutModeCapTriggerSwitch", VT_INT, 0, 0, NULL },
+    { 8102, "Attr_FROM_OutModeCapTriggerSwitch_W_SetVal", VT_INT, 1, 0, NULL },
+    { 8103, "Attr_FROM_HvgPrepOn_W", VT_INT, 1, 0, NULL },
+    { 8104, "Attr_FROM_HvgPrepOn_W_SetVal", VT_INT, 1, 0, NULL },
+    { 8105, "Attr_FROM_HvgXrayEnable_W", VT_INT, 1, 0, NULL },
+    { 8106, "Attr_FROM_HvgXrayEnable_W_SetVal", VT_INT, 1, 0, NULL },
+    { 8107, "Attr_FROM_HvgXrayOn_W", VT_INT, 1, 0, NULL },
+    { 8108, "Attr_FROM_HvgXrayOn_W_SetVal", VT_INT, 1, 0, NULL },
+    { 8109, "Attr_FROM_HvgXraySyncOut_W", VT_INT, 1, 0, NULL },
+    { 8110, "Attr_FROM_HvgXraySyncOut_W_SetVal", VT_INT, 1, 0, NULL },
+    { 8111, "Attr_FROM_HvgXraySyncIn_W", VT_INT, 1, 0, NULL },
+    { 8112, "Attr_FROM_HvgXraySyncIn_W_SetVal", VT_INT, 1, 0, NULL },
+    { 8113, "Attr_FROM_ImageIndexChannelMode_W", VT_INT, 1, 0, NULL },
+    { 8114, "Attr_FROM_ImageIndexChannelMode_W_SetVal", VT_INT, 1, 0, NULL },
+    { 8115, "Attr_FROM_ImageIndexChannelProtocol_W", VT_INT, 1, 0, NULL },
+    { 8116, "Attr_FROM_ImageIndexChannelProtocol_W_SetVal", VT_INT, 1, 0, NULL },
+    { 8117, "Attr_FROM_InnerSubFlowSwitch_W", VT_INT, 1, 0, NULL },
+    { 8118, "Attr_FROM_InnerSubFlowSwitch_W_SetVal", VT_INT, 1, 0, NULL },
+    { 8119, "Attr_FROM_AutoSleepIdleTime_W", VT_INT, 1, 0, NULL },
+    { 8120, "Attr_FROM_AutoSleepIdleTime_W_SetVal", VT_INT, 1, 0, NULL },
+    { 8121, "Attr_FROM_ROIColStartPos_W", VT_INT, 1, 0, NULL },
+    { 8122, "Attr_FROM_ROIColStartPos_W_SetVal", VT_INT, 1, 0, NULL },
+    { 8123, "Attr_FROM_ROIRowStartPos_W", VT_INT, 1, 0, NULL },
+    { 8124, "Attr_FROM_ROIRowStartPos_W_SetVal", VT_INT, 1, 0, NULL },
+    { 8125, "Attr_FROM_ROIColEndPos_W", VT_INT, 1, 0, NULL },
+    { 8126, "Attr_FROM_ROIColEndPos_W_SetVal", VT_INT, 1, 0, NULL },
+    { 8127, "Attr_FROM_ROIRowEndPos_W", VT_INT, 1, 0, NULL },
+    { 8128, "Attr_FROM_ROIRowEndPos_W_SetVal", VT_INT, 1, 0, NULL },
+    { 8129, "Attr_FROM_HighPrecisionSyncExpTime", VT_FLOAT, 0, 0, NULL },
+    { 8130, "Attr_FROM_HighPrecisionSequenceIntervalTime", VT_INT, 0, 0, NULL },
+    { 8131, "Attr_FROM_HighPrecisionSequenceIntervalTime_W_SetVal", VT_INT, 1, 0, NULL },
+    { 8132, "Attr_FROM_HWPreOffsetBase", VT_INT, 0, 0, NULL },
+    { 8133, "Attr_FROM_HWPreOffsetBase_W_SetVal", VT_INT, 1, 0, NULL },
+    { 8134, "Attr_FROM_NetworkBand", VT_INT, 0, 0, NULL },
+    { 8135, "Attr_FROM_NetworkBand_W_SetVal", VT_INT, 1, 0, NULL },
+    { 8136, "Attr_FROM_NUMAfterExp", VT_INT, 0, 0, NULL },
+    { 8137, "Attr_FROM_NUMAfterExp_W_SetVal", VT_INT, 1, 0, NULL },
+    { 8138, "Attr_FROM_XCombWiseType", VT_INT, 0, 0, NULL },
+    { 8139, "Attr_FROM_XCombWiseType_W_SetVal", VT_INT, 1, 0, NULL },
+    { 8140, "Attr_FROM_YCombWiseType", VT_INT, 0, 0, NULL },
+    { 8141, "Attr_FROM_YCombWiseType_W_SetVal", VT_INT, 1, 0, NULL },
+    { 8142, "Attr_FROM_DataPacketSize", VT_INT, 0, 0, NULL },
+    { 8143, "Attr_FROM_DataPacketSize_W_SetVal", VT_INT, 1, 0, NULL },
+    { 8144, "Attr_FROM_AutoWakeUpTime_R_GetVal", VT_INT, 0, 0, NULL },
+    { 8145, "Attr_FROM_AutoWakeUpTime_W_SetVal", VT_INT, 1, 0, NULL },
+    { 8146, "Attr_FROM_AutoPowerOffTime", VT_INT, 0, 0, NULL },
+    { 8147, "Attr_FROM_AutoPowerOffTime_W_SetVal", VT_INT, 1, 0, NULL },
+    { 8148, "Attr_FROM_WarningTemperatureLevel", VT_INT, 0, 0, NULL },
+    { 8149, "Attr_FROM_WarningTemperatureLevel_W_SetVal", VT_INT, 1, 0, NULL },
+    { 8150, "Attr_FROM_PowerOffTemperatureLevel", VT_INT, 0, 0, NULL },
+    { 8151, "Attr_FROM_PowerOffTemperatureLevel_W_SetVal", VT_INT, 1, 0, NULL },
+    { 8152, "Attr_FROM_FreesyncInnerRatio", VT_INT, 0, 0, NULL },
+    { 8153, "Attr_FROM_FreesyncInnerRatio_W_SetVal", VT_INT, 1, 0, NULL },
+    { 8154, "Attr_FROM_FreesyncOuterRatio", VT_INT, 0, 0, NULL },
+    { 8155, "Attr_FROM_FreesyncOuterRatio_W_SetVal", VT_INT, 1, 0, NULL },
+    { 8156, "Attr_FROM_AnitInterferLevel", VT_INT, 0, 0, NULL },
+    { 8157, "Attr_FROM_AnitInterferLevel_W_SetVal", VT_INT, 1, 0, NULL },
+    { 8158, "Attr_FROM_AEDMethod", VT_INT, 0, 0, NULL },
+    { 8159, "Attr_FROM_AEDMethod_W_SetVal", VT_INT, 1, 0, NULL },
+    { 8160, "Attr_FROM_FactoryMapMethod", VT_INT, 0, 0, NULL },
+    { 8161, "Attr_FROM_FactoryMapMethod_W_SetVal", VT_INT, 1, 0, NULL },
+    { 8162, "Attr_FROM_iAEC_Total_Region_Count", VT_INT, 0, 0, NULL },
+    { 8163, "Attr_FROM_iAEC_Total_Region_Count_W", VT_INT, 1, 0, NULL },
+    { 8164, "Attr_FROM_iAEC_Read_Fill_Count", VT_INT, 0, 0, NULL },
+    { 8165, "Attr_FROM_iAEC_Read_Fill_Count_W", VT_INT, 1, 0, NULL },
+    { 8166, "Attr_FROM_iAEC_Read_Location", VT_INT, 0, 0, NULL },
+    { 8167, "Attr_FROM_iAEC_Read_Location_W", VT_INT, 1, 0, NULL },
+    { 8168, "Attr_FROM_iAEC_Read_Space_Num", VT_INT, 0, 0, NULL },
+    { 8169, "Attr_FROM_iAEC_Read_Space_Num_W", VT_INT, 1, 0, NULL },
+    { 8170, "Attr_FROM_iAEC_Gate_Fill_Count", VT_INT, 0, 0, NULL },
+    { 8171, "Attr_FROM_iAEC_Gate_Fill_Count_W", VT_INT, 1, 0, NULL },
+    { 8172, "Attr_FROM_iAEC_Gate_Location", VT_INT, 0, 0, NULL },
+    { 8173, "Attr_FROM_iAEC_Gate_Location_W", VT_INT, 1, 0, NULL },
+    { 8174, "Attr_FROM_iAEC_Gate_Space_Num", VT_INT, 0, 0, NULL },
+    { 8175, "Attr_FROM_iAEC_Gate_Space_Num_W", VT_INT, 1, 0, NULL },
+    { 8176, "Attr_FROM_iAEC_Line_In_Gate", VT_INT, 0, 0, NULL },
+    { 8177, "Attr_FROM_iAEC_Line_In_Gate_W", VT_INT, 1, 0, NULL },
+    { 8178, "Attr_FROM_iAEC_Connect_Type", VT_INT, 0, 0, NULL },
+    { 8179, "Attr_FROM_iAEC_Connect_Type_W", VT_INT, 1, 0, NULL },
+    { 8180, "Attr_FROM_HVG_Delay_Time", VT_INT, 0, 0, NULL },
+    { 8181, "Attr_FROM_HVG_Delay_Time_W", VT_INT, 1, 0, NULL },
+    { 8182, "Attr_FROM_FsyncParalClearTimes", VT_INT, 0, 0, NULL },
+    { 8183, "Attr_FROM_FsyncParalClearTimes_SetVal", VT_INT, 1, 0, NULL },
+    { 8184, "Attr_FROM_FsyncFastScanCpvCycle", VT_INT, 0, 0, NULL },
+    { 8185, "Attr_FROM_FsyncFastScanCpvCycle_SetVal", VT_INT, 1, 0, NULL },
+    { 8186, "Attr_FROM_FsyncTriggerCheckTimeout", VT_INT, 0, 0, NULL },
+    { 8187, "Attr_FROM_FsyncTriggerCheckTimeout_SetVal", VT_INT, 1, 0, NULL },
+    { 8188, "Attr_FROM_FsyncSegmentThreshold", VT_INT, 0, 0, NULL },
+    { 8189, "Attr_FROM_FsyncSegmentThreshold_SetVal", VT_INT, 1, 0, NULL },
+    { 8190, "Attr_FROM_FsyncLineThreshold", VT_INT, 0, 0, NULL },
+    { 8191, "Attr_FROM_FsyncLineThreshold_SetVal", VT_INT, 1, 0, NULL },
+    { 8192, "Attr_FROM_FsyncFalseTrigUnresponseStageTime", VT_INT, 0, 0, NULL },
+    { 8193, "Attr_FROM_FsyncFalseTrigUnresponseStageTime_SetVal", VT_INT, 1, 0, NULL },
+    { 8194, "Attr_FROM_FsyncParalClearLine", VT_INT, 0, 0, NULL },
+    { 8195, "Attr_FROM_FsyncParalClearLine_SetVal", VT_INT, 1, 0, NULL },
+    { 8196, "Attr_FROM_LowPowerWarnThreshold", VT_INT, 0, 0, NULL },
+    { 8197, "Attr_FROM_LowPowerWarnThreshold_SetVal", VT_INT, 1, 0, NULL },
+    { 8198, "Attr_FROM_ShutDownWarnThreshold", VT_INT, 0, 0, NULL },
+    { 8199, "Attr_FROM_ShutDownWarnThreshold_SetVal", VT_INT, 1, 0, NULL },
+    { 8400, "Attr_FROM_UserPara0", VT_INT, 0, 0, NULL },
+    { 8401, "Attr_FROM_UserPara1", VT_INT, 0, 0, NULL },
+    { 8402, "Attr_FROM_UserPara2", VT_INT, 0, 0, NULL },
+    { 8403, "Attr_FROM_UserPara3", VT_INT, 0, 0, NULL },
+    { 8404, "Attr_FROM_UserPara4", VT_INT, 0, 0, NULL },
+    { 8405, "Attr_FROM_UserPara5", VT_INT, 0, 0, NULL },
+    { 8406, "Attr_FROM_UserPara6", VT_INT, 0, 0, NULL },
+    { 8407, "Attr_FROM_UserPara7", VT_INT, 0, 0, NULL },
+    { 8408, "Attr_FROM_UserPara8", VT_INT, 0, 0, NULL },
+    { 8409, "Attr_FROM_UserPara9", VT_INT, 0, 0, NULL },
+    { 8410, "Attr_FROM_UserPara10", VT_INT, 0, 0, NULL },
+    { 8411, "Attr_FROM_UserPara11", VT_INT, 0, 0, NULL },
+    { 8412, "Attr_FROM_UserPara12", VT_INT, 0, 0, NULL },
+    { 8413, "Attr_FROM_UserPara13", VT_INT, 0, 0, NULL },
+    { 8414, "Attr_FROM_UserPara14", VT_INT, 0, 0, NULL },
+    { 8415, "Attr_FROM_UserPara15", VT_INT, 0, 0, NULL },
+    { 8420, "Attr_FROM_UserPara0_SetVal", VT_INT, 1, 0, NULL },
+    { 8421, "Attr_FROM_UserPara1_SetVal", VT_INT, 1, 0, NULL },
+    { 8422, "Attr_FROM_UserPara2_SetVal", VT_INT, 1, 0, NULL },
+    { 8423, "Attr_FROM_UserPara3_SetVal", VT_INT, 1, 0, NULL },
+    { 8424, "Attr_FROM_UserPara4_SetVal", VT_INT, 1, 0, NULL },
+    { 8425, "Attr_FROM_UserPara5_SetVal", VT_INT, 1, 0, NULL },
+    { 8426, "Attr_FROM_UserPara6_SetVal", VT_INT, 1, 0, NULL },
+    { 8427, "Attr_FROM_UserPara7_SetVal", VT_INT, 1, 0, NULL },
+    { 8428, "Attr_FROM_UserPara8_SetVal", VT_INT, 1, 0, NULL },
+    { 8429, "Attr_FROM_UserPara9_SetVal", VT_INT, 1, 0, NULL },
+    { 8430, "Attr_FROM_UserPara10_SetVal", VT_INT, 1, 0, NULL },
+    { 8431, "Attr_FROM_UserPara11_SetVal", VT_INT, 1, 0, NULL },
+    { 8432, "Attr_FROM_UserPara12_SetVal", VT_INT, 1, 0, NULL },
+    { 8433, "Attr_FROM_UserPara13_SetVal", VT_INT, 1, 0, NULL },
+    { 8434, "Attr_FROM_UserPara14_SetVal", VT_INT, 1, 0, NULL },
+    { 8435, "Attr_FROM_UserPara15_SetVal", VT_INT, 1, 0, NULL },
+    { 8440, "Attr_FROM_UserPara0_rsrv", VT_INT, 0, 0, NULL },
+    { 8441, "Attr_FROM_UserPara1_rsrv", VT_INT, 0, 0, NULL },
+    { 8442, "Attr_FROM_UserPara2_rsrv", VT_INT, 0, 0, NULL },
+    { 8443, "Attr_FROM_UserPara3_rsrv", VT_INT, 0, 0, NULL },
+    { 8444, "Attr_FROM_UserPara4_rsrv", VT_INT, 0, 0, NULL },
+    { 8445, "Attr_FROM_UserPara5_rsrv", VT_INT, 0, 0, NULL },
+    { 8446, "Attr_FROM_UserPara6_rsrv", VT_INT, 0, 0, NULL },
+    { 8447, "Attr_FROM_UserPara7_rsrv", VT_INT, 0, 0, NULL },
+    { 8448, "Attr_FROM_UserPara8_rsrv", VT_INT, 0, 0, NULL },
+    { 8449, "Attr_FROM_UserPara9_rsrv", VT_INT, 0, 0, NULL },
+    { 8450, "Attr_FROM_UserPara10_rsrv", VT_INT, 0, 0, NULL },
+    { 8451, "Attr_FROM_UserPara11_rsrv", VT_INT, 0, 0, NULL },
+    { 8452, "Attr_FROM_UserPara12_rsrv", VT_INT, 0, 0, NULL },
+    { 8453, "Attr_FROM_UserPara13_rsrv", VT_INT, 0, 0, NULL },
+    { 8454, "Attr_FROM_UserPara14_rsrv", VT_INT, 0, 0, NULL },
+    { 8455, "Attr_FROM_UserPara15_rsrv", VT_INT, 0, 0, NULL },
+    { 8456, "Attr_FROM_UserPara16_rsrv", VT_INT, 0, 0, NULL },
+    { 8457, "Attr_FROM_UserPara17_rsrv", VT_INT, 0, 0, NULL },
+    { 8458, "Attr_FROM_UserPara18_rsrv", VT_INT, 0, 0, NULL },
+    { 8459, "Attr_FROM_UserPara19_rsrv", VT_INT, 0, 0, NULL },
+    { 8460, "Attr_FROM_UserPara20_rsrv", VT_INT, 0, 0, NULL },
+    { 8461, "Attr_FROM_UserPara21_rsrv", VT_INT, 0, 0, NULL },
+    { 8462, "Attr_FROM_UserPara22_rsrv", VT_INT, 0, 0, NULL },
+    { 8463, "Attr_FROM_UserPara23_rsrv", VT_INT, 0, 0, NULL },
+    { 8464, "Attr_FROM_UserPara24_rsrv", VT_INT, 0, 0, NULL },
+    { 8465, "Attr_FROM_UserPara25_rsrv", VT_INT, 0, 0, NULL },
+    { 8466, "Attr_FROM_UserPara26_rsrv", VT_INT, 0, 0, NULL },
+    { 8467, "Attr_FROM_UserPara27_rsrv", VT_INT, 0, 0, NULL },
+    { 8468, "Attr_FROM_UserPara28_rsrv", VT_INT, 0, 0, NULL },
+    { 8469, "Attr_FROM_UserPara29_rsrv", VT_INT, 0, 0, NULL },
+    { 8470, "Attr_FROM_UserPara30_rsrv", VT_INT, 0, 0, NULL },
+    { 8471, "Attr_FROM_UserPara31_rsrv", VT_INT, 0, 0, NULL },
+    { 8480, "Attr_FROM_UserPara0_SetVal_rsrv", VT_INT, 1, 0, NULL },
+    { 8481, "Attr_FROM_UserPara1_SetVal_rsrv", VT_INT, 1, 0, NULL },
+    { 8482, "Attr_FROM_UserPara2_SetVal_rsrv", VT_INT, 1, 0, NULL },
+    { 8483, "Attr_FROM_UserPara3_SetVal_rsrv", VT_INT, 1, 0, NULL },
+    { 8484, "Attr_FROM_UserPara4_SetVal_rsrv", VT_INT, 1, 0, NULL },
+    { 8485, "Attr_FROM_UserPara5_SetVal_rsrv", VT_INT, 1, 0, NULL },
+    { 8486, "Attr_FROM_UserPara6_SetVal_rsrv", VT_INT, 1, 0, NULL },
+    { 8487, "Attr_FROM_UserPara7_SetVal_rsrv", VT_INT, 1, 0, NULL },
+    { 8488, "Attr_FROM_UserPara8_SetVal_rsrv", VT_INT, 1, 0, NULL },
+    { 8489, "Attr_FROM_UserPara9_SetVal_rsrv", VT_INT, 1, 0, NULL },
+    { 8490, "Attr_FROM_UserPara10_SetVal_rsrv", VT_INT, 1, 0, NULL },
+    { 8491, "Attr_FROM_UserPara11_SetVal_rsrv", VT_INT, 1, 0, NULL },
+    { 8492, "Attr_FROM_UserPara12_SetVal_rsrv", VT_INT, 1, 0, NULL },
+    { 8493, "Attr_FROM_UserPara13_SetVal_rsrv", VT_INT, 1, 0, NULL },
+    { 8494, "Attr_FROM_UserPara14_SetVal_rsrv", VT_INT, 1, 0, NULL },
+    { 8495, "Attr_FROM_UserPara15_SetVal_rsrv", VT_INT, 1, 0, NULL },
+    { 8496, "Attr_FROM_UserPara16_SetVal_rsrv", VT_INT, 1, 0, NULL },
+    { 8497, "Attr_FROM_UserPara17_SetVal_rsrv", VT_INT, 1, 0, NULL },
+    { 8498, "Attr_FROM_UserPara18_SetVal_rsrv", VT_INT, 1, 0, NULL },
+    { 8499, "Attr_FROM_UserPara19_SetVal_rsrv", VT_INT, 1, 0, NULL },
+    { 8500, "Attr_FROM_UserPara20_SetVal_rsrv", VT_INT, 1, 0, NULL },
+    { 8501, "Attr_FROM_UserPara21_SetVal_rsrv", VT_INT, 1, 0, NULL },
+    { 8502, "Attr_FROM_UserPara22_SetVal_rsrv", VT_INT, 1, 0, NULL },
+    { 8503, "Attr_FROM_UserPara23_SetVal_rsrv", VT_INT, 1, 0, NULL },
+    { 8504, "Attr_FROM_UserPara24_SetVal_rsrv", VT_INT, 1, 0, NULL },
+    { 8505, "Attr_FROM_UserPara25_SetVal_rsrv", VT_INT, 1, 0, NULL },
+    { 8506, "Attr_FROM_UserPara26_SetVal_rsrv", VT_INT, 1, 0, NULL },
+    { 8507, "Attr_FROM_UserPara27_SetVal_rsrv", VT_INT, 1, 0, NULL },
+    { 8508, "Attr_FROM_UserPara28_SetVal_rsrv", VT_INT, 1, 0, NULL },
+    { 8509, "Attr_FROM_UserPara29_SetVal_rsrv", VT_INT, 1, 0, NULL },
+    { 8510, "Attr_FROM_UserPara30_SetVal_rsrv", VT_INT, 1, 0, NULL },
+    { 8511, "Attr_FROM_UserPara31_SetVal_rsrv", VT_INT, 1, 0, NULL },
+    { 8520, "Attr_Flat_DongleVersion", VT_STRING, 0, 0, NULL },
+};
+
+static const EnumDesc g_enum_Binning[] =
+{
+    { 0, "BINNING_1" },
+    { 1, "BINNING_2" },
+    { 2, "BINNING_4" },
+    { 3, "BINNING_8" },
+    { 4, "BINNING_16" },
+    { 6, "BINNING_EVEN" },
+    { 7, "BINNING_SF_ASYM" },
+    { 5, "BIN_3X3" },
+};
+
+static const EnumDesc g_enum_Zoom[] =
+{
+    { 0, "ZOOM_0" },
+    { 1, "ZOOM_1X1" },
+    { 8, "ZOOM_8" },
+    { 9, "ZOOM_9" },
+    { 11, "ZOOM_11" },
+    { 12, "ZOOM_12" },
+    { 13, "ZOOM_13" },
+    { 14, "ZOOM_14" },
+    { 15, "ZOOM_15" },
+    { 16, "ZOOM_16" },
+    { 2, "ZOOM_HIGRES_2X2" },
+    { 3, "ZOOM_LOWDOSE_1X1" },
+    { 4, "ZOOM_MAGNIFIER" },
+    { 5, "ZOOM_MAGNIFIER_2X2" },
+};
+
+static const EnumDesc g_enum_PGA[] =
+{
+    { 0, "PGA_0" },
+    { 1, "PGA_1" },
+    { 2, "PGA_2" },
+    { 3, "PGA_3" },
+    { 4, "PGA_4" },
+    { 5, "PGA_5" },
+    { 6, "PGA_6" },
+    { 7, "PGA_7" },
+};
+
+static const EnumDesc g_enum_COF_PGA[] =
+{
+    { 0, "COF_PGA_0" },
+    { 1, "COF_PGA_1" },
+    { 2, "COF_PGA_2" },
+    { 3, "COF_PGA_3" },
+    { 4, "COF_PGA_4" },
+    { 5, "COF_PGA_5" },
+    { 6, "COF_PGA_6" },
+    { 7, "COF_PGA_7" },
+};
+
+static const EnumDesc g_enum_LogLevel[] =
+{
+    { 0, "Debug" },
+    { 1, "Info" },
+    { 2, "Warning" },
+    { 3, "Error" },
+};
+
+static const EnumDesc g_enum_Switch[] =
+{
+    { 0, "Off" },
+    { 1, "On" },
+};
+
+static const EnumDesc g_enum_FluroSync[] =
+{
+    { 0, "Off" },
+    { 1, "On" },
+};
+
+static const EnumDesc g_enum_NetworkInterface[] =
+{
+    { 0, "LAN" },
+    { 1, "WLAN" },
+};
+
+static const EnumDesc g_enum_Wifi_Security[] =
+{
+    { 0, "Open" },
+    { 1, "WPA2-PSK" },
+};
+
+static const EnumDesc g_enum_Wifi_Frequency[] =
+{
+    { 0, "2.4G" },
+    { 1, "5G" },
+};
+
+static const EnumDesc g_enum_Wifi_CountryCode[] =
+{
+    { 0, "none" },
+    { 1, "ETSI" },
+    { 2, "FCC" },
+    { 3, "MKK" },
+    { 4, "IC" },
+    { 5, "China" },
+    { 6, "Japan" },
+    { 7, "Taiwan" },
+    { 8, "US" },
+    { 65535, "Other" },
+    { 9, "HK" },
+    { 10, "SA" },
+    { 11, "TW" },
+    { 12, "Israel" },
+    { 13, "Italy" },
+    { 14, "KR" },
+    { 15, "Mexico" },
+    { 16, "Slovakia" },
+    { 17, "Portugal" },
+    { 18, "Denmark" },
+    { 19, "Slovenia" },
+    { 20, "Finland" },
+    { 21, "Greece" },
+    { 22, "Switzerland" },
+    { 23, "Tunisia" },
+    { 24, "Poland" },
+    { 25, "Ukraine" },
+    { 26, "Austria" },
+    { 27, "Luxembourg" },
+    { 28, "Sweden" },
+    { 29, "Romania" },
+    { 30, "Belgium" },
+    { 31, "Netherlands" },
+    { 32, "Germany" },
+    { 33, "France" },
+    { 34, "Spain" },
+    { 35, "UK" },
+    { 36, "Ireland" },
+    { 37, "Norway" },
+    { 38, "Hungary" },
+    { 39, "Czech" },
+    { 40, "Bulgaria" },
+    { 41, "Croatia" },
+    { 42, "Lithuania" },
+    { 43, "Latvia" },
+    { 44, "Estonia" },
+};
+
+static const EnumDesc g_enum_Wifi_BandWidth[] =
+{
+    { 0, "20MHz" },
+    { 1, "40MHz" },
+    { 2, "80MHz" },
+};
+
+static const EnumDesc g_enum_Wifi_Channel[] =
+{
+    { 1, "1" },
+    { 2, "2" },
+    { 3, "3" },
+    { 4, "4" },
+    { 5, "5" },
+    { 6, "6" },
+    { 7, "7" },
+    { 8, "8" },
+    { 9, "9" },
+    { 10, "10" },
+    { 11, "11" },
+    { 12, "12" },
+    { 13, "13" },
+    { 36, "36" },
+    { 40, "40" },
+    { 44, "44" },
+    { 48, "48" },
+    { 149, "149" },
+    { 153, "153" },
+    { 157, "157" },
+    { 161, "161" },
+    { 165, "165" },
+};
+
+static const EnumDesc g_enum_Wifi_TransmitPower[] =
+{
+    { 0, "Low" },
+    { 1, "Middle" },
+    { 2, "High" },
+};
+
+static const EnumDesc g_enum_FW_DeviceType[] =
+{
+    { 0, "Enm_FW_NULL" },
+    { 1, "DEVICE_Firmware_MainFPGA" },
+    { 2, "DEVICE_Firmware_FPGARead1" },
+    { 3, "DEVICE_Firmware_FPGARead2" },
+    { 4, "DEVICE_Firmware_ControlBox" },
+    { 5, "DEVICE_Firmware_MCU1" },
+    { 6, "Enm_FW_DONGLE" },
+    { 7, "Enm_FW_PACKET" },
+    { 8, "Enm_FW_AECBOX" },
+    { 9, "Device_Series_MA" },
+    { 10, "Device_Series_SA" },
+};
+
+static const EnumDesc g_enum_AcqMode[] =
+{
+    { 0, "STATIC" },
+    { 129, "FLEXIBLY_DYNAMIC" },
+    { 130, "DYNAMIC8064" },
+    { 131, "DYNAMIC_HG" },
+    { 5, "AcqMode_Freesync" },
+};
+
+static const EnumDesc g_enum_ExpMode[] =
+{
+    { 0, "Enm_ExpMode_Manual" },
+    { 1, "Enm_ExpMode_AEC" },
+    { 2, "Aecdual" },
+    { 3, "Enm_Exp_Mode_AED_AEC" },
+    { 4, "Dual_AEC" },
+    { 128, "Enm_ExpMode_SeqScan" },
+};
+
+static const EnumDesc g_enum_TriggerMode[] =
+{
+    { 0, "Outer" },
+    { 1, "Inner" },
+    { 2, "Prep" },
+    { 3, "Software" },
+    { 4, "Hardware" },
+    { 5, "AED" },
+    { 7, "Software_X_Sync" },
+    { 8, "Hardware_X_Sync" },
+    { 9, "Sync" },
+    { 10, "Service" },
+    { 11, "SoftTrigSync_Auto" },
+    { 12, "Auto" },
+    { 13, "InternalAEC" },
+    { 14, "ClearAcq" },
+};
+
+static const EnumDesc g_enum_IntegrationMethod[] =
+{
+    { 0, "Enm_Int_Ret_Prep" },
+    { 1, "Enm_Int_Prep_Start_Prep" },
+    { 2, "IND_Up_Down" },
+    { 3, "IND_Up_Only" },
+};
+
+static const EnumDesc g_enum_FullWell[] =
+{
+    { 0, "Low" },
+    { 1, "High" },
+};
+
+static const EnumDesc g_enum_HWOffsetType[] =
+{
+    { 0, "None" },
+    { 1, "PreOffset" },
+    { 2, "PostOffset" },
+};
+
+static const EnumListDesc g_enumLists[] =
+{
+    { "Enm_Binning", g_enum_Binning, (int)(sizeof(g_enum_Binning) / sizeof(g_enum_Binning[0])) },
+    { "Enm_Zoom", g_enum_Zoom, (int)(sizeof(g_enum_Zoom) / sizeof(g_enum_Zoom[0])) },
+    { "Enm_PGA", g_enum_PGA, (int)(sizeof(g_enum_PGA) / sizeof(g_enum_PGA[0])) },
+    { "Enm_COF_PGA", g_enum_COF_PGA, (int)(sizeof(g_enum_COF_PGA) / sizeof(g_enum_COF_PGA[0])) },
+    { "Enm_LogLevel", g_enum_LogLevel, (int)(sizeof(g_enum_LogLevel) / sizeof(g_enum_LogLevel[0])) },
+    { "Enm_Switch", g_enum_Switch, (int)(sizeof(g_enum_Switch) / sizeof(g_enum_Switch[0])) },
+    { "Enm_FluroSync", g_enum_FluroSync, (int)(sizeof(g_enum_FluroSync) / sizeof(g_enum_FluroSync[0])) },
+    { "Enm_NetworkInterface", g_enum_NetworkInterface, (int)(sizeof(g_enum_NetworkInterface) / sizeof(g_enum_NetworkInterface[0])) },
+    { "Enm_Wifi_Security", g_enum_Wifi_Security, (int)(sizeof(g_enum_Wifi_Security) / sizeof(g_enum_Wifi_Security[0])) },
+    { "Enm_Wifi_Frequency", g_enum_Wifi_Frequency, (int)(sizeof(g_enum_Wifi_Frequency) / sizeof(g_enum_Wifi_Frequency[0])) },
+    { "Enm_Wifi_CountryCode", g_enum_Wifi_CountryCode, (int)(sizeof(g_enum_Wifi_CountryCode) / sizeof(g_enum_Wifi_CountryCode[0])) },
+    { "Enm_Wifi_BandWidth", g_enum_Wifi_BandWidth, (int)(sizeof(g_enum_Wifi_BandWidth) / sizeof(g_enum_Wifi_BandWidth[0])) },
+    { "Enm_Wifi_Channel", g_enum_Wifi_Channel, (int)(sizeof(g_enum_Wifi_Channel) / sizeof(g_enum_Wifi_Channel[0])) },
+    { "Enm_Wifi_TransmitPower", g_enum_Wifi_TransmitPower, (int)(sizeof(g_enum_Wifi_TransmitPower) / sizeof(g_enum_Wifi_TransmitPower[0])) },
+    { "Enm_FW_DeviceType", g_enum_FW_DeviceType, (int)(sizeof(g_enum_FW_DeviceType) / sizeof(g_enum_FW_DeviceType[0])) },
+    { "Enm_AcqMode", g_enum_AcqMode, (int)(sizeof(g_enum_AcqMode) / sizeof(g_enum_AcqMode[0])) },
+    { "Enm_ExpMode", g_enum_ExpMode, (int)(sizeof(g_enum_ExpMode) / sizeof(g_enum_ExpMode[0])) },
+    { "Enm_TriggerMode", g_enum_TriggerMode, (int)(sizeof(g_enum_TriggerMode) / sizeof(g_enum_TriggerMode[0])) },
+    { "Enm_IntegrationMethod", g_enum_IntegrationMethod, (int)(sizeof(g_enum_IntegrationMethod) / sizeof(g_enum_IntegrationMethod[0])) },
+    { "Enm_FullWell", g_enum_FullWell, (int)(sizeof(g_enum_FullWell) / sizeof(g_enum_FullWell[0])) },
+    { "Enm_HWOffsetType", g_enum_HWOffsetType, (int)(sizeof(g_enum_HWOffsetType) / sizeof(g_enum_HWOffsetType[0])) },
+};
+
+/* Products (the Enm_Prd_ names of Enm_ProdType); every one has a 3072 x 3072 panel of 139 um. */
+static const ProdDesc g_prods[] =
+{
+    { 3, "G32RID", 3072, 3072, 139, 256, 0, 256 },
+    { 4, "G40RID", 3072, 3072, 139, 256, 0, 256 },
+    { 7, "G43ID", 3072, 3072, 139, 256, 0, 256 },
+    { 8, "Mars1417V", 3072, 3072, 139, 256, 0, 256 },
+    { 9, "MarsHP", 3072, 3072, 139, 256, 0, 256 },
+    { 12, "MarsPlus", 3072, 3072, 139, 256, 0, 256 },
+    { 13, "MarsScan", 3072, 3072, 139, 256, 0, 256 },
+    { 14, "SaturnK", 3072, 3072, 139, 256, 0, 256 },
+};
+
+/* ---------- end of tables ---------- */
+
+#define ATTR_COUNT ((int)(sizeof(g_attrs) / sizeof(g_attrs[0])))
+#define PROD_COUNT ((int)(sizeof(g_prods) / sizeof(g_prods[0])))
+#define ENUM_LIST_COUNT ((int)(sizeof(g_enumLists) / sizeof(g_enumLists[0])))
+
+typedef struct
+{
+    int bUsed;
+    int nID;
+    char szWorkDir[MAX_PATH_LEN];
+    FnCallback fpCallback;
+    TelmeNiaVariant vals[ATTR_COUNT];
+    int nFrameNo;
+    int bBusy;
+    int bAbort;
+    int bPullImage;
+    int bMonitorImage;
+    int bHasThread;
+    pthread_t thread;
+    int nTaskCmd;
+} Detector;
+
+static pthread_mutex_t g_lock = PTHREAD_MUTEX_INITIALIZER;
+static Detector g_dets[MAX_DETECTORS];
+static int g_nNextID = 1;
+
+/* ---------- small helpers ---------- */
+
+static void MapPath(const char* src, char* dst, size_t size)
+{
+    size_t i;
+    for (i = 0; src[i] != '\0' && i + 1 < size; i++)
+    {
+        dst[i] = src[i] == '\\' ? '/' : src[i];
+    }
+    dst[i] = '\0';
+}
+
+static void CopyStr(char* dst, const char* src, size_t size)
+{
+    strncpy(dst, src ? src : "", size - 1);
+    dst[size - 1] = '\0';
+}
+
+static char* Trim(char* s)
+{
+    char* end;
+    while (isspace((unsigned char)*s))
+    {
+        s++;
+    }
+    end = s + strlen(s);
+    while (end > s && isspace((unsigned char)end[-1]))
+    {
+        *--end = '\0';
+    }
+    return s;
+}
+
+/* Reads key from [section] (any section when section is NULL); 1 when found. */
+static int IniGet(const char* path, const char* section, const char* key, char* out, size_t size)
+{
+    char line[1024];
+    char curSection[256] = "";
+    FILE* fp = fopen(path, "r");
+    if (fp == NULL)
+    {
+        return 0;
+    }
+    while (fgets(line, sizeof(line), fp) != NULL)
+    {
+        char* s = Trim(line);
+        char* eq;
+        if (*s == ';' || *s == '#' || *s == '\0')
+        {
+            continue;
+        }
+        if (*s == '[')
+        {
+            char* close = strchr(s, ']');
+            if (close != NULL)
+            {
+                *close = '\0';
+            }
+            CopyStr(curSection, Trim(s + 1), sizeof(curSection));
+            continue;
+        }
+        eq = strchr(s, '=');
+        if (eq == NULL)
+        {
+            continue;
+        }
+        *eq = '\0';
+        if ((section == NULL || strcasecmp(section, curSection) == 0) && strcasecmp(Trim(s), key) == 0)
+        {
+            CopyStr(out, Trim(eq + 1), size);
+            fclose(fp);
+            return 1;
+        }
+    }
+    fclose(fp);
+    return 0;
+}
+
+static const char* SettingsPath(void)
+{
+    const char* path = getenv("FPDSDK_SETTINGS");
+    return (path != NULL && *path != '\0') ? path : SETTINGS_FILE;
+}
+
+/* Detectors listed in the settings file, at most nMax; returns how many. */
+static int ReadProfiles(DetectorProfile* profiles, int nMax)
+{
+    int n = 0;
+    int i;
+    for (i = 1; n < nMax && i <= 64; i++)
+    {
+        char section[32];
+        char value[256];
+        snprintf(section, sizeof(section), "Detector%d", i);
+        if (!IniGet(SettingsPath(), section, "SN", value, sizeof(value)))
+        {
+            continue;
+        }
+        memset(&profiles[n], 0, sizeof(DetectorProfile));
+        CopyStr(profiles[n].strSN, value, sizeof(profiles[n].strSN));
+        if (IniGet(SettingsPath(), section, "IP", value, sizeof(value)))
+        {
+            CopyStr(profiles[n].strIP, value, sizeof(profiles[n].strIP));
+        }
+        if (IniGet(SettingsPath(), section, "ProductNo", value, sizeof(value)))
+        {
+            profiles[n].nProdNo = atoi(value);
+        }
+        n++;
+    }
+    return n;
+}
+
+static int FindAttr(int nAttrID)
+{
+    int i;
+    for (i = 0; i < ATTR_COUNT; i++)
+    {
+        if (g_attrs[i].nAttrID == nAttrID)
+        {
+            return i;
+        }
+    }
+    return -1;
+}
+
+static const ProdDesc* FindProd(int nProdNo)
+{
+    int i;
+    for (i = 0; i < PROD_COUNT; i++)
+    {
+        if (g_prods[i].nProdNo == nProdNo)
+        {
+            return &g_prods[i];
+        }
+    }
+    return NULL;
+}
+
+/* Caller holds g_lock. */
+static Detector* FindDetector(int nDetectorID)
+{
+    int i;
+    for (i = 0; i < MAX_DETECTORS; i++)
+    {
+        if (g_dets[i].bUsed && g_dets[i].nID == nDetectorID)
+        {
+            return &g_dets[i];
+        }
+    }
+    return NULL;
+}
+
+/* Caller holds g_lock. */
+static void SetInt(Detector* det, int nAttrID, int nVal)
+{
+    int idx = FindAttr(nAttrID);
+    if (idx >= 0)
+    {
+        det->vals[idx].val.nVal = nVal;
+        det->vals[idx].val.fVal = (float)nVal;
+    }
+}
+
+/* Caller holds g_lock. */
+static void SetStr(Detector* det, int nAttrID, const char* pszVal)
+{
+    int idx = FindAttr(nAttrID);
+    if (idx >= 0)
+    {
+        CopyStr(det->vals[idx].val.strVal, pszVal, FPD_MAX_STR_LEN);
+    }
+}
+
+/* Caller holds g_lock. */
+static int GetInt(Detector* det, int nAttrID)
+{
+    int idx = FindAttr(nAttrID);
+    return idx >= 0 ? det->vals[idx].val.nVal : 0;
+}
+
+/* Sets an attribute from its text form, as read from config.ini. Caller holds g_lock. */
+static void SetFromText(Detector* det, int idx, const char* text)
+{
+    TelmeNiaVariant* var = &det->vals[idx];
+    switch (var->vt)
+    {
+    case VT_INT:
+        var->val.nVal = atoi(text);
+        break;
+    case VT_FLOAT:
+        var->val.fVal = (float)atof(text);
+        break;
+    default:
+        CopyStr(var->val.strVal, text, FPD_MAX_STR_LEN);
+        break;
+    }
+}
+
+/* ---------- tasks ---------- */
+
+static void Notify(FnCallback cb, int nID, int nEventID, int nLevel, const char* pszMsg, int p1, int p2, int nLen, void* pParam)
+{
+    if (cb != NULL)
+    {
+        cb(nID, nEventID, nLevel, pszMsg, p1, p2, nLen, pParam);
+    }
+}
+
+static void EndTask(Detector* det, int nResult)
+{
+    int nID;
+    int nCmd;
+    FnCallback cb;
+    pthread_mutex_lock(&g_lock);
+    nID = det->nID;
+    nCmd = det->nTaskCmd;
+    cb = det->fpCallback;
+    det->bBusy = 0;
+    SetInt(det, ATTR_CURRENTTASK, 0);
+    pthread_mutex_unlock(&g_lock);
+    if (nResult == FPD_OK)
+    {
+        Notify(cb, nID, EVT_TASK_SUCCEED, EVT_LEVEL_INFO, "Task succeed", nCmd, 0, 0, NULL);
+    }
+    else if (nResult == TASK_CANCELED)
+    {
+        Notify(cb, nID, EVT_TASK_CANCELED, EVT_LEVEL_INFO, "Task canceled", nCmd, 0, 0, NULL);
+    }
+    else
+    {
+        Notify(cb, nID, EVT_TASK_FAILED, EVT_LEVEL_ERROR, "Task failed", nCmd, nResult, 0, NULL);
+    }
+}
+
+static void DoConnect(Detector* det)
+{
+    DetectorProfile profiles[64];
+    char sn[FPD_MAX_STR_LEN];
+    char msg[FPD_MAX_STR_LEN + 64];
+    int nProdNo;
+    int nID;
+    int nResult = FPD_ERR_DEVICE_NOT_FOUND;
+    int n;
+    int i;
+    FnCallback cb;
+
+    pthread_mutex_lock(&g_lock);
+    nID = det->nID;
+    cb = det->fpCallback;
+    CopyStr(sn, det->vals[FindAttr(ATTR_UROM_SERIALNO)].val.strVal, sizeof(sn));
+    nProdNo = GetInt(det, ATTR_UROM_PRODUCTNO);
+    pthread_mutex_unlock(&g_lock);
+
+    snprintf(msg, sizeof(msg), "Connecting to detector %s", sn);
+    Notify(cb, nID, EVT_SDK_INIT, EVT_LEVEL_INFO, msg, 0, 0, 0, NULL);
+
+    n = ReadProfiles(profiles, 64);
+    for (i = 0; i < n; i++)
+    {
+        if (strcmp(profiles[i].strSN, sn) == 0)
+        {
+            nResult = profiles[i].nProdNo == nProdNo ? FPD_OK : FPD_ERR_PRODUCT_MISMATCH;
+            break;
+        }
+    }
+
+    pthread_mutex_lock(&g_lock);
+    SetInt(det, ATTR_CONNSTATE, nResult == FPD_OK ? CONNSTATE_SWITCHED : CONNSTATE_FAILED);
+    SetInt(det, ATTR_STATE, nResult == FPD_OK ? STATE_READY : STATE_OFFLINE);
+    pthread_mutex_unlock(&g_lock);
+
+    if (nResult == FPD_OK)
+    {
+        Notify(cb, nID, EVT_CONNECTION, EVT_LEVEL_INFO, "Connected", CONN_NORMAL, 0, 0, NULL);
+    }
+    else
+    {
+        Notify(cb, nID, EVT_ATTRIB_CHANGED, EVT_LEVEL_ERROR, "Connect failed", ATTRCHANGE_CURSTATE, nResult, 0, NULL);
+    }
+    EndTask(det, nResult);
+}
+
+static void DoDisconnect(Detector* det)
+{
+    int nID;
+    FnCallback cb;
+    pthread_mutex_lock(&g_lock);
+    nID = det->nID;
+    cb = det->fpCallback;
+    SetInt(det, ATTR_CONNSTATE, CONNSTATE_BROKEN);
+    SetInt(det, ATTR_STATE, STATE_OFFLINE);
+    pthread_mutex_unlock(&g_lock);
+    Notify(cb, nID, EVT_CONNECTION, EVT_LEVEL_INFO, "Disconnected", CONN_OFFLINE, 0, 0, NULL);
+    EndTask(det, FPD_OK);
+}
+
+static void DoAcquire(Detector* det)
+{
+    TelmeNiaImage image;
+    TelmeNiaVariantMapItem tags[2];
+    unsigned short* pixels;
+    int nWidth;
+    int nHeight;
+    int nFrameNo;
+    int nID;
+    int x;
+    int y;
+    FnCallback cb;
+
+    pthread_mutex_lock(&g_lock);
+    nID = det->nID;
+    cb = det->fpCallback;
+    nWidth = GetInt(det, ATTR_WIDTH);
+    nHeight = GetInt(det, ATTR_HEIGHT);
+    nFrameNo = det->bAbort ? det->nFrameNo : ++det->nFrameNo;
+    if (det->bAbort)
+    {
+        pthread_mutex_unlock(&g_lock);
+        EndTask(det, TASK_CANCELED);
+        return;
+    }
+    pthread_mutex_unlock(&g_lock);
+
+    if (nWidth <= 0 || nHeight <= 0)
+    {
+        EndTask(det, FPD_ERR_INVALID_PARAMETER);
+        return;
+    }
+    pixels = (unsigned short*)malloc((size_t)nWidth * nHeight * sizeof(unsigned short));
+    if (pixels == NULL)
+    {
+        EndTask(det, FPD_ERR_INTERNAL);
+        return;
+    }
+    /* A diagonal gradient, shifted by the frame number. */
+    for (y = 0; y < nHeight; y++)
+    {
+        for (x = 0; x < nWidth; x++)
+        {
+            pixels[(size_t)y * nWidth + x] = (unsigned short)(((long)(x + y) * 60000L / (nWidth + nHeight) + nFrameNo * 16) % 65536);
+        }
+    }
+    memset(tags, 0, sizeof(tags));
+    tags[0].nMapKey = TAG_CURRENT_FRAME_NO;
+    tags[0].varMapVal.vt = VT_INT;
+    tags[0].varMapVal.val.nVal = nFrameNo;
+    tags[1].nMapKey = TAG_ENERGY_INDEX;
+    tags[1].varMapVal.vt = VT_INT;
+    tags[1].varMapVal.val.nVal = 0;
+
+    memset(&image, 0, sizeof(image));
+    image.nWidth = nWidth;
+    image.nHeight = nHeight;
+    image.nBytesPerPixel = 2;
+    image.pData = pixels;
+    image.nParamCount = 2;
+    image.pParams = tags;
+    /* The image is valid only during the callback. */
+    Notify(cb, nID, EVT_IMAGE, EVT_LEVEL_INFO, "Image received", nFrameNo, 0, (int)sizeof(image), &image);
+    free(pixels);
+    EndTask(det, FPD_OK);
+}
+
+static void DoFactoryRom(Detector* det, int nCmd)
+{
+    int nID;
+    FnCallback cb;
+    pthread_mutex_lock(&g_lock);
+    nID = det->nID;
+    cb = det->fpCallback;
+    det->bBusy = 0;
+    pthread_mutex_unlock(&g_lock);
+    Notify(cb, nID, EVT_FROM_CMDOK, EVT_LEVEL_INFO, "Factory ROM command succeed", nCmd, 0, 0, NULL);
+}
+
+static void* TaskThread(void* arg)
+{
+    Detector* det = (Detector*)arg;
+    int nCmd;
+    usleep(50 * 1000);
+    pthread_mutex_lock(&g_lock);
+    nCmd = det->nTaskCmd;
+    pthread_mutex_unlock(&g_lock);
+    switch (nCmd)
+    {
+    case CMD_CONNECT:
+        DoConnect(det);
+        break;
+    case CMD_DISCONNECT:
+        DoDisconnect(det);
+        break;
+    case CMD_SINGLE_ACQ:
+    case CMD_ACQUIRE:
+        DoAcquire(det);
+        break;
+    default:
+        DoFactoryRom(det, nCmd);
+        break;
+    }
+    return NULL;
+}
+
+/* ---------- exported functions ---------- */
+
+int Create(const char* pszWorkDir, FnCallback fpCallback, int* pnDetectorID)
+{
+    char workDir[MAX_PATH_LEN];
+    char cfgPath[MAX_PATH_LEN + 16];
+    char value[FPD_MAX_STR_LEN];
+    Detector* det = NULL;
+    const ProdDesc* prod;
+    size_t len;
+    int i;
+
+    if (pszWorkDir == NULL || pnDetectorID == NULL)
+    {
+        return FPD_ERR_INVALID_PARAMETER;
+    }
+    MapPath(pszWorkDir, workDir, sizeof(workDir));
+    len = strlen(workDir);
+    while (len > 1 && workDir[len - 1] == '/')
+    {
+        workDir[--len] = '\0';
+    }
+    snprintf(cfgPath, sizeof(cfgPath), "%s/config.ini", workDir);
+    if (access(cfgPath, R_OK) != 0)
+    {
+        return FPD_ERR_FILE_NOT_FOUND;
+    }
+
+    pthread_mutex_lock(&g_lock);
+    for (i = 0; i < MAX_DETECTORS; i++)
+    {
+        if (g_dets[i].bUsed && strcmp(g_dets[i].szWorkDir, workDir) == 0)
+        {
+            pthread_mutex_unlock(&g_lock);
+            return FPD_ERR_IS_OCCUPIED;
+        }
+        if (!g_dets[i].bUsed && det == NULL)
+        {
+            det = &g_dets[i];
+        }
+    }
+    if (det == NULL)
+    {
+        pthread_mutex_unlock(&g_lock);
+        return FPD_ERR_INTERNAL;
+    }
+    memset(det, 0, sizeof(Detector));
+    det->bUsed = 1;
+    det->nID = g_nNextID++;
+    det->fpCallback = fpCallback;
+    CopyStr(det->szWorkDir, workDir, sizeof(det->szWorkDir));
+    for (i = 0; i < ATTR_COUNT; i++)
+    {
+        det->vals[i].vt = g_attrs[i].nDataType;
+        if (g_attrs[i].bIsConfigItem && IniGet(cfgPath, NULL, g_attrs[i].pszName, value, sizeof(value)))
+        {
+            SetFromText(det, i, value);
+        }
+    }
+    SetStr(det, ATTR_WORKDIR, pszWorkDir);
+    if (IniGet(cfgPath, NULL, "Cfg_SN", value, sizeof(value)))
+    {
+        SetStr(det, ATTR_UROM_SERIALNO, value);
+    }
+    i = GetInt(det, ATTR_CFG_PRODUCTNO);
+    SetInt(det, ATTR_UROM_PRODUCTNO, i);
+    SetInt(det, ATTR_FROM_PRODUCTNO, i);
+    prod = FindProd(i);
+    SetInt(det, ATTR_PROD_FULLWIDTH, prod ? prod->nFullWidth : 1024);
+    SetInt(det, ATTR_PROD_FULLHEIGHT, prod ? prod->nFullHeight : 1024);
+    SetInt(det, ATTR_PROD_PIXELSIZE, prod ? prod->nPhysicalPixelSize : 139);
+    SetInt(det, ATTR_WIDTH, prod ? prod->nFullWidth : 1024);
+    SetInt(det, ATTR_HEIGHT, prod ? prod->nFullHeight : 1024);
+    SetInt(det, ATTR_STATE, STATE_OFFLINE);
+    SetInt(det, ATTR_CONNSTATE, CONNSTATE_BROKEN);
+    if (IniGet(SettingsPath(), "SDK", "Authority", value, sizeof(value)))
+    {
+        SetInt(det, ATTR_AUTHORITY, atoi(value));
+    }
+    *pnDetectorID = det->nID;
+    pthread_mutex_unlock(&g_lock);
+    return FPD_OK;
+}
+
+int Destroy(int nDetectorID)
+{
+    Detector* det;
+    pthread_t thread;
+    int bJoin;
+
+    pthread_mutex_lock(&g_lock);
+    det = FindDetector(nDetectorID);
+    if (det == NULL)
+    {
+        pthread_mutex_unlock(&g_lock);
+        return FPD_ERR_INVALID_DETECTOR;
+    }
+    /* Events stop here; a running task finishes first. */
+    det->fpCallback = NULL;
+    bJoin = det->bHasThread;
+    thread = det->thread;
+    det->bHasThread = 0;
+    pthread_mutex_unlock(&g_lock);
+
+    if (bJoin)
+    {
+        if (pthread_equal(thread, pthread_self()))
+        {
+            pthread_detach(thread);
+        }
+        else
+        {
+            pthread_join(thread, NULL);
+        }
+    }
+    pthread_mutex_lock(&g_lock);
+    det->bUsed = 0;
+    pthread_mutex_unlock(&g_lock);
+    return FPD_OK;
+}
+
+int GetSdkVersion(char* pszVersion)
+{
+    if (pszVersion == NULL)
+    {
+        return FPD_ERR_INVALID_PARAMETER;
+    }
+    CopyStr(pszVersion, "FpdSdk stand-in 1.0", FPD_MAX_STR_LEN);
+    return FPD_OK;
+}
+
+int ScanOnce(FnScanResult fpCallback)
+{
+    DetectorProfile profiles[64];
+    int n;
+    if (fpCallback == NULL)
+    {
+        return FPD_ERR_INVALID_PARAMETER;
+    }
+    n = ReadProfiles(profiles, 64);
+    fpCallback(n, profiles);
+    return FPD_OK;
+}
+
+int Invoke(int nDetectorID, int nCommandID, const TelmeNiaCmdParam* pars, int nParCount)
+{
+    Detector* det;
+    pthread_t oldThread;
+    int bJoin;
+    int bConnected;
+
+    pthread_mutex_lock(&g_lock);
+    det = FindDetector(nDetectorID);
+    if (det == NULL)
+    {
+        pthread_mutex_unlock(&g_lock);
+        return FPD_ERR_INVALID_DETECTOR;
+    }
+    if (nCommandID == CMD_SET_LOG_LEVEL)
+    {
+        if (pars == NULL || nParCount < 1)
+        {
+            pthread_mutex_unlock(&g_lock);
+            return FPD_ERR_INVALID_PARAMETER;
+        }
+        SetInt(det, ATTR_CFG_LOGLEVEL, pars[0].var.val.nVal);
+        pthread_mutex_unlock(&g_lock);
+        return FPD_OK;
+    }
+    if (nCommandID != CMD_CONNECT && nCommandID != CMD_DISCONNECT && nCommandID != CMD_SINGLE_ACQ
+        && nCommandID != CMD_ACQUIRE && nCommandID != CMD_STOP_ACQ
+        && nCommandID != CMD_SRV_FROM_READ && nCommandID != CMD_SRV_FROM_WRITE)
+    {
+        pthread_mutex_unlock(&g_lock);
+        return FPD_ERR_NOT_SUPPORTED;
+    }
+    /* A single acquisition ends by itself: there is nothing to stop. */
+    if (nCommandID == CMD_STOP_ACQ)
+    {
+        pthread_mutex_unlock(&g_lock);
+        return FPD_OK;
+    }
+    if (det->bBusy)
+    {
+        pthread_mutex_unlock(&g_lock);
+        return FPD_ERR_FPD_BUSY;
+    }
+    bConnected = GetInt(det, ATTR_CONNSTATE) == CONNSTATE_SWITCHED;
+    if (nCommandID == CMD_CONNECT && bConnected)
+    {
+        pthread_mutex_unlock(&g_lock);
+        return FPD_OK;
+    }
+    if (nCommandID != CMD_CONNECT && !bConnected)
+    {
+        pthread_mutex_unlock(&g_lock);
+        return FPD_ERR_NOT_CONNECTED;
+    }
+    /* The previous task has ended (not busy): reap its thread. */
+    bJoin = det->bHasThread;
+    oldThread = det->thread;
+    det->bHasThread = 0;
+    det->bBusy = 1;
+    det->bAbort = 0;
+    det->nTaskCmd = nCommandID;
+    SetInt(det, ATTR_CURRENTTASK, nCommandID);
+    pthread_mutex_unlock(&g_lock);
+
+    if (bJoin)
+    {
+        if (pthread_equal(oldThread, pthread_self()))
+        {
+            pthread_detach(oldThread);
+        }
+        else
+        {
+            pthread_join(oldThread, NULL);
+        }
+    }
+    pthread_mutex_lock(&g_lock);
+    if (pthread_create(&det->thread, NULL, TaskThread, det) != 0)
+    {
+        det->bBusy = 0;
+        pthread_mutex_unlock(&g_lock);
+        return FPD_ERR_INTERNAL;
+    }
+    det->bHasThread = 1;
+    pthread_mutex_unlock(&g_lock);
+    return FPD_PENDING;
+}
+
+/* Sets one flag of a detector; 0 or an error code. */
+static int SetFlag(int nDetectorID, size_t offset, int nValue)
+{
+    Detector* det;
+    pthread_mutex_lock(&g_lock);
+    det = FindDetector(nDetectorID);
+    if (det != NULL)
+    {
+        *(int*)((char*)det + offset) = nValue;
+    }
+    pthread_mutex_unlock(&g_lock);
+    return det != NULL ? FPD_OK : FPD_ERR_INVALID_DETECTOR;
+}
+
+/* The running task (if any) ends with EVT_TASK_CANCELED instead of its result. */
+int Abort(int nDetectorID)
+{
+    return SetFlag(nDetectorID, offsetof(Detector, bAbort), 1);
+}
+
+int EnablePullImage(int nDetectorID, int nEnable)
+{
+    return SetFlag(nDetectorID, offsetof(Detector, bPullImage), nEnable != 0);
+}
+
+int MonitorImage(int nDetectorID, int nEnable)
+{
+    return SetFlag(nDetectorID, offsetof(Detector, bMonitorImage), nEnable != 0);
+}
+
+int SetAttr(int nDetectorID, int nAttrID, const TelmeNiaVariant* pVar)
+{
+    Detector* det;
+    int idx = FindAttr(nAttrID);
+    if (pVar == NULL)
+    {
+        return FPD_ERR_INVALID_PARAMETER;
+    }
+    pthread_mutex_lock(&g_lock);
+    det = FindDetector(nDetectorID);
+    if (det == NULL)
+    {
+        pthread_mutex_unlock(&g_lock);
+        return FPD_ERR_INVALID_DETECTOR;
+    }
+    if (idx < 0 || !g_attrs[idx].bIsWritable)
+    {
+        pthread_mutex_unlock(&g_lock);
+        return FPD_ERR_INVALID_ATTR;
+    }
+    switch (g_attrs[idx].nDataType)
+    {
+    case VT_INT:
+        det->vals[idx].val.nVal = pVar->vt == VT_FLOAT ? (int)pVar->val.fVal : pVar->val.nVal;
+        break;
+    case VT_FLOAT:
+        det->vals[idx].val.fVal = pVar->vt == VT_INT ? (float)pVar->val.nVal : pVar->val.fVal;
+        break;
+    default:
+        CopyStr(det->vals[idx].val.strVal, pVar->val.strVal, FPD_MAX_STR_LEN);
+        break;
+    }
+    pthread_mutex_unlock(&g_lock);
+    return FPD_OK;
+}
+
+int GetAttr(int nDetectorID, int nAttrID, TelmeNiaVariant* pVar)
+{
+    Detector* det;
+    int idx = FindAttr(nAttrID);
+    if (pVar == NULL)
+    {
+        return FPD_ERR_INVALID_PARAMETER;
+    }
+    pthread_mutex_lock(&g_lock);
+    det = FindDetector(nDetectorID);
+    if (det == NULL)
+    {
+        pthread_mutex_unlock(&g_lock);
+        return FPD_ERR_INVALID_DETECTOR;
+    }
+    if (idx < 0)
+    {
+        pthread_mutex_unlock(&g_lock);
+        return FPD_ERR_INVALID_ATTR;
+    }
+    *pVar = det->vals[idx];
+    pthread_mutex_unlock(&g_lock);
+    return FPD_OK;
+}
+
+int GetAttrInfo(int nDetectorID, int nAttrID, AttrInfo* pInfo)
+{
+    int idx = FindAttr(nAttrID);
+    int bFound;
+    if (pInfo == NULL)
+    {
+        return FPD_ERR_INVALID_PARAMETER;
+    }
+    pthread_mutex_lock(&g_lock);
+    bFound = FindDetector(nDetectorID) != NULL;
+    pthread_mutex_unlock(&g_lock);
+    if (!bFound)
+    {
+        return FPD_ERR_INVALID_DETECTOR;
+    }
+    if (idx < 0)
+    {
+        return FPD_ERR_INVALID_ATTR;
+    }
+    memset(pInfo, 0, sizeof(AttrInfo));
+    pInfo->nAttrID = nAttrID;
+    pInfo->nDataType = g_attrs[idx].nDataType;
+    pInfo->bIsEnum = g_attrs[idx].pszEnumTypeName != NULL;
+    pInfo->bIsWritable = g_attrs[idx].bIsWritable;
+    pInfo->bIsConfigItem = g_attrs[idx].bIsConfigItem;
+    pInfo->fMinValue = 0.0f;
+    pInfo->fMaxValue = 65535.0f;
+    CopyStr(pInfo->strName, g_attrs[idx].pszName, sizeof(pInfo->strName));
+    CopyStr(pInfo->strDisplayName, g_attrs[idx].pszName, sizeof(pInfo->strDisplayName));
+    CopyStr(pInfo->strDescription, g_attrs[idx].pszName, sizeof(pInfo->strDescription));
+    CopyStr(pInfo->strEnumTypeName, g_attrs[idx].pszEnumTypeName, sizeof(pInfo->strEnumTypeName));
+    return FPD_OK;
+}
+
+int GetAttrsCount(int nDetectorID, int* pnCount)
+{
+    int bFound;
+    if (pnCount == NULL)
+    {
+        return FPD_ERR_INVALID_PARAMETER;
+    }
+    pthread_mutex_lock(&g_lock);
+    bFound = FindDetector(nDetectorID) != NULL;
+    pthread_mutex_unlock(&g_lock);
+    if (!bFound)
+    {
+        return FPD_ERR_INVALID_DETECTOR;
+    }
+    *pnCount = ATTR_COUNT;
+    return FPD_OK;
+}
+
+int GetAttrIDList(int nDetectorID, int* pnAttrIDs, int nCount)
+{
+    int bFound;
+    int i;
+    if (pnAttrIDs == NULL)
+    {
+        return FPD_ERR_INVALID_PARAMETER;
+    }
+    pthread_mutex_lock(&g_lock);
+    bFound = FindDetector(nDetectorID) != NULL;
+    pthread_mutex_unlock(&g_lock);
+    if (!bFound)
+    {
+        return FPD_ERR_INVALID_DETECTOR;
+    }
+    for (i = 0; i < nCount && i < ATTR_COUNT; i++)
+    {
+        pnAttrIDs[i] = g_attrs[i].nAttrID;
+    }
+    return FPD_OK;
+}
+
+static const EnumListDesc* FindEnumList(const char* pszEnumTypeName)
+{
+    int i;
+    for (i = 0; pszEnumTypeName != NULL && i < ENUM_LIST_COUNT; i++)
+    {
+        if (strcmp(g_enumLists[i].pszEnumTypeName, pszEnumTypeName) == 0)
+        {
+            return &g_enumLists[i];
+        }
+    }
+    return NULL;
+}
+
+int GetEnumItemsCount(const char* pszEnumTypeName, int* pnCount)
+{
+    const EnumListDesc* list;
+    if (pnCount == NULL)
+    {
+        return FPD_ERR_INVALID_PARAMETER;
+    }
+    if (pszEnumTypeName != NULL && strcmp(pszEnumTypeName, "Enm_ProdType") == 0)
+    {
+        *pnCount = PROD_COUNT;
+        return FPD_OK;
+    }
+    list = FindEnumList(pszEnumTypeName);
+    if (list == NULL)
+    {
+        return FPD_ERR_INVALID_PARAMETER;
+    }
+    *pnCount = list->nCount;
+    return FPD_OK;
+}
+
+int GetEnumItemList(const char* pszEnumTypeName, EnumItem* pItems, int nCount)
+{
+    const EnumListDesc* list;
+    int i;
+    if (pItems == NULL && nCount > 0)
+    {
+        return FPD_ERR_INVALID_PARAMETER;
+    }
+    if (pszEnumTypeName != NULL && strcmp(pszEnumTypeName, "Enm_ProdType") == 0)
+    {
+        for (i = 0; i < nCount && i < PROD_COUNT; i++)
+        {
+            pItems[i].nVal = g_prods[i].nProdNo;
+            CopyStr(pItems[i].strName, g_prods[i].pszName, sizeof(pItems[i].strName));
+        }
+        return FPD_OK;
+    }
+    list = FindEnumList(pszEnumTypeName);
+    if (list == NULL)
+    {
+        return FPD_ERR_INVALID_PARAMETER;
+    }
+    for (i = 0; i < nCount && i < list->nCount; i++)
+    {
+        pItems[i].nVal = list->pItems[i].nVal;
+        CopyStr(pItems[i].strName, list->pItems[i].pszName, sizeof(pItems[i].strName));
+    }
+    return FPD_OK;
+}
+
+int GetAuthority(int* pnAuthority)
+{
+    char value[64];
+    if (pnAuthority == NULL)
+    {
+        return FPD_ERR_INVALID_PARAMETER;
+    }
+    *pnAuthority = IniGet(SettingsPath(), "SDK", "Authority", value, sizeof(value)) ? (int)strtol(value, NULL, 0) : 0;
+    return FPD_OK;
+}
+
+int GetErrInfo(int nErrorCode, ErrorInfo* pInfo)
+{
+    static const struct { int nCode; const char* pszName; const char* pszText; } errors[] =
+    {
+        { FPD_OK, "NO_ERROR", "No error" },
+        { FPD_PENDING, "ERROR_TASK_PENDING", "Task pending" },
+        { 3, "ERROR_IP_SOCKET_TIMEOUT", "Socket timeout" },
+        { FPD_ERR_EXECUTE, "ExecuteCmdError", "Command execution failed" },
+        { FPD_ERR_INTERNAL, "ERR_Gmdc_InternalError", "Internal error" },
+        { FPD_ERR_INVALID_DETECTOR, "ERR_INVALID_DETECTOR", "Invalid detector ID" },
+        { FPD_ERR_INVALID_ATTR, "ERR_INVALID_ATTR", "Invalid or read-only attribute" },
+        { FPD_ERR_FILE_NOT_FOUND, "ERR_FILE_NOT_FOUND", "File not found" },
+        { FPD_ERR_NOT_SUPPORTED, "ERR_NOT_SUPPORTED", "Not supported" },
+        { FPD_ERR_NOT_CONNECTED, "ERR_NOT_CONNECTED", "Detector not connected" },
+        { FPD_ERR_PRODUCT_MISMATCH, "ERR_PRODUCT_MISMATCH", "Product info doesn't match" },
+        { FPD_ERR_NO_RESPONSE, "ERR_NO_RESPONSE", "Detector doesn't respond" },
+        { 30, "ERR_IMAGE_CHANNEL", "Image channel isn't ok" },
+        { FPD_ERR_SN_MISMATCH, "ERR_SN_MISMATCH", "SN doesn't match the config" },
+        { FPD_ERR_DEVICE_NOT_FOUND, "ERR_DEVICE_NOT_FOUND", "Cannot find device" },
+        { FPD_ERR_IS_OCCUPIED, "ERR_IS_OCCUPIED", "Device or work directory is occupied" },
+        { FPD_ERR_INVALID_PARAMETER, "ERR_INVALID_PARAMETER", "Invalid parameter" },
+        { 45, "ERR_ADDRESS_IN_USE", "Address is in use" },
+        { FPD_ERR_FPD_BUSY, "ERR_FPD_BUSY", "Detector busy" },
+    };
+    size_t i;
+    if (pInfo == NULL)
+    {
+        return FPD_ERR_INVALID_PARAMETER;
+    }
+    memset(pInfo, 0, sizeof(ErrorInfo));
+    pInfo->nErrorCode = nErrorCode;
+    for (i = 0; i < sizeof(errors) / sizeof(errors[0]); i++)
+    {
+        if (errors[i].nCode == nErrorCode)
+        {
+            CopyStr(pInfo->strName, errors[i].pszName, sizeof(pInfo->strName));
+            CopyStr(pInfo->strDescription, errors[i].pszText, sizeof(pInfo->strDescription));
+            return FPD_OK;
+        }
+    }
+    CopyStr(pInfo->strName, "UNKNOWN", sizeof(pInfo->strName));
+    CopyStr(pInfo->strDescription, "Unknown error", sizeof(pInfo->strDescription));
+    return FPD_ERR_INVALID_PARAMETER;
+}
+
+int GetProdCount(int* pnCount)
+{
+    if (pnCount == NULL)
+    {
+        return FPD_ERR_INVALID_PARAMETER;
+    }
+    *pnCount = PROD_COUNT;
+    return FPD_OK;
+}
+
+int GetProdList(ProdInfo* pProdList, int nCount)
+{
+    int i;
+    if (pProdList == NULL && nCount > 0)
+    {
+        return FPD_ERR_INVALID_PARAMETER;
+    }
+    for (i = 0; i < nCount && i < PROD_COUNT; i++)
+    {
+        pProdList[i].nProdNo = g_prods[i].nProdNo;
+        CopyStr(pProdList[i].strProdName, g_prods[i].pszName, sizeof(pProdList[i].strProdName));
+    }
+    return FPD_OK;
+}
+
+int GetProdInfoEx(int nProdNo, ProdInfoEx* pInfo)
+{
+    const ProdDesc* prod = FindProd(nProdNo);
+    if (pInfo == NULL || prod == NULL)
+    {
+        return FPD_ERR_INVALID_PARAMETER;
+    }
+    memset(pInfo, 0, sizeof(ProdInfoEx));
+    pInfo->nProdNo = prod->nProdNo;
+    CopyStr(pInfo->strProdName, prod->pszName, sizeof(pInfo->strProdName));
+    pInfo->nFullWidth = prod->nFullWidth;
+    pInfo->nFullHeight = prod->nFullHeight;
+    pInfo->nPhysicalPixelSize = prod->nPhysicalPixelSize;
+    pInfo->nGateSize = prod->nGateSize;
+    pInfo->nGateEdge = prod->nGateEdge;
+    pInfo->nAfeChSize = prod->nAfeChSize;
+    return FPD_OK;
+}
+
+/* ---------- defect templates ---------- */
+
+#define DFT_COORD_BYTES 16
+#define DFT_COMMENT_BYTES 256
+
+typedef struct
+{
+    char szPath[MAX_PATH_LEN];
+    unsigned short nWidth;
+    unsigned short nHeight;
+    unsigned char* pDefects;
+    unsigned char coordinates[DFT_COORD_BYTES];
+    char comments[DFT_COMMENT_BYTES];
+    unsigned char fpdModeCoordinates[DFT_COORD_BYTES];
+} DefectTemplate;
+
+int OpenDefectTemplateFile(const char* pszFilePath, void** ppHandle, unsigned short* pnWidth, unsigned short* pnHeight,
+                           void** ppDefectBuf, void** ppCoordinateBuf, void** ppCommentsBuf, void** ppFpdModeCoordinateBuf)
+{
+    DefectTemplate* tmpl;
+    char magic[4];
+    size_t nPixels;
+    FILE* fp;
+    int bOk;
+
+    if (pszFilePath == NULL || ppHandle == NULL || pnWidth == NULL || pnHeight == NULL || ppDefectBuf == NULL
+        || ppCoordinateBuf == NULL || ppCommentsBuf == NULL || ppFpdModeCoordinateBuf == NULL)
+    {
+        return FPD_ERR_INVALID_PARAMETER;
+    }
+    tmpl = (DefectTemplate*)calloc(1, sizeof(DefectTemplate));
+    if (tmpl == NULL)
+    {
+        return FPD_ERR_INTERNAL;
+    }
+    MapPath(pszFilePath, tmpl->szPath, sizeof(tmpl->szPath));
+    fp = fopen(tmpl->szPath, "rb");
+    if (fp == NULL)
+    {
+        free(tmpl);
+        return FPD_ERR_FILE_NOT_FOUND;
+    }
+    bOk = fread(magic, 1, 4, fp) == 4 && memcmp(magic, "DFT1", 4) == 0
+        && fread(&tmpl->nWidth, sizeof(unsigned short), 1, fp) == 1
+        && fread(&tmpl->nHeight, sizeof(unsigned short), 1, fp) == 1;
+    nPixels = (size_t)tmpl->nWidth * tmpl->nHeight;
+    if (bOk)
+    {
+        tmpl->pDefects = (unsigned char*)malloc(nPixels > 0 ? nPixels : 1);
+        bOk = tmpl->pDefects != NULL
+            && fread(tmpl->pDefects, 1, nPixels, fp) == nPixels
+            && fread(tmpl->coordinates, 1, DFT_COORD_BYTES, fp) == DFT_COORD_BYTES
+            && fread(tmpl->comments, 1, DFT_COMMENT_BYTES, fp) == DFT_COMMENT_BYTES
+            && fread(tmpl->fpdModeCoordinates, 1, DFT_COORD_BYTES, fp) == DFT_COORD_BYTES;
+    }
+    fclose(fp);
+    if (!bOk)
+    {
+        free(tmpl->pDefects);
+        free(tmpl);
+        return FPD_ERR_INVALID_PARAMETER;
+    }
+    *ppHandle = tmpl;
+    *pnWidth = tmpl->nWidth;
+    *pnHeight = tmpl->nHeight;
+    *ppDefectBuf = tmpl->pDefects;
+    *ppCoordinateBuf = tmpl->coordinates;
+    *ppCommentsBuf = tmpl->comments;
+    *ppFpdModeCoordinateBuf = tmpl->fpdModeCoordinates;
+    return FPD_OK;
+}
+
+int SaveDefectTemplateFile(void* pHandle)
+{
+    DefectTemplate* tmpl = (DefectTemplate*)pHandle;
+    size_t nPixels;
+    FILE* fp;
+    int bOk;
+    if (tmpl == NULL)
+    {
+        return FPD_ERR_INVALID_PARAMETER;
+    }
+    fp = fopen(tmpl->szPath, "wb");
+    if (fp == NULL)
+    {
+        return FPD_ERR_FILE_NOT_FOUND;
+    }
+    nPixels = (size_t)tmpl->nWidth * tmpl->nHeight;
+    bOk = fwrite("DFT1", 1, 4, fp) == 4
+        && fwrite(&tmpl->nWidth, sizeof(unsigned short), 1, fp) == 1
+        && fwrite(&tmpl->nHeight, sizeof(unsigned short), 1, fp) == 1
+        && fwrite(tmpl->pDefects, 1, nPixels, fp) == nPixels
+        && fwrite(tmpl->coordinates, 1, DFT_COORD_BYTES, fp) == DFT_COORD_BYTES
+        && fwrite(tmpl->comments, 1, DFT_COMMENT_BYTES, fp) == DFT_COMMENT_BYTES
+        && fwrite(tmpl->fpdModeCoordinates, 1, DFT_COORD_BYTES, fp) == DFT_COORD_BYTES;
+    bOk = (fclose(fp) == 0) && bOk;
+    return bOk ? FPD_OK : FPD_ERR_EXECUTE;
+}
+
+int CloseDefectTemplateFile(void* pHandle)
+{
+    DefectTemplate* tmpl = (DefectTemplate*)pHandle;
+    if (tmpl == NULL)
+    {
+        return FPD_ERR_INVALID_PARAMETER;
+    }
+    free(tmpl->pDefects);
+    free(tmpl);
+    return FPD_OK;
+}
+
+/*
+ * Tags as defect every pixel inside the dummy borders that lies more than 3 standard
+ * deviations from the mean of that area. pnPointCount (if given) receives the count.
+ */
+int CalcDefectWithImageData(const unsigned short* pImageData, unsigned short nWidth, unsigned short nHeight,
+                            unsigned short nDummyTop, unsigned short nDummyBottom, unsigned short nDummyLeft,
+                            unsigned short nDummyRight, unsigned char* pDefectTags, void* pPoints, int* pnPointCount)
+{
+    double sum = 0.0;
+    double sumSq = 0.0;
+    double mean;
+    double var;
+    long n = 0;
+    int nDefects = 0;
+    int x;
+    int y;
+
+    (void)pPoints;
+    if (pImageData == NULL || pDefectTags == NULL || nWidth == 0 || nHeight == 0
+        || nDummyLeft + nDummyRight >= nWidth || nDummyTop + nDummyBottom >= nHeight)
+    {
+        return FPD_ERR_INVALID_PARAMETER;
+    }
+    memset(pDefectTags, 0, (size_t)nWidth * nHeight);
+    for (y = nDummyTop; y < nHeight - nDummyBottom; y++)
+    {
+        for (x = nDummyLeft; x < nWidth - nDummyRight; x++)
+        {
+            double v = pImageData[(size_t)y * nWidth + x];
+            sum += v;
+            sumSq += v * v;
+            n++;
+        }
+    }
+    mean = sum / n;
+    var = sumSq / n - mean * mean;
+    for (y = nDummyTop; y < nHeight - nDummyBottom; y++)
+    {
+        for (x = nDummyLeft; x < nWidth - nDummyRight; x++)
+        {
+            double d = pImageData[(size_t)y * nWidth + x] - mean;
+            if (d * d > 9.0 * var)
+            {
+                pDefectTags[(size_t)y * nWidth + x] = 1;
+                nDefects++;
+            }
+        }
+    }
+    if (pnPointCount != NULL)
+    {
+        *pnPointCount = nDefects;
+    }
+    return FPD_OK;
+}

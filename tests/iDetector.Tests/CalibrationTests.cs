@@ -1,0 +1,145 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text;
+using iDetector.PopupWnds;
+using Xunit;
+
+namespace iDetector.Tests
+{
+    /// <summary>The current calibration wizard, through its non-WPF classes.</summary>
+    public class CalibrationTests
+    {
+        static string NewDir()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "calib-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            return dir;
+        }
+
+        [Fact]
+        public void ApplicationModesParsedFromWorkDirIni()
+        {
+            string dir = NewDir();
+            File.WriteAllText(Path.Combine(dir, ApplicationMode.IniFileName),
+                "[ApplicationMode1]\nSubset=Mode1\nSubsetName=Mode1-Fluoro\nPGA=6\nBinning=1\nZoom=0\nFreq=30\nROIRange=(0, 0, 1023, 1023)\nExpMode=SeqScan\n" +
+                "[ApplicationMode2]\nSubset=Mode2\nFullWell=3,4\nBinning=2\nFreq=7.5\nCombwiseType=1\n");
+
+            List<ApplicationMode> modes = ApplicationMode.ParseIni(dir);
+
+            Assert.Equal(2, modes.Count);
+            Assert.Equal(new[] { 1, 2 }, modes.Select(m => m.Index));
+            Assert.Equal("6", modes[0].PGA);
+            Assert.True(modes[0].ExistedROIRange && modes[0].ExistedExpMode && !modes[0].NoZoom && !modes[0].ExistedCombwise);
+            Assert.Equal("Mode1-Fluoro", modes[0].SubsetName);
+            Assert.True(modes[1].PGAAsFull && modes[1].NoZoom && modes[1].ExistedCombwise && !modes[1].ExistedROIRange);
+            Assert.Equal(new List<int> { 3, 4 }, modes[1].PGAList);
+            Assert.Equal(7.5, modes[1].Freq);
+            Assert.Equal("Mode2", modes[1].SubsetName);
+
+            // a mode the detector changed is written back under the key it came from
+            modes[1].PGA = "5";
+            modes[1].Freq = 15;
+            ApplicationMode.UpdateAppMode2File(dir, modes[1]);
+            ApplicationMode reread = ApplicationMode.ParseIni(dir)[1];
+            Assert.True(reread.PGAAsFull);
+            Assert.Equal("5", reread.PGA);
+            Assert.Equal(15, reread.Freq);
+        }
+
+        [Fact]
+        public void AcquisitionModeListParsedFromXml()
+        {
+            string xml = "<ApplicationModeList><Mode><Index>1</Index><Activity>in use</Activity><AcqMode>STATIC</AcqMode>" +
+                "<Subset>Mode1</Subset><PGA>6</PGA><Binning>1</Binning><Freq>7.5</Freq></Mode>" +
+                "<Mode><Index>2</Index><Activity>invalid</Activity><Subset>Mode2</Subset></Mode></ApplicationModeList>";
+
+            List<AcquisitionMode> modes = AcquisitionMode.ParseAppModeList(xml, true);
+            Assert.Equal(2, modes.Count);
+            Assert.Equal("Mode1", modes[0].SubsetName);
+            Assert.Equal(7.5, modes[0].Freq);
+            Assert.Equal("invalid", modes[1].Activity);
+            // an imported list names no subsets; a broken or empty list gives null
+            Assert.Null(AcquisitionMode.ParseAppModeList(xml, false)[0].Subset);
+            Assert.Null(AcquisitionMode.ParseAppModeList("<ApplicationModeList><Mode>", false));
+            Assert.Null(AcquisitionMode.ParseAppModeList("<ApplicationModeList/>", false));
+        }
+
+        [Fact]
+        public void TemplateFileListParsedFromXml()
+        {
+            // the detector's HWCalibrationFileList, read the way the mode pages read it
+            string xml = "<HWCalibrationFileList><FileItem><Index>1</Index><Type>2</Type><PGA>6</PGA><Binning>1</Binning>" +
+                "<Activity>enable</Activity><Validity>valid</Validity><DespInfo>2024</DespInfo></FileItem>" +
+                "<FileItem><Index>2</Index><PGA>7</PGA><Binning>2</Binning></FileItem></HWCalibrationFileList>";
+            XmlParser reader = new XmlParser();
+            reader.LoadXml(xml);
+            List<string> index = reader.GetNodes("HWCalibrationFileList/FileItem/Index");
+            List<string> validity = reader.GetNodes("HWCalibrationFileList/FileItem/Validity");
+
+            Assert.Equal(new List<string> { "1", "2" }, index);
+            Assert.Equal((int)Enm_FileTypes.FILECORRECTEXGAINGN, Convert.ToInt32(reader.GetSingleNoteValue("HWCalibrationFileList/FileItem/Type")));
+            Assert.Single(validity);
+            Assert.Equal(new List<string> { "1", "2" }, reader.GetNodes("HWCalibrationFileList/FileItem/Binning"));
+        }
+
+        [Fact]
+        public void CalibrationPackagePackedAndUnpacked()
+        {
+            string workDir = NewDir() + Path.DirectorySeparatorChar;
+            Directory.CreateDirectory(Path.Combine(workDir, "Correct"));
+            var files = new Dictionary<string, byte[]>
+            {
+                { "Correct\\gain.gn", Enumerable.Range(0, 4096).Select(i => (byte)i).ToArray() },
+                { "iDetectorConfig.ini", Encoding.ASCII.GetBytes("[System]\nCalibOptimizeMode_Enable=1\n") },
+            };
+            CalibConfigFile package = new CalibConfigFile();
+            foreach (var file in files)
+            {
+                File.WriteAllBytes(workDir + file.Key, file.Value);
+                Assert.True(package.AddSection(".\\" + file.Key, File.ReadAllBytes(workDir + file.Key)));
+            }
+            string icfg = Path.Combine(workDir, "CalibConfig.icfg");
+            Assert.True(package.Save(icfg));
+
+            CalibConfigFile loaded = new CalibConfigFile();
+            Assert.True(loaded.Load(icfg));
+            List<byte[]> sections = loaded.GetDataSections();
+            Assert.Equal(sections.Count, loaded.GetDataSectionCount());
+            Assert.Equal(3 * files.Count, sections.Count);
+            // unpacked as the package window does: name, content, (reserved) per file
+            var unpacked = new Dictionary<string, byte[]>();
+            for (int i = 0; i < sections.Count; i += 3)
+            {
+                unpacked[Encoding.UTF8.GetString(sections[i]).Trim('\0').Substring(2)] = sections[i + 1];
+            }
+            Assert.Equal(files.Keys.OrderBy(k => k), unpacked.Keys.OrderBy(k => k));
+            foreach (var file in files)
+            {
+                Assert.Equal(file.Value, unpacked[file.Key]);
+            }
+            Assert.False(loaded.Load(Path.Combine(workDir, "iDetectorConfig.ini")));
+        }
+            [Fact]
+        public void DigitalGainTableWrittenAndReadBack()
+        {
+            string dir = NewDir();
+            var vm = new CorrectUI.ViewModel.DigitalGainVM(0, dir, 0);
+            vm.SelBinningValue = 2; vm.SelPGAValue = 6; vm.NewOriginSensitivity = 1.5f; vm.NewDestSensitivity = 2.5f;
+            vm.AddItem.Execute(null);
+            // the same binning/PGA pair updates its row instead of adding one
+            vm.NewOriginSensitivity = 1.25f; vm.NewDestSensitivity = 3f;
+            vm.AddItem.Execute(null);
+            vm.SelBinningValue = 1;
+            vm.AddItem.Execute(null);
+            vm.WriteToFile.Execute(null);
+
+            var reread = new CorrectUI.ViewModel.DigitalGainVM(0, dir, 0);
+            Assert.Equal(2, reread.DigitalGainMapList.Count);
+            var item = reread.DigitalGainMapList.Single(i => i.BinningValue == 2 && i.PGAValue == 6);
+            Assert.Equal(1.25f, item.OriginSensitivity);
+            Assert.Equal(3f, item.DestSensitivity);
+        }
+    }
+}

@@ -1,0 +1,212 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Runtime.InteropServices;
+using System.Threading;
+using iDetector.Core;
+using Xunit;
+
+namespace iDetector.Tests
+{
+    public class DetectorTests
+    {
+        const int ProductNo = 3;
+
+        static readonly FpdMgr Mgr = new FpdMgr();
+
+        static DetectorTests()
+        {
+            // The stand-in's "network": the detectors a scan finds and a connect reaches.
+            string settings = Path.Combine(Path.GetTempPath(), "fpdsdk-" + Guid.NewGuid().ToString("N") + ".ini");
+            File.WriteAllText(settings, "[Detector1]\nSN=DT0001\nProductNo=" + ProductNo + "\n");
+            Environment.SetEnvironmentVariable("FPDSDK_SETTINGS", settings);
+        }
+
+        static string WorkDir(string sn)
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "det-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            if (sn != null)
+            {
+                File.WriteAllText(Path.Combine(dir, "config.ini"), "[System]\nCfg_ProductNo=" + ProductNo + "\nCfg_SN=" + sn + "\n");
+            }
+            return dir;
+        }
+
+        // Records the events of a detector; Wait returns once an event with the ID has come.
+        class Events
+        {
+            public readonly List<int> Ids = new List<int>();
+            public TelmeNiaImageData Image;
+
+            public void OnSdkCallback(Detector sender, int nEventID, int nEventLevel, string strMsg, int nParam1, int nParam2, int nPtrParamLen, IntPtr pParam)
+            {
+                if (nEventID == 1001)
+                {
+                    TelmeNiaImage img = (TelmeNiaImage)Marshal.PtrToStructure(pParam, typeof(TelmeNiaImage));
+                    Image = new TelmeNiaImageData();
+                    Image.Write(ref img);
+                }
+                lock (Ids)
+                {
+                    Ids.Add(nEventID);
+                    Monitor.PulseAll(Ids);
+                }
+            }
+
+            public bool Wait(int nEventID, int nTimeout = 5000)
+            {
+                lock (Ids)
+                {
+                    while (!Ids.Contains(nEventID))
+                    {
+                        if (!Monitor.Wait(Ids, nTimeout))
+                        {
+                            return false;
+                        }
+                    }
+                    return true;
+                }
+            }
+        }
+
+        static Detector Connect(Events events)
+        {
+            int id = 0;
+            Assert.Equal((int)ErrorCode.NO_ERROR, Mgr.Create(WorkDir("DT0001"), ref id));
+            Detector det = Mgr.FindDetector(id);
+            det.SubscribeCBEvent(events.OnSdkCallback);
+            Assert.Equal((int)ErrorCode.ERROR_TASK_PENDING, det.Invoke(2));
+            Assert.True(events.Wait((int)IMGSDK.EventEnum.EN_DETECTOR_CONNECTION_EVENT));
+            Assert.True(events.Wait(4));
+            return det;
+        }
+
+        [Fact]
+        public void ConnectsThroughTheConnectionEvent()
+        {
+            Events events = new Events();
+            Detector det = Connect(events);
+            Assert.Equal(1, det.Prop_Attr_State);
+            Assert.Equal(Enm_ConnectionState.Conn_SWITCHED, (Enm_ConnectionState)det.Prop_Attr_ConnState);
+            Assert.Equal("DT0001", det.Prop_Attr_UROM_SerialNo);
+            Assert.Equal((int)ErrorCode.NO_ERROR, Mgr.Destroy(det.ID));
+            Assert.Null(Mgr.FindDetector(det.ID));
+        }
+
+        [Fact]
+        public void AcquireDeliversAnImageOfTheDetectorsSize()
+        {
+            Events events = new Events();
+            Detector det = Connect(events);
+            Assert.Equal((int)ErrorCode.ERROR_TASK_PENDING, det.Invoke((int)SDKCommand.SingleAcq));
+            Assert.True(events.Wait(1001));
+            Assert.Equal(det.Prop_Attr_Width, events.Image.nWidth);
+            Assert.Equal(det.Prop_Attr_Height, events.Image.nHeight);
+            Assert.Equal(det.Prop_Attr_Width * det.Prop_Attr_Height * 2, events.Image.ImgData.Length);
+            Mgr.Destroy(det.ID);
+        }
+
+        [Fact]
+        public void WrittenAttributeReadsBack()
+        {
+            int id = 0;
+            Mgr.Create(WorkDir("DT0001"), ref id);
+            Detector det = Mgr.FindDetector(id);
+            det.Prop_Cfg_ClearAcqParam_DelayTime = 1234;
+            Assert.Equal(1234, det.Prop_Cfg_ClearAcqParam_DelayTime);
+            Mgr.Destroy(id);
+        }
+
+        [Fact]
+        public void MonitoredAttributeChangeIsReported()
+        {
+            int id = 0;
+            Mgr.Create(WorkDir("DT0001"), ref id);
+            Detector det = Mgr.FindDetector(id);
+            int attr = (int)Enm_AttrId.Cfg_ClearAcqParam_DelayTime;
+            List<int> changed = new List<int>();
+            List<string> props = new List<string>();
+            det.AttrChangingMonitor.AttrValChangedEvent += (nAttrID, strName) => changed.Add(nAttrID);
+            det.PropertyChanged += (s, e) => props.Add(e.PropertyName);
+
+            // Added twice and released once: still watched.
+            det.AttrChangingMonitor.AddRef(attr);
+            det.AttrChangingMonitor.AddRef(new[] { attr });
+            det.AttrChangingMonitor.ReleaseRef(attr);
+            Mgr.DoCheckAttrValChanging();
+            Assert.Empty(changed);
+
+            det.Prop_Cfg_ClearAcqParam_DelayTime = 77;
+            Mgr.DoCheckAttrValChanging();
+            Assert.Equal(new[] { attr }, changed);
+            Assert.Equal(new[] { "Prop_Cfg_ClearAcqParam_DelayTime" }, props);
+            Assert.Equal(77, det.AttrChangingMonitor.FindItem(attr).var.val.nVal);
+
+            // Released as often as added: no longer watched.
+            det.AttrChangingMonitor.ReleaseRef(new[] { attr });
+            det.Prop_Cfg_ClearAcqParam_DelayTime = 78;
+            Mgr.DoCheckAttrValChanging();
+            Assert.Single(changed);
+            Assert.Null(det.AttrChangingMonitor.FindItem(attr));
+            Mgr.Destroy(id);
+        }
+
+        [Fact]
+        public void ScanReportsTheConfiguredDetectors()
+        {
+            FpdMgr mgr = new FpdMgr();
+            int notified = 0;
+            mgr.ScanResultNotify += (s, e) => notified++;
+            mgr.StartScan();
+            Assert.Equal(1, notified);
+            DetectorProfile profile = Assert.Single(mgr.ScanProfiles);
+            Assert.Equal("DT0001", profile.strSN);
+            Assert.Equal(ProductNo, profile.nProdNo);
+        }
+
+        [Fact]
+        public void MistakesReturnTheSdkErrorAndRaiseNoEvent()
+        {
+            int id = -1;
+            Assert.NotEqual((int)ErrorCode.NO_ERROR, Mgr.Create(WorkDir(null), ref id));
+            Assert.NotEqual((int)ErrorCode.NO_ERROR, Mgr.Destroy(12345));
+            Assert.Null(Mgr.FindDetector(12345));
+
+            // A detector the SDK does not know answers every command with an error.
+            Events events = new Events();
+            Detector unknown = new Detector(12345);
+            unknown.SubscribeCBEvent(events.OnSdkCallback);
+            int nResult = unknown.Invoke(2);
+            Assert.NotEqual((int)ErrorCode.NO_ERROR, nResult);
+            Assert.NotEqual((int)ErrorCode.ERROR_TASK_PENDING, nResult);
+            Assert.False(events.Wait(4, 500));
+            Assert.Empty(events.Ids);
+        }
+
+        [Fact]
+        public void HandlerSubscribedTwiceIsCalledOnceAndGoneAfterOneUnsubscribe()
+        {
+            Events events = new Events();
+            Detector det = Connect(events);
+            det.SubscribeCBEvent(events.OnSdkCallback);
+            lock (events.Ids)
+            {
+                events.Ids.Clear();
+            }
+            det.Invoke((int)SDKCommand.SingleAcq);
+            Assert.True(events.Wait(4));
+            Assert.Single(events.Ids.FindAll(e => e == 1001));
+
+            det.UnSubscribeCBEvent(events.OnSdkCallback);
+            lock (events.Ids)
+            {
+                events.Ids.Clear();
+            }
+            det.Invoke((int)SDKCommand.SingleAcq);
+            Assert.False(events.Wait(4, 500));
+            Assert.Empty(events.Ids);
+            Mgr.Destroy(det.ID);
+        }
+    }
+}
