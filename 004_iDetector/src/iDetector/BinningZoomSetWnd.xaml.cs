@@ -1,7 +1,6 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
-// using FPD.Detector; dropped: no such namespace exists in the program.
 using System.ComponentModel;
 using System.Runtime.InteropServices;
 

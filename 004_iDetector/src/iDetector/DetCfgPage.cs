@@ -5,7 +5,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Threading;
 using System.Runtime.InteropServices;
-// using DataModelLib; dropped: no such namespace exists in the program.
 
 namespace iDetector
 {

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
-// (using DataModel dropped: FPDCorrFileList is in iDetector)
 namespace iDetector
 {
     /// <summary>

@@ -5,7 +5,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
-// using FPD.Detector; dropped: no such namespace exists in the program.
 using System.ComponentModel;
 
 namespace iDetector
