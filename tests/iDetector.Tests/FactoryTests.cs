@@ -28,11 +28,11 @@ namespace iDetector.Tests
         public void SaveToBin_WritesRowsIntoDataAndMask()
         {
             FacBinParser parser = new FacBinParser(0);
-            parser.SetAttr(3001, Int(0x1234));                 // model: 2 bytes at 0, fixed
+            parser.SetAttr(SdkInterface.Attr_FROM_ProductNo, Int(0x1234));   // model: 2 bytes at 0, fixed
             parser.SetAttr(3086, Int(7));                      // 1 byte at 40, changeable
             parser.SetAttr(3023, Int(0x00030010));             // low half at 71, high half at 290
-            parser.SetAttr(3036, Str("192.168.1.20"));         // IP at 95
-            parser.SetAttr(3037, Str("0011223344AA"));         // MAC at 99
+            parser.SetAttr(SdkInterface.Attr_FROM_SrcIP_W, Str("192.168.1.20"));   // IP at 95
+            parser.SetAttr(SdkInterface.Attr_FROM_SrcMAC_W, Str("0011223344AA"));  // MAC at 99
             parser.SetAttr(3117, Int(5));                      // 14-byte field, a 4-byte value
 
             string path = Path.GetTempFileName();

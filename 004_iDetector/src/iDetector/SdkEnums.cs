@@ -3,8 +3,8 @@ using System;
 namespace iDetector
 {
     // Attribute IDs of the detector SDK. Groups: Cfg_ 1xxx (config.ini items), UROM_ 2xxx read /
-    // 25xx write, FROM_ 3xxx read / 35xx write, Wifi_ 45xx, WifiStatu_ 46xx, Attr_ 5xxx (run time),
-    // Network_ 55xx/56xx, Prod_ 1xx (product info).
+    // 25xx write, FROM_ 3xxx read / 35xx write (fields of the factory ROM image, other FROM_ 8xxx),
+    // Wifi_ 45xx, WifiStatu_ 46xx, Attr_ 5xxx (run time), Network_ 55xx/56xx, Prod_ 1xx (product info).
     public enum Enm_AttrId
     {
         Attr_Prod_FullWidth = 101,
@@ -96,13 +96,13 @@ namespace iDetector
         Attr_UROM_ZoomMode_W = 2585,
 
         Attr_FROM_ProductNo = 3001,
-        Attr_FROM_BinningMode = 3002,
-        Attr_FROM_SerialNo_W = 3501,
-        Attr_FROM_TriggerMode_W = 3502,
-        Attr_FROM_SetDelayTime_W = 3503,
-        Attr_FROM_ExpWindowTime_W = 3504,
-        Attr_FROM_PrepCapMode_W = 3505,
-        Attr_FROM_InnerSubFlow_W = 3506,
+        Attr_FROM_BinningMode = 8044,       // SdkInterface.Attr_FROM_BinningMode_W
+        Attr_FROM_SerialNo_W = 3002,
+        Attr_FROM_TriggerMode_W = 8038,
+        Attr_FROM_SetDelayTime_W = 8068,
+        Attr_FROM_ExpWindowTime_W = 8072,
+        Attr_FROM_PrepCapMode_W = 8048,
+        Attr_FROM_InnerSubFlow_W = 8117,    // SdkInterface.Attr_FROM_InnerSubFlowSwitch_W
 
         WIFI_ENABLE = 4500,
         Attr_Wifi_Enable = 4500,
@@ -2405,25 +2405,25 @@ namespace iDetector
         Gainfile = 2,
         FILE_TYPE_GAIN = 2,
         FILECORRECTEXGAINGN = 2,
-        Enm_File_Defect = 3,
-        Enm_Fpd_Defect = 3,
-        FT_Defect = 3,
-        Defect = 3,
-        FILE_TYPE_DEFECT = 3,
-        CORR_DEFECT = 3,
-        FILECORRECTEXDEFECT = 3,
-        Enm_File_Lag = 4,
-        Enm_Fpd_Lag = 4,
-        FILE_TYPE_LAG = 4,
-        LLagfile = 4,
-        LagUse = 4,
-        FactoryGain = 5,
-        FILE_TYPE_FAC_GAIN = 5,
-        FILE_TYPE_FAC_DEFECT = 6,
-        FILECORRECTEXDEFECT_FACTORY = 6,
-        Enm_FileType_Gain2 = 7,
+        Enm_File_Defect = 4,
+        Enm_Fpd_Defect = 4,
+        FT_Defect = 4,
+        Defect = 4,
+        FILE_TYPE_DEFECT = 4,
+        CORR_DEFECT = 4,
+        FILECORRECTEXDEFECT = 4,
+        Enm_File_Lag = 5,
+        Enm_Fpd_Lag = 5,
+        FILE_TYPE_LAG = 5,
+        LLagfile = 5,
+        LagUse = 5,
+        FactoryGain = 6,
+        FILE_TYPE_FAC_GAIN = 6,
+        FILE_TYPE_FAC_DEFECT = 7,
+        FILECORRECTEXDEFECT_FACTORY = 7,
+        Enm_FileType_Gain2 = 8,
         DynamicGain = 2,    // the window passes FT_Gain / FT_Defect, the dynamic page tests these spellings
-        DynamicDefect = 3,
+        DynamicDefect = 4,
         Enm_File_ModelG = 10,
         Enm_File_ModelD = 11,
         Enm_File_FactoryModelG = 12,

@@ -321,10 +321,11 @@ namespace iDetector
         public const int GEV_STATUS_WRITE_CHECK_FAIL = (int)ErrorCode.ERR_DEVICE_NOT_FOUND;
 
         // Factory ROM attributes: each read ID and the ID its new value is written to. Names that
-        // Enm_AttrId also holds take its value.
-        public const int Attr_FROM_SrcMAC_W_SetVal = 8001;
+        // Enm_AttrId also holds take its value. Fields of the ROM image take FacBinParser's read ID
+        // and write to read ID + 500 (3127 to 3623, as FacBinParser pairs them); the rest 8xxx.
+        public const int Attr_FROM_SrcMAC_W_SetVal = 3537;
         public const int Attr_FROM_SerialNo_W = (int)Enm_AttrId.Attr_FROM_SerialNo_W;
-        public const int Attr_FROM_SerialNo_W_SetVal = 8003;
+        public const int Attr_FROM_SerialNo_W_SetVal = 3502;
         public const int Attr_FROM_ProductNo = (int)Enm_AttrId.Attr_FROM_ProductNo;
         public const int Attr_FROM_SubProductNo = 8005;
         public const int Attr_FROM_SubProductNo_W_SetVal = 8006;
@@ -346,19 +347,19 @@ namespace iDetector
         public const int Attr_FROM_McuFwVersion = 8022;
         public const int Attr_FROM_ProtocolVer_Host = 8023;
         public const int Attr_FROM_ProtocolVer_Edition = 8024;
-        public const int Attr_FROM_SrcIP_W = 8025;
-        public const int Attr_FROM_SrcIP_W_SetVal = 8026;
-        public const int Attr_FROM_SrcMAC_W = 8027;
-        public const int Attr_FROM_DestPort_W = 8028;
-        public const int Attr_FROM_DestPort_W_SetVal = 8029;
-        public const int Attr_FROM_DestIP_W = 8030;
-        public const int Attr_FROM_DestIP_W_SetVal = 8031;
-        public const int Attr_FROM_DestMAC_W = 8032;
-        public const int Attr_FROM_DestMAC_W_SetVal = 8033;
-        public const int Attr_FROM_SyncBoxIP_W = 8034;
-        public const int Attr_FROM_SyncBoxIP_W_SetVal = 8035;
-        public const int Attr_FROM_CbxIp_W = 8036;
-        public const int Attr_FROM_CbxIp_W_SetVal = 8037;
+        public const int Attr_FROM_SrcIP_W = 3036;
+        public const int Attr_FROM_SrcIP_W_SetVal = 3536;
+        public const int Attr_FROM_SrcMAC_W = 3037;
+        public const int Attr_FROM_DestPort_W = 3038;
+        public const int Attr_FROM_DestPort_W_SetVal = 3538;
+        public const int Attr_FROM_DestIP_W = 3039;
+        public const int Attr_FROM_DestIP_W_SetVal = 3539;
+        public const int Attr_FROM_DestMAC_W = 3040;
+        public const int Attr_FROM_DestMAC_W_SetVal = 3540;
+        public const int Attr_FROM_SyncBoxIP_W = 3041;
+        public const int Attr_FROM_SyncBoxIP_W_SetVal = 3541;
+        public const int Attr_FROM_CbxIp_W = 3127;
+        public const int Attr_FROM_CbxIp_W_SetVal = 3623;
         public const int Attr_FROM_TriggerMode_W = (int)Enm_AttrId.Attr_FROM_TriggerMode_W;
         public const int Attr_FROM_TriggerMode_W_SetVal = 8039;
         public const int Attr_FROM_FluroSyncSwitch_W = 8040;
