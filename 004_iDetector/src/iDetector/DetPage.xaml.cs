@@ -407,7 +407,7 @@ namespace iDetector
                     {
                         ShowTipMessage("Control Box Offline");
                     }
-                    else if (2 == nParam2)
+                    else if (2 == nParam1)
                     {
                         ShowTipMessage("Control Box Connection High Latency");
                     }
