@@ -710,8 +710,9 @@ static const EnumDesc g_enum_Wifi_CountryCode[] =
 static const EnumDesc g_enum_Wifi_BandWidth[] =
 {
     { 0, "20MHz" },
-    { 1, "40MHz" },
-    { 2, "80MHz" },
+    { 1, "40MHz+" },
+    { 2, "40MHz-" },
+    { 3, "80MHz" },
 };
 
 static const EnumDesc g_enum_Wifi_Channel[] =

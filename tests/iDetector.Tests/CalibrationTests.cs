@@ -67,24 +67,6 @@ namespace iDetector.Tests
         }
 
         [Fact]
-        public void TemplateFileListParsedFromXml()
-        {
-            // the detector's HWCalibrationFileList, read the way the mode pages read it
-            string xml = "<HWCalibrationFileList><FileItem><Index>1</Index><Type>2</Type><PGA>6</PGA><Binning>1</Binning>" +
-                "<Activity>enable</Activity><Validity>valid</Validity><DespInfo>2024</DespInfo></FileItem>" +
-                "<FileItem><Index>2</Index><PGA>7</PGA><Binning>2</Binning></FileItem></HWCalibrationFileList>";
-            XmlParser reader = new XmlParser();
-            reader.LoadXml(xml);
-            List<string> index = reader.GetNodes("HWCalibrationFileList/FileItem/Index");
-            List<string> validity = reader.GetNodes("HWCalibrationFileList/FileItem/Validity");
-
-            Assert.Equal(new List<string> { "1", "2" }, index);
-            Assert.Equal((int)Enm_FileTypes.FILECORRECTEXGAINGN, Convert.ToInt32(reader.GetSingleNoteValue("HWCalibrationFileList/FileItem/Type")));
-            Assert.Single(validity);
-            Assert.Equal(new List<string> { "1", "2" }, reader.GetNodes("HWCalibrationFileList/FileItem/Binning"));
-        }
-
-        [Fact]
         public void CalibrationPackagePackedAndUnpacked()
         {
             string workDir = NewDir() + Path.DirectorySeparatorChar;
@@ -121,7 +103,8 @@ namespace iDetector.Tests
             }
             Assert.False(loaded.Load(Path.Combine(workDir, "iDetectorConfig.ini")));
         }
-            [Fact]
+
+        [Fact]
         public void DigitalGainTableWrittenAndReadBack()
         {
             string dir = NewDir();

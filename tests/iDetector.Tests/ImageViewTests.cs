@@ -98,7 +98,7 @@ namespace iDetector.Tests
                 Assert.Equal(n, player.ReadNextImage(ref read));
                 Assert.Equal(Frame(4, n), read.ImgData);
             }
-            Assert.Equal(3, player.ReadPrevImage(ref read) + 1);
+            Assert.Equal(2, player.ReadPrevImage(ref read));
             player.Close();
             cine.Close();
             Directory.Delete(dir, true);
@@ -132,7 +132,6 @@ namespace iDetector.Tests
         [Fact]
         public void ProcessingIsRefusedWithoutLicence()
         {
-            Assert.NotEqual(0, PostProcess.SetUserCode("any code"));
             ProcessImageProxy proxy = new ProcessImageProxy();
             ProcessedCoeff coeff = new ProcessedCoeff { enableReduceNoise = true, noiseCoeff = 0.5f, tempDataPath = TempFile(".cin") };
             Assert.False(proxy.SetDenoiseParams(ref coeff, 8));

@@ -105,6 +105,18 @@ namespace iDetector.Tests
         }
 
         [Fact]
+        public void PublicPartOfTheLocationMacs_KeepsLeadingZeros()
+        {
+            Server(1, 1, RangeA + 0x100, RangeA + 0x1FF, RangeA + 0x110);
+
+            dispatcher.Init("alice", "secret1");
+            Assert.Equal(0, dispatcher.ValidateUserInfo());
+            System.Collections.Generic.List<string> parts;
+            Assert.Equal(0, dispatcher.GetPublicPartMACAddress(out parts));
+            Assert.Equal(new[] { "001122" }, parts);
+        }
+
+        [Fact]
         public void NoMacLeft_ReturnsTheErrorCode()
         {
             Server(1, 1, RangeA + 0x300, RangeA + 0x3FF, RangeA + 0x400);

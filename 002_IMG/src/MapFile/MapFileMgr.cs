@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.IO.MemoryMappedFiles;
 using iDetector;
 
@@ -17,8 +16,6 @@ namespace MapFile
     {
         RAM = 0,
         FSM_LOCAL_MEM = RAM,
-        DISK = 1,
-        FSM_LOCAL_DISK = DISK,
     }
 
     /// <summary>
@@ -35,23 +32,20 @@ namespace MapFile
             public int Height;
             public int Length;
             public TelmeNiaVariantMapItem[] Params;
-            public string CinePath;
             public int Frames;
         }
 
         private readonly object mLocker = new object();
-        private readonly int mIndex;
-        private readonly Enum_FileStoreMedium mMedium;
         private MemoryMappedFile mMapFile;
-        private string mDiskPath;
         private long mSlotSize;
         private SlotInfo[] mSlots = new SlotInfo[0];
         private List<int> mOrder = new List<int>();
 
+        /// <summary>
+        /// Every caller keeps its images in memory (RAM), so the map is an anonymous one.
+        /// </summary>
         public MapFileMgr(int index, Enum_FileStoreMedium medium)
         {
-            mIndex = index;
-            mMedium = medium;
         }
 
         public void CreateFileMap(int number, int slotSize)
@@ -63,15 +57,7 @@ namespace MapFile
                 mSlots = new SlotInfo[number];
                 mOrder.Clear();
                 long capacity = Math.Max(1, number * mSlotSize);
-                if (Enum_FileStoreMedium.DISK == mMedium)
-                {
-                    mDiskPath = Path.Combine(Path.GetTempPath(), string.Format("iDetectorImageMap_{0}.dat", mIndex));
-                    mMapFile = MemoryMappedFile.CreateFromFile(mDiskPath, FileMode.Create, null, capacity);
-                }
-                else
-                {
-                    mMapFile = MemoryMappedFile.CreateNew(null, capacity);
-                }
+                mMapFile = MemoryMappedFile.CreateNew(null, capacity);
             }
         }
 
@@ -170,7 +156,7 @@ namespace MapFile
                 {
                     return;
                 }
-                mSlots[slot] = new SlotInfo { Type = Enum_ItemType.CineImage, Width = width, Height = height, CinePath = path, Frames = totalFrames };
+                mSlots[slot] = new SlotInfo { Type = Enum_ItemType.CineImage, Width = width, Height = height, Frames = totalFrames };
             }
         }
 
@@ -208,10 +194,6 @@ namespace MapFile
                 {
                     mMapFile.Dispose();
                     mMapFile = null;
-                }
-                if (mDiskPath != null && File.Exists(mDiskPath))
-                {
-                    File.Delete(mDiskPath);
                 }
                 mOrder.Clear();
             }

@@ -78,7 +78,6 @@ namespace iDetector
         private readonly object mLocker = new object();
         private SortedDictionary<int, byte[]> mImages = new SortedDictionary<int, byte[]>();
         private int mEnergyCount;
-        private string mWorkDir;
 
         /// <summary>
         /// energyType: bit mask of the energies a frame set holds; 0 switches subtraction off.
@@ -88,7 +87,6 @@ namespace iDetector
             lock (mLocker)
             {
                 mEnergyCount = Convert.ToString(energyType, 2).Count(c => c == '1');
-                mWorkDir = workDir;
                 mImages.Clear();
             }
         }

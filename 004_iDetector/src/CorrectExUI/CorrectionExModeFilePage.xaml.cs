@@ -329,7 +329,6 @@ namespace iDetector.CorrectExUI
                 int nReturn = SdkInvokeProxy.Invoke((int)EM_DETECTOR_FUNC.DETECTOR_FUNC_SET_SUBSET, _mCurMode.Subset);
                 if (0 == nReturn)
                 {
-                    // mended: the match result was thrown away; select the row as the area path does
                     SwitchApplicationMode(_mCurMode);
                 }
             }
@@ -404,7 +403,6 @@ namespace iDetector.CorrectExUI
                 }
                 if (true == selMode.ExistedDigitalBinning)
                 {
-                    // mended: combined with the combwise result instead of overwriting it
                     isequal = isequal && selMode.DigitalBinning == Instance.Prop_Attr_UROM_DigitalBinning;
                 }
             }

@@ -11,7 +11,7 @@ namespace iDetector.CorrectExUI
     /// </summary>
     public partial class GenerateRegistrationPage : UserControl
     {
-        private iDetector.DetectorInfo Instance; // mended: a struct cannot be null
+        private iDetector.DetectorInfo Instance;
         private GenerateRegistrationPageVM GenPageVM;
         private bool bEnableSkip;
         public GenerateRegistrationPage(iDetector.DetectorInfo instance)

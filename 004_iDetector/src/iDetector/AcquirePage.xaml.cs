@@ -3047,8 +3047,8 @@ namespace iDetector
         }
 
         /// <summary>
-        /// Sets SW lag correction. The first commit names no lag bit; the SW bit left free
-        /// between gain (0x40000) and defect (0x100000) is used.
+        /// Sets SW lag correction. No lag bit is named anywhere; the SW bit left free between
+        /// gain (0x40000) and defect (0x100000) is used.
         /// </summary>
         /// <param name="bReset">是否清除</param>
         /// <returns>执行结果</returns>
@@ -3544,7 +3544,6 @@ namespace iDetector
                     SingleAcqBtn.Visibility = Visibility.Visible;
                     PrepAcqBtn.Visibility = Visibility.Collapsed;
                     StartAcqBtn.Visibility = Visibility.Collapsed;
-                    SingleAcqBtn.Visibility = Visibility.Collapsed;
                     StopAcqBtn.Visibility = Visibility.Collapsed;
                     SeqAcq.Visibility = Visibility.Collapsed;
                     OQCSeqSave.Visibility = Visibility.Collapsed;

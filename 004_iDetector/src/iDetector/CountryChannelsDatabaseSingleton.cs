@@ -114,8 +114,8 @@ namespace iDetector
         /// <summary>
         /// Returns true only when strPath validates and is opened. If strPath is missing, the
         /// method returns false when nothing was loaded before; otherwise it reopens the previous
-        /// file and still throws. If strPath is invalid, it falls back to the previous file when
-        /// one is loaded, and throws only if that file no longer validates.
+        /// file and still throws. If strPath is invalid, it does the same: it reopens the previous
+        /// file when one is loaded, and throws.
         /// </summary>
         public bool ChangeLoadPath(string strPath)
         {

@@ -714,14 +714,15 @@ namespace iDetector
 	            // no case.
 	            switch (_currentTabitem.Name)
 	            {
+		            case "_tabItemModeFilesStatic":
 		            case "_tabItemModeFiles":
 			            // Only when leaving the mode-file tab and bIsActiveSubset is set is the
 			            // subset picked there pushed to the gain, defect and gain&defect pages, so
 			            // they work on the same subset.
 			            if (bIsActiveSubset)
                         {
-							string CurSubset; // mended: GetActiveSubset/SetCurSubset use the subset's name (string)
-							if (this._tabCalibration.Items.Contains(_modeFileStaticPage))
+							string CurSubset;
+							if (this._tabCalibration.Items.Contains(_tabItemModeFilesStatic))
 								CurSubset = this._modeFileStaticPage.GetActiveSubset();
 							else
 								CurSubset = this._modeFilePage.GetActiveSubset();

@@ -21,7 +21,8 @@ namespace iDetector
         {
             Dispatcher.Invoke(() =>
             {
-                if (IsLoaded)
+                // IsVisible, not IsLoaded: a result event can arrive before Loaded has fired
+                if (IsVisible)
                 {
                     Close();
                 }

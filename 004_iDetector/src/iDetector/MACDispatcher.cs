@@ -634,7 +634,7 @@ namespace iDetector
                 for (int index = 0; index < serverIDs.Count; ++index)
                 {
                     //文件MAC拆封，取公共部分
-                    string MAC = Convert.ToString(serverIDs[index], 16);
+                    string MAC = Convert.ToString(serverIDs[index], 16).PadLeft(12, '0');
                     parts.Add(MAC.Substring(0, 6).ToUpper());                    
                 }
 

@@ -366,7 +366,7 @@ namespace iDetector
         public const int Attr_FROM_FluroSyncSwitch_W_SetVal = 8041;
         public const int Attr_FROM_DynamicMode = 8042;
         public const int Attr_FROM_DynamicMode_W = 8043;
-        public const int Attr_FROM_BinningMode_W = 8044;
+        public const int Attr_FROM_BinningMode_W = (int)Enm_AttrId.Attr_FROM_BinningMode;
         public const int Attr_FROM_BinningMode_W_SetVal = 8045;
         public const int Attr_FROM_ZoomMode_W = 8046;
         public const int Attr_FROM_ZoomMode_W_SetVal = 8047;
@@ -439,7 +439,7 @@ namespace iDetector
         public const int Attr_FROM_ImageIndexChannelMode_W_SetVal = 8114;
         public const int Attr_FROM_ImageIndexChannelProtocol_W = 8115;
         public const int Attr_FROM_ImageIndexChannelProtocol_W_SetVal = 8116;
-        public const int Attr_FROM_InnerSubFlowSwitch_W = 8117;
+        public const int Attr_FROM_InnerSubFlowSwitch_W = (int)Enm_AttrId.Attr_FROM_InnerSubFlow_W;
         public const int Attr_FROM_InnerSubFlowSwitch_W_SetVal = 8118;
         public const int Attr_FROM_AutoSleepIdleTime_W = 8119;
         public const int Attr_FROM_AutoSleepIdleTime_W_SetVal = 8120;

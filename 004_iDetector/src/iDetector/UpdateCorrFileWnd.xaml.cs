@@ -154,7 +154,7 @@ namespace iDetector
             ArrayList commBoxList = new ArrayList(2);
             this.xFileType.ItemsSource = commBoxList;
             this.xFileType.DisplayMemberPath = "Name";
-            this.xFileType.SelectedValuePath = "Value"; // mended: was SelectedValue, the path was meant
+            this.xFileType.SelectedValuePath = "Value";
 
             commBoxList.Add(new ListItem() { Name = Enm_FileTypes.Enm_File_Gain.ToString(), Value = (int)Enm_FileTypes.Enm_File_Gain });
             commBoxList.Add(new ListItem() { Name = Enm_FileTypes.Enm_File_Defect.ToString(), Value = (int)Enm_FileTypes.Enm_File_Defect });

@@ -416,15 +416,14 @@ namespace iDetector.CorrectExUI.ViewModel
                                    int nPtrParamLen, IntPtr pParam)
         {
             ExtendDetector.NotifyEvent(nEventID, nParam1, nParam2);
-            // Mended: the abort is signalled here, on the SDK thread. Queued to the UI thread it
-            // could only run after AbortCalibration's WaitOne there had timed out (3 s every cancel).
+            // The abort is signalled here, on the SDK thread, while AbortCalibration waits for it on
+            // the UI thread.
             if ((int)Enm_CallbackEvent.CBEvent_Abort == nEventID && null != this.AbortFinished)
             {
                 this.AbortFinished.Set();
             }
 
-            // Marshalled to the UI thread. Only the abort event acts; the other cases are
-            // placeholders.
+            // Marshalled to the UI thread; every case is a placeholder (the abort is signalled above).
             DetInstance.Shell.ParentUI.Dispatcher.BeginInvoke(
                 new System.Action(() =>
                 {

@@ -124,7 +124,7 @@ namespace iDetector.CorrectExUI.ViewModel
         public GenerateRegistrationPageVM(DetectorInfo instance)
         {
             Instance = instance;
-            timer = new UITimer(1000, new Action(TimerTick)); // mended: the countdown ticks once a second (was 1 ms)
+            timer = new UITimer(1000, new Action(TimerTick));
             ButtonEnable(false);
 
             bCorrectTemplating = false;

@@ -471,15 +471,15 @@ namespace iDetector.CorrectExUI.ViewModel
         }
 
         /// <summary>
-        /// GainDose is assigned only in InitList. This override relies on the main constructor or a
+        /// GainDose is assigned only in InitList. This method relies on the main constructor or a
         /// successful init having run first.
         /// </summary>
-        protected override void SetSuggestedKv()
+        protected void SetSuggestedKv()
         {
             SetSuggestedKv(GainDose.GetDoseInfo());
         }
 
-        protected override int SelectImage(int frameIndex)
+        protected int SelectImage(int frameIndex)
         {
             // Frame 0 of the image list is used, at the caller's frame index.
             return DetInstance.InvokeProxy.Invoke((int)PROXY_TYPE.PROXY_SELECT_IMAGE, 0, frameIndex);

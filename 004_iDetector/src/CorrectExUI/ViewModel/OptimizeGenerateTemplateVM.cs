@@ -1284,16 +1284,6 @@ namespace iDetector.CorrectExUI.ViewModel
             SuggestedKvValue = KvInfo;
         }
 
-        // Mended: the hooks OptimizeGenerateGainDefectPageVM overrides, declared as in GenerateExTemplatePageVM.
-        protected virtual void SetSuggestedKv()
-        {
-        }
-
-        protected virtual int SelectImage(int frameIndex)
-        {
-            return 0;
-        }
-
         /// <summary>
         /// The state during acquisition: start is locked, generate and download wait until
         /// GroupAcquireFinished.

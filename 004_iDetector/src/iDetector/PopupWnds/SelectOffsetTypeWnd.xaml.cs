@@ -16,8 +16,7 @@ namespace iDetector.PopupWnds
 
         /// <summary>
         /// Result read by the caller after the dialog returns true; it keeps None when the dialog
-        /// closes without a choice. (Mended: members were spelled NONE / PRESET_OFFSET_PRE_HW /
-        /// PRESET_OFFSET_POST_SW; the enum's None / HWPreOffset / SWPostOffset are used.)
+        /// closes without a choice.
         /// </summary>
         public int _setCorrectOption = (int)PresetOffsetOption.None;
 
