@@ -1235,7 +1235,7 @@ static void DoAcquire(Detector* det)
     tags[0].varMapVal.val.nVal = nFrameNo;
     tags[1].nMapKey = TAG_ENERGY_INDEX;
     tags[1].varMapVal.vt = VT_INT;
-    tags[1].varMapVal.val.nVal = 0;
+    tags[1].varMapVal.val.nVal = 1;   /* single energy: the first energy, counted from 1 */
 
     memset(&image, 0, sizeof(image));
     image.nWidth = nWidth;

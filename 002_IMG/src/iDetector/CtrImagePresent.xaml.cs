@@ -24,7 +24,7 @@ namespace iDetector
         private CineBufferProxy mCineProxy;
         private ProcessImageProxy mProcessor = new ProcessImageProxy();
         private TelmeNiaImageData mCurImage;
-        private List<int> mTftList = new List<int> { 0 };
+        private List<int> mTftList = new List<int> { 1 };
         private bool mUpdateImageList = true;
         private bool mFullSizeDisplay;
         private bool mAutoWWWL;

@@ -24,7 +24,13 @@ namespace iDetector
                     return defaultValue;
                 }
                 string line = lines[index];
-                return line.Substring(line.IndexOf('=') + 1).Trim();
+                string value = line.Substring(line.IndexOf('=') + 1).Trim();
+                // As in the Win32 call, one pair of enclosing quotes is dropped.
+                if (value.Length >= 2 && (value[0] == '"' || value[0] == '\'') && value[value.Length - 1] == value[0])
+                {
+                    value = value.Substring(1, value.Length - 2);
+                }
+                return value;
             }
         }
 
@@ -41,11 +47,11 @@ namespace iDetector
             return value.Length;
         }
 
-        /// <summary>The leading integer of the value, or the default when the key is missing.</summary>
+        /// <summary>The leading integer of the value (0 when it has none), or the default when the key is missing or empty.</summary>
         public static uint GetPrivateProfileInt(string section, string key, int defaultValue, string filePath)
         {
             string value = GetPrivateProfileString(section, key, null, filePath);
-            if (value == null)
+            if (string.IsNullOrEmpty(value))
             {
                 return (uint)defaultValue;
             }

@@ -1477,8 +1477,12 @@ namespace iDetector
 						}
 	           
 						EnableDetListView();
-						// The page stays in the container (see RemovePage). Only its tooltip
-						// handlers are detached.
+						// The failed connect's page is released (as AddPage releases a stale
+						// page) and taken out of the container.
+						if (item.Page != null)
+						{
+							item.Page.Release();
+						}
 						RemovePage(item.Page);
 					}
 					break;

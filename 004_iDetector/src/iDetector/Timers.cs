@@ -92,11 +92,20 @@ namespace iDetector
     {
         private readonly Timer _timer;
         private readonly int _delayMs;
+        private readonly Action _action;
 
         public DelayTimer(int delayMs, Action action)
         {
             _delayMs = delayMs;
-            _timer = new Timer(state => action(), null, delayMs, Timeout.Infinite);
+            _action = action;
+            // The callback is an instance method, so the pending timer keeps this object (and its
+            // Timer) alive: callers start it as "new DelayTimer(...).Start()" and keep no reference.
+            _timer = new Timer(OnTimer, null, delayMs, Timeout.Infinite);
+        }
+
+        private void OnTimer(object state)
+        {
+            _action();
         }
 
         public void Start()

@@ -166,7 +166,7 @@ namespace iDetector
             Buffer.BlockCopy(src, srcOffset, dest, destIndex * 2, nBytes);
         }
 
-        /// <summary>The positions of the set bits of a bit mask, e.g. 5 gives {0, 2}.</summary>
+        /// <summary>The positions (counted from 1) of the set bits of a bit mask, e.g. 5 gives {1, 3}.</summary>
         public static List<int> ConvertBitPosToVector(int mask)
         {
             List<int> list = new List<int>();
@@ -174,7 +174,7 @@ namespace iDetector
             {
                 if ((mask & (1 << i)) != 0)
                 {
-                    list.Add(i);
+                    list.Add(i + 1);
                 }
             }
             return list;

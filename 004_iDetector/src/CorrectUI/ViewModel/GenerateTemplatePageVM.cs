@@ -233,8 +233,6 @@ namespace CorrectUI.ViewModel
         }
 
         public DelegateCommand StartAcquire { get; set; }
-        public DelegateCommand PrevFrame { get; set; }
-        public DelegateCommand NextFrame { get; set; }
         public DelegateCommand BrowseForward { get; set; }
         public DelegateCommand BrowseBack { get; set; }
         public DelegateCommand LoadImageFromFile { get; set; }
@@ -274,8 +272,6 @@ namespace CorrectUI.ViewModel
             DetInstance = instance;
             ImageListVM = imagelist;
             StartAcquire = new DelegateCommand(obj => OnClickAcquireBtn());
-            PrevFrame = new DelegateCommand(obj => MoveSelection(-1));
-            NextFrame = new DelegateCommand(obj => MoveSelection(1));
             BrowseForward = new DelegateCommand(obj => EnterNextCorrection());
             BrowseBack = new DelegateCommand(obj => EnterPrevCorrection());
 
@@ -507,17 +503,6 @@ namespace CorrectUI.ViewModel
                 }
             }
             return 0;
-        }
-
-        private void MoveSelection(int step)
-        {
-            int index = ImageListVM.SelectedIndex + step;
-            if (index < 0 || index >= GroupNumber)
-            {
-                return;
-            }
-            ImageListVM.SelectedIndex = index;
-            SetDoseInfo(index);
         }
 
         #endregion
