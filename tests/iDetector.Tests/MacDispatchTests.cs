@@ -35,14 +35,7 @@ namespace iDetector.Tests
 
         static void Sql(string sql, params object[] values)
         {
-            using (MySqlConnection conn = new MySqlConnection(Db))
-            using (MySqlCommand cmd = new MySqlCommand(sql, conn))
-            {
-                for (int i = 0; i < values.Length; i++)
-                    cmd.Parameters.AddWithValue("@p" + i, values[i]);
-                conn.Open();
-                cmd.ExecuteNonQuery();
-            }
+            Count(sql, values);
         }
 
         static long Count(string sql, params object[] values)
