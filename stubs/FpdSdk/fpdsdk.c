@@ -1289,6 +1289,8 @@ static void* TaskThread(void* arg)
     return NULL;
 }
 
+#include "fpdsdk_calib.c"
+
 /* ---------- exported functions ---------- */
 
 int Create(const char* pszWorkDir, FnCallback fpCallback, int* pnDetectorID)
@@ -1439,6 +1441,7 @@ int Invoke(int nDetectorID, int nCommandID, const TelmeNiaCmdParam* pars, int nP
     pthread_t oldThread;
     int bJoin;
     int bConnected;
+    int nRet;
 
     pthread_mutex_lock(&g_lock);
     det = FindDetector(nDetectorID);
@@ -1457,6 +1460,12 @@ int Invoke(int nDetectorID, int nCommandID, const TelmeNiaCmdParam* pars, int nP
         SetInt(det, ATTR_CFG_LOGLEVEL, pars[0].var.val.nVal);
         pthread_mutex_unlock(&g_lock);
         return FPD_OK;
+    }
+    /* Calibration commands are answered in fpdsdk_calib.c. */
+    if (CalibInvoke(det, nCommandID, pars, nParCount, &nRet))
+    {
+        pthread_mutex_unlock(&g_lock);
+        return nRet;
     }
     if (nCommandID != CMD_CONNECT && nCommandID != CMD_DISCONNECT && nCommandID != CMD_SINGLE_ACQ
         && nCommandID != CMD_ACQUIRE && nCommandID != CMD_STOP_ACQ
