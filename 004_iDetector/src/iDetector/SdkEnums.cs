@@ -132,9 +132,9 @@ namespace iDetector
         WIFI_AP_5GTRANSMITPOWER = 4514,
         Attr_Wifi_AP_5GTransmitPower_W = 4514,
         Attr_Wifi_AP_5GTransmitPower = 4515,
-        // Client n uses SSID_B + 2n and KEY_B + 2n (WiFiPageVM), 10 clients.
-        WIFI_CLIENT_SSID_B = 4520,
-        WIFI_CLIENT_KEY_B = 4521,
+        // Client n uses SSID_B + 2n and KEY_B + 2n (WiFiPageVM writes, WifiClient.LoadParam reads), 10 clients.
+        WIFI_CLIENT_SSID_B = 4012,
+        WIFI_CLIENT_KEY_B = 4013,
         Attr_Wifi_EnableDelayTime = 4540,
         Attr_WifiStatu_LinkedAP = 4600,
         Attr_WifiStatu_WorkingBand = 4601,
@@ -1853,7 +1853,8 @@ namespace iDetector
 
     public enum IDCRequest
     {
-        Enm_IDCRequest_Firmware_Upgrade = 3,
+        // 2 and 3 are the control box's configuration read and write (IDCHvgCtrlBoxCfgOfflineWnd).
+        Enm_IDCRequest_Firmware_Upgrade = 4,
     }
 
     public enum Enm_IDetOp
