@@ -44,5 +44,20 @@ namespace iDetector.Tests
             Assert.True(records.Load());
             Assert.Equal(new[] { "SN1", "SN2" }, records.BindList.ConvertAll(b => b.strSN));
         }
+
+        [Fact]
+        public void RelativeWorkDirIsUnboundByItsFullPath()
+        {
+            // Bound with an empty list (relative path); after a restart the row holds the full path.
+            var records = new BindRecords();
+            records.Load();
+            records.BindList.Add(new DetectorBind { strSN = "SN1", strBindName = "Mars_SN1", strLocalIP = "", strProductType = "Mars", strWorkDir = @".\Mars_SN1" });
+            records.Save();
+            var loaded = new BindRecords();
+            loaded.Load();
+            string shown = Path.GetFullPath(loaded.BindList[0].strWorkDir);
+            Assert.True(Utility.IsSameDirPath(loaded.BindList[0].strWorkDir, shown));
+            Assert.False(Utility.IsSameDirPath(loaded.BindList[0].strWorkDir, Path.GetFullPath("Mars_SN2")));
+        }
     }
 }

@@ -136,5 +136,15 @@ namespace iDetector.Tests
             Assert.Equal(42, parser.Header.arrProducts[0]);
             File.Delete(path);
         }
+
+        [Fact]
+        public void MissingIniKeyReadsEmpty()
+        {
+            // DualEnergyWnd reads its keys with a null default and takes their Length.
+            string path = Path.Combine(Path.GetTempPath(), "ini-" + Guid.NewGuid().ToString("N") + ".ini");
+            File.WriteAllText(path, "[Other]\nKey=1\n");
+            Assert.Equal("", IniParser.GetPrivateProfileString("DualEnergySetting", "DelayTime", null, path));
+            File.Delete(path);
+        }
     }
 }

@@ -70,10 +70,10 @@ namespace iDetector.Tests
             }
         }
 
-        static Detector Connect(Events events)
+        static Detector Connect(Events events, string workDir = null)
         {
             int id = 0;
-            Assert.Equal((int)ErrorCode.NO_ERROR, Mgr.Create(WorkDir("DT0001"), ref id));
+            Assert.Equal((int)ErrorCode.NO_ERROR, Mgr.Create(workDir ?? WorkDir("DT0001"), ref id));
             Detector det = Mgr.FindDetector(id);
             det.SubscribeCBEvent(events.OnSdkCallback);
             Assert.Equal((int)ErrorCode.ERROR_TASK_PENDING, det.Invoke(2));
@@ -206,6 +206,27 @@ namespace iDetector.Tests
             det.Invoke((int)SDKCommand.SingleAcq);
             Assert.False(events.Wait(4, 500));
             Assert.Empty(events.Ids);
+            Mgr.Destroy(det.ID);
+        }
+
+        [Fact]
+        public void WorkDirMadeFromTheScannedProductsTemplateConnects()
+        {
+            // Each shipped template's folder is the printed name of its product number.
+            string templates = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "work_dir_templates");
+            Assert.NotEmpty(Directory.GetDirectories(templates));
+            foreach (string dir in Directory.GetDirectories(templates))
+            {
+                int productNo = (int)IniParser.GetPrivateProfileInt("System", "Cfg_ProductNo", 0, Path.Combine(dir, "config.ini"));
+                Assert.Equal(Path.GetFileName(dir), ((Enm_ProdType)productNo).ToString().Replace("Enm_Prd_", ""));
+            }
+
+            // As Scan does: the scanned product's template copied in and the SN written.
+            string workDir = WorkDir(null);
+            Utility.CopyFolders(Path.Combine(templates, ((Enm_ProdType)ProductNo).ToString().Replace("Enm_Prd_", "")), workDir);
+            IniParser.WritePrivateProfileString("System", "Cfg_SN", "DT0001", Path.Combine(workDir, "config.ini"));
+            Detector det = Connect(new Events(), workDir);
+            Assert.Equal(ProductNo, det.Prop_Attr_UROM_ProductNo);
             Mgr.Destroy(det.ID);
         }
     }

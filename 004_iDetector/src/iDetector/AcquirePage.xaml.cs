@@ -478,7 +478,7 @@ namespace iDetector
                             PowerOffBtn.Visibility = Visibility.Collapsed;
                         }
                         break;
-                    case Enm_ProdType.PRODUCT_NO_72:
+                    case Enm_ProdType.X120DXDD:
                         ClearBtn.Visibility = Visibility.Visible;
                         SingleAcqBtn.Visibility = Visibility.Visible;
                         PrepAcqBtn.Visibility = Visibility.Visible;
@@ -543,7 +543,7 @@ namespace iDetector
                             AecPreExpBtn.Visibility = Visibility.Visible;
                         }
                         break;
-                    case Enm_ProdType.PRODUCT_NO_128:
+                    case Enm_ProdType.X120IIC:
                         ClearBtn.Visibility = Visibility.Visible;
                         SingleAcqBtn.Visibility = Visibility.Visible;
                         PrepAcqBtn.Visibility = Visibility.Visible;
@@ -560,7 +560,7 @@ namespace iDetector
                         StitchingFlowBtn.Visibility = Visibility.Visible;
                         break;
                     case Enm_ProdType.PRODUCT_NO_85:
-                    case Enm_ProdType.PRODUCT_NO_92:
+                    case Enm_ProdType.X92I:
                         ClearBtn.Visibility = Visibility.Visible;
                         SingleAcqBtn.Visibility = Visibility.Visible;
                         PrepAcqBtn.Visibility = Visibility.Visible;
@@ -590,8 +590,8 @@ namespace iDetector
                             AecPreExpBtn.Visibility = Visibility.Visible;
                         }
                         break;
-                    case Enm_ProdType.PRODUCT_NO_187:
-                    case Enm_ProdType.PRODUCT_NO_255:
+                    case Enm_ProdType.X187I:
+                    case Enm_ProdType.X255I:
                         ClearBtn.Visibility = Visibility.Visible;
                         SingleAcqBtn.Visibility = Visibility.Visible;
                         PrepAcqBtn.Visibility = Visibility.Visible;
@@ -623,7 +623,7 @@ namespace iDetector
                         }
                         AecChnlSelBtn.Visibility = Visibility.Visible;
                         break;
-                    case Enm_ProdType.PRODUCT_NO_160:
+                    case Enm_ProdType.X160I:
                         ClearBtn.Visibility = Visibility.Visible;
                         SingleAcqBtn.Visibility = Visibility.Visible;
                         PrepAcqBtn.Visibility = Visibility.Visible;
@@ -653,12 +653,12 @@ namespace iDetector
                             AecPreExpBtn.Visibility = Visibility.Visible;
                         }
                         break;
-                    case Enm_ProdType.PRODUCT_NO_109:
-                    case Enm_ProdType.PRODUCT_NO_150:
-                    case Enm_ProdType.PRODUCT_NO_167:
-                    case Enm_ProdType.PRODUCT_NO_270:
-                    case Enm_ProdType.PRODUCT_NO_272:
-                    case Enm_ProdType.PRODUCT_NO_288:
+                    case Enm_ProdType.X109I:
+                    case Enm_ProdType.X150I:
+                    case Enm_ProdType.X167I:
+                    case Enm_ProdType.X270:
+                    case Enm_ProdType.X272:
+                    case Enm_ProdType.X288:
                         ClearBtn.Visibility = Visibility.Visible;
                         SingleAcqBtn.Visibility = Visibility.Visible;
                         PrepAcqBtn.Visibility = Visibility.Visible;
@@ -675,9 +675,9 @@ namespace iDetector
                         StitchingFlowBtn.Visibility = Visibility.Collapsed;
                         ImageRecoveryBtn.Visibility = Visibility.Visible;
                         break;
-                    case Enm_ProdType.PRODUCT_NO_24:
-                    case Enm_ProdType.PRODUCT_NO_42:
-                    case Enm_ProdType.PRODUCT_NO_53:
+                    case Enm_ProdType.X24I_3:
+                    case Enm_ProdType.X42I_2A:
+                    case Enm_ProdType.X53I:
                         ClearBtn.Visibility = Visibility.Visible;
                         SingleAcqBtn.Visibility = Visibility.Visible;
                         PrepAcqBtn.Visibility = Visibility.Visible;
@@ -697,8 +697,8 @@ namespace iDetector
                         DualEnergyBtn.Visibility = Visibility.Visible;
                         ImageRecoveryBtn.Visibility = Visibility.Visible;
                         break;
-                    case Enm_ProdType.PRODUCT_NO_173:
-                    case Enm_ProdType.PRODUCT_NO_174:
+                    case Enm_ProdType.X42IA:
+                    case Enm_ProdType.X48I:
                         ClearBtn.Visibility = Visibility.Visible;
                         SingleAcqBtn.Visibility = Visibility.Visible;
                         PrepAcqBtn.Visibility = Visibility.Visible;
@@ -774,8 +774,8 @@ namespace iDetector
                         ImageRecoveryBtn.Visibility = Visibility.Visible;
                         PowerOffBtn.Visibility = Visibility.Visible;
                         break;
-                    case Enm_ProdType.PRODUCT_NO_123:
-                    case Enm_ProdType.PRODUCT_NO_166:
+                    case Enm_ProdType.X123IIIS:
+                    case Enm_ProdType.X166I:
                         ClearBtn.Visibility = Visibility.Visible;
                         SingleAcqBtn.Visibility = Visibility.Visible;
                         PrepAcqBtn.Visibility = Visibility.Visible;
@@ -826,9 +826,9 @@ namespace iDetector
                             Enm_ProdType prod = (Enm_ProdType)Instance.Prop_Attr_UROM_ProductNo;
                             switch (prod)
                             {
-                                case Enm_ProdType.PRODUCT_NO_61:
-                                case Enm_ProdType.PRODUCT_NO_98:
-                                case Enm_ProdType.PRODUCT_NO_109:
+                                case Enm_ProdType.X61I:
+                                case Enm_ProdType.X98I:
+                                case Enm_ProdType.X109I:
                                     StartSelfCapBtn.Visibility = Visibility.Visible;
                                     StopSelfCapBtn.Visibility = Visibility.Visible;
                                     PowerOffBtn.Visibility = Visibility.Visible;
@@ -1067,14 +1067,14 @@ namespace iDetector
                     StatusControler = new StaticStatusControl();
                     break;
                 case Enm_ProdType.PRODUCT_NO_39:
-                case Enm_ProdType.PRODUCT_NO_51:
-                case Enm_ProdType.PRODUCT_NO_52:
+                case Enm_ProdType.X51I:
+                case Enm_ProdType.X52I:
                     SeqSaveSet.Visibility = Visibility.Collapsed;
                     Acq2Btn.Visibility = Visibility.Visible;
                     StatusControler = new StaticStatusControl();
                     break;
-                case Enm_ProdType.PRODUCT_NO_61:
-                case Enm_ProdType.PRODUCT_NO_98:
+                case Enm_ProdType.X61I:
+                case Enm_ProdType.X98I:
                     SeqSaveSet.Visibility = Visibility.Collapsed;
                     Acq2Btn.Visibility = Visibility.Visible;
                     StatusControler = new StaticStatusControl();
@@ -1148,7 +1148,7 @@ namespace iDetector
                         SetExpButtonStateBinding();
                     }
                     break;
-                case Enm_ProdType.PRODUCT_NO_72:
+                case Enm_ProdType.X120DXDD:
                     SeqSaveSet.Visibility = Visibility.Collapsed;
                     Acq2Btn.Visibility = Visibility.Visible;
                     StatusControler = new StaticStatusControl();
@@ -1192,8 +1192,8 @@ namespace iDetector
                     SWGainRB.Visibility = Visibility.Collapsed;
                     break;
                 case Enm_ProdType.PRODUCT_NO_85:
-                case Enm_ProdType.PRODUCT_NO_92:
-                case Enm_ProdType.PRODUCT_NO_128:
+                case Enm_ProdType.X92I:
+                case Enm_ProdType.X120IIC:
                     SeqSaveSet.Visibility = Visibility.Collapsed;
                     Acq2Btn.Visibility = Visibility.Collapsed;
                     StatusControler = new StaticStatusControl();
@@ -1209,8 +1209,8 @@ namespace iDetector
                     SWDefectRB.Visibility = Visibility.Visible;
                     SWGainRB.Visibility = Visibility.Visible;
                     break;
-                case Enm_ProdType.PRODUCT_NO_187:
-                case Enm_ProdType.PRODUCT_NO_255:
+                case Enm_ProdType.X187I:
+                case Enm_ProdType.X255I:
                     Acq2Btn.Visibility = Visibility.Collapsed;
                     StatusControler = new StaticStatusControl();
                     SleepBtn.Visibility = Visibility.Visible;
@@ -1226,7 +1226,7 @@ namespace iDetector
                     SWGainRB.Visibility = Visibility.Visible;
                     StopAcqBtn.Visibility = Visibility.Visible;
                     break;
-                case Enm_ProdType.PRODUCT_NO_160:
+                case Enm_ProdType.X160I:
                     Acq2Btn.Visibility = Visibility.Collapsed;
                     StatusControler = new StaticStatusControl();
                     SleepBtn.Visibility = Visibility.Visible;
@@ -1242,12 +1242,12 @@ namespace iDetector
                     SWGainRB.Visibility = Visibility.Visible;
                     StopAcqBtn.Visibility = Visibility.Visible;
                     break;
-                case Enm_ProdType.PRODUCT_NO_109:
-                case Enm_ProdType.PRODUCT_NO_150:
-                case Enm_ProdType.PRODUCT_NO_167:
-                case Enm_ProdType.PRODUCT_NO_270:
-                case Enm_ProdType.PRODUCT_NO_272:
-                case Enm_ProdType.PRODUCT_NO_288:
+                case Enm_ProdType.X109I:
+                case Enm_ProdType.X150I:
+                case Enm_ProdType.X167I:
+                case Enm_ProdType.X270:
+                case Enm_ProdType.X272:
+                case Enm_ProdType.X288:
                     SeqSaveSet.Visibility = Visibility.Collapsed;
                     Acq2Btn.Visibility = Visibility.Collapsed;
                     StatusControler = new StaticStatusControl();
@@ -1264,11 +1264,11 @@ namespace iDetector
                     SWGainRB.Visibility = Visibility.Visible;
                     StitchingFlowBtn.Visibility = Visibility.Collapsed;
                     break;
-                case Enm_ProdType.PRODUCT_NO_24:
-                case Enm_ProdType.PRODUCT_NO_42:
-                case Enm_ProdType.PRODUCT_NO_53:
-                case Enm_ProdType.PRODUCT_NO_173:
-                case Enm_ProdType.PRODUCT_NO_174:
+                case Enm_ProdType.X24I_3:
+                case Enm_ProdType.X42I_2A:
+                case Enm_ProdType.X53I:
+                case Enm_ProdType.X42IA:
+                case Enm_ProdType.X48I:
                     SeqSaveSet.Visibility = Visibility.Collapsed;
                     Acq2Btn.Visibility = Visibility.Visible;
                     StatusControler = new StaticStatusControl();
@@ -1305,8 +1305,8 @@ namespace iDetector
                     PowerOffBtn.Visibility = Visibility.Visible;
                     PowerOffBtn.Visibility = Visibility.Visible;
                     break;
-                case Enm_ProdType.PRODUCT_NO_123:
-                case Enm_ProdType.PRODUCT_NO_166:
+                case Enm_ProdType.X123IIIS:
+                case Enm_ProdType.X166I:
                     SeqSaveSet.Visibility = Visibility.Collapsed;
                     Acq2Btn.Visibility = Visibility.Collapsed;
                     StatusControler = new StaticStatusControl();
@@ -1380,12 +1380,12 @@ namespace iDetector
                 switch (prod2)
                 {
                     case Enm_ProdType.PRODUCT_NO_58:
-                    case Enm_ProdType.PRODUCT_NO_61:
-                    case Enm_ProdType.PRODUCT_NO_98:
-                    case Enm_ProdType.PRODUCT_NO_109:
-                    case Enm_ProdType.PRODUCT_NO_123:
-                    case Enm_ProdType.PRODUCT_NO_166:
-                    case Enm_ProdType.PRODUCT_NO_167:
+                    case Enm_ProdType.X61I:
+                    case Enm_ProdType.X98I:
+                    case Enm_ProdType.X109I:
+                    case Enm_ProdType.X123IIIS:
+                    case Enm_ProdType.X166I:
+                    case Enm_ProdType.X167I:
                     case Enm_ProdType.PRODUCT_NO_247:
                         break;
                     default:
@@ -1664,16 +1664,16 @@ namespace iDetector
             StatusControler.UpdateStatusAfterStartAcq();
             switch ((Enm_ProdType)Instance.Prop_Attr_UROM_ProductNo)
             {
-                case Enm_ProdType.PRODUCT_NO_61:
-                case Enm_ProdType.PRODUCT_NO_98:
-                case Enm_ProdType.PRODUCT_NO_109:
-                case Enm_ProdType.PRODUCT_NO_123:
-                case Enm_ProdType.PRODUCT_NO_150:
-                case Enm_ProdType.PRODUCT_NO_166:
-                case Enm_ProdType.PRODUCT_NO_167:
-                case Enm_ProdType.PRODUCT_NO_270:
-                case Enm_ProdType.PRODUCT_NO_272:
-                case Enm_ProdType.PRODUCT_NO_288:
+                case Enm_ProdType.X61I:
+                case Enm_ProdType.X98I:
+                case Enm_ProdType.X109I:
+                case Enm_ProdType.X123IIIS:
+                case Enm_ProdType.X150I:
+                case Enm_ProdType.X166I:
+                case Enm_ProdType.X167I:
+                case Enm_ProdType.X270:
+                case Enm_ProdType.X272:
+                case Enm_ProdType.X288:
                     // For these products, exposure mode 129 makes Acquire a sequence acquisition.
                     // IsSequenceAcq set here controls the cine and counter setup below.
                     if (129 == Instance.Prop_Attr_UROM_ExpMode)
@@ -1681,9 +1681,9 @@ namespace iDetector
                         StatusControler.IsSequenceAcq = true;
                     }
                     break;
-                case Enm_ProdType.PRODUCT_NO_160:
-                case Enm_ProdType.PRODUCT_NO_187:
-                case Enm_ProdType.PRODUCT_NO_255:
+                case Enm_ProdType.X160I:
+                case Enm_ProdType.X187I:
+                case Enm_ProdType.X255I:
                     if (1 == Instance.Prop_Attr_UROM_DynamicFlag)
                     {
                         StatusControler.IsSequenceAcq = true;
@@ -1849,7 +1849,7 @@ namespace iDetector
             switch ((Enm_ProdType)Instance.Prop_Attr_UROM_ProductNo)
             {
                 case Enm_ProdType.PRODUCT_NO_45:
-                case Enm_ProdType.PRODUCT_NO_160:
+                case Enm_ProdType.X160I:
                     SdkInvokeProxy.Invoke((int)SDKCommand.ManualTrigModeStartFluroImage);
                     break;
                 default:

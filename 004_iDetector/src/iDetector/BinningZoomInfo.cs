@@ -103,7 +103,7 @@ namespace iDetector
                 {(Enm_Binning)(int)Enm_Binning.BINNING_2, null},
                 }
             },
-                {(Enm_ProdType)(int)Enm_ProdType.PT_255, new Dictionary<Enm_Binning, List<Enm_Zoom>>{
+                {(Enm_ProdType)(int)Enm_ProdType.X255I, new Dictionary<Enm_Binning, List<Enm_Zoom>>{
                 {(Enm_Binning)(int)Enm_Binning.BINNING_1, null},
                 {(Enm_Binning)(int)Enm_Binning.BINNING_2, null},
                 {(Enm_Binning)(int)Enm_Binning.BINNING_4, null},
@@ -253,7 +253,7 @@ namespace iDetector
                     outtype = Enm_ProdType.PT_2520VZ_MED_Plus; break;
                 // 255 maps to itself by name, so this case only makes the mapping explicit.
                 case 255:
-                    outtype = Enm_ProdType.PT_255;
+                    outtype = Enm_ProdType.X255I;
                     break;
                 default:
                     break;

@@ -23,15 +23,19 @@ namespace iDetector
 
         /// <summary>
         /// Shows the window counting down from seconds; bCanCancel shows the cancel button.
+        /// Zero or less shows it without a countdown until Close.
         /// </summary>
         public void Show(int seconds, bool bCanCancel)
         {
             mTimer.Stop();
             mRemainSeconds = seconds;
-            xTimeLabel.Text = mRemainSeconds + " s";
+            xTimeLabel.Text = seconds > 0 ? mRemainSeconds + " s" : "";
             xCancelBtn.Visibility = bCanCancel ? Visibility.Visible : Visibility.Collapsed;
             Visibility = Visibility.Visible;
-            mTimer.Start();
+            if (seconds > 0)
+            {
+                mTimer.Start();
+            }
         }
 
         public void Close()

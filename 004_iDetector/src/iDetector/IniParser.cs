@@ -21,7 +21,8 @@ namespace iDetector
                 int index = FindKey(lines, section, key);
                 if (index < 0)
                 {
-                    return defaultValue;
+                    // As in the Win32 call, a null default gives "".
+                    return defaultValue ?? "";
                 }
                 string line = lines[index];
                 string value = line.Substring(line.IndexOf('=') + 1).Trim();

@@ -1098,7 +1098,7 @@ namespace iDetector
 
 				foreach (DetectorListItem itemDisplay in valuedProfiles)
 				{
-                    if (itemDisplay.WorkDir == profile.WorkDir)
+                    if (Utility.IsSameDirPath(itemDisplay.WorkDir, profile.WorkDir))
 					{
 						DisplayList.Add(itemDisplay);
                         if (curSelectItemPath == itemDisplay.WorkDir)
@@ -1477,13 +1477,8 @@ namespace iDetector
 						}
 	           
 						EnableDetListView();
-						// The failed connect's page is released (as AddPage releases a stale
-						// page) and taken out of the container.
-						if (item.Page != null)
-						{
-							item.Page.Release();
-						}
-						RemovePage(item.Page);
+						// The page stays in the container (the SDK Config page is still
+						// reached through the row); AddPage replaces it on reconnect.
 					}
 					break;
 				}

@@ -726,48 +726,25 @@ namespace iDetector
         PLX500_5000 = 535,
         PLX500_AEC = 536,
         PRODUCT_NO_101 = 101,
-        PRODUCT_NO_109 = 109,
         PRODUCT_NO_11 = 11,
-        PRODUCT_NO_123 = 123,
-        PRODUCT_NO_128 = 128,
-        PRODUCT_NO_150 = 150,
         PRODUCT_NO_152 = 152,
         PRODUCT_NO_153 = 153,
-        PRODUCT_NO_160 = 160,
-        PRODUCT_NO_166 = 166,
-        PRODUCT_NO_167 = 167,
-        PRODUCT_NO_173 = 173,
-        PRODUCT_NO_174 = 174,
-        PRODUCT_NO_187 = 187,
-        PRODUCT_NO_24 = 24,
         PRODUCT_NO_247 = 247,
-        PRODUCT_NO_255 = 255,
-        PRODUCT_NO_270 = 270,
-        PRODUCT_NO_272 = 272,
-        PRODUCT_NO_288 = 288,
         PRODUCT_NO_32 = 32,
         PRODUCT_NO_37 = 37,
         PRODUCT_NO_38 = 38,
         PRODUCT_NO_39 = 39,
         PRODUCT_NO_41 = 41,
-        PRODUCT_NO_42 = 42,
         PRODUCT_NO_45 = 45,
-        PRODUCT_NO_51 = 51,
-        PRODUCT_NO_52 = 52,
-        PRODUCT_NO_53 = 53,
         PRODUCT_NO_58 = 58,
         PRODUCT_NO_59 = 59,
         PRODUCT_NO_60 = 60,
-        PRODUCT_NO_61 = 61,
         PRODUCT_NO_62 = 62,
-        PRODUCT_NO_72 = 72,
         PRODUCT_NO_80 = 80,
         PRODUCT_NO_85 = 85,
         PRODUCT_NO_88 = 88,
         PRODUCT_NO_91 = 91,
-        PRODUCT_NO_92 = 92,
         PRODUCT_NO_93 = 93,
-        PRODUCT_NO_98 = 98,
         PROD_1313GOS = 537,
         PROD_1417GOS = 538,
         PROD_ARGON = 539,
@@ -880,7 +857,6 @@ namespace iDetector
         PT_23130 = 646,
         PT_2329J_Plus = 647,
         PT_2520VZ_MED_Plus = 648,
-        PT_255 = 255,
         PT_3037CRX = 649,
         PT_3043DR = 650,
         PT_3440CRX = 651,
@@ -1107,7 +1083,8 @@ namespace iDetector
         VenuM2430N = 873,
         WD4012CAS = 874,
         // The X names OptimizeGenerateGainDefectPageVM's comments pair with a product number
-        // (and the Venus list DetPage compares by number) take that number.
+        // (and the Venus list DetPage compares by number) take that number, as its only name
+        // (Scan and Add WorkDir print it for the template folder).
         X000 = 875,
         X000H = 876,
         X001 = 877,
@@ -1311,7 +1288,7 @@ namespace iDetector
     public enum Activity_RetVal
     {
         RET_SUCCEED = 0,
-        RET_ACTIVITY_BUSY = 1007,
+        RET_ACTIVITY_BUSY = 1,
     }
 
     public enum AttrID
@@ -1334,8 +1311,8 @@ namespace iDetector
         public const int CE_CMD_F_IMAGE_ACQUISITION = 1004;
         public const int CE_CMD_F_IMAGE_ACQUISITION_2 = 1002;
         public const int CE_CMD_F_FLUORO_ACQ = 1007;
-        public const int CE_CMD_F_SLEEP = 4001;
-        public const int CE_CMD_F_WAKEUP = 4002;
+        public const int CE_CMD_F_SLEEP = 1024;
+        public const int CE_CMD_F_WAKEUP = 1025;
     }
 
     public enum CmdID
@@ -1427,8 +1404,8 @@ namespace iDetector
         public const int ROM_Read_Attrs = 10;
         public const int ROM_Write_Attrs = 11;
         public const int Reset = 12;
-        public const int Sleep = 13;
-        public const int Exit_Sleep = 14;
+        public const int Sleep = 1024;
+        public const int Exit_Sleep = 1025;
         public const int UpgradeFirmWare = 2008;
         public const int Upload_Log = 15;
         public const int Recover_Param = 16;

@@ -91,7 +91,7 @@ namespace iDetector
                 return dir1 == dir2;
             }
             char[] seps = new char[] { '\\', '/' };
-            return string.Equals(dir1.Replace('/', '\\').TrimEnd(seps), dir2.Replace('/', '\\').TrimEnd(seps), StringComparison.OrdinalIgnoreCase);
+            return string.Equals(Path.GetFullPath(dir1).TrimEnd(seps), Path.GetFullPath(dir2).TrimEnd(seps), StringComparison.OrdinalIgnoreCase);
         }
 
         public static bool IsFileCanbeWritten(string path)
