@@ -185,7 +185,8 @@ namespace DebugPlugIn
                     {
                         if (nParam1 == (int)iDetector.Enm_WorkStatus.WS_ReadHwCorrectInfo)
                         {
-                            MessageBoxShow("ReadCRCInfo Failed! Err = " + iDetector.ErrorHelper.GetErrorDesp(nParam2));
+                            // The SDK's thread: the box is shown on the UI thread.
+                            this.Dispatcher.BeginInvoke((Action)(() => MessageBoxShow("ReadCRCInfo Failed! Err = " + iDetector.ErrorHelper.GetErrorDesp(nParam2))));
                         }
                         break;
                     }

@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Runtime.InteropServices;
+using BitMiracle.LibTiff.Classic;
 using Cinema;
 using IMG;
 using IMG.Process;
@@ -74,6 +76,53 @@ namespace iDetector.Tests
             proxy.ProcessImage(Frame(2, 20), 2);
             proxy.ProcessImage(Frame(2, 33), 3);
             Assert.Equal(Frame(2, 21), proxy.GetAverage());
+            // The next run (CtrImagePresent.StartStoreCineData) averages its own frames only.
+            proxy.ResetParams(2, 1);
+            proxy.ProcessImage(Frame(2, 7), 1);
+            Assert.Equal(Frame(2, 7), proxy.GetAverage());
+        }
+
+        [Fact]
+        public void SubtractionKeepsEachEnergysFrame()
+        {
+            // The acquire page writes every frame into one TelmeNiaImageData, whose array Write reuses.
+            SpliceCorrectProxy splice = new SpliceCorrectProxy();
+            splice.Init(3, null);
+            TelmeNiaImageData cur = new TelmeNiaImageData();
+            ushort[] values = { 100, 300 };
+            for (int energy = 1; energy <= 2; energy++)
+            {
+                GCHandle pixels = GCHandle.Alloc(Frame(4, values[energy - 1]), GCHandleType.Pinned);
+                TelmeNiaImage image = new TelmeNiaImage { nWidth = 2, nHeight = 2, nBytesPerPixel = 2, pData = pixels.AddrOfPinnedObject() };
+                cur.Write(ref image);
+                pixels.Free();
+                splice.PushImage(energy, cur.ImgData);
+            }
+            Tuple<int, List<byte[]>> result = splice.DualEnergySubtraction(2, 2);
+            Assert.Equal(0, result.Item1);
+            Assert.Equal(Frame(4, 200), Assert.Single(result.Item2));
+        }
+
+        [Fact]
+        public void TiffModelTagReachesThePlayedFrame()
+        {
+            // FileOperPage hides rows by the model in the standard TIFF tag 272.
+            string path = TempFile(".tif");
+            using (Tiff tif = Tiff.Open(path, "w"))
+            {
+                tif.SetField(TiffTag.IMAGEWIDTH, 2);
+                tif.SetField(TiffTag.IMAGELENGTH, 1);
+                tif.SetField(TiffTag.BITSPERSAMPLE, 16);
+                tif.SetField(TiffTag.MODEL, "DTDI-0401");
+                tif.WriteEncodedStrip(0, Frame(2, 9), 4);
+            }
+            IPlayer player = PlayerFactory.Create(path);
+            player.InitParas(path, 2, 1);
+            TelmeNiaImageData read = new TelmeNiaImageData(2, 1, 2);
+            player.ReadNextImage(ref read);
+            player.Close();
+            File.Delete(path);
+            Assert.Equal("DTDI-0401", Array.Find(read.Params, p => p.nMapKey == 272).varMapVal.val.strVal);
         }
 
         [Fact]

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Text;
 using BitMiracle.LibTiff.Classic;
 using iDetector;
@@ -196,9 +197,9 @@ namespace Cinema
         {
             List<TelmeNiaVariantMapItem> items = new List<TelmeNiaVariantMapItem>();
             HashSet<int> done = new HashSet<int>();
-            foreach (Enm_ImageTag imageTag in Enum.GetValues(typeof(Enm_ImageTag)))
+            // The TIFF model tag (272) too: FileOperPage hides rows by the model.
+            foreach (int key in new[] { (int)TiffTag.MODEL }.Concat(Enum.GetValues(typeof(Enm_ImageTag)).Cast<int>()))
             {
-                int key = (int)imageTag;
                 if (!done.Add(key))
                 {
                     continue;

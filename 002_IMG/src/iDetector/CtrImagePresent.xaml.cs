@@ -43,6 +43,14 @@ namespace iDetector
         private int mBottomEdge;
         private int mLeftEdge;
         private int mRightEdge;
+        private DynamicRectCreator mROICreator = new DynamicRectCreator();
+        private DynamicRect mROIRect;
+        private Point mROIStart;
+        private static int mViews;
+        /// <summary>
+        /// This view's file of processed frames (the file page's post-process window uses the shared one).
+        /// </summary>
+        private string mTempDataPath = System.IO.Path.ChangeExtension(SaveProcessedImage.tempDataPath, ++mViews + ".cin");
 
         public CtrImagePresent()
         {
@@ -53,6 +61,13 @@ namespace iDetector
             ImagePropPanel.ReverseBtn.Click += (s, e) => { ImagePropPanel.DoContRarotate(); ImageView.OnRotation(ImagePropPanel.Angle); };
             ImagePropPanel.MirrorBtn.Click += (s, e) => { ImagePropPanel.DoMirror(); ImageView.DoMirror(); };
             xImageList.MouseDoubleClick += OnDisplayThumbImage;
+            // A click on the image brings back the play bar, which hides itself after 5 s.
+            ImageView.MouseLeftButtonDown += (s, e) => xPlayerBar.Show();
+            // WW/WL and ROI tools: a right-button drag on the image sets the window (see FullRegionPresent).
+            ImagePropPanel.WinwidthLevelBtn.Checked += (s, e) => { ImageView.MouseRightButtonDown += ImageView.PrepareAdjustWWAndWL; };
+            ImagePropPanel.WinwidthLevelBtn.Unchecked += (s, e) => { ImageView.MouseRightButtonDown -= ImageView.PrepareAdjustWWAndWL; };
+            ImagePropPanel.ROITool.Checked += (s, e) => { ImageView.MouseRightButtonDown += OnROIStart; };
+            ImagePropPanel.ROITool.Unchecked += (s, e) => { ImageView.MouseRightButtonDown -= OnROIStart; ImageView.xViewArea.Children.Remove(mROIRect); };
             mAutoWWWLTimer = new UITimer(1000, OnAutoWWWLTimer);
         }
 
@@ -231,6 +246,7 @@ namespace iDetector
         /// <summary>
         /// An acquired frame: processed (average, denoise, offline correction), recorded into the
         /// cine when recording, shown, and added to the thumbnails when the list is updated.
+        /// Called on the SDK's thread too: a copy of the frame is shown through the Dispatcher.
         /// </summary>
         public void StoreImage2Buffer(TelmeNiaImageData image)
         {
@@ -238,7 +254,6 @@ namespace iDetector
             {
                 return;
             }
-            mCurImage = image;
             image.nPhysicalPixelSize = mPhysicalPixelSize;
             mProcessor.ProcessImage(image.ImgData, image.GetFrameNo());
             if (mStoreCine && mCineProxy != null)
@@ -250,11 +265,18 @@ namespace iDetector
             {
                 Frames = image.GetFrameNo();
             }
-            DisplayImage(image.ImgData, image.nWidth, image.nHeight);
-            if (mUpdateImageList && xImageList.Visibility == Visibility.Visible)
+            bool addToList = mUpdateImageList;
+            TelmeNiaImageData copy = new TelmeNiaImageData((byte[])image.ImgData.Clone(), image.nWidth, image.nHeight, image.nBytesPerPixel)
+                { nPhysicalPixelSize = mPhysicalPixelSize, Params = image.Params };
+            mCurImage = copy;
+            Dispatcher.BeginInvoke(new Action(() =>
             {
-                xImageList.AddImage(image, image.GetFrameNo(), ImageView.GetImageType());
-            }
+                DisplayImage(copy.ImgData, copy.nWidth, copy.nHeight);
+                if (addToList && xImageList.Visibility == Visibility.Visible)
+                {
+                    xImageList.AddImage(copy, copy.GetFrameNo(), ImageView.GetImageType());
+                }
+            }));
         }
 
         public void DisplayImage(byte[] data, int width, int height)
@@ -265,6 +287,11 @@ namespace iDetector
             }
             else
             {
+                // A frame of another size (another file) gets a display of its own size.
+                if (width != ImageView.ImgViewWidth || height != ImageView.ImgViewHeight)
+                {
+                    ImageView.SetDisplaySize(width, height, mFullSizeDisplay);
+                }
                 ImageView.ShowGray16To8Image(data, width, height);
             }
             ImgViewWidth = ImageView.ImgViewWidth;
@@ -369,6 +396,8 @@ namespace iDetector
 
         public void StartStoreCineData()
         {
+            // Each run starts its own average (averaging runs have no cine).
+            mProcessor.ResetParams(ImgViewWidth, ImgViewHeight);
             if (mCineProxy == null)
             {
                 return;
@@ -551,7 +580,7 @@ namespace iDetector
         {
             if (coeff.tempDataPath == null)
             {
-                coeff.tempDataPath = SaveProcessedImage.tempDataPath;
+                coeff.tempDataPath = mTempDataPath;
             }
             return mProcessor.SetDenoiseParams(ref coeff, ImgViewWidth * ImgViewHeight * 2);
         }
@@ -564,6 +593,35 @@ namespace iDetector
         public byte[] GetAverage()
         {
             return mProcessor.GetAverage();
+        }
+        #endregion
+
+        #region ROI
+        /// <summary>
+        /// ROI tool: the right button draws a rectangle (in image view units); on release the
+        /// window is computed from the pixels between the press and release points.
+        /// </summary>
+        private void OnROIStart(object sender, MouseButtonEventArgs e)
+        {
+            ImageView.xViewArea.Children.Remove(mROIRect);
+            mROIStart = new Point(ImageView.XPos, ImageView.YPos);
+            mROIRect = mROICreator.CreatePainter(false, e.GetPosition(ImageView.xImageView), ImageView.xImageView.ActualWidth, ImageView.xImageView.ActualHeight);
+            ImageView.xViewArea.Children.Add(mROIRect);
+            ImageView.MouseMove += OnROIPaint;
+            ImageView.MouseRightButtonUp += OnROIEnd;
+        }
+
+        private void OnROIPaint(object sender, MouseEventArgs e)
+        {
+            mROICreator.Paint(ImageView.xImageView.TranslatePoint(new Point(0, 0), ImageView.xViewArea), e.GetPosition(ImageView.xImageView),
+                ImageView.xImageView.ActualWidth, ImageView.xImageView.ActualHeight, ImageView.TransformScale);
+        }
+
+        private void OnROIEnd(object sender, MouseButtonEventArgs e)
+        {
+            ImageView.MouseMove -= OnROIPaint;
+            ImageView.MouseRightButtonUp -= OnROIEnd;
+            ImageView.AdjustWinWith(mROIStart, new Point(ImageView.XPos, ImageView.YPos));
         }
         #endregion
 

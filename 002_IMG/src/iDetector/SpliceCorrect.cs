@@ -99,7 +99,8 @@ namespace iDetector
             }
             lock (mLocker)
             {
-                mImages[energyIndex] = data;
+                // A copy: the caller reuses its array for the next frame.
+                mImages[energyIndex] = (byte[])data.Clone();
             }
         }
 

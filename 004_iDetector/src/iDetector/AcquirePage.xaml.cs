@@ -89,6 +89,11 @@ namespace iDetector
         /// </summary>
         TelmeNiaImageData CurImage;
 
+        /// <summary>
+        /// The page's Visibility, kept for the SDK thread (OnSdkCallback), which may not read it.
+        /// </summary>
+        bool bPageVisible = true;
+
         bool bDoGridEnable;
 
         bool bIDCIsActived;
@@ -413,6 +418,8 @@ namespace iDetector
             // Layout and display mode are refreshed every time the page becomes visible, not only
             // once.
             IsVisibleChanged += VisibleChanged;
+            System.ComponentModel.DependencyPropertyDescriptor.FromProperty(VisibilityProperty, typeof(AcquirePage))
+                .AddValueChanged(this, (sender, args) => bPageVisible = Visibility == Visibility.Visible);
         }
 
         /// <summary>
@@ -2435,7 +2442,7 @@ namespace iDetector
                 case 1012:
                     // Frames that arrive while the page is hidden are dropped completely. They are
                     // not counted and not saved.
-                    if (Visibility != Visibility.Visible)
+                    if (!bPageVisible)
                     {
                         return;
                     }

@@ -32,6 +32,8 @@ namespace iDetector
 		private Detector _det;
 
 		private bool _bIsLoaded;
+		// The page's Visibility, kept for the SDK thread (OnSdkCallback), which may not read it.
+		private bool _bVisible = true;
 		List<int> _monitorAttrs;
 		private bool bCanExit{get; set;}
 
@@ -51,6 +53,7 @@ namespace iDetector
             this.bDisplayAcquireMAC = true;
 			Loaded += new RoutedEventHandler(OnLoaded);
 			IsVisibleChanged += new DependencyPropertyChangedEventHandler(OnIsVisibleChanged);
+			DependencyPropertyDescriptor.FromProperty(VisibilityProperty, typeof(FactoryPage)).AddValueChanged(this, (s, e) => _bVisible = Visibility == Visibility.Visible);
 			_monitorAttrs = new List<int>();
 
 			BuildDictionary();
@@ -1260,7 +1263,7 @@ namespace iDetector
         {
             // Events arrive only while the page is visible. Events carrying a pointer payload are
             // ignored. The rest are queued to the UI thread, where ProcessEvent touches controls.
-            if(this.Visibility != Visibility.Visible)
+            if(!_bVisible)
                 return;
 			if(IntPtr.Zero == pParam)
 			{
