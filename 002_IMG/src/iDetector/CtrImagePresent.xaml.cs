@@ -48,7 +48,8 @@ namespace iDetector
         private Point mROIStart;
         private static int mViews;
         /// <summary>
-        /// This view's file of processed frames (the file page's post-process window uses the shared one).
+        /// This view's file of processed frames; the file page's post-process window passes the
+        /// shared SaveProcessedImage.tempDataPath.
         /// </summary>
         private string mTempDataPath = System.IO.Path.ChangeExtension(SaveProcessedImage.tempDataPath, ++mViews + ".cin");
 
@@ -63,7 +64,8 @@ namespace iDetector
             xImageList.MouseDoubleClick += OnDisplayThumbImage;
             // A click on the image brings back the play bar, which hides itself after 5 s.
             ImageView.MouseLeftButtonDown += (s, e) => xPlayerBar.Show();
-            // WW/WL and ROI tools: a right-button drag on the image sets the window (see FullRegionPresent).
+            // WW/WL and ROI tools: a right-button drag on the image sets the window, wired as
+            // FullRegionPresent wires its view.
             ImagePropPanel.WinwidthLevelBtn.Checked += (s, e) => { ImageView.MouseRightButtonDown += ImageView.PrepareAdjustWWAndWL; };
             ImagePropPanel.WinwidthLevelBtn.Unchecked += (s, e) => { ImageView.MouseRightButtonDown -= ImageView.PrepareAdjustWWAndWL; };
             ImagePropPanel.ROITool.Checked += (s, e) => { ImageView.MouseRightButtonDown += OnROIStart; };
