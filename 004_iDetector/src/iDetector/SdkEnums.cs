@@ -1356,7 +1356,7 @@ namespace iDetector
         CmdID_ClearAcq = 3111,
         CmdID_ForceSingleAcq = 3112,
         CmdID_RestorePreparePowerOnStage = 3113,
-        CmdID_DownloadFile = 3114,
+        CmdID_DownloadFile = 3701,
         CmdID_ConnectFireTestExpButtonReleased = 3115,
         CmdID_CancelExpWindow = 3116,
         CmdID_CreatTemplate = 3117,
@@ -1366,7 +1366,7 @@ namespace iDetector
 
     public enum EnmCaliCmdID
     {
-        CmdID_DownloadFile = 3116,
+        CmdID_DownloadFile = 3701,
     }
 
     public enum CmdId
@@ -1391,7 +1391,7 @@ namespace iDetector
 
     public enum ConstDefinition
     {
-        CMD_WARNING = 3,
+        CMD_WARNING = 4,    // the task-succeeded event, as every other page waits for
         CMD_ERROR = 5,
         CMD_CANCEL = 6,
     }
@@ -1462,7 +1462,7 @@ namespace iDetector
         CMD_Dtor_SelectImg = 3405,
         CMD_Dtor_CancelExpWindowTimer = 3406,
         CMD_Corr_UpdateCorrect = 3407,
-        CMD_Corr_DownloadCalibFile = 3408,
+        CMD_Corr_DownloadCalibFile = 3701,
         CMD_Corr_GenerateGain = 3409,
         CMD_Corr_GenerateDefect = 3410,
         CMD_Corr4_GenerateGrid = 3411,
@@ -1643,10 +1643,11 @@ namespace iDetector
 
     public enum Enm_DetectorFunMap
     {
-        enm_Fun_Map_SetTempOffsetMethod = 4601,
-        enm_Fun_Map_InitGain2 = 4602,
-        enm_Fun_Map_InitFactoryGain = 4603,
-        enm_Fun_Map_SelectImage = 4604,
+        enm_Fun_Map_SetTempOffsetMethod = 3412,
+        // init and select image: the numbers the template page's handler waits for (3002/4008, 3004)
+        enm_Fun_Map_InitGain2 = 3002,
+        enm_Fun_Map_InitFactoryGain = 4008,
+        enm_Fun_Map_SelectImage = 3004,
     }
 
     public enum Enm_DetectorMethod
@@ -1899,8 +1900,8 @@ namespace iDetector
 
     public enum Enm_InvokeActionCode
     {
-        ICode_Correct_InitGain = 5001,
-        ICode_Correct_LoadGainImageByIndex = 5002,
+        ICode_Correct_InitGain = 3002,
+        ICode_Correct_LoadGainImageByIndex = 3004,
         ICode_Correct_CreateTemplRaw = 5003,
         ICode_Correct_CreateGainWithDef = 5004,
         ICode_Correct_CreateOfstWithDynDefs = 5005,
@@ -1918,9 +1919,10 @@ namespace iDetector
         AppMsg_Msg2UI_XrayReady = 5107,
         AppMsg_Msg2UI_AcqPrep = 5108,
         AppMsg_Msg2UI_LoadTemplate = 5109,
-        AppMsg_Msg2UI_CorrectDefect = 5110,
-        AppMsg_Msg2UI_CorrectDefectFactory = 5111,
-        AppMsg_Msg2UI_CorrectDefectSetNo = 5112,
+        // defect init and select image, as the template page's handler and the earlier wizard number them
+        AppMsg_Msg2UI_CorrectDefect = 3007,
+        AppMsg_Msg2UI_CorrectDefectFactory = 4010,
+        AppMsg_Msg2UI_CorrectDefectSetNo = 3009,
     }
 
     public enum Enm_OffsetState
@@ -1931,10 +1933,11 @@ namespace iDetector
 
     public enum Enm_Operation
     {
-        OPT_ACQUIRE_DARK = 5201,
-        OPT_CAL_GAIN = 5202,
-        OPT_CAL_GAIN_DARK = 5203,
-        OPT_SELECT_IMAGELIST = 5204,
+        // the earlier wizard's dynamic steps send 1010 (darks), 3002 (gain init) and 3005 (select)
+        OPT_ACQUIRE_DARK = 1010,
+        OPT_CAL_GAIN = 3002,
+        OPT_CAL_GAIN_DARK = 3036,
+        OPT_SELECT_IMAGELIST = 3005,
         Opt_Calib_LagEntry = 5205,
         Opt_Calib_LagAcq = 5206,
         Opt_Calib_LagStop = 5207,
@@ -2143,10 +2146,10 @@ namespace iDetector
 
     public enum PROXY_TYPE
     {
-        PROXY_MothproofCalibrationInit = 6201,
+        PROXY_MothproofCalibrationInit = 3107,  // CmdID_InitAcqCalib, the init the optimize page waits for
         PROXY_ACQUIRE_IMAGE = 6202,
         PROXY_ACQUIRE_GAINPLUSDEFECT_SOFTWARE = 6203,
-        PROXY_SELECT_IMAGE = 6204,
+        PROXY_SELECT_IMAGE = 3108,              // CmdID_SelectIndexImage
     }
 
     public enum RAYEVT_DEVICE_TASK_RESULT
@@ -2208,33 +2211,35 @@ namespace iDetector
         ERR_HW_UPDATE_AEC_TEMPLATE = 6409,
     }
 
+    // A task's number is the number of the SDK_INTERFACE command it finishes.
     public enum SDK_CALLBACK_TASK
     {
         TASK_CHANGE_MODE = 6501,
         TASK_SWITCH_SUBSET = 7,
         TASK_CHANGE_MODE_EX = 6502,
-        TASK_GET_SUBSET_STATUS = 6503,
-        TASK_DOWN_LOAD = 6504,
-        TASK_UPLOAD = 6505,
-        TASK_LIST = 6506,
-        TASK_ACTIVE = 6507,
-        TASK_SENSOR_PREOFFSET = 6508,
-        TASK_GEN_TFTPS_TEMPLATE = 6509,
-        TASK_HW_AEC_UPDATE_FREQ_COEFF = 6510,
+        TASK_GET_SUBSET_STATUS = 6509,
+        TASK_DOWN_LOAD = 3701,
+        TASK_UPLOAD = 3702,
+        TASK_LIST = 3703,
+        TASK_ACTIVE = 3704,
+        TASK_SENSOR_PREOFFSET = 3705,
+        TASK_GEN_TFTPS_TEMPLATE = 6507,
+        TASK_HW_AEC_UPDATE_FREQ_COEFF = 3706,
         TASK_MODIFY_ACQ_MODE = 6511,
     }
 
+    // The file commands are EM_DETECTOR_FUNC's, under the static mode page's names.
     public enum SDK_INTERFACE
     {
-        SDK_GET_TEMPLATE_FILE_LIST = 6501,
-        SDK_DOWNLOAD_FILE = 6502,
+        SDK_GET_TEMPLATE_FILE_LIST = 3703,
+        SDK_DOWNLOAD_FILE = 3701,
         SDK_SW_SWITCH_SUBSET = 7,
-        SDK_UPLOAD_FILE = 6503,
-        SDK_ACTIVATE_FILE = 6504,
-        SDK_UPDATE_HW_OFFSET_TEMPLATE = 6505,
+        SDK_UPLOAD_FILE = 3702,
+        SDK_ACTIVATE_FILE = 3704,
+        SDK_UPDATE_HW_OFFSET_TEMPLATE = 3705,
         SDK_UPDATE_HW_AEC_TEMPLATE = 6506,
         SDK_GEN_TFT_TEMPLATE = 6507,
-        SDK_HW_AEC_UPDATE_FREQ_COEFF = 6508,
+        SDK_HW_AEC_UPDATE_FREQ_COEFF = 3706,
         SDK_GET_SUBSET_STATUS = 6509,
     }
 
@@ -2436,13 +2441,5 @@ namespace iDetector
         Enm_FileTypes_Mask = 16,
         ProTemplRaw_MCard = 17,
         OffsetDynamicdefectRaw_MCard = 18,
-    }
-
-    public static class CorrectTemplate
-    {
-        public enum GenerateTemplateType
-        {
-            TemplateType_Gain = 2,
-        }
     }
 }
