@@ -16,11 +16,11 @@ namespace iDetector
         /// Returns the command's result: NO_ERROR or the failed task's error code, or
         /// ERROR_TASK_PENDING when no result came within nTimeout ms.
         /// </summary>
-        public static int SyncInvoke(Detector det, int nCmdId, int nTimeout)
+        public static int SyncInvoke(Detector det, int nCmdId, int nTimeout, params object[] args)
         {
             _taskDone.Reset();
             _waitCmdId = nCmdId;
-            int nResult = det.Invoke(nCmdId);
+            int nResult = det.Invoke(nCmdId, args);
             if (nResult == (int)ErrorCode.ERROR_TASK_PENDING && _taskDone.WaitOne(nTimeout))
             {
                 nResult = _taskResult;

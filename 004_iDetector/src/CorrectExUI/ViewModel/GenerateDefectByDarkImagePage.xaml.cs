@@ -285,7 +285,7 @@ namespace iDetector.CorrectExUI.ViewModel
         {
             _CurCorrectOption = Instance.Detector.Prop_Attr_CurrentCorrectOption;
             ExtendDetector.SyncInvoke(Instance.Detector,
-                (int)SdkCallbackEventType.SdkCallbackEventCalibOpProcess, (int)SettingsMode.SETTINGS_MODE_NORMAL);
+                (int)SdkCallbackEventType.SdkCallbackEventCalibOpProcess, 3000, (int)SettingsMode.SETTINGS_MODE_NORMAL);
         }
 
         /// <summary>
@@ -294,7 +294,7 @@ namespace iDetector.CorrectExUI.ViewModel
         private void PopbackContext()
         {
             ExtendDetector.SyncInvoke(Instance.Detector,
-               (int)SdkCallbackEventType.SdkCallbackEventCalibOpProcess, _CurCorrectOption);
+               (int)SdkCallbackEventType.SdkCallbackEventCalibOpProcess, 3000, _CurCorrectOption);
         }
 
         #endregion
