@@ -583,7 +583,7 @@ namespace iDetector.CorrectExUI
 
             string typestring = "Defect";
             Enm_FileTypes enmType = (Enm_FileTypes)Convert.ToInt32(strType);
-            if(enmType == Enm_FileTypes.FILECORRECTEXGAINGN)
+            if(enmType == Enm_FileTypes.Enm_File_Gain)
             {
                 typestring = "Gain";
             }
@@ -750,7 +750,7 @@ namespace iDetector.CorrectExUI
                                         xListView.Items.Clear();
 
                                         // update status
-                                        UpdateFPDCorrFileStatus(Enm_FileTypes.FILECORRECTEXGAINGN);
+                                        UpdateFPDCorrFileStatus(Enm_FileTypes.Enm_File_Gain);
                                         ModeMessageColor = NormalColor;
                                         _txtModeMessage.Text = "Updating FPD file ...";
                                     }
@@ -770,7 +770,7 @@ namespace iDetector.CorrectExUI
                                     _autoUpdateStatus--;
                                     if (_autoUpdateStatus == (int)DetAutoUpdateStatus.Gain)
                                     {
-                                        UpdateFPDCorrFileStatus(Enm_FileTypes.FILECORRECTEXDEFECT);
+                                        UpdateFPDCorrFileStatus(Enm_FileTypes.Enm_File_Defect);
                                     }
                                     else if (_autoUpdateStatus == (int)DetAutoUpdateStatus.Idle)
                                     {
@@ -791,7 +791,7 @@ namespace iDetector.CorrectExUI
                                     // reaches Idle.
                                     _autoUpdateStatus = (int)DetAutoUpdateStatus.UpdateAll;
                                     xListView.Items.Clear();
-                                    UpdateFPDCorrFileStatus(Enm_FileTypes.FILECORRECTEXGAINGN);
+                                    UpdateFPDCorrFileStatus(Enm_FileTypes.Enm_File_Gain);
                                     break;
                                 }
                             case (int)EnumCb.CB_SETFOCALSPOT:
@@ -997,7 +997,7 @@ namespace iDetector.CorrectExUI
                     DownloadInfo info = new DownloadInfo();
                     info.index = mode.Index;
                     info.modeName = mode.SubsetName;
-                    info.fileType = Enm_FileTypes.FILECORRECTEXGAINGN;
+                    info.fileType = Enm_FileTypes.Enm_File_Gain;
                     info.fullPath = gainpath;
 
                     BaseFileParser parser = new BaseFileParser();
@@ -1065,7 +1065,7 @@ namespace iDetector.CorrectExUI
                     else
                     {
                         info.index = mode.Index;
-                        info.fileType = Enm_FileTypes.FILECORRECTEXDEFECT;
+                        info.fileType = Enm_FileTypes.Enm_File_Defect;
                         info.FixedIndex = false;
                     }
 
@@ -1123,12 +1123,12 @@ namespace iDetector.CorrectExUI
                     return;
                 }
 
-                if (fileType == (int)Enm_FileTypes.FILECORRECTEXGAINGN)
+                if (fileType == (int)Enm_FileTypes.Enm_File_Gain)
                 {
                     ModeMessageColor = NormalColor;
                     _txtModeMessage.Text = "Downloading gain ...";
                 }
-                else if (fileType == (int)Enm_FileTypes.FILECORRECTEXDEFECT)
+                else if (fileType == (int)Enm_FileTypes.Enm_File_Defect)
                 {
                     ModeMessageColor = NormalColor;
                     _txtModeMessage.Text = "Downloading defect ...";
@@ -1175,11 +1175,11 @@ namespace iDetector.CorrectExUI
             int type;
             if (correctList.Type == "Gain")
             {
-                type = (int)Enm_FileTypes.FILECORRECTEXGAINGN;
+                type = (int)Enm_FileTypes.Enm_File_Gain;
             }
             else
             {
-                type = (int)Enm_FileTypes.FILECORRECTEXDEFECT;
+                type = (int)Enm_FileTypes.Enm_File_Defect;
             }
 
             EnableView(false);
@@ -1304,11 +1304,11 @@ namespace iDetector.CorrectExUI
                 int fileType;
                 if (correctList.Type == "Gain")
                 {
-                    fileType = (int)Enm_FileTypes.FILECORRECTEXGAINGN;
+                    fileType = (int)Enm_FileTypes.Enm_File_Gain;
                 }
                 else
                 {
-                    fileType = (int)Enm_FileTypes.FILECORRECTEXDEFECT;
+                    fileType = (int)Enm_FileTypes.Enm_File_Defect;
                 }
 
                 UploadToWorkdirWnd uploadToWorkdirWnd = new UploadToWorkdirWnd(_uploadInfo);
@@ -1526,7 +1526,7 @@ namespace iDetector.CorrectExUI
 
             _autoUpdateStatus = (int)DetAutoUpdateStatus.UpdateAll;
             xListView.Items.Clear();
-            UpdateFPDCorrFileStatus(Enm_FileTypes.FILECORRECTEXGAINGN);
+            UpdateFPDCorrFileStatus(Enm_FileTypes.Enm_File_Gain);
             ModeMessageColor = NormalColor;
         }
 

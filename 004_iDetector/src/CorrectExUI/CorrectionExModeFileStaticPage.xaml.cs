@@ -1156,7 +1156,7 @@ namespace iDetector.CorrectExUI
 
             string strTye = "";
             Enm_FileTypes eType = (Enm_FileTypes)Convert.ToInt32(type);
-            if (eType == Enm_FileTypes.FILE_TYPE_GAIN)
+            if (eType == Enm_FileTypes.Enm_File_Gain)
             {
                 strTye = "Gain";
             }
@@ -1164,7 +1164,7 @@ namespace iDetector.CorrectExUI
             {
                 strTye = "FacGain";
             }
-            else if (eType == Enm_FileTypes.FILE_TYPE_DEFECT)
+            else if (eType == Enm_FileTypes.Enm_File_Defect)
             {
                 strTye = "Defect";
             }
@@ -1172,7 +1172,7 @@ namespace iDetector.CorrectExUI
             {
                 strTye = "FacDefect";
             }
-            else if (eType == Enm_FileTypes.FILE_TYPE_LAG)
+            else if (eType == Enm_FileTypes.Enm_File_Lag)
             {
                 strTye = "Lag";
             }
@@ -1273,7 +1273,7 @@ namespace iDetector.CorrectExUI
                                 nEventID = (int)_downloadList[_loadFileStatus].fileType;
                                 strMsg = _downloadList[_loadFileStatus].fullPath;
                                 nParam2 = 0;
-                                if (nEventID == (int)Enm_FileTypes.FILE_TYPE_LAG)
+                                if (nEventID == (int)Enm_FileTypes.Enm_File_Lag)
                                 {
                                     nParam2 = 1;
                                 }
@@ -1298,17 +1298,17 @@ namespace iDetector.CorrectExUI
                                     _txtModeMessage.Text = "Download failed!";
                                     return;
                                 }
-                                if (nEventID == (int)Enm_FileTypes.FILE_TYPE_GAIN)
+                                if (nEventID == (int)Enm_FileTypes.Enm_File_Gain)
                                 {
                                     ModeMessageColor = NormalColor;
                                     _txtModeMessage.Text = "Downloading gain ...";
                                 }
-                                else if (nEventID == (int)Enm_FileTypes.FILE_TYPE_DEFECT)
+                                else if (nEventID == (int)Enm_FileTypes.Enm_File_Defect)
                                 {
                                     ModeMessageColor = NormalColor;
                                     _txtModeMessage.Text = "Downloading defect ...";
                                 }
-                                else if (nEventID == (int)Enm_FileTypes.FILE_TYPE_LAG)
+                                else if (nEventID == (int)Enm_FileTypes.Enm_File_Lag)
                                 {
                                     ModeMessageColor = NormalColor;
                                     _txtModeMessage.Text = "Downloading lag ...";
@@ -1364,9 +1364,9 @@ namespace iDetector.CorrectExUI
                                             UpdateFPDCorrFileStatus(Enm_FileTypes.FILE_TYPE_FAC_GAIN);
                                         }
                                         break;
-                                    case Enm_FileTypes.FILE_TYPE_DEFECT:
+                                    case Enm_FileTypes.Enm_File_Defect:
                                         {
-                                            UpdateFPDCorrFileStatus(Enm_FileTypes.FILE_TYPE_DEFECT);
+                                            UpdateFPDCorrFileStatus(Enm_FileTypes.Enm_File_Defect);
                                         }
                                         break;
                                     case Enm_FileTypes.FILE_TYPE_FAC_DEFECT:
@@ -1374,9 +1374,9 @@ namespace iDetector.CorrectExUI
                                             UpdateFPDCorrFileStatus(Enm_FileTypes.FILE_TYPE_FAC_DEFECT);
                                         }
                                         break;
-                                    case Enm_FileTypes.FILE_TYPE_LAG:
+                                    case Enm_FileTypes.Enm_File_Lag:
                                         {
-                                            UpdateFPDCorrFileStatus(Enm_FileTypes.FILE_TYPE_LAG);
+                                            UpdateFPDCorrFileStatus(Enm_FileTypes.Enm_File_Lag);
                                         }
                                         break;
                                 }
@@ -1398,7 +1398,7 @@ namespace iDetector.CorrectExUI
                                 case Enm_ProdType.ENM_PROD_C8064A:
                                 case Enm_ProdType.ENM_PROD_C8064F:
                                     {
-                                        UploadFileTypeQueue.Enqueue(Enm_FileTypes.FILE_TYPE_DEFECT);
+                                        UploadFileTypeQueue.Enqueue(Enm_FileTypes.Enm_File_Defect);
                                     }
                                     break;
                                 case Enm_ProdType.ENM_PROD_COMLIGENT1012BC:
@@ -1407,7 +1407,7 @@ namespace iDetector.CorrectExUI
                                         {
                                             UploadFileTypeQueue.Enqueue(Enm_FileTypes.FILE_TYPE_FAC_GAIN);
                                         }
-                                        UploadFileTypeQueue.Enqueue(Enm_FileTypes.FILE_TYPE_DEFECT);
+                                        UploadFileTypeQueue.Enqueue(Enm_FileTypes.Enm_File_Defect);
                                         if (IsSupportFactoryMapStatusQuery(Enm_FileTypes.FILE_TYPE_FAC_DEFECT))
                                         {
                                             UploadFileTypeQueue.Enqueue(Enm_FileTypes.FILE_TYPE_FAC_DEFECT);
@@ -1420,16 +1420,16 @@ namespace iDetector.CorrectExUI
                                         {
                                             UploadFileTypeQueue.Enqueue(Enm_FileTypes.FILE_TYPE_FAC_GAIN);
                                         }
-                                        UploadFileTypeQueue.Enqueue(Enm_FileTypes.FILE_TYPE_DEFECT);
+                                        UploadFileTypeQueue.Enqueue(Enm_FileTypes.Enm_File_Defect);
                                         if (IsSupportFactoryMapStatusQuery(Enm_FileTypes.FILE_TYPE_FAC_DEFECT))
                                         {
                                             UploadFileTypeQueue.Enqueue(Enm_FileTypes.FILE_TYPE_FAC_DEFECT);
                                         }
-                                        UploadFileTypeQueue.Enqueue(Enm_FileTypes.FILE_TYPE_LAG);
+                                        UploadFileTypeQueue.Enqueue(Enm_FileTypes.Enm_File_Lag);
                                     }
                                     break;
                             }
-                            UpdateFPDCorrFileStatus(Enm_FileTypes.FILE_TYPE_GAIN);
+                            UpdateFPDCorrFileStatus(Enm_FileTypes.Enm_File_Gain);
                             break;
                         case (int)SDK_CALLBACK_TASK.TASK_SENSOR_PREOFFSET: // 生成硬件预校正模板
                             {
@@ -1507,9 +1507,9 @@ namespace iDetector.CorrectExUI
                                             UpdateFPDCorrFileStatus(Enm_FileTypes.FILE_TYPE_FAC_GAIN);
                                         }
                                         break;
-                                    case Enm_FileTypes.FILE_TYPE_DEFECT:
+                                    case Enm_FileTypes.Enm_File_Defect:
                                         {
-                                            UpdateFPDCorrFileStatus(Enm_FileTypes.FILE_TYPE_DEFECT);
+                                            UpdateFPDCorrFileStatus(Enm_FileTypes.Enm_File_Defect);
                                         }
                                         break;
                                     case Enm_FileTypes.FILE_TYPE_FAC_DEFECT:
@@ -1517,9 +1517,9 @@ namespace iDetector.CorrectExUI
                                             UpdateFPDCorrFileStatus(Enm_FileTypes.FILE_TYPE_FAC_DEFECT);
                                         }
                                         break;
-                                    case Enm_FileTypes.FILE_TYPE_LAG:
+                                    case Enm_FileTypes.Enm_File_Lag:
                                         {
-                                            UpdateFPDCorrFileStatus(Enm_FileTypes.FILE_TYPE_LAG);
+                                            UpdateFPDCorrFileStatus(Enm_FileTypes.Enm_File_Lag);
                                         }
                                         break;
                                 }
@@ -1770,7 +1770,7 @@ namespace iDetector.CorrectExUI
                     // the other types to the slot picked in the download dialog.
                     downloadInfo.index = item.Index > 0 ? item.Index : factoryMapIndex;
                     downloadInfo.modeName = item.SubsetName;
-                    downloadInfo.fileType = Enm_FileTypes.FILE_TYPE_GAIN;
+                    downloadInfo.fileType = Enm_FileTypes.Enm_File_Gain;
                     downloadInfo.fullPath = gainFullname;
                     BaseFileParser _baseParser = new BaseFileParser();
                     // The description is the creation time stored in the template header. If the
@@ -1800,7 +1800,7 @@ namespace iDetector.CorrectExUI
                     DownloadInfo downloadInfo = new DownloadInfo();
                     downloadInfo.index = item.Index > 0 ? item.Index : factoryMapIndex;
                     downloadInfo.modeName = item.SubsetName;
-                    downloadInfo.fileType = Enm_FileTypes.FILE_TYPE_DEFECT;
+                    downloadInfo.fileType = Enm_FileTypes.Enm_File_Defect;
                     downloadInfo.fullPath = defectFullname;
                     BaseFileParser _baseParser = new BaseFileParser();
                     if (_baseParser.Load(defectFullname))
@@ -1828,7 +1828,7 @@ namespace iDetector.CorrectExUI
                     DownloadInfo downloadInfo = new DownloadInfo();
                     downloadInfo.index = factoryMapIndex;
                     downloadInfo.modeName = item.SubsetName;
-                    downloadInfo.fileType = Enm_FileTypes.FILE_TYPE_LAG;
+                    downloadInfo.fileType = Enm_FileTypes.Enm_File_Lag;
                     downloadInfo.fullPath = lagFullname;
                     BaseFileParser _baseParser = new BaseFileParser();
                     if(_baseParser.Load(lagFullname))
@@ -1869,7 +1869,7 @@ namespace iDetector.CorrectExUI
                     int nEventID = (int)_downloadList[_loadFileStatus].fileType;
                     string strMsg = _downloadList[_loadFileStatus].fullPath;
                     int nParam2 = 0;
-                    if (nEventID == (int)Enm_FileTypes.FILE_TYPE_LAG)
+                    if (nEventID == (int)Enm_FileTypes.Enm_File_Lag)
                     {
                         nParam2 = 1;
                     }
@@ -1886,17 +1886,17 @@ namespace iDetector.CorrectExUI
                         return;
                     }
 
-                    if (nEventID == (int)Enm_FileTypes.FILE_TYPE_GAIN)
+                    if (nEventID == (int)Enm_FileTypes.Enm_File_Gain)
                     {
                         ModeMessageColor = NormalColor;
                         _txtModeMessage.Text = "Downloading gain ...";
                     }
-                    else if (nEventID == (int)Enm_FileTypes.FILE_TYPE_DEFECT)
+                    else if (nEventID == (int)Enm_FileTypes.Enm_File_Defect)
                     {
                         ModeMessageColor = NormalColor;
                         _txtModeMessage.Text = "Downloading defect ...";
                     }
-                    else if (nEventID == (int)Enm_FileTypes.FILE_TYPE_LAG)
+                    else if (nEventID == (int)Enm_FileTypes.Enm_File_Lag)
                     {
                         ModeMessageColor = NormalColor;
                         _txtModeMessage.Text = "Downloading lag ...";
@@ -2064,7 +2064,7 @@ namespace iDetector.CorrectExUI
             int type = 0;
             if (file.Type == "Gain")
             {
-                type = (int)Enm_FileTypes.FILE_TYPE_GAIN;
+                type = (int)Enm_FileTypes.Enm_File_Gain;
             }
             else if (file.Type == "FacGain")
             {
@@ -2072,7 +2072,7 @@ namespace iDetector.CorrectExUI
             }
             else if (file.Type == "Defect")
             {
-                type = (int)Enm_FileTypes.FILE_TYPE_DEFECT;
+                type = (int)Enm_FileTypes.Enm_File_Defect;
             }
             else if (file.Type == "FacDefect")
             {
@@ -2081,7 +2081,7 @@ namespace iDetector.CorrectExUI
             else if (file.Type == "Lag")
             {
                 index = 1;
-                type = (int)Enm_FileTypes.FILE_TYPE_LAG;
+                type = (int)Enm_FileTypes.Enm_File_Lag;
             }
             _uploadInfo.uploadInfo = "index" + index + ": " + file.Type;
             _uploadInfo.modeName = item.SubsetName;
@@ -2170,7 +2170,7 @@ namespace iDetector.CorrectExUI
                 case Enm_ProdType.ENM_PROD_C8064A:
                 case Enm_ProdType.ENM_PROD_C8064F:
                     {
-                        UploadFileTypeQueue.Enqueue(Enm_FileTypes.FILE_TYPE_DEFECT);
+                        UploadFileTypeQueue.Enqueue(Enm_FileTypes.Enm_File_Defect);
                     }
                     break;
                 default:
@@ -2179,12 +2179,12 @@ namespace iDetector.CorrectExUI
                         {
                             UploadFileTypeQueue.Enqueue(Enm_FileTypes.FILE_TYPE_FAC_GAIN);
                         }
-                        UploadFileTypeQueue.Enqueue(Enm_FileTypes.FILE_TYPE_DEFECT);
+                        UploadFileTypeQueue.Enqueue(Enm_FileTypes.Enm_File_Defect);
                         if (IsSupportFactoryMapStatusQuery(Enm_FileTypes.FILE_TYPE_FAC_DEFECT))
                         {
                             UploadFileTypeQueue.Enqueue(Enm_FileTypes.FILE_TYPE_FAC_DEFECT);
                         }
-                        UploadFileTypeQueue.Enqueue(Enm_FileTypes.FILE_TYPE_LAG);
+                        UploadFileTypeQueue.Enqueue(Enm_FileTypes.Enm_File_Lag);
                     }
                     break;
             }
@@ -2195,7 +2195,7 @@ namespace iDetector.CorrectExUI
             // Gain is queried directly. The types queued above follow one at a time from the
             // TASK_LIST and ERR_LIST callbacks, in this order: FacGain when supported, Defect,
             // FacDefect when supported, then Lag.
-            UpdateFPDCorrFileStatus(Enm_FileTypes.FILE_TYPE_GAIN);
+            UpdateFPDCorrFileStatus(Enm_FileTypes.Enm_File_Gain);
         }
 
         private void btnFileActive_Click(object sender, System.Windows.RoutedEventArgs e)
@@ -2219,7 +2219,7 @@ namespace iDetector.CorrectExUI
             int nType = 0;
             if (file.Type == "Gain")
             {
-                nType = (int)Enm_FileTypes.FILE_TYPE_GAIN;
+                nType = (int)Enm_FileTypes.Enm_File_Gain;
             }
             else if (file.Type == "FacGain")
             {
@@ -2229,7 +2229,7 @@ namespace iDetector.CorrectExUI
             }
             else if (file.Type == "Defect")
             {
-                nType = (int)Enm_FileTypes.FILE_TYPE_DEFECT;
+                nType = (int)Enm_FileTypes.Enm_File_Defect;
             }
             else if (file.Type == "FacDefect")
             {
@@ -2238,7 +2238,7 @@ namespace iDetector.CorrectExUI
             }
             else if (file.Type == "Lag")
             {
-                nType = (int)Enm_FileTypes.FILE_TYPE_LAG;
+                nType = (int)Enm_FileTypes.Enm_File_Lag;
             }
 
             // The view stays disabled until TASK_ACTIVE or ERR_ACTIVATE arrives. The success path
@@ -2983,7 +2983,7 @@ namespace iDetector.CorrectExUI
             _txtFileMessage.Text = "";
             AcquisitionMode item = _ModeList.SelectedItem as AcquisitionMode;
             int index_local = 1;
-            int type = (int)Enm_FileTypes.FILE_TYPE_LAG;
+            int type = (int)Enm_FileTypes.Enm_File_Lag;
             string file_type = "Lag";
             _uploadInfo.uploadInfo = "index" + index_local + ": " + file_type;
             _uploadInfo.modeName = item.SubsetName;

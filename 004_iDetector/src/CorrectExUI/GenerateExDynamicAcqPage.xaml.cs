@@ -51,16 +51,16 @@ namespace iDetector.CorrectExUI
 
             ImageListVM = new CorrectUI.ViewModel.CorrectionImageListVM();
             ImageListVM.DisplayThumb += new Action<TelmeNiaImageData>(ShowImage);
-            // Only DynamicGain and DynamicDefect create a view model; any other file type leaves
+            // Only Enm_File_Gain and Enm_File_Defect create a view model; any other file type leaves
             // it null and the subscription below then throws.
-            if (_fileType == Enm_FileTypes.DynamicGain)
+            if (_fileType == Enm_FileTypes.Enm_File_Gain)
             {
                 xExDynamicGainAcqPage.xLoadFile.Visibility = System.Windows.Visibility.Hidden;
                 GenerateExDynamicAcqPageVM = new CorrectExUI.ViewModel.GenerateExDynamicGainPageVM(Instance);
                 // Type 1 selects dynamic gain and type 2 selects dynamic defect in the view model.
                 GenerateExDynamicAcqPageVM.SetDynamicType(1);
             }
-            else if (_fileType == Enm_FileTypes.DynamicDefect)
+            else if (_fileType == Enm_FileTypes.Enm_File_Defect)
             {
                 xExDynamicGainAcqPage.xLoadFile.Visibility = System.Windows.Visibility.Visible;
                 GenerateExDynamicAcqPageVM = new CorrectExUI.ViewModel.GenerateExDynamicDefectPage4MNVM(Instance);

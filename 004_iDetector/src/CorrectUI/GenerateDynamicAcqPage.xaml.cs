@@ -51,15 +51,15 @@ namespace CorrectUI
             xDynamicGainAcqPage.xImageList.DataContext = ImageListVM;
             // Double-click is handled by the list view model itself.
             xDynamicGainAcqPage.xImageList.MouseDoubleClick += new MouseButtonEventHandler(ImageListVM.DoubleClick);
-            // filetype must be Gainfile or LLagfile; any other value leaves the view model null
+            // filetype must be Enm_File_Gain or Enm_File_Lag; any other value leaves the view model null
             // before its events are hooked.
-            if (filetype == Enm_FileTypes.Gainfile)
+            if (filetype == Enm_FileTypes.Enm_File_Gain)
             {
                 // Gain acquisition hides the load-file button; the lag mode below shows it.
                 xDynamicGainAcqPage.xLoadFile.Visibility = Visibility.Hidden;
                 GenerateDynamicAcqPageVM = new GenerateDynamicGainPageVM(instance, ImageListVM, doseAlgorithm);
             }
-            else if (filetype == Enm_FileTypes.LLagfile)
+            else if (filetype == Enm_FileTypes.Enm_File_Lag)
             {
                 xDynamicGainAcqPage.xLoadFile.Visibility = Visibility.Visible;
                 GenerateDynamicAcqPageVM = new GenerateDynamicDefectPage4MNVM(instance, ImageListVM, doseAlgorithm);

@@ -65,7 +65,7 @@ namespace CorrectUI
                         break;
                     // XD0808I alone continues with dynamic acquisition in lag-file mode.
                     case Enm_ProdType.XD0808I:
-                        NavigationService.Navigate(new GenerateDynamicAcqPage(this.DetInstance, DoseAlgorithm, Enm_FileTypes.LLagfile));
+                        NavigationService.Navigate(new GenerateDynamicAcqPage(this.DetInstance, DoseAlgorithm, Enm_FileTypes.Enm_File_Lag));
                         break;
                     // These named cases behave exactly like default: the defect page with false
                     // passed.

@@ -3285,7 +3285,7 @@ namespace iDetector
                 if ((int)Enm_ProdType.PRODUCT_NO_11 == Instance.Prop_Attr_UROM_ProductNo)
                 {
                     int expMode = Instance.Prop_Attr_UROM_ExpMode;
-                    if ((int)Enm_ExpMode.EEXP_MANUAL != expMode)
+                    if ((int)Enm_ExpMode.Enm_ExpMode_Manual != expMode)
                     {
                         offsetCB.IsChecked = true;
                         MessageBoxShow("Hard Post-Offset correction must be used in Manual/AEC EXP-Mode");
@@ -3528,7 +3528,7 @@ namespace iDetector
             // layout.
             if (((int)Enm_Grade.EG_ENGINEER & (int)grade) != 0)
             {
-                if (Enm_ExpMode.EEXP_MANUAL == (Enm_ExpMode)(mode))
+                if (Enm_ExpMode.Enm_ExpMode_Manual == (Enm_ExpMode)(mode))
                 {
                     ClearBtn.Visibility = Visibility.Visible;
                     SingleAcqBtn.Visibility = Visibility.Visible;
@@ -3538,7 +3538,7 @@ namespace iDetector
                     SeqAcq.Visibility = Visibility.Visible;
                     OQCSeqSave.Visibility = Visibility.Visible;
                 }
-                else if (Enm_ExpMode.EEXP_AEC == (Enm_ExpMode)(mode) && (int)Enm_IdcMode.E_IDC_AED == triggerMode)
+                else if (Enm_ExpMode.Enm_ExpMode_AEC == (Enm_ExpMode)(mode) && (int)Enm_IdcMode.E_IDC_AED == triggerMode)
                 {
                     ClearBtn.Visibility = Visibility.Visible;
                     SingleAcqBtn.Visibility = Visibility.Visible;
@@ -3563,13 +3563,13 @@ namespace iDetector
             }
             else
             {
-                if (Enm_ExpMode.EEXP_MANUAL == (Enm_ExpMode)(mode))
+                if (Enm_ExpMode.Enm_ExpMode_Manual == (Enm_ExpMode)(mode))
                 {
                     ClearBtn.Visibility = Visibility.Visible;
                     SingleAcqBtn.Visibility = Visibility.Visible;
                     PrepAcqBtn.Visibility = Visibility.Visible;
                 }
-                else if (Enm_ExpMode.EEXP_AEC == (Enm_ExpMode)(mode) && (int)Enm_IdcMode.E_IDC_AED == triggerMode)
+                else if (Enm_ExpMode.Enm_ExpMode_AEC == (Enm_ExpMode)(mode) && (int)Enm_IdcMode.E_IDC_AED == triggerMode)
                 {
                     ClearBtn.Visibility = Visibility.Visible;
                     SingleAcqBtn.Visibility = Visibility.Visible;

@@ -130,8 +130,8 @@ namespace iDetector
                 case Enm_ProdType.Enm_Prod_17183R2A:
                 case Enm_ProdType.Enm_Prod_4343ch_M:
                     xHWFileList.Items.Clear();
-                    xHWFileList.Items.Add(new TabItem() { Header = "Gain", Content = new HWFileList(Instance.Prop_Attr_UROM_ProductNo, Enm_FileTypes.Enm_Fpd_Gain) });
-                    xHWFileList.Items.Add(new TabItem() { Header = "Defect", Content = new HWFileList(Instance.Prop_Attr_UROM_ProductNo, Enm_FileTypes.Enm_Fpd_Defect) });
+                    xHWFileList.Items.Add(new TabItem() { Header = "Gain", Content = new HWFileList(Instance.Prop_Attr_UROM_ProductNo, Enm_FileTypes.Enm_File_Gain) });
+                    xHWFileList.Items.Add(new TabItem() { Header = "Defect", Content = new HWFileList(Instance.Prop_Attr_UROM_ProductNo, Enm_FileTypes.Enm_File_Defect) });
 
                     xUpdateHWPreoffsetBtn.Visibility = Visibility.Visible;
                     xUpdateHWFreqCoeffBtn.Visibility = Visibility.Visible;
@@ -180,9 +180,9 @@ namespace iDetector
                 case Enm_ProdType.Enm_Prod_6060X_I:
                 case Enm_ProdType.Enm_Prod_6060D:
                     xHWFileList.Items.Clear();
-                    xHWFileList.Items.Add(new TabItem() { Header = "Gain", Content = new HWFileList(Instance.Prop_Attr_UROM_ProductNo, Enm_FileTypes.Enm_Fpd_Gain) });
-                    xHWFileList.Items.Add(new TabItem() { Header = "Defect", Content = new HWFileList(Instance.Prop_Attr_UROM_ProductNo, Enm_FileTypes.Enm_Fpd_Defect) });
-                    xHWFileList.Items.Add(new TabItem() { Header = "Lag", Content = new HWFileList(Instance.Prop_Attr_UROM_ProductNo, Enm_FileTypes.Enm_Fpd_Lag) });
+                    xHWFileList.Items.Add(new TabItem() { Header = "Gain", Content = new HWFileList(Instance.Prop_Attr_UROM_ProductNo, Enm_FileTypes.Enm_File_Gain) });
+                    xHWFileList.Items.Add(new TabItem() { Header = "Defect", Content = new HWFileList(Instance.Prop_Attr_UROM_ProductNo, Enm_FileTypes.Enm_File_Defect) });
+                    xHWFileList.Items.Add(new TabItem() { Header = "Lag", Content = new HWFileList(Instance.Prop_Attr_UROM_ProductNo, Enm_FileTypes.Enm_File_Lag) });
 
                     xApplicationMode.Visibility = Visibility.Collapsed;
                     xUpdateHWPreoffsetBtn.Visibility = Visibility.Visible;
@@ -209,8 +209,8 @@ namespace iDetector
                 case Enm_ProdType.Enm_Prod_1212C1_DR:
                 case Enm_ProdType.Enm_Prod_5336M:
                     xHWFileList.Items.Clear();
-                    xHWFileList.Items.Add(new TabItem() { Header = "Gain", Content = new HWFileList(Instance.Prop_Attr_UROM_ProductNo, Enm_FileTypes.Enm_Fpd_Gain) });
-                    xHWFileList.Items.Add(new TabItem() { Header = "Defect", Content = new HWFileList(Instance.Prop_Attr_UROM_ProductNo, Enm_FileTypes.Enm_Fpd_Defect) });
+                    xHWFileList.Items.Add(new TabItem() { Header = "Gain", Content = new HWFileList(Instance.Prop_Attr_UROM_ProductNo, Enm_FileTypes.Enm_File_Gain) });
+                    xHWFileList.Items.Add(new TabItem() { Header = "Defect", Content = new HWFileList(Instance.Prop_Attr_UROM_ProductNo, Enm_FileTypes.Enm_File_Defect) });
 
                     xApplicationMode.Visibility = Visibility.Collapsed;
                     xUpdateHWPreoffsetBtn.Visibility = Visibility.Visible;
@@ -648,7 +648,7 @@ namespace iDetector
             int TemplateIndex = 0;
             string Binning = "";
             string Zoom = "";
-            if (Enm_FileTypes.Enm_Fpd_Lag == fl.FileType)
+            if (Enm_FileTypes.Enm_File_Lag == fl.FileType)
             {
                 // Lag files have no list entry to choose from, so template index 1 is always used
                 // and Binning and Zoom stay empty.
@@ -710,7 +710,7 @@ namespace iDetector
             }
             // Tab index maps directly to file type: 0 Gain, 1 Defect, 2 Lag. This depends on
             // InitUILayout always adding the tabs in that order.
-            Enm_FileTypes[] eType = new Enm_FileTypes[] { Enm_FileTypes.Enm_Fpd_Gain, Enm_FileTypes.Enm_Fpd_Defect, Enm_FileTypes.Enm_Fpd_Lag };
+            Enm_FileTypes[] eType = new Enm_FileTypes[] { Enm_FileTypes.Enm_File_Gain, Enm_FileTypes.Enm_File_Defect, Enm_FileTypes.Enm_File_Lag };
             FPDCorrFileList fl = ((xHWFileList.SelectedItem as TabItem).Content as HWFileList).FileList;
             if (null == fl)
             {   
@@ -1101,11 +1101,11 @@ namespace iDetector
                         if (nPGA != Instance.Prop_Attr_UROM_PGA_W ||
                             nBinning != Instance.Prop_Attr_UROM_BinningMode_W)
                         {
-                            if (Enm_FileTypes.Enm_Fpd_Gain == subFL.FileType)
+                            if (Enm_FileTypes.Enm_File_Gain == subFL.FileType)
                             {
                                 bGainInvalid = true;
                             }
-                            else if (Enm_FileTypes.Enm_Fpd_Defect == subFL.FileType)
+                            else if (Enm_FileTypes.Enm_File_Defect == subFL.FileType)
                             {
                                 bDefectInvalid = true;
                             }
@@ -1346,7 +1346,7 @@ namespace iDetector
 
             // Tab index maps to file type in the same way as in OnSelectFPDCorrFile, so the tab
             // order built in InitUILayout must be kept.
-            Enm_FileTypes[] eType = new Enm_FileTypes[] { Enm_FileTypes.Enm_Fpd_Gain, Enm_FileTypes.Enm_Fpd_Defect, Enm_FileTypes.Enm_Fpd_Lag };
+            Enm_FileTypes[] eType = new Enm_FileTypes[] { Enm_FileTypes.Enm_File_Gain, Enm_FileTypes.Enm_File_Defect, Enm_FileTypes.Enm_File_Lag };
             int nRes = SdkInvokeProxy.Invoke((int)SDKInvokeProxy.Enm_InvokeType.Asy_Get, (int)eType[xHWFileList.SelectedIndex]);
             if (1 != nRes)
             {

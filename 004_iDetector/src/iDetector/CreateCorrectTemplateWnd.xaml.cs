@@ -80,8 +80,8 @@ namespace iDetector
             _genDefectPage = new GenerateExDefectPage(_detecInfo);
             _genGainDefectPage = new GenerateExDynamicGainDefectPage(_detecInfo);
             _genGridPage = new GenerateExGridPage(_detecInfo);
-            _genDynamicGainAcqPage = new GenerateExDynamicAcqPage(_detecInfo, Enm_FileTypes.FT_Gain);
-            _genDynamicDefectAcqPage = new GenerateExDynamicAcqPage(_detecInfo, Enm_FileTypes.FT_Defect);
+            _genDynamicGainAcqPage = new GenerateExDynamicAcqPage(_detecInfo, Enm_FileTypes.Enm_File_Gain);
+            _genDynamicDefectAcqPage = new GenerateExDynamicAcqPage(_detecInfo, Enm_FileTypes.Enm_File_Defect);
             // Outside optimize mode the optimize page is never created, so every later use of it
             // must be guarded or must be reachable only in optimize mode.
             if (optimizeMode)

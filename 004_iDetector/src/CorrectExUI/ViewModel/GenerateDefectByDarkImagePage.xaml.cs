@@ -574,7 +574,7 @@ namespace iDetector.CorrectExUI.ViewModel
                         // product table; a missing mode gives IndexOf -1, so index 0.
                         Name.index = BinningZoomInfo.biningzoomTable[type].Keys.ToList().IndexOf((Enm_Binning)Instance.Detector.Prop_Attr_UROM_BinningMode) + 1;
                         Name.modeName = Instance.Detector.Prop_Attr_CurrentSubset;
-                        Name.fileType = Enm_FileTypes.CORR_DEFECT;
+                        Name.fileType = Enm_FileTypes.Enm_File_Defect;
                         Name.fullPath = path;
                         Name.desc = "";
                         Name.FixedIndex = true;

@@ -542,8 +542,8 @@ namespace iDetector.CorrectExUI.ViewModel
             if ((int)Enm_ProdType.Enm_ProdType_MercuryI == DetInstance.Detector.Prop_Attr_UROM_ProductNo)
             {
                 int triggerMode = DetInstance.Detector.Prop_Attr_UROM_ExpMode;
-                if ((int)Enm_ExpMode.Enm_Exp_Mode_Manual == triggerMode ||
-                    (int)Enm_ExpMode.Enm_Exp_Mode_AEC == triggerMode)
+                if ((int)Enm_ExpMode.Enm_ExpMode_Manual == triggerMode ||
+                    (int)Enm_ExpMode.Enm_ExpMode_AEC == triggerMode)
                 {
                     MessageColor = WarningColor;
                     MessageInfo = "Correction template cann't be created in the Manual/AEC exposure mode!";

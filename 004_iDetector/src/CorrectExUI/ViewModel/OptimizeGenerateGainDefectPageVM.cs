@@ -518,7 +518,7 @@ namespace iDetector.CorrectExUI.ViewModel
                 // user is warned instead.
                 case Enm_ProdType.X11I://Venus3131RC
                     {
-                        if (DetInstance.Detector.Prop_Attr_UROM_ExpMode == (int)Enm_ExpMode.Manual
+                        if (DetInstance.Detector.Prop_Attr_UROM_ExpMode == (int)Enm_ExpMode.Enm_ExpMode_Manual
                                 || DetInstance.Detector.Prop_Attr_UROM_ExpMode == (int)Enm_ExpMode.Aecdual)
                         {
                             MessageColor = WarningColor;

@@ -1772,7 +1772,7 @@ namespace iDetector.CorrectExUI.ViewModel
                     DownloadInfo nGainInfo = new DownloadInfo();
                     nGainInfo.index = Index;
                     nGainInfo.modeName = modeName;
-                    nGainInfo.fileType = Enm_FileTypes.Gain;
+                    nGainInfo.fileType = Enm_FileTypes.Enm_File_Gain;
                     nGainInfo.fullPath = curName;
                     nGainInfo.desc = fileInfo1.LastWriteTime.ToString("yyyy-MM-dd HH:mm:ss.fff");
                     nGainInfo.indexCount = _nIndexCount;
@@ -1789,7 +1789,7 @@ namespace iDetector.CorrectExUI.ViewModel
                     DownloadInfo nDefectInfo = new DownloadInfo();
                     nDefectInfo.index = Index;
                     nDefectInfo.modeName = modeName;
-                    nDefectInfo.fileType = Enm_FileTypes.Defect;
+                    nDefectInfo.fileType = Enm_FileTypes.Enm_File_Defect;
                     nDefectInfo.fullPath = curName;
                     nDefectInfo.desc = fileInfo2.LastWriteTime.ToString("yyyy-MM-dd HH:mm:ss.fff");
                     nDefectInfo.indexCount = _nIndexCount;
@@ -1808,7 +1808,7 @@ namespace iDetector.CorrectExUI.ViewModel
                     // The lag file always uses index 1, unlike gain and defect.
                     nLagInfo.index = 1;
                     nLagInfo.modeName = modeName;
-                    nLagInfo.fileType = Enm_FileTypes.LagUse;
+                    nLagInfo.fileType = Enm_FileTypes.Enm_File_Lag;
                     nLagInfo.fullPath = curName;
                     nLagInfo.desc = fileInfo3.LastWriteTime.ToString("yyyy-MM-dd HH:mm:ss.fff");
                     nLagInfo.indexCount = _nIndexCount;
@@ -1841,7 +1841,7 @@ namespace iDetector.CorrectExUI.ViewModel
                     int fileType = (int)_downloadList[_loadFileStatus].fileType;
                     string path = _downloadList[_loadFileStatus].fullPath;
                     int nIndex = 0;
-                    if (fileType == (int)Enm_FileTypes.LagUse)
+                    if (fileType == (int)Enm_FileTypes.Enm_File_Lag)
                     {
                         nIndex = 1;
                     }
@@ -1857,17 +1857,17 @@ namespace iDetector.CorrectExUI.ViewModel
                     }
                     else
                     {
-                        if (fileType == (int)Enm_FileTypes.Gain)
+                        if (fileType == (int)Enm_FileTypes.Enm_File_Gain)
                         {
                             MessageColor = NormalColor;
                             MessageInfo = "Downloading gain ...";
                         }
-                        else if (fileType == (int)Enm_FileTypes.Defect)
+                        else if (fileType == (int)Enm_FileTypes.Enm_File_Defect)
                         {
                             MessageColor = NormalColor;
                             MessageInfo = "Downloading defect ...";
                         }
-                        else if (fileType == (int)Enm_FileTypes.LagUse)
+                        else if (fileType == (int)Enm_FileTypes.Enm_File_Lag)
                         {
                             MessageColor = NormalColor;
                             MessageInfo = "Downloading lag ...";
@@ -1945,7 +1945,7 @@ namespace iDetector.CorrectExUI.ViewModel
                 int fileType = (int)_downloadList[_loadFileStatus].fileType;
                 string path = _downloadList[_loadFileStatus].fullPath;
                 int nIndex = 0;
-                if (fileType == (int)Enm_FileTypes.LagUse)
+                if (fileType == (int)Enm_FileTypes.Enm_File_Lag)
                 {
                     nIndex = 1;
                 }
@@ -1967,17 +1967,17 @@ namespace iDetector.CorrectExUI.ViewModel
                 }
                 else
                 {
-                    if (fileType == (int)Enm_FileTypes.Gain)
+                    if (fileType == (int)Enm_FileTypes.Enm_File_Gain)
                     {
                         MessageColor = NormalColor;
                         MessageInfo = "Downloading gain ...";
                     }
-                    else if ((int)Enm_FileTypes.Defect == fileType)
+                    else if ((int)Enm_FileTypes.Enm_File_Defect == fileType)
                     {
                         MessageColor = NormalColor;
                         MessageInfo = "Downloading defect ...";
                     }
-                    else if (fileType == (int)Enm_FileTypes.LagUse)
+                    else if (fileType == (int)Enm_FileTypes.Enm_File_Lag)
                     {
                         MessageColor = NormalColor;
                         MessageInfo = "Downloading lag ...";

@@ -47,7 +47,7 @@ namespace CorrectUI.ViewModel
                 return;
             }
             RemoveCallbackHandler();
-            NavigationService.Navigate(new GenerateDynamicAcqPage(DetInstance, DoseAlgorithm, Enm_FileTypes.LLagfile));
+            NavigationService.Navigate(new GenerateDynamicAcqPage(DetInstance, DoseAlgorithm, Enm_FileTypes.Enm_File_Lag));
         }
 
         protected override void EnterPrevCorrection()
