@@ -152,12 +152,11 @@ namespace iDetector.CorrectExUI
             }
         }
         /// <summary>
-        /// groupNo is not used. The target file follows the list's current selection, and it
-        /// records GroupLightFrames frames.
+        /// Records GroupLightFrames frames into the cine file of group groupNo.
         /// </summary>
         void StartStoreCineData(int groupNo)
         {
-            RecvImgProcessor.StartBufferCine(CineBufferName[ImageListVM.SelectedIndex],
+            RecvImgProcessor.StartBufferCine(CineBufferName[groupNo],
                 Instance.Detector.Prop_Attr_Prod_PhysicalPixelSize, GroupLightFrames,
                 Instance.Detector.Prop_Attr_Width, Instance.Detector.Prop_Attr_Height);
         }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using iDetector;
 
 namespace iDetector.CorrectExUI.ViewModel
@@ -29,6 +30,7 @@ namespace iDetector.CorrectExUI.ViewModel
         private IProgress ValidImageMonitor;
         private int StartValidFrameNumber;
         private bool IsAcquireLightImage;
+        private SyncLoadLocalDefectTemporaryFileEx LoadLocalFile;
 
         public event Action ClosePlaybar;
         // the page records the group's light frames into its cine buffer between these two
@@ -40,6 +42,7 @@ namespace iDetector.CorrectExUI.ViewModel
         {
             this.ProgressValueVisibility = true;
             this.ExProgressVisibility = true;
+            LoadImageFromFile = new DelegateCommand(OnLoadImageFromFile);
         }
 
         /// <summary>1: dynamic gain, 2: dynamic defect; also picks the download check of that kind.</summary>
@@ -87,7 +90,7 @@ namespace iDetector.CorrectExUI.ViewModel
             ImageViewVisibility = true;
         }
 
-        protected override void OnClickAcquireBtn()
+        protected override void OnClickPerpAcquireBtn()
         {
             int result;
             switch (CurStage)
@@ -127,6 +130,52 @@ namespace iDetector.CorrectExUI.ViewModel
                     break;
                 default:
                     break;
+            }
+        }
+
+        /// <summary>
+        /// Load File: the groups' frames come from a folder of temporary defect files (one per
+        /// frame, as the defect page loads them); when every group loaded, the template is generated.
+        /// </summary>
+        private void OnLoadImageFromFile(object obj)
+        {
+            FolderBrowserDialogEx dlg = new FolderBrowserDialogEx();
+            dlg.Description = "Select a location to load the image files.";
+            dlg.ShowNewFolderButton = true;
+            dlg.ShowFullPathInEditBox = true;
+            if (System.Windows.Forms.DialogResult.OK != dlg.ShowDialog() || dlg.SelectedPath == String.Empty)
+            {
+                return;
+            }
+            List<int> plist = new List<int>();
+            for (int i = 0; i < GroupNumbers; i++)
+            {
+                plist.Add(OneGroupLightNumber + OneGroupDarkNumber);
+            }
+            EnableAcquireBtn = false;
+            EnableLoadFileBtn = false;
+            LoadLocalFile = new SyncLoadLocalDefectTemporaryFileEx(DetInstance, dlg.SelectedPath, plist, 500);
+            LoadLocalFile.GroupLoadFinished += OnGroupLoadFinished;
+            LoadLocalFile.StartLoadLocalFile();
+        }
+
+        private void OnGroupLoadFinished(bool bAllFinished, int groupIndex, LoadLocalFileStatus status)
+        {
+            AcquiredStatus[groupIndex] = (status == LoadLocalFileStatus.Ok);
+            StageValue = AcquirdFrames + "/" + GroupNumbers;
+            if (!bAllFinished)
+            {
+                return;
+            }
+            if (AcquirdFrames == GroupNumbers)
+            {
+                ImageSelectedIndex = GroupNumbers;
+                OnClickGenerateBtn();
+            }
+            else
+            {
+                System.Windows.MessageBox.Show("Load the images error(" + StageValue + "), and cancel the correction interface!");
+                OnClickCancelBtn();
             }
         }
 
