@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
+using iDetector.Core;
 using iDetector.PopupWnds;
 using Xunit;
 
@@ -123,6 +124,50 @@ namespace iDetector.Tests
             var item = reread.DigitalGainMapList.Single(i => i.BinningValue == 2 && i.PGAValue == 6);
             Assert.Equal(1.25f, item.OriginSensitivity);
             Assert.Equal(3f, item.DestSensitivity);
+        }
+
+        [Fact]
+        public void ValuesTheCodePrintsByNameHaveThatName()
+        {
+            // the template page's download message strips "Enm_File_", the mode page matches "Enm_ExpMode_" + the ini's mode
+            Assert.Equal(new[] { "Offset", "Gain", "Defect", "Lag", "ModelG", "ModelD", "FactoryModelG", "FactoryModelD" },
+                new[] { 1, 2, 4, 5, 10, 11, 12, 13 }.Select(t => ((Enm_FileTypes)t).ToString().Remove(0, "Enm_File_".Length)));
+            Assert.Equal(new[] { "Manual", "AEC" }, new[] { 0, 1 }.Select(m => ((Enm_ExpMode)m).ToString().Replace("Enm_ExpMode_", "")));
+        }
+
+        [Fact]
+        public void StepsSendTheNumbersTheirHandlersWaitFor()
+        {
+            // GenerateExTemplatePageVM ends the init on 3002/3007/3036/4008/4010 and the selection on 3004/3009
+            int[] inits = { (int)Enm_DetectorFunMap.enm_Fun_Map_InitGain2, (int)Enm_DetectorFunMap.enm_Fun_Map_InitFactoryGain,
+                (int)Enm_MsgID.AppMsg_Msg2UI_CorrectDefect, (int)Enm_MsgID.AppMsg_Msg2UI_CorrectDefectFactory,
+                (int)Enm_Operation.OPT_CAL_GAIN, (int)Enm_Operation.OPT_CAL_GAIN_DARK };
+            Assert.All(inits, c => Assert.Contains(c, new[] { 3002, 3007, 3036, 4008, 4010 }));
+            Assert.Equal(new[] { 3004, 3009 }, new[] { (int)Enm_DetectorFunMap.enm_Fun_Map_SelectImage, (int)Enm_MsgID.AppMsg_Msg2UI_CorrectDefectSetNo });
+            // the optimize pages wait for CmdID_InitAcqCalib on the task-succeeded event
+            Assert.Equal((int)CmdID.CmdID_InitAcqCalib, (int)PROXY_TYPE.PROXY_MothproofCalibrationInit);
+            Assert.Equal((int)SDK_Callback_Events.EVT_Cmn_ProcSucceeded, (int)ConstDefinition.CMD_WARNING);
+            // the static mode page's tasks carry their command's number
+            Assert.Equal(new[] { SDK_INTERFACE.SDK_GET_TEMPLATE_FILE_LIST, SDK_INTERFACE.SDK_DOWNLOAD_FILE, SDK_INTERFACE.SDK_UPLOAD_FILE,
+                    SDK_INTERFACE.SDK_ACTIVATE_FILE, SDK_INTERFACE.SDK_UPDATE_HW_OFFSET_TEMPLATE, SDK_INTERFACE.SDK_GEN_TFT_TEMPLATE,
+                    SDK_INTERFACE.SDK_HW_AEC_UPDATE_FREQ_COEFF, SDK_INTERFACE.SDK_GET_SUBSET_STATUS }.Select(c => (int)c),
+                new[] { SDK_CALLBACK_TASK.TASK_LIST, SDK_CALLBACK_TASK.TASK_DOWN_LOAD, SDK_CALLBACK_TASK.TASK_UPLOAD,
+                    SDK_CALLBACK_TASK.TASK_ACTIVE, SDK_CALLBACK_TASK.TASK_SENSOR_PREOFFSET, SDK_CALLBACK_TASK.TASK_GEN_TFTPS_TEMPLATE,
+                    SDK_CALLBACK_TASK.TASK_HW_AEC_UPDATE_FREQ_COEFF, SDK_CALLBACK_TASK.TASK_GET_SUBSET_STATUS }.Select(t => (int)t));
+        }
+
+        [Fact]
+        public void SyncInvokeSendsTheCommandsArguments()
+        {
+            string dir = NewDir();
+            File.WriteAllText(Path.Combine(dir, "config.ini"), "[System]\nCfg_ProductNo=3\nCfg_SN=CAL0001\n");
+            FpdMgr mgr = new FpdMgr();
+            int id = 0;
+            Assert.Equal(0, mgr.Create(dir + Path.DirectorySeparatorChar, ref id));
+            Detector det = mgr.FindDetector(id);
+            Assert.Equal(0, ExtendDetector.SyncInvoke(det, (int)Enm_InvokeAction.ACT_SETLOGLEVEL, 3000, 4));
+            Assert.Equal(4, det.Prop_Cfg_LogLevel);
+            mgr.Destroy(id);
         }
     }
 }
