@@ -285,7 +285,7 @@ namespace iDetector.CorrectExUI.ViewModel
         {
             _CurCorrectOption = Instance.Detector.Prop_Attr_CurrentCorrectOption;
             ExtendDetector.SyncInvoke(Instance.Detector,
-                (int)SdkCallbackEventType.SdkCallbackEventCalibOpProcess, (int)SettingsMode.SETTINGS_MODE_NORMAL);
+                (int)SdkCallbackEventType.SdkCallbackEventCalibOpProcess, 3000, (int)SettingsMode.SETTINGS_MODE_NORMAL);
         }
 
         /// <summary>
@@ -294,7 +294,7 @@ namespace iDetector.CorrectExUI.ViewModel
         private void PopbackContext()
         {
             ExtendDetector.SyncInvoke(Instance.Detector,
-               (int)SdkCallbackEventType.SdkCallbackEventCalibOpProcess, _CurCorrectOption);
+               (int)SdkCallbackEventType.SdkCallbackEventCalibOpProcess, 3000, _CurCorrectOption);
         }
 
         #endregion
@@ -574,7 +574,7 @@ namespace iDetector.CorrectExUI.ViewModel
                         // product table; a missing mode gives IndexOf -1, so index 0.
                         Name.index = BinningZoomInfo.biningzoomTable[type].Keys.ToList().IndexOf((Enm_Binning)Instance.Detector.Prop_Attr_UROM_BinningMode) + 1;
                         Name.modeName = Instance.Detector.Prop_Attr_CurrentSubset;
-                        Name.fileType = Enm_FileTypes.CORR_DEFECT;
+                        Name.fileType = Enm_FileTypes.Enm_File_Defect;
                         Name.fullPath = path;
                         Name.desc = "";
                         Name.FixedIndex = true;
