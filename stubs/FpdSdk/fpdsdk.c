@@ -24,6 +24,7 @@
 #include <stdio.h>
 #include <stdlib.h>
 #include <string.h>
+#include <time.h>
 #include <unistd.h>
 
 #include "fpdsdk.h"
@@ -173,6 +174,26 @@ static const AttrDesc g_attrs[] =
     { 3540, "Attr_FROM_DestMAC_W_SetVal", VT_STRING, 1, 0, NULL },
     { 3541, "Attr_FROM_SyncBoxIP_W_SetVal", VT_STRING, 1, 0, NULL },
     { 3623, "Attr_FROM_CbxIp_W_SetVal", VT_STRING, 1, 0, NULL },
+    { 4012, "Attr_Wifi_Client0_SSID", VT_STRING, 1, 0, NULL },
+    { 4013, "Attr_Wifi_Client0_Key", VT_STRING, 1, 0, NULL },
+    { 4014, "Attr_Wifi_Client1_SSID", VT_STRING, 1, 0, NULL },
+    { 4015, "Attr_Wifi_Client1_Key", VT_STRING, 1, 0, NULL },
+    { 4016, "Attr_Wifi_Client2_SSID", VT_STRING, 1, 0, NULL },
+    { 4017, "Attr_Wifi_Client2_Key", VT_STRING, 1, 0, NULL },
+    { 4018, "Attr_Wifi_Client3_SSID", VT_STRING, 1, 0, NULL },
+    { 4019, "Attr_Wifi_Client3_Key", VT_STRING, 1, 0, NULL },
+    { 4020, "Attr_Wifi_Client4_SSID", VT_STRING, 1, 0, NULL },
+    { 4021, "Attr_Wifi_Client4_Key", VT_STRING, 1, 0, NULL },
+    { 4022, "Attr_Wifi_Client5_SSID", VT_STRING, 1, 0, NULL },
+    { 4023, "Attr_Wifi_Client5_Key", VT_STRING, 1, 0, NULL },
+    { 4024, "Attr_Wifi_Client6_SSID", VT_STRING, 1, 0, NULL },
+    { 4025, "Attr_Wifi_Client6_Key", VT_STRING, 1, 0, NULL },
+    { 4026, "Attr_Wifi_Client7_SSID", VT_STRING, 1, 0, NULL },
+    { 4027, "Attr_Wifi_Client7_Key", VT_STRING, 1, 0, NULL },
+    { 4028, "Attr_Wifi_Client8_SSID", VT_STRING, 1, 0, NULL },
+    { 4029, "Attr_Wifi_Client8_Key", VT_STRING, 1, 0, NULL },
+    { 4030, "Attr_Wifi_Client9_SSID", VT_STRING, 1, 0, NULL },
+    { 4031, "Attr_Wifi_Client9_Key", VT_STRING, 1, 0, NULL },
     { 4500, "Attr_Wifi_Enable", VT_INT, 1, 0, "Enm_Switch" },
     { 4501, "Attr_Wifi_AP_ApModeEn", VT_INT, 1, 0, "Enm_Switch" },
     { 4502, "Attr_Wifi_AP_SSID", VT_STRING, 1, 0, NULL },
@@ -189,26 +210,6 @@ static const AttrDesc g_attrs[] =
     { 4513, "Attr_Wifi_AP_CountryCode_ByLetter", VT_STRING, 1, 0, NULL },
     { 4514, "Attr_Wifi_AP_5GTransmitPower_W", VT_INT, 1, 0, "Enm_Wifi_TransmitPower" },
     { 4515, "Attr_Wifi_AP_5GTransmitPower", VT_INT, 1, 0, "Enm_Wifi_TransmitPower" },
-    { 4520, "Attr_Wifi_Client0_SSID", VT_STRING, 1, 0, NULL },
-    { 4521, "Attr_Wifi_Client0_Key", VT_STRING, 1, 0, NULL },
-    { 4522, "Attr_Wifi_Client1_SSID", VT_STRING, 1, 0, NULL },
-    { 4523, "Attr_Wifi_Client1_Key", VT_STRING, 1, 0, NULL },
-    { 4524, "Attr_Wifi_Client2_SSID", VT_STRING, 1, 0, NULL },
-    { 4525, "Attr_Wifi_Client2_Key", VT_STRING, 1, 0, NULL },
-    { 4526, "Attr_Wifi_Client3_SSID", VT_STRING, 1, 0, NULL },
-    { 4527, "Attr_Wifi_Client3_Key", VT_STRING, 1, 0, NULL },
-    { 4528, "Attr_Wifi_Client4_SSID", VT_STRING, 1, 0, NULL },
-    { 4529, "Attr_Wifi_Client4_Key", VT_STRING, 1, 0, NULL },
-    { 4530, "Attr_Wifi_Client5_SSID", VT_STRING, 1, 0, NULL },
-    { 4531, "Attr_Wifi_Client5_Key", VT_STRING, 1, 0, NULL },
-    { 4532, "Attr_Wifi_Client6_SSID", VT_STRING, 1, 0, NULL },
-    { 4533, "Attr_Wifi_Client6_Key", VT_STRING, 1, 0, NULL },
-    { 4534, "Attr_Wifi_Client7_SSID", VT_STRING, 1, 0, NULL },
-    { 4535, "Attr_Wifi_Client7_Key", VT_STRING, 1, 0, NULL },
-    { 4536, "Attr_Wifi_Client8_SSID", VT_STRING, 1, 0, NULL },
-    { 4537, "Attr_Wifi_Client8_Key", VT_STRING, 1, 0, NULL },
-    { 4538, "Attr_Wifi_Client9_SSID", VT_STRING, 1, 0, NULL },
-    { 4539, "Attr_Wifi_Client9_Key", VT_STRING, 1, 0, NULL },
     { 4540, "Attr_Wifi_EnableDelayTime", VT_INT, 1, 0, NULL },
     { 4600, "Attr_WifiStatu_LinkedAP", VT_STRING, 0, 0, NULL },
     { 4601, "Attr_WifiStatu_WorkingBand", VT_INT, 0, 0, NULL },
@@ -846,17 +847,18 @@ static const EnumListDesc g_enumLists[] =
     { "Enm_HWOffsetType", g_enum_HWOffsetType, (int)(sizeof(g_enum_HWOffsetType) / sizeof(g_enum_HWOffsetType[0])) },
 };
 
-/* Products (the Enm_Prd_ names of Enm_ProdType); every one has a 3072 x 3072 panel of 139 um. */
+/* Products (the Enm_Prd_ names of Enm_ProdType); every one has a 3072 x 3072 panel of 139 um,
+   gates and AFE channels of 256 pixels and gate edges of 128 pixels (sizes in pixels). */
 static const ProdDesc g_prods[] =
 {
-    { 3, "G32RID", 3072, 3072, 139, 256, 0, 256 },
-    { 4, "G40RID", 3072, 3072, 139, 256, 0, 256 },
-    { 7, "G43ID", 3072, 3072, 139, 256, 0, 256 },
-    { 8, "Mars1417V", 3072, 3072, 139, 256, 0, 256 },
-    { 9, "MarsHP", 3072, 3072, 139, 256, 0, 256 },
-    { 12, "MarsPlus", 3072, 3072, 139, 256, 0, 256 },
-    { 13, "MarsScan", 3072, 3072, 139, 256, 0, 256 },
-    { 14, "SaturnK", 3072, 3072, 139, 256, 0, 256 },
+    { 3, "G32RID", 3072, 3072, 139, 256, 128, 256 },
+    { 4, "G40RID", 3072, 3072, 139, 256, 128, 256 },
+    { 7, "G43ID", 3072, 3072, 139, 256, 128, 256 },
+    { 8, "Mars1417V", 3072, 3072, 139, 256, 128, 256 },
+    { 9, "MarsHP", 3072, 3072, 139, 256, 128, 256 },
+    { 12, "MarsPlus", 3072, 3072, 139, 256, 128, 256 },
+    { 13, "MarsScan", 3072, 3072, 139, 256, 128, 256 },
+    { 14, "SaturnK", 3072, 3072, 139, 256, 128, 256 },
 };
 
 /* ---------- end of tables ---------- */
@@ -880,6 +882,30 @@ typedef struct
     int bHasThread;
     pthread_t thread;
     int nTaskCmd;
+    /* The device's own state beyond the attribute table. */
+    TelmeNiaVariant roms[ATTR_COUNT];   /* values kept in ROM: reset and recover restore them */
+    int nTaskPars[8];                   /* integer parameters of the running task */
+    char szTaskPar[MAX_PATH_LEN];       /* its string parameter (a path) */
+    int bStop;                          /* stop the running sequence or upload */
+    int bForbidExp;
+    int bAutoSwap;
+    int bShipMode;
+    int nLicenseData;
+    int nRtcOffset;                     /* detector clock minus PC clock, in seconds */
+    int nCustomRomLen;
+    unsigned char customRom[1024];
+    int nVtBytes[4];                    /* VT map per energy index, as written */
+    int nVtCount[4];
+    unsigned char vtMaps[4][1600];
+    int nLagCount;                      /* lag/ghost map: item count and bytes, as written */
+    int nLagBytes;
+    unsigned char lagMap[8192];
+    int bStitching;
+    int nStitchFrames;
+    int nDeDelayTime;                   /* dual energy: the delay time the mode was selected with */
+    int nHistCount;                     /* images kept on the detector, oldest first */
+    int nHistNext;                      /* index the next image gets */
+    struct { int nIndex; int nImageID; long tTime; int nDelay; int nAttr; } hist[64];
 } Detector;
 
 static pthread_mutex_t g_lock = PTHREAD_MUTEX_INITIALIZER;
@@ -1183,14 +1209,156 @@ static void DoDisconnect(Detector* det)
     EndTask(det, FPD_OK);
 }
 
-static void DoAcquire(Detector* det)
+/* ---------- the device's answers to the jobs' commands ---------- */
+
+#define TASK_QUIET (-2)     /* a task whose window waits for no task event */
+
+/* Caller holds g_lock. */
+static void SetFloat(Detector* det, int nAttrID, float fVal)
+{
+    int idx = FindAttr(nAttrID);
+    if (idx >= 0)
+    {
+        det->vals[idx].val.fVal = fVal;
+        det->vals[idx].val.nVal = (int)fVal;
+    }
+}
+
+/* Caller holds g_lock. */
+static float GetFloat(Detector* det, int nAttrID)
+{
+    int idx = FindAttr(nAttrID);
+    return idx >= 0 ? det->vals[idx].val.fVal : 0.0f;
+}
+
+/* The attribute an edit attribute belongs to: its name without "_SetVal" (or "_W_SetVal"), or
+   without a trailing "_W" (3502 -> 3002, 8039 -> 8038, 8006 -> 8005, 2505 -> 2018); -1 if none. */
+static int PairOf(int idx)
+{
+    static const char* cuts[] = { "_SetVal", "_W_SetVal", "_W" };
+    const char* name = g_attrs[idx].pszName;
+    size_t len = strlen(name);
+    size_t i;
+    int j;
+    for (i = 0; i < sizeof(cuts) / sizeof(cuts[0]); i++)
+    {
+        char buf[128];
+        const char* at = i < 2 ? strstr(name, cuts[i]) : (len > 2 && strcmp(name + len - 2, "_W") == 0 ? name + len - 2 : NULL);
+        if (at == NULL)
+        {
+            continue;
+        }
+        snprintf(buf, sizeof(buf), "%.*s%s", (int)(at - name), name, at + strlen(cuts[i]));
+        for (j = 0; j < ATTR_COUNT; j++)
+        {
+            if (strcmp(g_attrs[j].pszName, buf) == 0)
+            {
+                return j;
+            }
+        }
+    }
+    return -1;
+}
+
+/* Copies the edit values of the attributes named pszPrefix... into the attributes they belong
+   to (bToRead), or back into the edit values. Caller holds g_lock. */
+static void CopyPairs(Detector* det, const char* pszPrefix, int bToRead)
+{
+    int i;
+    for (i = 0; i < ATTR_COUNT; i++)
+    {
+        int j;
+        if (strncmp(g_attrs[i].pszName, pszPrefix, strlen(pszPrefix)) != 0 || (j = PairOf(i)) < 0)
+        {
+            continue;
+        }
+        if (bToRead)
+        {
+            det->vals[j].val = det->vals[i].val;
+        }
+        else
+        {
+            det->vals[i].val = det->vals[j].val;
+        }
+    }
+}
+
+/* Writes the attributes named pszPrefix... to ROM (bWrite), or reloads them from it. Caller
+   holds g_lock. */
+static void RomCopy(Detector* det, const char* pszPrefix, int bWrite)
+{
+    int i;
+    for (i = 0; i < ATTR_COUNT; i++)
+    {
+        if (strncmp(g_attrs[i].pszName, pszPrefix, strlen(pszPrefix)) == 0)
+        {
+            if (bWrite)
+            {
+                det->roms[i] = det->vals[i];
+            }
+            else
+            {
+                det->vals[i] = det->roms[i];
+            }
+        }
+    }
+}
+
+static int ParInt(const TelmeNiaCmdParam* pars, int nParCount, int i)
+{
+    return (pars != NULL && i < nParCount) ? pars[i].var.val.nVal : 0;
+}
+
+/* Copies what a parameter block holds (at most nMax bytes) to dst; the count copied. */
+static int ParBlock(const TelmeNiaCmdParam* pars, int nParCount, int i, void* dst, int nMax)
+{
+    int n;
+    if (pars == NULL || i >= nParCount || pars[i].blc.pData == NULL)
+    {
+        return 0;
+    }
+    n = pars[i].blc.uBytes < (unsigned int)nMax ? (int)pars[i].blc.uBytes : nMax;
+    memcpy(dst, pars[i].blc.pData, (size_t)n);
+    return n;
+}
+
+/* Fills a parameter block with n bytes of src and zeros after them. */
+static void FillBlock(const TelmeNiaCmdParam* pars, int nParCount, int i, const void* src, int n)
+{
+    if (pars == NULL || i >= nParCount || pars[i].blc.pData == NULL)
+    {
+        return;
+    }
+    if ((unsigned int)n > pars[i].blc.uBytes)
+    {
+        n = (int)pars[i].blc.uBytes;
+    }
+    memcpy(pars[i].blc.pData, src, (size_t)n);
+    memset((char*)pars[i].blc.pData + n, 0, pars[i].blc.uBytes - (unsigned int)n);
+}
+
+static int IsSequenceTask(Detector* det)
+{
+    return det->bBusy && (det->nTaskCmd == CMD_SEQUENCE_ACQ || det->nTaskCmd == CMD_FREE_SEQUENCE_ACQ
+        || det->nTaskCmd == CMD_CALIBRATION_IMAGE_ACQ || det->nTaskCmd == CMD_MANUAL_FLURO_IMAGE
+        || det->nTaskCmd == CMD_ACQUIRE);
+}
+
+/*
+ * The frame maker: computes one frame of Width x Height (a diagonal gradient shifted by the frame
+ * number) and sends it as an image event, tagged with the frame number, the energy index
+ * (counted from 1) and the centre-region average; bKeep keeps it in the detector's image history.
+ * Called without g_lock; returns 0 or an error code.
+ */
+static int SendFrame(Detector* det, int nFrameNo, int nEnergy, int bKeep)
 {
     TelmeNiaImage image;
-    TelmeNiaVariantMapItem tags[2];
+    TelmeNiaVariantMapItem tags[3];
     unsigned short* pixels;
+    double sum = 0.0;
+    long n = 0;
     int nWidth;
     int nHeight;
-    int nFrameNo;
     int nID;
     int x;
     int y;
@@ -1201,32 +1369,42 @@ static void DoAcquire(Detector* det)
     cb = det->fpCallback;
     nWidth = GetInt(det, ATTR_WIDTH);
     nHeight = GetInt(det, ATTR_HEIGHT);
-    nFrameNo = det->bAbort ? det->nFrameNo : ++det->nFrameNo;
-    if (det->bAbort)
+    if (bKeep)
     {
-        pthread_mutex_unlock(&g_lock);
-        EndTask(det, TASK_CANCELED);
-        return;
+        int i = det->nHistCount < 64 ? det->nHistCount++ : 63;
+        if (i == 63 && det->nHistCount == 64)
+        {
+            memmove(&det->hist[0], &det->hist[1], sizeof(det->hist[0]) * 63);
+        }
+        det->hist[i].nIndex = det->nHistNext++;
+        det->hist[i].nImageID = nFrameNo;
+        det->hist[i].tTime = (long)time(NULL);
+        det->hist[i].nDelay = GetInt(det, ATTR_UROM_SEQ_INTERVAL);
+        det->hist[i].nAttr = GetInt(det, ATTR_CURRENT_CORRECT_OPTION);
     }
     pthread_mutex_unlock(&g_lock);
 
     if (nWidth <= 0 || nHeight <= 0)
     {
-        EndTask(det, FPD_ERR_INVALID_PARAMETER);
-        return;
+        return FPD_ERR_INVALID_PARAMETER;
     }
     pixels = (unsigned short*)malloc((size_t)nWidth * nHeight * sizeof(unsigned short));
     if (pixels == NULL)
     {
-        EndTask(det, FPD_ERR_INTERNAL);
-        return;
+        return FPD_ERR_INTERNAL;
     }
-    /* A diagonal gradient, shifted by the frame number. */
     for (y = 0; y < nHeight; y++)
     {
         for (x = 0; x < nWidth; x++)
         {
-            pixels[(size_t)y * nWidth + x] = (unsigned short)(((long)(x + y) * 60000L / (nWidth + nHeight) + nFrameNo * 16) % 65536);
+            unsigned short v = (unsigned short)(((long)(x + y) * 60000L / (nWidth + nHeight) + nFrameNo * 16) % 65536);
+            pixels[(size_t)y * nWidth + x] = v;
+            /* the centre region: the middle eighth of each side */
+            if (x >= nWidth * 7 / 16 && x < nWidth * 9 / 16 && y >= nHeight * 7 / 16 && y < nHeight * 9 / 16)
+            {
+                sum += v;
+                n++;
+            }
         }
     }
     memset(tags, 0, sizeof(tags));
@@ -1235,19 +1413,581 @@ static void DoAcquire(Detector* det)
     tags[0].varMapVal.val.nVal = nFrameNo;
     tags[1].nMapKey = TAG_ENERGY_INDEX;
     tags[1].varMapVal.vt = VT_INT;
-    tags[1].varMapVal.val.nVal = 1;   /* single energy: the first energy, counted from 1 */
+    tags[1].varMapVal.val.nVal = nEnergy;
+    tags[2].nMapKey = TAG_CENTER_AVERAGE;
+    tags[2].varMapVal.vt = VT_INT;
+    tags[2].varMapVal.val.nVal = n > 0 ? (int)(sum / n + 0.5) : 0;
 
     memset(&image, 0, sizeof(image));
     image.nWidth = nWidth;
     image.nHeight = nHeight;
     image.nBytesPerPixel = 2;
     image.pData = pixels;
-    image.nParamCount = 2;
+    image.nParamCount = 3;
     image.pParams = tags;
     /* The image is valid only during the callback. */
     Notify(cb, nID, EVT_IMAGE, EVT_LEVEL_INFO, "Image received", nFrameNo, 0, (int)sizeof(image), &image);
     free(pixels);
-    EndTask(det, FPD_OK);
+    return FPD_OK;
+}
+
+/*
+ * A sequence: one frame per sequence interval (100 ms when it is 0) until Stop (1005), Abort or
+ * nMaxFrames frames (0: no limit). It ends as a stop ends it: the task event of 1005.
+ */
+static void DoSequence(Detector* det, int nMaxFrames)
+{
+    int nFrames = 0;
+    int nResult = FPD_OK;
+    int nWaited;
+    for (;;)
+    {
+        int nFrameNo = 0;
+        int nInterval;
+        pthread_mutex_lock(&g_lock);
+        nResult = det->bAbort ? TASK_CANCELED : det->bForbidExp ? FPD_ERR_EXECUTE : FPD_OK;
+        nInterval = GetInt(det, ATTR_UROM_SEQ_INTERVAL) > 0 ? GetInt(det, ATTR_UROM_SEQ_INTERVAL) : 100;
+        if (nResult == FPD_OK && !det->bStop)
+        {
+            nFrameNo = ++det->nFrameNo;
+        }
+        pthread_mutex_unlock(&g_lock);
+        if (nFrameNo == 0)
+        {
+            break;
+        }
+        nResult = SendFrame(det, nFrameNo, 1, 1);
+        if (nResult != FPD_OK || (nMaxFrames > 0 && ++nFrames >= nMaxFrames))
+        {
+            break;
+        }
+        for (nWaited = 0; nWaited < nInterval && !det->bStop && !det->bAbort; nWaited += 10)
+        {
+            usleep(10 * 1000);
+        }
+    }
+    pthread_mutex_lock(&g_lock);
+    if (nResult == FPD_OK || nResult == TASK_CANCELED)
+    {
+        det->nTaskCmd = CMD_STOP_ACQ;
+    }
+    pthread_mutex_unlock(&g_lock);
+    EndTask(det, nResult);
+}
+
+/* The panel warms with the frames it has taken. Caller holds g_lock. */
+static float PanelTemperature(Detector* det)
+{
+    return 25.0f + (det->nFrameNo % 1000) * 0.01f;
+}
+
+/* Writes a text file into the work directory; 0 or an error code. Called without g_lock. */
+static int WriteWorkFile(Detector* det, const char* pszName, const char* pszText)
+{
+    char path[MAX_PATH_LEN + 64];
+    FILE* fp;
+    int bOk;
+    snprintf(path, sizeof(path), "%s/%s", det->szWorkDir, pszName);
+    fp = fopen(path, "w");
+    if (fp == NULL)
+    {
+        return FPD_ERR_FILE_NOT_FOUND;
+    }
+    bOk = fputs(pszText, fp) >= 0;
+    bOk = (fclose(fp) == 0) && bOk;
+    return bOk ? FPD_OK : FPD_ERR_EXECUTE;
+}
+
+/*
+ * The commands of the acquire page's state buttons, the configuration page, the Wi-Fi page, the
+ * image history and the popup windows: each changes the detector's state and sends the events
+ * its window waits for. Returns the task result, or TASK_QUIET when no task event is awaited.
+ */
+static int DoCommand(Detector* det, int nCmd)
+{
+    static const struct { const char* pszName; int nMilliVolt; } crcItems[] =
+    {
+        { "VDD_1_85V", 1850 }, { "VDD_3_3V", 3300 }, { "VREF_1_25V", 1250 }, { "VCC_3_3V", 3300 },
+        { "VEE_N15V", -15000 }, { "VGG_10V", 10000 }, { "VBIAS_N4_8V", -4800 }, { "PLEORA_2P5V", 2500 },
+    };
+    char text[64 * 256];
+    char path[MAX_PATH_LEN + 32];
+    unsigned char rom[1024];
+    size_t len = 0;
+    int p[8];
+    int nResult = FPD_OK;
+    int nID;
+    int i;
+    FnCallback cb;
+
+    pthread_mutex_lock(&g_lock);
+    nID = det->nID;
+    cb = det->fpCallback;
+    memcpy(p, det->nTaskPars, sizeof(p));
+    MapPath(det->szTaskPar, path, sizeof(path));
+    text[0] = '\0';
+    switch (nCmd)
+    {
+    case CMD_SET_CORRECT_OPTION:
+        SetInt(det, ATTR_CURRENT_CORRECT_OPTION, p[0]);
+        break;
+    case CMD_RAM_WRITE:
+    case CMD_ROM_WRITE:
+        CopyPairs(det, "Attr_UROM_", 1);
+        if (nCmd == CMD_ROM_WRITE)
+        {
+            RomCopy(det, "Attr_UROM_", 1);
+        }
+        break;
+    case CMD_ROM_READ:
+    case CMD_RAM_READ:
+        if (nCmd == CMD_ROM_READ)
+        {
+            RomCopy(det, "Attr_UROM_", 0);
+        }
+        CopyPairs(det, "Attr_UROM_", 0);
+        break;
+    case CMD_RESET:
+    case CMD_RECOVER_PARAM:
+        RomCopy(det, "Attr_UROM_", 0);
+        RomCopy(det, "Attr_RdResult_Risk", 0);
+        break;
+    case CMD_UPLOAD_LOG:
+        snprintf(text, sizeof(text), "SN=%s\nProductNo=%d\nState=%d\nFrames=%d\nCorrectOption=0x%x\n",
+                 det->vals[FindAttr(ATTR_UROM_SERIALNO)].val.strVal, GetInt(det, ATTR_UROM_PRODUCTNO),
+                 GetInt(det, ATTR_STATE), det->nFrameNo, GetInt(det, ATTR_CURRENT_CORRECT_OPTION));
+        break;
+    case CMD_WR_SHOCK_THRESHOLD:
+        /* Hi, M2H, Mi, L2M, Lw, S2L */
+        SetFloat(det, ATTR_RD_RISK_A, (float)p[0]);
+        SetFloat(det, ATTR_RD_RISK_A + 3, (float)p[1]);
+        SetFloat(det, ATTR_RD_RISK_A + 1, (float)p[2]);
+        SetFloat(det, ATTR_RD_RISK_A + 4, (float)p[3]);
+        SetFloat(det, ATTR_RD_RISK_A + 2, (float)p[4]);
+        SetFloat(det, ATTR_RD_RISK_A + 5, (float)p[5]);
+        break;
+    case CMD_READ_SHOCK_LOG:
+        snprintf(text, sizeof(text), "HiRisk=%.0f\nMiRisk=%.0f\nLwRisk=%.0f\nShocks=0\n", GetFloat(det, ATTR_RD_RISK_A),
+                 GetFloat(det, ATTR_RD_RISK_A + 1), GetFloat(det, ATTR_RD_RISK_A + 2));
+        break;
+    case CMD_SET_TIME_SHOCK:
+        det->nRtcOffset = 0;
+        break;
+    case CMD_ENTER_SHIP_MODE:
+    case CMD_QUIT_SHIP_MODE:
+        det->bShipMode = nCmd == CMD_ENTER_SHIP_MODE;
+        break;
+    case CMD_INIT_DETECTOR:
+    case CMD_UNINIT_DETECTOR:
+        SetInt(det, ATTR_FSMSTATE, nCmd == CMD_INIT_DETECTOR);
+        break;
+    case CMD_ALLOW_OUT_EXP:
+    case CMD_FORBID_OUT_EXP:
+        det->bForbidExp = nCmd == CMD_FORBID_OUT_EXP;
+        break;
+    case CMD_SLEEP:
+    case CMD_WAKEUP:
+        SetInt(det, ATTR_STATE, nCmd == CMD_SLEEP ? STATE_SLEEP : STATE_READY);
+        break;
+    case CMD_POWER_OFF:
+        SetInt(det, ATTR_STATE, STATE_OFFLINE);
+        SetInt(det, ATTR_CONNSTATE, CONNSTATE_BROKEN);
+        break;
+    case CMD_REVERSE_TRANSFER:
+        SetInt(det, ATTR_CFG_RETRANSFER, p[0]);
+        break;
+    case CMD_READ_TEMPERATURE:
+    case CMD_READ_HUMIDITY:
+        SetFloat(det, ATTR_RD_T1, PanelTemperature(det));
+        SetFloat(det, ATTR_RD_T2, GetFloat(det, ATTR_RD_T1) + 1.5f);
+        SetFloat(det, ATTR_RD_HUMIDITY, 60.0f - GetFloat(det, ATTR_RD_T1));
+        break;
+    case CMD_READ_BATTERY:
+        SetInt(det, ATTR_BATTERY_EXIST, 1);
+        SetInt(det, ATTR_BATTERY_REMAINING, det->nFrameNo / 10 < 95 ? 100 - det->nFrameNo / 10 : 5);
+        SetInt(det, ATTR_BATTERY_CHARGING, 0);
+        SetInt(det, ATTR_BATTERY_EXTPOWER, 0);
+        break;
+    case CMD_WIFI_READ_STATUS:
+        i = GetInt(det, ATTR_WIFI_CLIENT_CURSEL);
+        if (i >= 0 && i < GetInt(det, ATTR_WIFI_CLIENT_LISTNUM) && i < 10)
+        {
+            SetStr(det, ATTR_WIFISTATU_LINKEDAP, det->vals[FindAttr(ATTR_WIFI_CLIENT_SSID_B + 2 * i)].val.strVal);
+            SetInt(det, ATTR_WIFISTATU_SIGNAL, -40 - 5 * i);
+            SetInt(det, ATTR_WIFISTATU_QUALITY, 100 - 10 * i);
+        }
+        else
+        {
+            SetStr(det, ATTR_WIFISTATU_LINKEDAP, "");
+            SetInt(det, ATTR_WIFISTATU_SIGNAL, 0);
+            SetInt(det, ATTR_WIFISTATU_QUALITY, 0);
+        }
+        SetInt(det, ATTR_WIFISTATU_BAND, GetInt(det, ATTR_WIFI_AP_FREQUENCY));
+        SetInt(det, ATTR_WIFISTATU_TXPOWER, GetInt(det, ATTR_WIFI_AP_TXPOWER));
+        break;
+    case CMD_WIFI_SCAN:
+        /* the networks in reach: the clients the detector knows */
+        len = (size_t)snprintf(text, sizeof(text), "<WifiScanList>");
+        for (i = 0; i < 10; i++)
+        {
+            const char* ssid = det->vals[FindAttr(ATTR_WIFI_CLIENT_SSID_B + 2 * i)].val.strVal;
+            if (*ssid != '\0' && len < sizeof(text))
+            {
+                len += (size_t)snprintf(text + len, sizeof(text) - len, "<item><ssid>%s</ssid><signalLevel>%d</signalLevel></item>", ssid, -40 - 5 * i);
+            }
+        }
+        if (len < sizeof(text))
+        {
+            snprintf(text + len, sizeof(text) - len, "</WifiScanList>");
+        }
+        break;
+    case CMD_WIFI_WRITE:
+        CopyPairs(det, "Attr_Wifi_", 1);
+        break;
+    case CMD_QUERY_IMAGE_LIST:
+        len = (size_t)snprintf(text, sizeof(text), "<HistoricalImageList>");
+        for (i = 0; i < det->nHistCount && len < sizeof(text); i++)
+        {
+            char szTime[32];
+            time_t t = (time_t)det->hist[i].tTime;
+            strftime(szTime, sizeof(szTime), "%Y-%m-%d %H:%M:%S", localtime(&t));
+            len += (size_t)snprintf(text + len, sizeof(text) - len,
+                "<item><index>%d</index><ImageID>%d</ImageID><fileName>Image_%d.raw</fileName><fileTime>%s</fileTime>"
+                "<delayTime>%d</delayTime><imageAttr>%d</imageAttr></item>", det->hist[i].nIndex, det->hist[i].nImageID,
+                det->hist[i].nImageID, szTime, det->hist[i].nDelay, det->hist[i].nAttr);
+        }
+        if (len < sizeof(text))
+        {
+            snprintf(text + len, sizeof(text) - len, "</HistoricalImageList>");
+        }
+        break;
+    case CMD_CLEAR_IMAGE_LIST:
+        det->nHistCount = 0;
+        break;
+    case CMD_DE_SELECT:
+    case CMD_DE_QUIT:
+        det->nDeDelayTime = nCmd == CMD_DE_SELECT ? p[0] : 0;
+        break;
+    case CMD_DE_GEN_OFFSET:
+        SetInt(det, ATTR_DE_OFFSET_EXIST, 1);
+        SetInt(det, ATTR_DE_OFFSET_HOURS, 0);
+        SetInt(det, ATTR_DE_OFFSET_EXPWINDOW, det->nDeDelayTime);
+        break;
+    case CMD_READ_CUSTOM_ROM:
+        len = (size_t)det->nCustomRomLen;
+        memcpy(rom, det->customRom, len);
+        break;
+    case CMD_READ_CRC_INFO:
+        /* the supply voltages, as the panel's temperature moves them */
+        len = (size_t)snprintf(text, sizeof(text), "<?xml version=\"1.0\" encoding=\"utf-8\"?>\n<CRCInfoList>\n");
+        for (i = 0; i < (int)(sizeof(crcItems) / sizeof(crcItems[0])); i++)
+        {
+            len += (size_t)snprintf(text + len, sizeof(text) - len, "  <%s>%.3f</%s>\n", crcItems[i].pszName,
+                                    crcItems[i].nMilliVolt * (1.0 + (PanelTemperature(det) - 25.0f) * 0.0001) / 1000.0, crcItems[i].pszName);
+        }
+        snprintf(text + len, sizeof(text) - len, "</CRCInfoList>\n");
+        break;
+    default:
+        break;
+    }
+    pthread_mutex_unlock(&g_lock);
+
+    switch (nCmd)
+    {
+    case CMD_UPLOAD_LOG:
+        return WriteWorkFile(det, "DetectorLog.txt", text);
+    case CMD_READ_SHOCK_LOG:
+        return WriteWorkFile(det, "ShockLog.txt", text);
+    case CMD_RESET_SHOCK_COUNTER:
+        snprintf(path, sizeof(path), "%s/ShockLog.txt", det->szWorkDir);
+        remove(path);
+        break;
+    case CMD_READ_CRC_INFO:
+        return WriteWorkFile(det, "CRCInfo.xml", text);
+    case CMD_DOWNLOAD_LICENSE:
+        return access(path, R_OK) == 0 ? FPD_OK : FPD_ERR_FILE_NOT_FOUND;
+    case CMD_GET_TIME_SHOCK:
+        Notify(cb, nID, EVT_SET_SHOCK_TIME, EVT_LEVEL_INFO, "RTC time", det->nRtcOffset, 0, 0, NULL);
+        break;
+    case CMD_POWER_OFF:
+        Notify(cb, nID, EVT_CONNECTION, EVT_LEVEL_INFO, "Powered off", CONN_OFFLINE, 0, 0, NULL);
+        break;
+    case CMD_UPGRADE_FIRMWARE:
+        if (access(path, R_OK) != 0)
+        {
+            return FPD_ERR_FILE_NOT_FOUND;
+        }
+        for (i = 0; i <= 100; i += 20)
+        {
+            pthread_mutex_lock(&g_lock);
+            SetFloat(det, ATTR_FW_UPDATE_PROGRESS, (float)i);
+            pthread_mutex_unlock(&g_lock);
+            usleep(20 * 1000);
+        }
+        break;
+    case CMD_WIFI_SCAN:
+        /* a native string, read with PtrToStringAuto (ANSI under Mono) */
+        Notify(cb, nID, EVT_WIFI_SCAN_LIST, EVT_LEVEL_INFO, "Wifi scan list", 0, 0, (int)strlen(text) + 1, text);
+        break;
+    case CMD_QUERY_IMAGE_LIST:
+        Notify(cb, nID, EVT_HISTORY_LIST, EVT_LEVEL_INFO, "Image list", 0, 0, (int)strlen(text) + 1, text);
+        break;
+    case CMD_UPLOAD_IMAGE_RANGE:
+        for (i = 0; i < 64; i++)
+        {
+            int nIndex;
+            int nImageID = 0;
+            pthread_mutex_lock(&g_lock);
+            nIndex = i < det->nHistCount ? det->hist[i].nIndex : -1;
+            nImageID = i < det->nHistCount ? det->hist[i].nImageID : 0;
+            nResult = det->bStop || det->bAbort ? TASK_CANCELED : FPD_OK;
+            pthread_mutex_unlock(&g_lock);
+            if (nResult != FPD_OK || nIndex < 0)
+            {
+                break;
+            }
+            if (nIndex >= p[0] && nIndex <= p[1])
+            {
+                int nRet = SendFrame(det, nImageID, 1, 0);
+                Notify(cb, nID, EVT_HISTORY_IMAGE, EVT_LEVEL_INFO, "History image", nIndex, nRet, 0, NULL);
+            }
+        }
+        return nResult;
+    case CMD_DE_ACQ:
+        for (i = 1; i <= 2; i++)
+        {
+            int nFrameNo;
+            pthread_mutex_lock(&g_lock);
+            nFrameNo = ++det->nFrameNo;
+            pthread_mutex_unlock(&g_lock);
+            SendFrame(det, nFrameNo, i, 1);
+        }
+        /* fall through */
+    case CMD_DE_SELECT:
+    case CMD_DE_GEN_OFFSET:
+    case CMD_DE_QUIT:
+        Notify(cb, nID, EVT_MESSAGE_TRANSFER, EVT_LEVEL_INFO, "Dual energy", nCmd, 0, 0, NULL);
+        return TASK_QUIET;
+    case CMD_QUERY_LAST_IMAGE_ID:
+        Notify(cb, nID, EVT_QUERY_IMAGE_ID, EVT_LEVEL_INFO, "Last image ID", det->nFrameNo, 0, 0, NULL);
+        return TASK_QUIET;
+    case CMD_QUERY_LAST_IMAGE:
+        SendFrame(det, p[0], 1, 0);
+        return TASK_QUIET;
+    case CMD_READ_LICENSE_DATA:
+        Notify(cb, nID, EVT_QUERY_LICENSE_DATA, EVT_LEVEL_INFO, "License data", det->nLicenseData, 0, 0, NULL);
+        return TASK_QUIET;
+    case CMD_READ_CUSTOM_ROM:
+        Notify(cb, nID, EVT_QUERY_CUSTOM_ROM, EVT_LEVEL_INFO, "Custom ROM", 0, 0, (int)len, rom);
+        return TASK_QUIET;
+    case CMD_STITCHING_ACQ_ONCE:
+        pthread_mutex_lock(&g_lock);
+        i = ++det->nFrameNo;
+        det->nStitchFrames++;
+        pthread_mutex_unlock(&g_lock);
+        SendFrame(det, i, 1, 1);
+        return TASK_QUIET;
+    case CMD_STITCHING_RETRIEVE:
+        Notify(cb, nID, EVT_STITCH_DOWNLOAD_READY, EVT_LEVEL_INFO, "Stitching images ready", det->nFrameNo, det->nStitchFrames, 0, NULL);
+        return TASK_QUIET;
+    default:
+        break;
+    }
+    return nResult;
+}
+
+/*
+ * Commands answered at once, also while a task runs (stop, auto swap, a calibration capture
+ * during a sequence), and the popups' writes and map reads, whose data lives only during Invoke.
+ * Returns the answer, or -1 for commands that run as a task. Caller holds g_lock.
+ */
+static int AnswerNow(Detector* det, int nCmd, const TelmeNiaCmdParam* pars, int nParCount)
+{
+    int e = ParInt(pars, nParCount, 0) & 3;
+    int n;
+    switch (nCmd)
+    {
+    case CMD_STOP_ACQ:
+    case CMD_STOP_UPLOAD:
+    case CMD_ENTER_AUTO_SWAP:
+    case CMD_EXIT_AUTO_SWAP:
+    case CMD_WRITE_LICENSE_DATA:
+    case CMD_WRITE_CUSTOM_ROM:
+    case CMD_STITCHING_START:
+    case CMD_STITCHING_END:
+    case CMD_STITCHING_CLEAR:
+    case CMD_READ_VT_MAP:
+    case CMD_WRITE_VT_MAP:
+    case CMD_READ_LAG_GHOST_MAP:
+    case CMD_WRITE_LAG_GHOST_MAP:
+        if (GetInt(det, ATTR_CONNSTATE) != CONNSTATE_SWITCHED)
+        {
+            return FPD_ERR_NOT_CONNECTED;
+        }
+        break;
+    case CMD_ABORT_TRANSFER:
+    case CMD_CALIBRATION_IMAGE_ACQ:
+        /* during a sequence: abort it, or capture within it; else a task of its own */
+        if (!IsSequenceTask(det) && !(nCmd == CMD_ABORT_TRANSFER && det->bBusy))
+        {
+            return -1;
+        }
+        if (nCmd == CMD_ABORT_TRANSFER)
+        {
+            det->bAbort = 1;
+        }
+        return FPD_OK;
+    case CMD_STITCHING_ACQ_ONCE:
+        return det->bStitching ? -1 : FPD_ERR_EXECUTE;
+    default:
+        return -1;
+    }
+    switch (nCmd)
+    {
+    case CMD_STOP_ACQ:
+    case CMD_STOP_UPLOAD:
+        /* a running sequence or upload ends with its task event */
+        det->bStop = det->bBusy;
+        break;
+    case CMD_ENTER_AUTO_SWAP:
+    case CMD_EXIT_AUTO_SWAP:
+        det->bAutoSwap = nCmd == CMD_ENTER_AUTO_SWAP;
+        break;
+    case CMD_WRITE_LICENSE_DATA:
+        det->nLicenseData = ParInt(pars, nParCount, 0);
+        break;
+    case CMD_WRITE_CUSTOM_ROM:
+        n = ParBlock(pars, nParCount, 0, det->customRom, 512);
+        det->nCustomRomLen = n + ParBlock(pars, nParCount, 1, det->customRom + n, 512);
+        break;
+    case CMD_STITCHING_START:
+    case CMD_STITCHING_CLEAR:
+        det->bStitching = det->bStitching || nCmd == CMD_STITCHING_START;
+        det->nStitchFrames = 0;
+        break;
+    case CMD_STITCHING_END:
+        det->bStitching = 0;
+        break;
+    case CMD_READ_VT_MAP:
+        /* energy index, item count, the items (as written) */
+        FillBlock(pars, nParCount, 1, &det->nVtCount[e], (int)sizeof(det->nVtCount[e]));
+        FillBlock(pars, nParCount, 2, det->vtMaps[e], det->nVtBytes[e]);
+        break;
+    case CMD_WRITE_VT_MAP:
+        /* energy index, layout (1: with CapSel), the items */
+        det->nVtBytes[e] = ParBlock(pars, nParCount, 2, det->vtMaps[e], (int)sizeof(det->vtMaps[e]));
+        det->nVtCount[e] = det->nVtBytes[e] / (ParInt(pars, nParCount, 1) ? 16 : 12);
+        break;
+    case CMD_READ_LAG_GHOST_MAP:
+        FillBlock(pars, nParCount, 0, &det->nLagCount, (int)sizeof(det->nLagCount));
+        FillBlock(pars, nParCount, 1, det->lagMap, det->nLagBytes);
+        break;
+    case CMD_WRITE_LAG_GHOST_MAP:
+        det->nLagBytes = ParBlock(pars, nParCount, 1, det->lagMap, (int)sizeof(det->lagMap));
+        det->nLagCount = ParInt(pars, nParCount, 0);
+        break;
+    default:
+        break;
+    }
+    return FPD_OK;
+}
+
+/* What Invoke answers when a command starts a task: "pending", or 0 where the window takes only
+   0 as accepted; -1 when the stand-in does not know the command. */
+static int TaskAnswer(int nCmd)
+{
+    switch (nCmd)
+    {
+    case CMD_CONNECT:
+    case CMD_DISCONNECT:
+    case CMD_SET_CORRECT_OPTION:
+    case CMD_RAM_WRITE:
+    case CMD_RAM_READ:
+    case CMD_ROM_READ:
+    case CMD_ROM_WRITE:
+    case CMD_RESET:
+    case CMD_UPLOAD_LOG:
+    case CMD_RECOVER_PARAM:
+    case CMD_DOWNLOAD_LICENSE:
+    case CMD_WR_SHOCK_THRESHOLD:
+    case CMD_READ_SHOCK_LOG:
+    case CMD_RESET_SHOCK_COUNTER:
+    case CMD_SET_TIME_SHOCK:
+    case CMD_GET_TIME_SHOCK:
+    case CMD_ENTER_SHIP_MODE:
+    case CMD_QUIT_SHIP_MODE:
+    case CMD_PREPARE_ACQ:
+    case CMD_SINGLE_ACQ:
+    case CMD_CLEAR:
+    case CMD_ACQUIRE:
+    case CMD_ACQ2:
+    case CMD_SEQUENCE_ACQ:
+    case CMD_FREE_SEQUENCE_ACQ:
+    case CMD_AEC_PRE_EXP:
+    case CMD_INIT_DETECTOR:
+    case CMD_UNINIT_DETECTOR:
+    case CMD_ALLOW_OUT_EXP:
+    case CMD_FORBID_OUT_EXP:
+    case CMD_MANUAL_FLURO_IMAGE:
+    case CMD_SLEEP:
+    case CMD_WAKEUP:
+    case CMD_POWER_OFF:
+    case CMD_REVERSE_TRANSFER:
+    case CMD_ABORT_TRANSFER:
+    case CMD_UPGRADE_FIRMWARE:
+    case CMD_READ_TEMPERATURE:
+    case CMD_READ_HUMIDITY:
+    case CMD_RD_SHOCK_THRESHOLD:
+    case CMD_READ_BATTERY:
+    case CMD_WIFI_READ_STATUS:
+    case CMD_WIFI_SCAN:
+    case CMD_WIFI_WRITE:
+    case CMD_WIFI_READ:
+    case CMD_QUERY_IMAGE_LIST:
+    case CMD_UPLOAD_IMAGE_RANGE:
+    case CMD_READ_HALL_SENSOR:
+    case CMD_CLEAR_IMAGE_LIST:
+    case CMD_WIFI_READ_CHANNEL:
+    case CMD_READ_CRC_INFO:
+    case CMD_SRV_FROM_READ:
+    case CMD_SRV_FROM_WRITE:
+        return FPD_PENDING;
+    case CMD_CALIBRATION_IMAGE_ACQ:
+    case CMD_DE_SELECT:
+    case CMD_DE_GEN_OFFSET:
+    case CMD_DE_ACQ:
+    case CMD_DE_QUIT:
+    case CMD_QUERY_LAST_IMAGE_ID:
+    case CMD_QUERY_LAST_IMAGE:
+    case CMD_READ_LICENSE_DATA:
+    case CMD_READ_CUSTOM_ROM:
+    case CMD_STITCHING_ACQ_ONCE:
+    case CMD_STITCHING_RETRIEVE:
+        return FPD_OK;
+    default:
+        return -1;
+    }
+}
+
+/* One exposure: prepare (no frame), single, clear, Acq2, AEC pre-exposure, or a non-sequence
+   acquire; the frame and then the task event. */
+static void DoAcquire(Detector* det)
+{
+    int nFrameNo = 0;
+    int nResult;
+
+    pthread_mutex_lock(&g_lock);
+    nResult = det->bAbort ? TASK_CANCELED : det->bForbidExp ? FPD_ERR_EXECUTE : FPD_OK;
+    if (nResult == FPD_OK && det->nTaskCmd != CMD_PREPARE_ACQ)
+    {
+        nFrameNo = ++det->nFrameNo;
+    }
+    pthread_mutex_unlock(&g_lock);
+    if (nFrameNo > 0)
+    {
+        nResult = SendFrame(det, nFrameNo, 1, 1);
+    }
+    EndTask(det, nResult);
 }
 
 static void DoFactoryRom(Detector* det, int nCmd)
@@ -1257,7 +1997,15 @@ static void DoFactoryRom(Detector* det, int nCmd)
     pthread_mutex_lock(&g_lock);
     nID = det->nID;
     cb = det->fpCallback;
+    /* Write ROM: the set values become the ROM's; Read ROM: reloaded from it. */
+    if (nCmd == CMD_SRV_FROM_WRITE)
+    {
+        CopyPairs(det, "Attr_FROM_", 1);
+    }
+    RomCopy(det, "Attr_FROM_", nCmd == CMD_SRV_FROM_WRITE);
+    CopyPairs(det, "Attr_FROM_", 0);
     det->bBusy = 0;
+    SetInt(det, ATTR_CURRENTTASK, 0);
     pthread_mutex_unlock(&g_lock);
     Notify(cb, nID, EVT_FROM_CMDOK, EVT_LEVEL_INFO, "Factory ROM command succeed", nCmd, 0, 0, NULL);
 }
@@ -1266,6 +2014,7 @@ static void* TaskThread(void* arg)
 {
     Detector* det = (Detector*)arg;
     int nCmd;
+    int nResult;
     usleep(50 * 1000);
     pthread_mutex_lock(&g_lock);
     nCmd = det->nTaskCmd;
@@ -1278,12 +2027,46 @@ static void* TaskThread(void* arg)
     case CMD_DISCONNECT:
         DoDisconnect(det);
         break;
-    case CMD_SINGLE_ACQ:
     case CMD_ACQUIRE:
+        /* a sequence when the detector is in a dynamic mode */
+        pthread_mutex_lock(&g_lock);
+        nResult = GetInt(det, ATTR_UROM_DYNAMICFLAG) == 1 || GetInt(det, ATTR_UROM_EXPMODE) == 129;
+        pthread_mutex_unlock(&g_lock);
+        if (nResult)
+        {
+            DoSequence(det, 0);
+            break;
+        }
+        /* fall through */
+    case CMD_PREPARE_ACQ:
+    case CMD_SINGLE_ACQ:
+    case CMD_CLEAR:
+    case CMD_ACQ2:
+    case CMD_AEC_PRE_EXP:
         DoAcquire(det);
         break;
-    default:
+    case CMD_SEQUENCE_ACQ:
+    case CMD_CALIBRATION_IMAGE_ACQ:
+    case CMD_FREE_SEQUENCE_ACQ:
+    case CMD_MANUAL_FLURO_IMAGE:
+        /* 1007 and 1011 take their frame count, the others run until stopped */
+        DoSequence(det, nCmd == CMD_SEQUENCE_ACQ || nCmd == CMD_CALIBRATION_IMAGE_ACQ ? det->nTaskPars[0] : 0);
+        break;
+    case CMD_SRV_FROM_READ:
+    case CMD_SRV_FROM_WRITE:
         DoFactoryRom(det, nCmd);
+        break;
+    default:
+        nResult = DoCommand(det, nCmd);
+        if (nResult != TASK_QUIET)
+        {
+            EndTask(det, nResult);
+            break;
+        }
+        pthread_mutex_lock(&g_lock);
+        det->bBusy = 0;
+        SetInt(det, ATTR_CURRENTTASK, 0);
+        pthread_mutex_unlock(&g_lock);
         break;
     }
     return NULL;
@@ -1350,10 +2133,14 @@ int Create(const char* pszWorkDir, FnCallback fpCallback, int* pnDetectorID)
             SetFromText(det, i, value);
         }
     }
-    SetStr(det, ATTR_WORKDIR, pszWorkDir);
+    /* with a trailing separator: the program appends file names straight onto it */
+    len = strlen(pszWorkDir);
+    snprintf(value, sizeof(value), "%s%s", pszWorkDir, len > 0 && (pszWorkDir[len - 1] == '\\' || pszWorkDir[len - 1] == '/') ? "" : "\\");
+    SetStr(det, ATTR_WORKDIR, value);
     if (IniGet(cfgPath, NULL, "Cfg_SN", value, sizeof(value)))
     {
         SetStr(det, ATTR_UROM_SERIALNO, value);
+        SetStr(det, ATTR_FROM_SERIALNO, value);
     }
     i = GetInt(det, ATTR_CFG_PRODUCTNO);
     SetInt(det, ATTR_UROM_PRODUCTNO, i);
@@ -1362,14 +2149,22 @@ int Create(const char* pszWorkDir, FnCallback fpCallback, int* pnDetectorID)
     SetInt(det, ATTR_PROD_FULLWIDTH, prod ? prod->nFullWidth : 1024);
     SetInt(det, ATTR_PROD_FULLHEIGHT, prod ? prod->nFullHeight : 1024);
     SetInt(det, ATTR_PROD_PIXELSIZE, prod ? prod->nPhysicalPixelSize : 139);
+    /* the physical sizes in um, as the acquire page divides them by the pixel size */
+    SetInt(det, ATTR_PROD_GATESIZE, (prod ? prod->nGateSize : 256) * GetInt(det, ATTR_PROD_PIXELSIZE));
+    SetInt(det, ATTR_PROD_AFECHSIZE, (prod ? prod->nAfeChSize : 256) * GetInt(det, ATTR_PROD_PIXELSIZE));
+    SetInt(det, ATTR_PROD_GATETOPEDGE, (prod ? prod->nGateEdge : 128) * GetInt(det, ATTR_PROD_PIXELSIZE));
+    SetInt(det, ATTR_PROD_GATEBOTTOMEDGE, (prod ? prod->nGateEdge : 128) * GetInt(det, ATTR_PROD_PIXELSIZE));
     SetInt(det, ATTR_WIDTH, prod ? prod->nFullWidth : 1024);
     SetInt(det, ATTR_HEIGHT, prod ? prod->nFullHeight : 1024);
     SetInt(det, ATTR_STATE, STATE_OFFLINE);
     SetInt(det, ATTR_CONNSTATE, CONNSTATE_BROKEN);
     if (IniGet(SettingsPath(), "SDK", "Authority", value, sizeof(value)))
     {
-        SetInt(det, ATTR_AUTHORITY, atoi(value));
+        SetInt(det, ATTR_AUTHORITY, (int)strtol(value, NULL, 0));
     }
+    /* what the device keeps in ROM; its clock counts from 2000-01-01 at power on */
+    memcpy(det->roms, det->vals, sizeof(det->roms));
+    det->nRtcOffset = (int)(946684800L - (long)time(NULL));
     *pnDetectorID = det->nID;
     pthread_mutex_unlock(&g_lock);
     return FPD_OK;
@@ -1388,8 +2183,9 @@ int Destroy(int nDetectorID)
         pthread_mutex_unlock(&g_lock);
         return FPD_ERR_INVALID_DETECTOR;
     }
-    /* Events stop here; a running task finishes first. */
+    /* Events stop here; a running task finishes first (a sequence is aborted). */
     det->fpCallback = NULL;
+    det->bAbort = 1;
     bJoin = det->bHasThread;
     thread = det->thread;
     det->bHasThread = 0;
@@ -1442,6 +2238,7 @@ int Invoke(int nDetectorID, int nCommandID, const TelmeNiaCmdParam* pars, int nP
     int bJoin;
     int bConnected;
     int nRet;
+    int i;
 
     pthread_mutex_lock(&g_lock);
     det = FindDetector(nDetectorID);
@@ -1467,18 +2264,17 @@ int Invoke(int nDetectorID, int nCommandID, const TelmeNiaCmdParam* pars, int nP
         pthread_mutex_unlock(&g_lock);
         return nRet;
     }
-    if (nCommandID != CMD_CONNECT && nCommandID != CMD_DISCONNECT && nCommandID != CMD_SINGLE_ACQ
-        && nCommandID != CMD_ACQUIRE && nCommandID != CMD_STOP_ACQ
-        && nCommandID != CMD_SRV_FROM_READ && nCommandID != CMD_SRV_FROM_WRITE)
+    nRet = AnswerNow(det, nCommandID, pars, nParCount);
+    if (nRet != -1)
+    {
+        pthread_mutex_unlock(&g_lock);
+        return nRet;
+    }
+    nRet = TaskAnswer(nCommandID);
+    if (nRet < 0)
     {
         pthread_mutex_unlock(&g_lock);
         return FPD_ERR_NOT_SUPPORTED;
-    }
-    /* A single acquisition ends by itself: there is nothing to stop. */
-    if (nCommandID == CMD_STOP_ACQ)
-    {
-        pthread_mutex_unlock(&g_lock);
-        return FPD_OK;
     }
     if (det->bBusy)
     {
@@ -1502,7 +2298,22 @@ int Invoke(int nDetectorID, int nCommandID, const TelmeNiaCmdParam* pars, int nP
     det->bHasThread = 0;
     det->bBusy = 1;
     det->bAbort = 0;
+    det->bStop = 0;
     det->nTaskCmd = nCommandID;
+    /* the parameters live only during Invoke */
+    memset(det->nTaskPars, 0, sizeof(det->nTaskPars));
+    det->szTaskPar[0] = '\0';
+    for (i = 0; pars != NULL && i < nParCount && i < 8; i++)
+    {
+        if (pars[i].var.vt == VT_STRING)
+        {
+            CopyStr(det->szTaskPar, pars[i].var.val.strVal, sizeof(det->szTaskPar));
+        }
+        else
+        {
+            det->nTaskPars[i] = pars[i].var.vt == VT_FLOAT ? (int)pars[i].var.val.fVal : pars[i].var.val.nVal;
+        }
+    }
     SetInt(det, ATTR_CURRENTTASK, nCommandID);
     pthread_mutex_unlock(&g_lock);
 
@@ -1526,7 +2337,7 @@ int Invoke(int nDetectorID, int nCommandID, const TelmeNiaCmdParam* pars, int nP
     }
     det->bHasThread = 1;
     pthread_mutex_unlock(&g_lock);
-    return FPD_PENDING;
+    return nRet;
 }
 
 /* Sets one flag of a detector; 0 or an error code. */

@@ -8,7 +8,7 @@ using Xunit;
 
 namespace iDetector.Tests
 {
-    public class DetectorTests
+    public partial class DetectorTests
     {
         const int ProductNo = 3;
 

@@ -2116,14 +2116,15 @@ namespace iDetector
         PRECONDITION_NOT_READY = 6103,
     }
 
+    // The centre-region average image tag (32788, as CorrectionStudyPageVM reads it).
     public enum InfoType
     {
-        FromSdk_CenterRegionAverage = 1,
+        FromSdk_CenterRegionAverage = 32788,
     }
 
     public enum MapKeys
     {
-        MKEY_Dtor_CenterRegionAvgVal = 1,
+        MKEY_Dtor_CenterRegionAvgVal = 32788,
     }
 
     public enum InnerSubFlowMode

@@ -1,0 +1,296 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Runtime.InteropServices;
+using System.Threading;
+using iDetector.Core;
+using Xunit;
+
+namespace iDetector.Tests
+{
+    // The jobs of the pages, each through FpdMgr and Detector on the SDK stand-in.
+    public partial class DetectorTests
+    {
+        // Records each event as (ID, param1, param2, payload length), the text of events 13 and 14
+        // and the last image.
+        class JobEvents
+        {
+            public readonly List<int[]> All = new List<int[]>();
+            public readonly List<string> Texts = new List<string>();
+            public TelmeNiaImageData Image;
+
+            public void OnSdkCallback(Detector sender, int nEventID, int nEventLevel, string strMsg, int nParam1, int nParam2, int nPtrParamLen, IntPtr pParam)
+            {
+                if (nEventID == 1001)
+                {
+                    TelmeNiaImage img = (TelmeNiaImage)Marshal.PtrToStructure(pParam, typeof(TelmeNiaImage));
+                    Image = new TelmeNiaImageData();
+                    Image.Write(ref img);
+                }
+                lock (All)
+                {
+                    All.Add(new[] { nEventID, nParam1, nParam2, nPtrParamLen });
+                    if (nEventID == 13 || nEventID == 14)
+                    {
+                        Texts.Add(Marshal.PtrToStringAuto(pParam));
+                    }
+                    Monitor.PulseAll(All);
+                }
+            }
+
+            public int Count(int nEventID, int nParam1 = -1)
+            {
+                lock (All)
+                {
+                    return All.Count(e => e[0] == nEventID && (nParam1 == -1 || e[1] == nParam1));
+                }
+            }
+
+            // Waits until n events with the ID (and param1) have come.
+            public bool Wait(int nEventID, int nParam1 = -1, int n = 1)
+            {
+                lock (All)
+                {
+                    while (Count(nEventID, nParam1) < n)
+                    {
+                        if (!Monitor.Wait(All, 5000))
+                        {
+                            return false;
+                        }
+                    }
+                    return true;
+                }
+            }
+
+            public int[] Last(int nEventID)
+            {
+                lock (All)
+                {
+                    return All.Last(e => e[0] == nEventID);
+                }
+            }
+        }
+
+        static Detector Connect(JobEvents events)
+        {
+            int id = 0;
+            Assert.Equal((int)ErrorCode.NO_ERROR, Mgr.Create(WorkDir("DT0001"), ref id));
+            Detector det = Mgr.FindDetector(id);
+            det.SubscribeCBEvent(events.OnSdkCallback);
+            Assert.Equal(1, det.Invoke(2));
+            Assert.True(events.Wait(4, 2));
+            return det;
+        }
+
+        // Runs a command that answers "pending" and waits for its task event.
+        static void Run(Detector det, JobEvents events, int nCmd, params object[] pars)
+        {
+            int n = events.Count(4, nCmd);
+            Assert.Equal(1, det.Invoke(nCmd, pars));
+            Assert.True(events.Wait(4, nCmd, n + 1));
+        }
+
+        [Fact]
+        public void CreatePublishesSizesTheAcquirePageDividesByAndTheWorkDirToAppendTo()
+        {
+            int id = 0;
+            string dir = WorkDir("DT0001");
+            Mgr.Create(dir, ref id);
+            Detector det = Mgr.FindDetector(id);
+            int afe = det.Prop_Attr_Prod_PhysicalAfeChSize / det.Prop_Attr_Prod_PhysicalPixelSize;
+            Assert.Equal(256, afe);
+            Assert.True(det.Prop_Attr_Prod_PhysicalGateSize > 0 && det.Prop_Attr_Prod_PhysicalGateTopEdgeSize > 0);
+            Assert.Equal(0, det.Prop_Attr_Width % afe);
+            Assert.Equal(dir + "\\", det.Prop_Attr_WorkDir);
+            Assert.Equal("DT0001", det.Prop_Attr_FROM_SerialNo_W);
+            Mgr.Destroy(id);
+        }
+
+        [Fact]
+        public void SequenceRunsUntilStopOrAbortWithCentreAverageTags()
+        {
+            JobEvents events = new JobEvents();
+            Detector det = Connect(events);
+            Assert.Equal(1, det.Invoke((int)SDKCommand.FreeSequenceAcq, 0));
+            Assert.True(events.Wait(1001, -1, 2));
+            Assert.Equal(0, det.Invoke((int)SDKCommand.StopAcq));
+            Assert.True(events.Wait(4, 1005));
+
+            // The centre-region average tag is the mean of the middle eighth of the frame.
+            TelmeNiaImageData img = events.Image;
+            long sum = 0;
+            int n = 0;
+            for (int y = img.nHeight * 7 / 16; y < img.nHeight * 9 / 16; y++)
+            {
+                for (int x = img.nWidth * 7 / 16; x < img.nWidth * 9 / 16; x++, n++)
+                {
+                    sum += BitConverter.ToUInt16(img.ImgData, (y * img.nWidth + x) * 2);
+                }
+            }
+            Assert.Equal((int)Math.Round((double)sum / n), img.Params.First(p => p.nMapKey == 32788).varMapVal.val.nVal);
+
+            // A counted sequence ends by itself; an aborted one is canceled.
+            Assert.Equal(1, det.Invoke((int)SDKCommand.SequenceAcq, 2));
+            Assert.True(events.Wait(4, 1005, 2));
+            Assert.Equal(1, det.Invoke((int)SDKCommand.SequenceAcq, 0));
+            Assert.Equal(0, det.Abort());
+            Assert.True(events.Wait(6, 1005));
+            Mgr.Destroy(det.ID);
+        }
+
+        [Fact]
+        public void StateAndCorrectionCommandsChangeTheDetector()
+        {
+            JobEvents events = new JobEvents();
+            Detector det = Connect(events);
+            Run(det, events, 6, 0x40000 | 0x10000);
+            Assert.Equal(0x50000, det.Prop_Attr_CurrentCorrectOption);
+            Run(det, events, (int)SDKCommand.SleepDetector);
+            Assert.Equal(2, det.Prop_Attr_State);
+            Run(det, events, (int)SDKCommand.WakeUpDetector);
+            Assert.Equal(1, det.Prop_Attr_State);
+
+            // Exposure forbidden: an acquisition fails until it is allowed again.
+            Run(det, events, (int)SDKCommand.ForbidOutExp);
+            Assert.Equal(1, det.Invoke((int)SDKCommand.SingleAcq));
+            Assert.True(events.Wait(5, 1002));
+            Run(det, events, (int)SDKCommand.AllowOutExp);
+            Run(det, events, (int)SDKCommand.SingleAcq);
+            Mgr.Destroy(det.ID);
+        }
+
+        [Fact]
+        public void ConfigPageWritesRamAndRomAndReadsSensorsAndCrc()
+        {
+            JobEvents events = new JobEvents();
+            Detector det = Connect(events);
+            // RAM write takes the edit value; reset restores what ROM holds.
+            SdkInterface.SetAttr(det.ID, 2505, 200);
+            Run(det, events, 8);
+            Assert.Equal(200, det.Prop_Attr_UROM_SequenceIntervalTime);
+            Run(det, events, 12);
+            Assert.Equal(0, det.Prop_Attr_UROM_SequenceIntervalTime);
+            SdkInterface.SetAttr(det.ID, 2505, 300);
+            Run(det, events, 11);
+            Run(det, events, 12);
+            Assert.Equal(300, det.Prop_Attr_UROM_SequenceIntervalTime);
+
+            Run(det, events, 23, 900, 0, 600, 0, 300, 0);
+            Assert.Equal(900f, det.Prop_Attr_RdResult_RiskA_Shock_Threshold);
+            Run(det, events, 27);
+            Assert.Equal(1, events.Count(7));
+
+            Run(det, events, 10001);
+            XmlParser crc = new XmlParser();
+            Assert.True(crc.Load(det.Prop_Attr_WorkDir + "CRCInfo.xml"));
+            Assert.Equal("3.300", crc.GetSingleNoteValue("CRCInfoList/VDD_3_3V"));
+
+            string fw = Path.GetTempFileName();
+            Run(det, events, 2008, 1, fw);
+            Assert.Equal(100f, det.Prop_Attr_FWUpdateProgress);
+            Mgr.Destroy(det.ID);
+        }
+
+        [Fact]
+        public void WifiWritesClientsAndScansThem()
+        {
+            JobEvents events = new JobEvents();
+            Detector det = Connect(events);
+            SdkInterface.SetAttr(det.ID, 4510, 2);
+            SdkInterface.SetAttr(det.ID, 4012, "Ward");
+            SdkInterface.SetAttr(det.ID, 4014, "Theatre");
+            SdkInterface.SetAttr(det.ID, 4511, 1);
+            Run(det, events, 2023);
+            Assert.Equal(1, det.Prop_Attr_Wifi_Client_CurrentSel);
+            Run(det, events, 2021);
+            Assert.Equal("Theatre", det.Prop_Attr_WifiStatu_LinkedAP);
+
+            Run(det, events, 2022);
+            XmlParser xml = new XmlParser();
+            xml.LoadXml(events.Texts.Single());
+            Assert.Equal(new[] { "Ward", "Theatre" }, xml.GetNodes("WifiScanList/item/ssid"));
+            Mgr.Destroy(det.ID);
+        }
+
+        [Fact]
+        public void ImageHistoryListsUploadsAndClears()
+        {
+            JobEvents events = new JobEvents();
+            Detector det = Connect(events);
+            Run(det, events, (int)SDKCommand.SingleAcq);
+            Run(det, events, (int)SDKCommand.SingleAcq);
+            Run(det, events, 2026);
+            XmlParser xml = new XmlParser();
+            xml.LoadXml(events.Texts.Last());
+            Assert.Equal(new[] { "0", "1" }, xml.GetNodes("HistoricalImageList/item/index"));
+
+            Run(det, events, 2028, 1, 5);
+            Assert.Equal(new[] { 9, 1, 0, 0 }, events.Last(9));
+            Assert.Equal(1, events.Count(9));
+            Run(det, events, 2040);
+            Run(det, events, 2026);
+            xml.LoadXml(events.Texts.Last());
+            Assert.Empty(xml.GetNodes("HistoricalImageList/item/index"));
+            Mgr.Destroy(det.ID);
+        }
+
+        [Fact]
+        public void PopupsReadBackWhatTheyWrote()
+        {
+            JobEvents events = new JobEvents();
+            Detector det = Connect(events);
+            Run(det, events, (int)SDKCommand.SingleAcq);
+            Assert.Equal(0, det.Invoke(3601));
+            Assert.True(events.Wait(5704));
+            Assert.Equal(1, events.Last(5704)[1]);
+
+            // Dual energy: the offset template is made for the selected delay time.
+            Assert.Equal(0, det.Invoke(3301, 700, "subset"));
+            Assert.True(events.Wait(7001, 3301));
+            Assert.Equal(0, det.Invoke(3302));
+            Assert.True(events.Wait(7001, 3302));
+            Assert.Equal(1, det.Prop_Attr_HwTmpl_MultiEnergy_Offset_Exist);
+
+            // The lag/ghost map as written is read back, with its item count.
+            TelmeNiaCmdParam[] w = new TelmeNiaCmdParam[2];
+            w[0].var.val.nVal = 1;
+            w[1].blc.uBytes = 4;
+            w[1].blc.pData = Marshal.AllocHGlobal(4);
+            Marshal.WriteInt32(w[1].blc.pData, 0x1234);
+            Assert.Equal(0, det.Invoke(4104, w, 2));
+            TelmeNiaCmdParam[] r = new TelmeNiaCmdParam[2];
+            r[0].blc.uBytes = 4;
+            r[0].blc.pData = Marshal.AllocHGlobal(4);
+            r[1].blc.uBytes = 8;
+            r[1].blc.pData = Marshal.AllocHGlobal(8);
+            Assert.Equal(0, det.Invoke(4103, r, 2));
+            Assert.Equal(1, Marshal.ReadInt32(r[0].blc.pData));
+            Assert.Equal(0x1234, Marshal.ReadInt32(r[1].blc.pData));
+            Assert.Equal(0, Marshal.ReadInt32(r[1].blc.pData, 4));
+            Marshal.FreeHGlobal(w[1].blc.pData);
+            Marshal.FreeHGlobal(r[0].blc.pData);
+            Marshal.FreeHGlobal(r[1].blc.pData);
+            Mgr.Destroy(det.ID);
+        }
+
+        [Fact]
+        public void FactoryWriteRomTakesTheSetValuesAndReadRomReloadsThem()
+        {
+            JobEvents events = new JobEvents();
+            Detector det = Connect(events);
+            SdkInterface.SetAttr(det.ID, SdkInterface.Attr_FROM_SerialNo_W_SetVal, "DT0001A");
+            SdkInterface.SetAttr(det.ID, SdkInterface.Attr_FROM_TriggerMode_W_SetVal, 3);
+            Assert.Equal(1, SdkInterface.Invoke(det.ID, SdkInterface.Srv_FROM_Write, null, 0));
+            Assert.True(events.Wait(SdkInterface.Evt_FROM_CmdOk, SdkInterface.Srv_FROM_Write));
+            Assert.Equal("DT0001A", det.Prop_Attr_FROM_SerialNo_W);
+            Assert.Equal(3, det.Prop_Attr_FROM_TriggerMode_W);
+
+            SdkInterface.SetAttr(det.ID, SdkInterface.Attr_FROM_TriggerMode_W_SetVal, 5);
+            Assert.Equal(1, SdkInterface.Invoke(det.ID, SdkInterface.Srv_FROM_Read, null, 0));
+            Assert.True(events.Wait(SdkInterface.Evt_FROM_CmdOk, SdkInterface.Srv_FROM_Read));
+            Assert.Equal(3, SdkInterface.GetAttrInt(det.ID, SdkInterface.Attr_FROM_TriggerMode_W_SetVal));
+            Mgr.Destroy(det.ID);
+        }
+    }
+}
