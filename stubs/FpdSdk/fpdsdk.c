@@ -11,10 +11,13 @@
  *   [SDK] Authority (default 0). ScanOnce answers those detectors; connect succeeds for a
  *   listed SN with the same product number, else ends with EN_DETECTOR_ATTRIB_CHANGED
  *   (AttrChange_CurState, 34 not found / 23 product mismatch).
- * - Commands that talk to the detector return "pending" and report from a thread of their own:
- *   connect, disconnect, single acquisition (an image of Width x Height, a gradient shifted by
- *   the frame number), factory ROM read/write. One task at a time per detector; Abort makes
- *   the running acquisition end with a task-canceled event.
+ * - Commands that talk to the detector return "pending" (or 0 where the window takes only 0) and
+ *   report from a thread of their own, with the events the page waits for (see DoCommand): connect,
+ *   acquisitions (images of Width x Height, a gradient shifted by the frame number, made by
+ *   SendFrame), sequences until Stop (1005) or Abort, state, configuration, Wi-Fi, image history,
+ *   popup and factory ROM commands. One task at a time per detector; Abort makes the running task
+ *   end with a task-canceled event. Stop, auto swap and the popups' writes and map reads are
+ *   answered at once (AnswerNow). Calibration commands are in fpdsdk_calib.c.
  * - Defect templates are files: "DFT1", width, height (uint16), width*height defect bytes,
  *   16 bytes coordinates, 256 bytes comments, 16 bytes FPD mode coordinates.
  */
@@ -1515,6 +1518,8 @@ static int DoCommand(Detector* det, int nCmd)
     unsigned char rom[1024];
     size_t len = 0;
     int p[8];
+    int nVal1 = 0;
+    int nVal2 = 0;
     int nResult = FPD_OK;
     int nID;
     int i;
@@ -1572,6 +1577,23 @@ static int DoCommand(Detector* det, int nCmd)
         break;
     case CMD_SET_TIME_SHOCK:
         det->nRtcOffset = 0;
+        break;
+    case CMD_GET_TIME_SHOCK:
+        nVal1 = det->nRtcOffset;
+        break;
+    case CMD_QUERY_LAST_IMAGE_ID:
+        nVal1 = det->nFrameNo;
+        break;
+    case CMD_READ_LICENSE_DATA:
+        nVal1 = det->nLicenseData;
+        break;
+    case CMD_STITCHING_ACQ_ONCE:
+        nVal1 = ++det->nFrameNo;
+        det->nStitchFrames++;
+        break;
+    case CMD_STITCHING_RETRIEVE:
+        nVal1 = det->nFrameNo;
+        nVal2 = det->nStitchFrames;
         break;
     case CMD_ENTER_SHIP_MODE:
     case CMD_QUIT_SHIP_MODE:
@@ -1707,7 +1729,7 @@ static int DoCommand(Detector* det, int nCmd)
     case CMD_DOWNLOAD_LICENSE:
         return access(path, R_OK) == 0 ? FPD_OK : FPD_ERR_FILE_NOT_FOUND;
     case CMD_GET_TIME_SHOCK:
-        Notify(cb, nID, EVT_SET_SHOCK_TIME, EVT_LEVEL_INFO, "RTC time", det->nRtcOffset, 0, 0, NULL);
+        Notify(cb, nID, EVT_SET_SHOCK_TIME, EVT_LEVEL_INFO, "RTC time", nVal1, 0, 0, NULL);
         break;
     case CMD_POWER_OFF:
         Notify(cb, nID, EVT_CONNECTION, EVT_LEVEL_INFO, "Powered off", CONN_OFFLINE, 0, 0, NULL);
@@ -1769,26 +1791,22 @@ static int DoCommand(Detector* det, int nCmd)
         Notify(cb, nID, EVT_MESSAGE_TRANSFER, EVT_LEVEL_INFO, "Dual energy", nCmd, 0, 0, NULL);
         return TASK_QUIET;
     case CMD_QUERY_LAST_IMAGE_ID:
-        Notify(cb, nID, EVT_QUERY_IMAGE_ID, EVT_LEVEL_INFO, "Last image ID", det->nFrameNo, 0, 0, NULL);
+        Notify(cb, nID, EVT_QUERY_IMAGE_ID, EVT_LEVEL_INFO, "Last image ID", nVal1, 0, 0, NULL);
         return TASK_QUIET;
     case CMD_QUERY_LAST_IMAGE:
         SendFrame(det, p[0], 1, 0);
         return TASK_QUIET;
     case CMD_READ_LICENSE_DATA:
-        Notify(cb, nID, EVT_QUERY_LICENSE_DATA, EVT_LEVEL_INFO, "License data", det->nLicenseData, 0, 0, NULL);
+        Notify(cb, nID, EVT_QUERY_LICENSE_DATA, EVT_LEVEL_INFO, "License data", nVal1, 0, 0, NULL);
         return TASK_QUIET;
     case CMD_READ_CUSTOM_ROM:
         Notify(cb, nID, EVT_QUERY_CUSTOM_ROM, EVT_LEVEL_INFO, "Custom ROM", 0, 0, (int)len, rom);
         return TASK_QUIET;
     case CMD_STITCHING_ACQ_ONCE:
-        pthread_mutex_lock(&g_lock);
-        i = ++det->nFrameNo;
-        det->nStitchFrames++;
-        pthread_mutex_unlock(&g_lock);
-        SendFrame(det, i, 1, 1);
+        SendFrame(det, nVal1, 1, 1);
         return TASK_QUIET;
     case CMD_STITCHING_RETRIEVE:
-        Notify(cb, nID, EVT_STITCH_DOWNLOAD_READY, EVT_LEVEL_INFO, "Stitching images ready", det->nFrameNo, det->nStitchFrames, 0, NULL);
+        Notify(cb, nID, EVT_STITCH_DOWNLOAD_READY, EVT_LEVEL_INFO, "Stitching images ready", nVal1, nVal2, 0, NULL);
         return TASK_QUIET;
     default:
         break;
@@ -2292,7 +2310,8 @@ int Invoke(int nDetectorID, int nCommandID, const TelmeNiaCmdParam* pars, int nP
         pthread_mutex_unlock(&g_lock);
         return FPD_ERR_NOT_CONNECTED;
     }
-    /* The previous task has ended (not busy): reap its thread. */
+    /* The previous task has ended (not busy): its thread is detached, not joined, as a window may
+       send this command from within that task's last event. */
     bJoin = det->bHasThread;
     oldThread = det->thread;
     det->bHasThread = 0;
@@ -2319,14 +2338,7 @@ int Invoke(int nDetectorID, int nCommandID, const TelmeNiaCmdParam* pars, int nP
 
     if (bJoin)
     {
-        if (pthread_equal(oldThread, pthread_self()))
-        {
-            pthread_detach(oldThread);
-        }
-        else
-        {
-            pthread_join(oldThread, NULL);
-        }
+        pthread_detach(oldThread);
     }
     pthread_mutex_lock(&g_lock);
     if (pthread_create(&det->thread, NULL, TaskThread, det) != 0)
