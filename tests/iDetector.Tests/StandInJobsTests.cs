@@ -94,10 +94,20 @@ namespace iDetector.Tests
         [Fact]
         public void CreatePublishesSizesTheAcquirePageDividesByAndTheWorkDirToAppendTo()
         {
+            // The authority in the settings is hex here: the detector and GetAuthority read it alike.
+            string settings = Environment.GetEnvironmentVariable("FPDSDK_SETTINGS");
+            string own = Path.GetTempFileName();
+            File.WriteAllText(own, File.ReadAllText(settings) + "[SDK]\nAuthority=0x4000\n");
+            Environment.SetEnvironmentVariable("FPDSDK_SETTINGS", own);
             int id = 0;
+            int authority = 0;
             string dir = WorkDir("DT0001");
             Mgr.Create(dir, ref id);
+            SdkInterface.GetAuthority(ref authority);
+            Environment.SetEnvironmentVariable("FPDSDK_SETTINGS", settings);
             Detector det = Mgr.FindDetector(id);
+            Assert.Equal(0x4000, authority);
+            Assert.Equal(0x4000, det.Prop_Attr_Authority);
             int afe = det.Prop_Attr_Prod_PhysicalAfeChSize / det.Prop_Attr_Prod_PhysicalPixelSize;
             Assert.Equal(256, afe);
             Assert.True(det.Prop_Attr_Prod_PhysicalGateSize > 0 && det.Prop_Attr_Prod_PhysicalGateTopEdgeSize > 0);
