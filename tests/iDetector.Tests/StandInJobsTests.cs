@@ -208,8 +208,14 @@ namespace iDetector.Tests
             JobEvents events = new JobEvents();
             Detector det = Connect(events);
             SdkInterface.SetAttr(det.ID, 4510, 2);
-            SdkInterface.SetAttr(det.ID, 4012, "Ward");
-            SdkInterface.SetAttr(det.ID, 4014, "Theatre");
+            // Clients as WiFiPageVM numbers them; WifiClient.LoadParam reads them back.
+            SdkInterface.SetAttr(det.ID, (int)Enm_AttrId.WIFI_CLIENT_SSID_B, "Ward");
+            SdkInterface.SetAttr(det.ID, (int)Enm_AttrId.WIFI_CLIENT_SSID_B + 2, "Theatre");
+            SdkInterface.SetAttr(det.ID, (int)Enm_AttrId.WIFI_CLIENT_KEY_B + 2, "secret");
+            System.Collections.ObjectModel.Collection<WifiClientParam> clients = new System.Collections.ObjectModel.Collection<WifiClientParam>();
+            WifiClient.LoadParam(clients, det);
+            Assert.Equal(new[] { "Ward", "Theatre" }, clients.Select(c => c.SSID));
+            Assert.Equal("secret", clients[1].Key);
             SdkInterface.SetAttr(det.ID, 4511, 1);
             Run(det, events, 2023);
             Assert.Equal(1, det.Prop_Attr_Wifi_Client_CurrentSel);
