@@ -124,5 +124,79 @@ namespace iDetector.Tests
             Assert.Equal(1.25f, item.OriginSensitivity);
             Assert.Equal(3f, item.DestSensitivity);
         }
+    
+
+        // ---------- the SDK stand-in's calibration commands (issue 21, item 10) ----------
+
+        // Sends a calibration command (numbers as the wizard's handlers wait for them) and waits
+        // for the event that ends it.
+        static void Step(DetectorTests.Events events, Detector det, int nCmd, int nEventID, params object[] args)
+        {
+            lock (events.Ids)
+            {
+                events.Ids.Clear();
+            }
+            Assert.Equal((int)ErrorCode.ERROR_TASK_PENDING, det.Invoke(nCmd, args));
+            Assert.True(events.Wait(nEventID, 20000));
+        }
+
+        [Fact]
+        public void OffsetGainAndDefectTemplatesAreComputedFromTheDetectorsFrames()
+        {
+            DetectorTests.Events events = new DetectorTests.Events();
+            Detector det = DetectorTests.Connect(events);
+            int[] pixels = { 0, 1000 * det.Prop_Attr_Width + 700, det.Prop_Attr_Width * det.Prop_Attr_Height - 1 };
+            var frames = new List<ushort[]>();
+            var centres = new List<int>();
+            det.SubscribeCBEvent((s, nEventID, l, m, p1, p2, n, pParam) =>
+            {
+                if (nEventID == 6601)   // EVT_Dtor_ObtainCalibrationImage
+                {
+                    TelmeNiaImage img = (TelmeNiaImage)System.Runtime.InteropServices.Marshal.PtrToStructure(pParam, typeof(TelmeNiaImage));
+                    TelmeNiaImageData data = new TelmeNiaImageData(ref img);
+                    centres.Add(data.GetImageAttr((Enm_ImageTag)MapKeys.MKEY_Dtor_CenterRegionAvgVal));
+                    frames.Add(pixels.Select(i => BitConverter.ToUInt16(data.ImgData, 2 * i)).ToArray());
+                }
+            });
+
+            Step(events, det, 5005, 4);                         // offset (ICode_Correct_CreateOfstWithDynDefs)
+            Assert.Contains(5301, events.Ids);                  // EID_Notify_Progress: the offset page's "done"
+            Step(events, det, 3002, 4);                         // gain init (enm_Fun_Map_InitGain2)
+            Step(events, det, 1004, 4);                         // acquire (CMD_Dtor_StartAcq)
+            Step(events, det, 3004, 4, 0, 0);                   // select image (enm_Fun_Map_SelectImage)
+            Assert.Equal(0, det.Invoke(3409));                  // generate gain (CMD_Corr_GenerateGain) answers when written
+            Step(events, det, 3007, 4);                         // defect init (AppMsg_Msg2UI_CorrectDefect)
+            Step(events, det, 1004, 4);
+            Step(events, det, 3009, 4, 0);                      // select image (AppMsg_Msg2UI_CorrectDefectSetNo)
+            Assert.Equal(0, det.Invoke(3410));                  // generate defect (CMD_Corr_GenerateDefect)
+            Assert.Equal(6, frames.Count);
+            Assert.True(centres[4] > 5 * centres[0]);          // the grey the pages show: exposed above dark
+
+            // the offset is the mean of the 4 dark frames; the gain makes the bright frame's response even
+            string dir = Path.Combine(det.Prop_Attr_WorkDir, "Correct", "Default");
+            string size = det.Prop_Attr_Width + "x" + det.Prop_Attr_Height;
+            byte[] offset = File.ReadAllBytes(Path.Combine(dir, "offset_" + size + ".off"));
+            byte[] gain = File.ReadAllBytes(Path.Combine(dir, "gain_" + size + ".gn"));
+            Assert.True(new BaseFileParser().Load(Path.Combine(dir, "gain_" + size + ".gn")));
+            var ofs = new double[pixels.Length];
+            var gn = new double[pixels.Length];
+            for (int k = 0; k < pixels.Length; k++)
+            {
+                ofs[k] = BitConverter.ToUInt16(offset, 1024 + 2 * pixels[k]);
+                Assert.Equal((ushort)((frames.Take(4).Sum(f => f[k]) + 2) / 4), ofs[k]);
+                gn[k] = BitConverter.ToSingle(gain, 1024 + 4 * pixels[k]);
+            }
+            Assert.Equal(0, gn[0]);                             // pixel 0 does not respond
+            Assert.InRange(gn[1] * (frames[4][1] - ofs[1]) / (gn[2] * (frames[4][2] - ofs[2])), 0.99, 1.01);
+
+            // the defect map (read as the dark-image defect page reads it) flags pixel 0 only
+            IntPtr handle = IntPtr.Zero, tags = IntPtr.Zero, coord = IntPtr.Zero, comments = IntPtr.Zero, modeCoord = IntPtr.Zero;
+            ushort width = 0, height = 0;
+            Assert.Equal(0, SdkInterface.OpenDefectTemplateFile(Path.Combine(dir, "defect_" + size + ".dft"), ref handle, ref width, ref height,
+                ref tags, ref coord, ref comments, ref modeCoord));
+            Assert.Equal(new byte[] { 1, 0, 0 }, pixels.Select(i => System.Runtime.InteropServices.Marshal.ReadByte(tags, i)).ToArray());
+            SdkInterface.CloseDefectTemplateFile(handle);
+            DetectorTests.Mgr.Destroy(det.ID);
+        }
     }
 }

@@ -12,7 +12,7 @@ namespace iDetector.Tests
     {
         const int ProductNo = 3;
 
-        static readonly FpdMgr Mgr = new FpdMgr();
+        internal static readonly FpdMgr Mgr = new FpdMgr();
 
         static DetectorTests()
         {
@@ -34,7 +34,7 @@ namespace iDetector.Tests
         }
 
         // Records the events of a detector; Wait returns once an event with the ID has come.
-        class Events
+        internal class Events
         {
             public readonly List<int> Ids = new List<int>();
             public TelmeNiaImageData Image;
@@ -70,7 +70,7 @@ namespace iDetector.Tests
             }
         }
 
-        static Detector Connect(Events events)
+        internal static Detector Connect(Events events)
         {
             int id = 0;
             Assert.Equal((int)ErrorCode.NO_ERROR, Mgr.Create(WorkDir("DT0001"), ref id));
