@@ -108,6 +108,9 @@
 #define EVT_FILE_LIST           3501    /* DetectorEvent.INVOKE_EVENT_GET_CORRECTION_FILE_LIST */
 #define EVT_HW_TEMPLATE_LIST    6701    /* SDK_EVENT.ENM_HW_TEMPLATE_LIST */
 #define EVT_MODE_LIST           18      /* the application mode list the static mode page reads */
+#define EVT_DARK_ERROR          6902    /* SdkCallbackEventType.SdkCallbackEventError */
+#define EVT_DARK_WARNING        6903    /* SdkCallbackEventType.SdkCallbackEventWarning */
+#define CAL_DARK_DOWNLOADED     6907    /* SdkCallbackEventType.SdkCallbackEventDownloadSoftware (nParam1 of its report) */
 
 /* Attributes (Enm_AttrId) */
 #define ATTR_UROM_SEQINTERVAL   2018
@@ -844,12 +847,21 @@ static void* CalibThread(void* arg)
         }
         else
         {
-            /* one exposure; it replaces an exposure that was not selected */
+            /* one exposure; it replaces an exposure that was not selected (the grid page selects
+               none: its exposures are the template's frames) */
+            int bGrid;
             pthread_mutex_lock(&g_lock);
-            memset(cs->pPending, 0, n * sizeof(unsigned int));
-            cs->nPending = 1;
+            bGrid = cs->nKind == CAL_GRID;
+            if (!bGrid)
+            {
+                memset(cs->pPending, 0, n * sizeof(unsigned int));
+                cs->nPending = 1;
+            }
             pthread_mutex_unlock(&g_lock);
-            MakeFrame(det, cs, CalibDose(), cs->pPending, cs->nImageEvent);
+            MakeFrame(det, cs, CalibDose(), bGrid ? cs->pBright : cs->pPending, cs->nImageEvent);
+            pthread_mutex_lock(&g_lock);
+            cs->nBright += bGrid;
+            pthread_mutex_unlock(&g_lock);
         }
         break;
     case CAL_SELECT_LIST:
@@ -891,6 +903,12 @@ static void* CalibThread(void* arg)
             {
                 fputs(cs->szArg2, fp);
                 fclose(fp);
+            }
+            if (nCmd == CAL_DARK_DOWNLOAD)
+            {
+                /* the dark-image defect page closes its progress on the download's report */
+                Notify(cb, nID, nResult == FPD_OK ? EVT_DARK_WARNING : EVT_DARK_ERROR, EVT_LEVEL_INFO, "Download",
+                       CAL_DARK_DOWNLOADED, nResult, 0, NULL);
             }
         }
         break;

@@ -196,7 +196,9 @@ namespace iDetector.Tests
                 ref tags, ref coord, ref comments, ref modeCoord));
             Assert.Equal(new byte[] { 1, 0, 0 }, pixels.Select(i => System.Runtime.InteropServices.Marshal.ReadByte(tags, i)).ToArray());
             SdkInterface.CloseDefectTemplateFile(handle);
+            string workDir = det.Prop_Attr_WorkDir;
             DetectorTests.Mgr.Destroy(det.ID);
+            Directory.Delete(workDir, true);
         }
     }
 }
