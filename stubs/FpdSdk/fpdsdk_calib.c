@@ -27,9 +27,12 @@
  *   (<type>_<index>.bin and its description), upload copies it back, select marks the active
  *   index of a type, list answers an HWCalibrationFileList (events 3501 and 6701). The .icfg
  *   package (type 14) must carry the package header.
- * - Subsets: select sets Attr_CurrentSubset; the subset status answers the application mode
- *   list (event 18) built from the work dir's ApplicationMode.ini; the mode edit commands set
- *   PGA, binning and frame interval.
+ * - Subsets: select sets Attr_CurrentSubset; the mode download stores a mode of the detector's
+ *   application mode list (from the Attr_AcqParam_*_W attributes); the subset status answers the
+ *   list (event 18): the stored modes, else the work dir's ApplicationMode.ini; the mode edit
+ *   commands set PGA, binning and frame interval.
+ * The session ends with the correction update after generate, the lag exit, the optimize pages'
+ * restore, the end of the dark collection, or an abort (Cancel).
  * Every command answers "pending" and ends with task succeeded (4) / failed (5) / canceled (6),
  * nParam1 the command; generate and the lag write answer at once with their result, as the
  * pages take it. Registration and the energy parameters are refused (9) by products with one
@@ -87,6 +90,7 @@
 #define CAL_LAG_WRITE           5208    /* Enm_Operation.Opt_Calib_LagWrite */
 #define CAL_LAG_EXIT            5209    /* Enm_Operation.Opt_Calib_LagExit */
 #define CAL_MULTI_ENERGY_PARAMS 5210    /* Enm_Operation.Opt_MultiEnergy_WriteParams */
+#define CAL_AP_DOWNLOAD         4801    /* Enm_IDetOp.EN_AP_DOWNLOAD (slot, valid): a mode of the list, from Attr_AcqParam_*_W */
 #define CAL_EDIT_MODE           5603    /* EnumCb.CB_SETFOCALSPOT (PGA, binning, interval) */
 #define CAL_EDIT_SEQ_MODE       5604    /* EnumCb.CB_SEQMODESETPARAM (energy, PGA, binning, interval) */
 #define CAL_OPT_ACQ             6202    /* PROXY_TYPE.PROXY_ACQUIRE_IMAGE */
@@ -125,6 +129,8 @@
 #define ATTR_UROM_ENERGYTYPE    2131
 #define ATTR_UROM_ENERGYTYPE_W  2569
 #define ATTR_CURRENTSUBSET      5011
+#define ATTR_ACQ_MODE_W         5201    /* Attr_AcqParam_Mode_W; Binning_W ... NumberOfFramesDiscarded..._W follow */
+#define ATTR_ACQ_SEQINTERVAL_HP_W 5209
 #define ATTR_CORRECTOPTION      5012
 #define ATTR_CFG_DEFAULTSUBSET  1002
 #define ATTR_OFFSET_TOTAL       5027
@@ -695,45 +701,95 @@ static void FileListXml(Detector* det, int nType, char* xml, size_t size)
     snprintf(xml + len, size - len, "</HWCalibrationFileList>");
 }
 
-/* The application mode list from the work dir's ApplicationMode.ini, the current subset in use. */
+/* Stores mode nSlot of the detector's application mode list from the AcqParam_*_W attributes.
+   Caller holds g_lock. */
+static int StoreMode(Detector* det, int nSlot, int bValid)
+{
+    const char* pszAcqMode = "STATIC";
+    char path[MAX_PATH_LEN];
+    int nInterval = GetInt(det, ATTR_ACQ_SEQINTERVAL_HP_W);
+    size_t i;
+    FILE* fp;
+    for (i = 0; i < sizeof(g_enum_AcqMode) / sizeof(g_enum_AcqMode[0]); i++)
+    {
+        if (g_enum_AcqMode[i].nVal == GetInt(det, ATTR_ACQ_MODE_W))
+        {
+            pszAcqMode = g_enum_AcqMode[i].pszName;
+        }
+    }
+    StorePath(det, 0, nSlot, ".mode", path, sizeof(path));
+    fp = fopen(path, "w");
+    if (fp == NULL)
+    {
+        return FPD_ERR_FILE_NOT_FOUND;
+    }
+    fprintf(fp, "%d\n<AcqMode>%s</AcqMode><Binning>%d</Binning><Zoom>%d</Zoom><PGA>%d</PGA><CofPGA>%d</CofPGA>"
+            "<SetDelayTime>%d</SetDelayTime><FluroSync>%d</FluroSync><IntegrationMethod>%d</IntegrationMethod>"
+            "<Freq>%.3f</Freq><OffsetType>%d</OffsetType><HwOffsetEn>%d</HwOffsetEn><PreSampNum>%d</PreSampNum>"
+            "<PreClrNum>%d</PreClrNum><NumberOfFramesDiscardedInSeqAcq>%d</NumberOfFramesDiscardedInSeqAcq>\n",
+            bValid, pszAcqMode, GetInt(det, ATTR_ACQ_MODE_W + 1), GetInt(det, ATTR_ACQ_MODE_W + 2),
+            GetInt(det, ATTR_ACQ_MODE_W + 3), GetInt(det, ATTR_ACQ_MODE_W + 4), GetInt(det, ATTR_ACQ_MODE_W + 5),
+            GetInt(det, ATTR_ACQ_MODE_W + 6), GetInt(det, ATTR_ACQ_MODE_W + 7),
+            nInterval > 0 ? 1000000.0 / nInterval : 0.0, GetInt(det, ATTR_ACQ_MODE_W + 9),
+            GetInt(det, ATTR_ACQ_MODE_W + 10), GetInt(det, ATTR_ACQ_MODE_W + 11), GetInt(det, ATTR_ACQ_MODE_W + 12),
+            GetInt(det, ATTR_ACQ_MODE_W + 13));
+    return fclose(fp) == 0 ? FPD_OK : FPD_ERR_EXECUTE;
+}
+
+/*
+ * The application mode list: the modes stored on the detector, else the work dir's
+ * ApplicationMode.ini; the mode of the current subset is "in use". Caller holds g_lock.
+ */
 static void ModeListXml(Detector* det, char* xml, size_t size)
 {
     char ini[MAX_PATH_LEN + 32];
+    char path[MAX_PATH_LEN];
     char section[32];
     char subset[FPD_MAX_STR_LEN];
     char value[FPD_MAX_STR_LEN];
+    char fields[1024];
     const char* current = det->vals[FindAttr(ATTR_CURRENTSUBSET)].val.strVal;
     size_t len;
+    int bValid;
     int i;
     snprintf(ini, sizeof(ini), "%s/ApplicationMode.ini", det->szWorkDir);
     snprintf(xml, size, "<ApplicationModeList>");
     for (i = 1; i <= 64; i++)
     {
+        FILE* fp;
+        bValid = 1;
+        fields[0] = '\0';
         snprintf(section, sizeof(section), "ApplicationMode%d", i);
-        if (!IniGet(ini, section, "Subset", subset, sizeof(subset)))
+        StorePath(det, 0, i, ".mode", path, sizeof(path));
+        fp = fopen(path, "r");
+        if (fp != NULL)
+        {
+            bValid = fgets(value, sizeof(value), fp) != NULL && atoi(value) != 0;
+            if (fgets(fields, sizeof(fields), fp) == NULL)
+            {
+                fields[0] = '\0';
+            }
+            fields[strcspn(fields, "\n")] = '\0';
+            fclose(fp);
+        }
+        else if (IniGet(ini, section, "Subset", subset, sizeof(subset)))
+        {
+            int nPGA = IniGet(ini, section, "PGA", value, sizeof(value)) ? atoi(value) : 0;
+            int nBinning = IniGet(ini, section, "Binning", value, sizeof(value)) ? atoi(value) : 0;
+            snprintf(fields, sizeof(fields), "<PGA>%d</PGA><Binning>%d</Binning><Freq>%g</Freq>", nPGA, nBinning,
+                     IniGet(ini, section, "Freq", value, sizeof(value)) ? atof(value) : 0.0);
+        }
+        else
         {
             continue;
         }
-        len = strlen(xml);
-        snprintf(xml + len, size - len, "<Mode><Index>%d</Index><Activity>%s</Activity><Subset>%s</Subset>",
-                 i, strcmp(subset, current) == 0 ? "in use" : "valid", subset);
-        if (IniGet(ini, section, "PGA", value, sizeof(value)))
+        if (!IniGet(ini, section, "Subset", subset, sizeof(subset)))
         {
-            len = strlen(xml);
-            snprintf(xml + len, size - len, "<PGA>%d</PGA>", atoi(value));
-        }
-        if (IniGet(ini, section, "Binning", value, sizeof(value)))
-        {
-            len = strlen(xml);
-            snprintf(xml + len, size - len, "<Binning>%d</Binning>", atoi(value));
-        }
-        if (IniGet(ini, section, "Freq", value, sizeof(value)))
-        {
-            len = strlen(xml);
-            snprintf(xml + len, size - len, "<Freq>%s</Freq>", value);
+            snprintf(subset, sizeof(subset), "Mode%d", i);
         }
         len = strlen(xml);
-        snprintf(xml + len, size - len, "</Mode>");
+        snprintf(xml + len, size - len, "<Mode><Index>%d</Index><Activity>%s</Activity><Subset>%s</Subset>%s</Mode>",
+                 i, !bValid ? "invalid" : strcmp(subset, current) == 0 ? "in use" : "valid", subset, fields);
     }
     len = strlen(xml);
     snprintf(xml + len, size - len, "</ApplicationModeList>");
@@ -1079,6 +1135,12 @@ static int CalibInvoke(Detector* det, int nCommandID, const TelmeNiaCmdParam* pa
     int nKind = CAL_NONE;
     int i;
 
+    /* an abort (the pages' Cancel) ends the calibration session */
+    if (det->bAbort && !det->bBusy)
+    {
+        cs->nKind = CAL_NONE;
+    }
+
     switch (nCommandID)
     {
     case CAL_INIT_GAIN:
@@ -1291,6 +1353,7 @@ static int CalibInvoke(Detector* det, int nCommandID, const TelmeNiaCmdParam* pa
         if (cs->bStreaming)
         {
             cs->bStop = 1;
+            cs->nKind = CAL_NONE;
             *pnRet = StreamAck(cs, nCommandID);
             return 1;
         }
@@ -1403,6 +1466,15 @@ static int CalibInvoke(Detector* det, int nCommandID, const TelmeNiaCmdParam* pa
             *pnRet = CalibStart(det, nCommandID);
             return 1;
         }
+    case CAL_AP_DOWNLOAD:
+        if (nParCount < 2 || ArgInt(pars, nParCount, 0) < 1 || ArgInt(pars, nParCount, 0) > 64)
+        {
+            *pnRet = FPD_ERR_INVALID_PARAMETER;
+            return 1;
+        }
+        i = StoreMode(det, ArgInt(pars, nParCount, 0), ArgInt(pars, nParCount, 1));
+        *pnRet = i == FPD_OK ? CalibStart(det, nCommandID) : i;
+        return 1;
     case CAL_SET_OFFSET_METHOD:
         SetInt(det, ATTR_UROM_HWOFFSETTYPE, ArgInt(pars, nParCount, 0));
         *pnRet = CalibStart(det, nCommandID);
@@ -1411,10 +1483,14 @@ static int CalibInvoke(Detector* det, int nCommandID, const TelmeNiaCmdParam* pa
         SetInt(det, ATTR_CORRECTOPTION, ArgInt(pars, nParCount, 0));
         *pnRet = CalibStart(det, nCommandID);
         return 1;
+    case CAL_OPT_RESTORE:
+        /* the optimize pages leave the calibration */
+        cs->nKind = CAL_NONE;
+        *pnRet = CalibStart(det, nCommandID);
+        return 1;
     case CAL_SUBSET_STATUS:
     case CAL_CANCEL_WINDOW:
     case CAL_OPT_CANCEL_WINDOW:
-    case CAL_OPT_RESTORE:
     case CAL_FREQ_COEFF:
     case CAL_EXPODYN_RECOVERY:
     case CAL_HW_AEC_TEMPLATE:
