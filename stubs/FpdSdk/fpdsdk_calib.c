@@ -180,6 +180,7 @@ typedef struct
     int bStreamDark;
     int bStop;
     int nSelectLeft;        /* frames still to select, -1 when not selecting */
+    int bJoinable;          /* a single exposure running: a selection turns it into a sequence */
     int nValidAttr;         /* the valid-frame attribute the selection counts */
     int nAcks[4];           /* commands answered by the stream at its next frame */
     int nAckCount;
@@ -818,26 +819,10 @@ static int RunStream(Detector* det, CalibState* cs, int nMax)
         memcpy(acks, cs->nAcks, sizeof(acks));
         cs->nAckCount = 0;
         bDark = cs->bStreamDark;
-        bSelect = cs->nSelectLeft > 0;
-        /* Destroy drops the callback: the stream ends too */
-        if (det->bAbort || cs->bStop || cb == NULL)
-        {
-            pthread_mutex_unlock(&g_lock);
-            for (k = 0; k < nAcks; k++)
-            {
-                Notify(cb, nID, EVT_TASK_SUCCEED, EVT_LEVEL_INFO, "Task succeed", acks[k], 0, 0, NULL);
-            }
-            return det->bAbort ? TASK_CANCELED : FPD_OK;
-        }
-        pthread_mutex_unlock(&g_lock);
-        for (k = 0; k < nAcks; k++)
-        {
-            Notify(cb, nID, EVT_TASK_SUCCEED, EVT_LEVEL_INFO, "Task succeed", acks[k], 0, 0, NULL);
-        }
-        MakeFrame(det, cs, bDark ? 0.0 : CalibDose(), bSelect ? (bDark ? cs->pDark : cs->pBright) : NULL, cs->nImageEvent);
+        bSelect = cs->nSelectLeft > 0 && !det->bAbort && !cs->bStop && cb != NULL;
         if (bSelect)
         {
-            pthread_mutex_lock(&g_lock);
+            /* counted before the frame is reported: a page reading the count then sees it */
             if (bDark)
             {
                 cs->nDark++;
@@ -853,8 +838,23 @@ static int RunStream(Detector* det, CalibState* cs, int nMax)
                 cs->nSelectLeft = -1;
                 cs->bStop = 1;
             }
-            pthread_mutex_unlock(&g_lock);
         }
+        /* Destroy drops the callback: the stream ends too */
+        else if (det->bAbort || cs->bStop || cb == NULL)
+        {
+            pthread_mutex_unlock(&g_lock);
+            for (k = 0; k < nAcks; k++)
+            {
+                Notify(cb, nID, EVT_TASK_SUCCEED, EVT_LEVEL_INFO, "Task succeed", acks[k], 0, 0, NULL);
+            }
+            return det->bAbort ? TASK_CANCELED : FPD_OK;
+        }
+        pthread_mutex_unlock(&g_lock);
+        for (k = 0; k < nAcks; k++)
+        {
+            Notify(cb, nID, EVT_TASK_SUCCEED, EVT_LEVEL_INFO, "Task succeed", acks[k], 0, 0, NULL);
+        }
+        MakeFrame(det, cs, bDark ? 0.0 : CalibDose(), bSelect ? (bDark ? cs->pDark : cs->pBright) : NULL, cs->nImageEvent);
     }
     return FPD_OK;
 }
@@ -1024,6 +1024,14 @@ static void* CalibThread(void* arg)
         break;
     }
     pthread_mutex_lock(&g_lock);
+    if (cs->bJoinable && cs->bStreaming && nResult == FPD_OK)
+    {
+        /* a selection came while the single exposure ran: the sequence goes on */
+        pthread_mutex_unlock(&g_lock);
+        nResult = RunStream(det, cs, CAL_STREAM_LIMIT);
+        pthread_mutex_lock(&g_lock);
+    }
+    cs->bJoinable = 0;
     cs->bStreaming = 0;
     pthread_mutex_unlock(&g_lock);
     EndTask(det, nResult);
@@ -1234,6 +1242,7 @@ static int CalibInvoke(Detector* det, int nCommandID, const TelmeNiaCmdParam* pa
         }
         /* a dynamic detector streams until the frames it is asked for are selected */
         cs->bStreaming = GetInt(det, ATTR_UROM_EXPMODE) >= 128;
+        cs->bJoinable = !cs->bStreaming;
         cs->bStreamDark = 0;
         cs->bStop = 0;
         cs->nSelectLeft = -1;
@@ -1287,6 +1296,10 @@ static int CalibInvoke(Detector* det, int nCommandID, const TelmeNiaCmdParam* pa
         }
         if (nCommandID == CAL_SELECT_LIST)
         {
+            if (!cs->bStreaming)
+            {
+                cs->bStreamDark = 0;
+            }
             /* nParam 2: light and dark frames of the group */
             cs->nSelectLeft = ArgInt(pars, nParCount, 1) > 0 ? ArgInt(pars, nParCount, 1) : CAL_FRAMES;
             cs->nValidAttr = cs->nKind == CAL_DEFECT ? ATTR_DEFECT_VALID : ATTR_GAIN_VALID;
@@ -1301,8 +1314,9 @@ static int CalibInvoke(Detector* det, int nCommandID, const TelmeNiaCmdParam* pa
                 cs->nValidAttr = ATTR_LAG_VALID;
             }
         }
-        if (cs->bStreaming)
+        if (cs->bStreaming || (cs->bJoinable && nCommandID == CAL_SELECT_LIST))
         {
+            cs->bStreaming = 1;
             *pnRet = StreamAck(cs, nCommandID);
             return 1;
         }
@@ -1364,7 +1378,14 @@ static int CalibInvoke(Detector* det, int nCommandID, const TelmeNiaCmdParam* pa
     case CAL_OPT_CREATE:
     case CAL_OPT_GEN_DEFECT:
     case CAL_LAG_WRITE:
-        /* the pages take the answer of generate (and of the lag write) as its result */
+        /* the pages take the answer of generate (and of the lag write) as its result; a
+           sequence whose frames are all in is let end first */
+        for (i = 0; i < 200 && det->bBusy && cs->bStop; i++)
+        {
+            pthread_mutex_unlock(&g_lock);
+            usleep(10 * 1000);
+            pthread_mutex_lock(&g_lock);
+        }
         if (cs->nKind == CAL_NONE || cs->bStreaming || (nCommandID == CAL_LAG_WRITE) != (cs->nKind == CAL_LAG))
         {
             *pnRet = FPD_ERR_EXECUTE;
