@@ -22,7 +22,8 @@
  *   response), grid_WxH.grd (float: pixel response / mean response), lag_WxH_matrix.lag (float:
  *   residual / response), each after the 1024-byte header of CalibFileHeaders.cs (byte order
  *   0x4949, creation time, file type); defect_WxH.dft in the defect template format of
- *   fpdsdk.c (pixels whose response or dark level is outside the limits).
+ *   fpdsdk.c (pixels whose response or dark level is outside the limits). A factory init makes
+ *   gain_WxH.fac.gn and factory_defect_WxH.dft (in Correct/Default, as the pages look for them).
  * - The detector's correction file store is <workdir>/FpdStore/: download copies a file there
  *   (<type>_<index>.bin and its description), upload copies it back, select marks the active
  *   index of a type, list answers an HWCalibrationFileList (events 3501 and 6701). The .icfg
@@ -127,6 +128,7 @@
 #define ATTR_UROM_ZOOM          2014
 #define ATTR_UROM_SEQINTERVAL_HP 2129
 #define ATTR_UROM_ENERGYTYPE    2131
+#define ATTR_UROM_FACMAPMETHOD  2126
 #define ATTR_UROM_ENERGYTYPE_W  2569
 #define ATTR_CURRENTSUBSET      5011
 #define ATTR_ACQ_MODE_W         5201    /* Attr_AcqParam_Mode_W; Binning_W ... NumberOfFramesDiscarded..._W follow */
@@ -360,11 +362,16 @@ static void MakeFrame(Detector* det, CalibState* cs, double dose, unsigned int* 
 
 /* ---------- template files ---------- */
 
-/* <workdir>/Correct/<subset>/<name>, making the folders. Caller holds g_lock. */
-static void TemplatePath(Detector* det, const char* pszPrefix, const char* pszExt, char* path, size_t size)
+/* <workdir>/Correct/<subset>/<name>, making the folders; factory templates are in Default unless
+   the factory map method (2) takes the subset. Caller holds g_lock. */
+static void TemplatePath(Detector* det, int bFactory, const char* pszPrefix, const char* pszExt, char* path, size_t size)
 {
     char subset[FPD_MAX_STR_LEN];
     CopyStr(subset, det->vals[FindAttr(ATTR_CURRENTSUBSET)].val.strVal, sizeof(subset));
+    if (bFactory && GetInt(det, ATTR_UROM_FACMAPMETHOD) != 2)
+    {
+        CopyStr(subset, "Default", sizeof(subset));
+    }
     if (subset[0] == '\0')
     {
         CopyStr(subset, det->vals[FindAttr(ATTR_CFG_DEFAULTSUBSET)].val.strVal, sizeof(subset));
@@ -466,7 +473,7 @@ static int WriteGain(Detector* det, CalibState* cs, int bGrid)
         pCoef[i] = bGrid ? (float)(pCoef[i] / mean) : (pCoef[i] > 0.1 * mean ? (float)(mean / pCoef[i]) : 0.0f);
     }
     pthread_mutex_lock(&g_lock);
-    TemplatePath(det, bGrid ? "grid" : "gain", bGrid ? ".grd" : ".gn", path, sizeof(path));
+    TemplatePath(det, cs->bFactory && !bGrid, bGrid ? "grid" : "gain", bGrid ? ".grd" : cs->bFactory ? ".fac.gn" : ".gn", path, sizeof(path));
     pthread_mutex_unlock(&g_lock);
     nRet = WriteTemplate(path, bGrid ? "Grid" : "Gain", pCoef, n * sizeof(float));
     free(pDark);
@@ -513,7 +520,7 @@ static int WriteDefect(Detector* det, CalibState* cs)
         pTags[i] = pDark[i] - darkMean > 500.0 || darkMean - pDark[i] > 500.0 || resp < 0.5 * respMean || resp > 1.5 * respMean;
     }
     pthread_mutex_lock(&g_lock);
-    TemplatePath(det, "defect", ".dft", path, sizeof(path));
+    TemplatePath(det, cs->bFactory, cs->bFactory ? "factory_defect" : "defect", ".dft", path, sizeof(path));
     pthread_mutex_unlock(&g_lock);
     memset(zeros, 0, sizeof(zeros));
     fp = fopen(path, "wb");
@@ -563,7 +570,7 @@ static int WriteOffset(Detector* det, CalibState* cs)
         pMean[i] = (unsigned short)((cs->pDark[i] + cs->nDark / 2) / cs->nDark);
     }
     pthread_mutex_lock(&g_lock);
-    TemplatePath(det, "offset", ".off", path, sizeof(path));
+    TemplatePath(det, 0, "offset", ".off", path, sizeof(path));
     pthread_mutex_unlock(&g_lock);
     nRet = WriteTemplate(path, "Offset", pMean, n * sizeof(unsigned short));
     free(pMean);
@@ -595,7 +602,7 @@ static int WriteLag(Detector* det, CalibState* cs)
         pLag[i] = resp > 0.0 ? (float)((dark - base) / resp) : 0.0f;
     }
     pthread_mutex_lock(&g_lock);
-    TemplatePath(det, "lag", "_matrix.lag", path, sizeof(path));
+    TemplatePath(det, 0, "lag", "_matrix.lag", path, sizeof(path));
     pthread_mutex_unlock(&g_lock);
     nRet = WriteTemplate(path, "Lag", pLag, n * sizeof(float));
     free(pLag);
@@ -934,7 +941,7 @@ static void* CalibThread(void* arg)
             /* the hardware offset: the offset template kept in the store as type 1, index 1 */
             char dst[MAX_PATH_LEN];
             pthread_mutex_lock(&g_lock);
-            TemplatePath(det, "offset", ".off", path, sizeof(path));
+            TemplatePath(det, 0, "offset", ".off", path, sizeof(path));
             StorePath(det, 1, 1, ".bin", dst, sizeof(dst));
             pthread_mutex_unlock(&g_lock);
             nResult = CopyFile(path, dst, 0);
@@ -1429,7 +1436,7 @@ static int CalibInvoke(Detector* det, int nCommandID, const TelmeNiaCmdParam* pa
             int nOption = GetInt(det, ATTR_CORRECTOPTION);
             for (i = 0; i < 3; i++)
             {
-                TemplatePath(det, kinds[i].pszPrefix, kinds[i].pszExt, path, sizeof(path));
+                TemplatePath(det, 0, kinds[i].pszPrefix, kinds[i].pszExt, path, sizeof(path));
                 if (access(path, R_OK) == 0)
                 {
                     nOption |= kinds[i].nOption;

@@ -124,7 +124,6 @@ namespace iDetector.Tests
             Assert.Equal(1.25f, item.OriginSensitivity);
             Assert.Equal(3f, item.DestSensitivity);
         }
-    
 
         // ---------- the SDK stand-in's calibration commands (issue 21, item 10) ----------
 
