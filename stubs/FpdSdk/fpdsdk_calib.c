@@ -1378,7 +1378,8 @@ static int CalibInvoke(Detector* det, int nCommandID, const TelmeNiaCmdParam* pa
             *pnRet = StreamAck(cs, nCommandID);
             return 1;
         }
-        return 0;
+        *pnRet = CalibStart(det, nCommandID);
+        return 1;
     case CAL_GEN_GAIN:
     case CAL_GEN_DEFECT:
     case CAL_GEN_GRID:
