@@ -1190,7 +1190,7 @@ static int CalibInvoke(Detector* det, int nCommandID, const TelmeNiaCmdParam* pa
             *pnRet = FPD_ERR_INTERNAL;
             return 1;
         }
-        if (cs->bStreaming)
+        if (cs->bStreaming || det->bBusy)
         {
             *pnRet = FPD_ERR_FPD_BUSY;
             return 1;
@@ -1247,6 +1247,11 @@ static int CalibInvoke(Detector* det, int nCommandID, const TelmeNiaCmdParam* pa
             *pnRet = StreamAck(cs, nCommandID);
             return 1;
         }
+        if (det->bBusy)
+        {
+            *pnRet = FPD_ERR_FPD_BUSY;
+            return 1;
+        }
         /* a dynamic detector streams until the frames it is asked for are selected */
         cs->bStreaming = GetInt(det, ATTR_UROM_EXPMODE) >= 128;
         cs->bJoinable = !cs->bStreaming;
@@ -1299,6 +1304,11 @@ static int CalibInvoke(Detector* det, int nCommandID, const TelmeNiaCmdParam* pa
                 return 0;
             }
             *pnRet = FPD_ERR_EXECUTE;
+            return 1;
+        }
+        if (det->bBusy && !cs->bStreaming && !(cs->bJoinable && nCommandID == CAL_SELECT_LIST))
+        {
+            *pnRet = FPD_ERR_FPD_BUSY;
             return 1;
         }
         if (nCommandID == CAL_SELECT_LIST)
