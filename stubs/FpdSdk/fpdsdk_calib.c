@@ -14,6 +14,8 @@
  * - A dynamic session (exposure mode >= 128) streams frames on the acquire command until the
  *   selected frames are in, a stop or an abort; the selection counts the valid frames
  *   (Attr_GainValidFrames, Attr_DefectValidFrames, Attr_LagValidFrames).
+ * - A defect selection keeps its frames as <workdir>/DefectTemp/<n>.raw (uint16, n counted over
+ *   the groups); the Load File command reads such a frame back from the folder it is given.
  * - The offset command takes CAL_FRAMES dark frames (reported as 6601) and ends with event 5301.
  *   The dark-image defect page's collection streams dark frames as plain images (1001), as do the
  *   optimize pages' acquisitions.
@@ -83,7 +85,8 @@
 #define CAL_HW_OFFSET           3705    /* EM_DETECTOR_FUNC.DETECTOR_FUNC_UPDATE_OFFSET, SDK_INTERFACE.SDK_UPDATE_HW_OFFSET_TEMPLATE */
 #define CAL_FREQ_COEFF          3706    /* EM_DETECTOR_FUNC.DETECTOR_FUNC_UPDATE_FREQCOEFF, SDK_INTERFACE.SDK_HW_AEC_UPDATE_FREQ_COEFF */
 #define CAL_EXPODYN_RECOVERY    3707    /* EM_DETECTOR_FUNC.DETECTOR_FUNC_EXPODYNAMIC_RECOVERY */
-#define CAL_CREATE_OFFSET       5005    /* Enm_InvokeActionCode.ICode_Correct_CreateOfstWithDynDefs */
+#define CAL_CREATE_OFFSET       5005
+#define CAL_LOAD_DEFECT_FILE    5302    /* AttrID.FPD_ATTR_ID_LOAD_TEMPORARY_DEFECT_FILE (folder, index) */    /* Enm_InvokeActionCode.ICode_Correct_CreateOfstWithDynDefs */
 #define CAL_INIT_GRID           5101    /* Enm_MsgID.AppMsg_Msg2UI_CorrectGrid */
 #define CAL_LAG_ENTRY           5205    /* Enm_Operation.Opt_Calib_LagEntry */
 #define CAL_LAG_ACQ             5206    /* Enm_Operation.Opt_Calib_LagAcq */
@@ -290,7 +293,7 @@ static void ClearSums(CalibState* cs)
  * Makes one frame (dark when dose is 0), adds it to sum (if any) and reports it with event
  * nEventID (none when 0). Called without g_lock; the buffers stay while the task runs.
  */
-static void MakeFrame(Detector* det, CalibState* cs, double dose, unsigned int* sum, int nEventID)
+static void MakeFrame(Detector* det, CalibState* cs, double dose, unsigned int* sum, int nEventID, const char* pszSave)
 {
     TelmeNiaImage image;
     TelmeNiaVariantMapItem tags[3];
@@ -353,6 +356,15 @@ static void MakeFrame(Detector* det, CalibState* cs, double dose, unsigned int* 
     image.pData = pixels;
     image.nParamCount = 3;
     image.pParams = tags;
+    if (pszSave != NULL)
+    {
+        FILE* fp = fopen(pszSave, "wb");
+        if (fp != NULL)
+        {
+            fwrite(pixels, sizeof(unsigned short), (size_t)cs->nWidth * cs->nHeight, fp);
+            fclose(fp);
+        }
+    }
     if (nEventID != 0)
     {
         Notify(cb, nID, nEventID, EVT_LEVEL_INFO, "Calibration image", nFrameNo, 0, (int)sizeof(image), &image);
@@ -427,7 +439,7 @@ static float* MeanDark(Detector* det, CalibState* cs)
     {
         for (k = 0; k < CAL_FRAMES; k++)
         {
-            MakeFrame(det, cs, 0.0, cs->pDark, 0);
+            MakeFrame(det, cs, 0.0, cs->pDark, 0, NULL);
         }
         cs->nDark = CAL_FRAMES;
     }
@@ -557,7 +569,7 @@ static int WriteOffset(Detector* det, CalibState* cs)
         {
             return TASK_CANCELED;
         }
-        MakeFrame(det, cs, 0.0, cs->pDark, EVT_CALIB_IMAGE);
+        MakeFrame(det, cs, 0.0, cs->pDark, EVT_CALIB_IMAGE, NULL);
         cs->nDark++;
     }
     pMean = (unsigned short*)malloc(n * sizeof(unsigned short));
@@ -811,6 +823,7 @@ static int RunStream(Detector* det, CalibState* cs, int nMax)
     int nFrames;
     for (nFrames = 0; nFrames < nMax; nFrames++)
     {
+        char save[MAX_PATH_LEN + 32];
         int acks[4];
         int nAcks;
         int bDark;
@@ -839,6 +852,10 @@ static int RunStream(Detector* det, CalibState* cs, int nMax)
                 cs->nBright++;
             }
             SetInt(det, cs->nValidAttr, GetInt(det, cs->nValidAttr) + 1);
+            /* the defect frames are kept as temporary files <n>.raw, n counted over the groups */
+            snprintf(save, sizeof(save), "%s/DefectTemp", det->szWorkDir);
+            mkdir(save, 0777);
+            snprintf(save, sizeof(save), "%s/DefectTemp/%d.raw", det->szWorkDir, cs->nBright + cs->nDark - 1);
             if (--cs->nSelectLeft == 0)
             {
                 cs->nGroups++;
@@ -861,7 +878,8 @@ static int RunStream(Detector* det, CalibState* cs, int nMax)
         {
             Notify(cb, nID, EVT_TASK_SUCCEED, EVT_LEVEL_INFO, "Task succeed", acks[k], 0, 0, NULL);
         }
-        MakeFrame(det, cs, bDark ? 0.0 : CalibDose(), bSelect ? (bDark ? cs->pDark : cs->pBright) : NULL, cs->nImageEvent);
+        MakeFrame(det, cs, bDark ? 0.0 : CalibDose(), bSelect ? (bDark ? cs->pDark : cs->pBright) : NULL, cs->nImageEvent,
+                  bSelect && cs->nKind == CAL_DEFECT ? save : NULL);
     }
     return FPD_OK;
 }
@@ -921,7 +939,7 @@ static void* CalibThread(void* arg)
                 cs->nPending = 1;
             }
             pthread_mutex_unlock(&g_lock);
-            MakeFrame(det, cs, CalibDose(), bGrid ? cs->pBright : cs->pPending, cs->nImageEvent);
+            MakeFrame(det, cs, CalibDose(), bGrid ? cs->pBright : cs->pPending, cs->nImageEvent, NULL);
             pthread_mutex_lock(&g_lock);
             cs->nBright += bGrid;
             pthread_mutex_unlock(&g_lock);
@@ -1095,6 +1113,59 @@ static int StreamAck(CalibState* cs, int nCmd)
         cs->nAcks[cs->nAckCount++] = nCmd;
     }
     return FPD_PENDING;
+}
+
+/* Adds <folder>/<index>.raw (a frame kept by a defect selection) to the session's frames.
+   Caller holds g_lock. */
+static int LoadDefectFrame(Detector* det, CalibState* cs, const char* pszFolder, int nIndex)
+{
+    char folder[MAX_PATH_LEN];
+    char path[MAX_PATH_LEN + 32];
+    size_t n = (size_t)cs->nWidth * cs->nHeight;
+    unsigned short* pixels = (unsigned short*)malloc(n * sizeof(unsigned short));
+    unsigned int* sum;
+    double mean = 0.0;
+    size_t i;
+    FILE* fp;
+    int bOk;
+    if (pixels == NULL)
+    {
+        return FPD_ERR_INTERNAL;
+    }
+    MapPath(pszFolder, folder, sizeof(folder));
+    snprintf(path, sizeof(path), "%s/%d.raw", folder, nIndex);
+    fp = fopen(path, "rb");
+    bOk = fp != NULL && fread(pixels, sizeof(unsigned short), n, fp) == n;
+    if (fp != NULL)
+    {
+        fclose(fp);
+    }
+    if (!bOk)
+    {
+        free(pixels);
+        return FPD_ERR_FILE_NOT_FOUND;
+    }
+    for (i = 0; i < n; i++)
+    {
+        mean += pixels[i];
+    }
+    mean /= n;
+    sum = mean > CAL_DARK_BASE + CalibDose() / 2 ? cs->pBright : cs->pDark;
+    for (i = 0; i < n; i++)
+    {
+        sum[i] += pixels[i];
+    }
+    if (sum == cs->pBright)
+    {
+        cs->nBright++;
+    }
+    else
+    {
+        cs->nDark++;
+    }
+    SetInt(det, ATTR_DEFECT_VALID, cs->nBright + cs->nDark);
+    free(pixels);
+    return FPD_OK;
 }
 
 /* Writes the templates of the session at once. Caller holds g_lock (released meanwhile). */
@@ -1505,6 +1576,15 @@ static int CalibInvoke(Detector* det, int nCommandID, const TelmeNiaCmdParam* pa
             *pnRet = CalibStart(det, nCommandID);
             return 1;
         }
+    case CAL_LOAD_DEFECT_FILE:
+        /* a kept defect frame read back (answered at once): exposed frames are far above dark */
+        if (cs->nKind != CAL_DEFECT || cs->bStreaming || nParCount < 2 || pars[0].var.vt != VT_STRING)
+        {
+            *pnRet = cs->nKind != CAL_DEFECT || cs->bStreaming ? FPD_ERR_EXECUTE : FPD_ERR_INVALID_PARAMETER;
+            return 1;
+        }
+        *pnRet = LoadDefectFrame(det, cs, pars[0].var.val.strVal, ArgInt(pars, nParCount, 1));
+        return 1;
     case CAL_AP_DOWNLOAD:
         if (nParCount < 2 || ArgInt(pars, nParCount, 0) < 1 || ArgInt(pars, nParCount, 0) > 64)
         {
