@@ -2495,6 +2495,11 @@ int GetAttrInfo(int nDetectorID, int nAttrID, AttrInfo* pInfo)
     }
     pthread_mutex_lock(&g_lock);
     bFound = FindDetector(nDetectorID) != NULL;
+    /* Only multi-energy products have an energy type (Detector.IsSupportMultiEnergy asks for it). */
+    if (bFound && nAttrID == ATTR_UROM_ENERGYTYPE && !HasMultiEnergy(FindDetector(nDetectorID)))
+    {
+        idx = -1;
+    }
     pthread_mutex_unlock(&g_lock);
     if (!bFound)
     {
