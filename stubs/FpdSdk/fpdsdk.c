@@ -2222,6 +2222,9 @@ int Create(const char* pszWorkDir, FnCallback fpCallback, int* pnDetectorID)
     {
         SetInt(det, ATTR_AUTHORITY, (int)strtol(value, NULL, 0));
     }
+    /* the inner trigger: the program starts each exposure (no generator triggers the stand-in) */
+    SetInt(det, ATTR_UROM_TRIGGERMODE, 1);
+    SetInt(det, ATTR_UROM_TRIGGERMODE_W, 1);
     /* what the device keeps in ROM; its clock counts from 2000-01-01 at power on */
     memcpy(det->roms, det->vals, sizeof(det->roms));
     det->nRtcOffset = (int)(946684800L - (long)time(NULL));

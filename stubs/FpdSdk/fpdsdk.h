@@ -186,6 +186,8 @@ extern "C" {
 #define ATTR_UROM_DYNAMICFLAG       2020
 #define ATTR_UROM_EXPMODE           2050
 #define ATTR_UROM_PRODUCTNO         2001
+#define ATTR_UROM_TRIGGERMODE       2019
+#define ATTR_UROM_TRIGGERMODE_W     2506
 #define ATTR_UROM_SERIALNO          2062
 #define ATTR_FROM_PRODUCTNO         3001
 #define ATTR_FROM_SERIALNO          3002

@@ -122,7 +122,6 @@
 
 /* Attributes (Enm_AttrId) */
 #define ATTR_UROM_SEQINTERVAL   2018
-#define ATTR_UROM_TRIGGERMODE   2019
 #define ATTR_UROM_EXPWINDOW     2025
 #define ATTR_UROM_PGA           2030
 #define ATTR_UROM_HWOFFSETTYPE  2045
