@@ -111,6 +111,8 @@
 /* Events */
 #define EVT_EXP_WINDOW          1005    /* SDK_Callback_Events.EVT_Dtor_EnableExpWindowTimer (nParam1 ms) */
 #define EVT_EXP_WINDOW_STOP     1008    /* SDK_Callback_Events.EVT_Dtor_StopExpWindowTimer */
+#define EVT_CONN_OK             5401    /* Enm_SdkEvent_Level1.Enm_SdkEvLevel1_ConnectionOK */
+#define EVT_CONN_BREAK          5402    /* Enm_SdkEvent_Level1.Enm_SdkEvLevel1_ConnectionBreak */
 #define EVT_CALIB_IMAGE         6601    /* SDK_Callback_Events.EVT_Dtor_ObtainCalibrationImage */
 #define EVT_PROGRESS            5301    /* Enm_SdkEventID.EID_Notify_Progress */
 #define EVT_FILE_LIST           3501    /* DetectorEvent.INVOKE_EVENT_GET_CORRECTION_FILE_LIST */
@@ -1039,6 +1041,16 @@ static void* CalibThread(void* arg)
         }
         free(xml);
         break;
+    case CAL_SET_OFFSET_METHOD:
+        /* the detector restarts with the new offset method: its connection breaks and comes back,
+           and the gain page goes on with its init on the break (an answer to 3412 is its failure) */
+        pthread_mutex_lock(&g_lock);
+        det->bBusy = 0;
+        SetInt(det, ATTR_CURRENTTASK, 0);
+        pthread_mutex_unlock(&g_lock);
+        Notify(cb, nID, EVT_CONN_BREAK, EVT_LEVEL_INFO, "Connection break", 0, 0, 0, NULL);
+        Notify(cb, nID, EVT_CONN_OK, EVT_LEVEL_INFO, "Connection OK", 0, 0, 0, NULL);
+        return NULL;
     case CAL_CANCEL_WINDOW:
     case CAL_OPT_CANCEL_WINDOW:
         Notify(cb, nID, EVT_EXP_WINDOW_STOP, EVT_LEVEL_INFO, "Exposure window closed", 0, 0, 0, NULL);

@@ -2188,7 +2188,7 @@ namespace iDetector
     // A task's number is the number of the SDK_INTERFACE command it finishes.
     public enum SDK_CALLBACK_TASK
     {
-        TASK_CHANGE_MODE = 6501,
+        TASK_CHANGE_MODE = 4801,            // Enm_IDetOp.EN_AP_DOWNLOAD, which EditAppModeWnd sends
         TASK_SWITCH_SUBSET = 7,
         TASK_CHANGE_MODE_EX = 6502,
         TASK_GET_SUBSET_STATUS = 6509,
@@ -2231,7 +2231,7 @@ namespace iDetector
         EVT_Dtor_ImgToProvideSended = 6604,
         EVT_Dtor_CurrentPreprocessSucceed = 6605,
         EVT_Dtor_WaitCalibrationImage = 6606,
-        EVT_Dtor_StartAcqSucceeded = 7,
+        EVT_Dtor_StartAcqSucceeded = 6607,   // not 7, the subset switch task
     }
 
     public enum SDK_EVENT
