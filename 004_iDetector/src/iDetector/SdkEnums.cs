@@ -2231,7 +2231,7 @@ namespace iDetector
         EVT_Dtor_ImgToProvideSended = 6604,
         EVT_Dtor_CurrentPreprocessSucceed = 6605,
         EVT_Dtor_WaitCalibrationImage = 6606,
-        EVT_Dtor_StartAcqSucceeded = 7,
+        EVT_Dtor_StartAcqSucceeded = 6607,  // 7 is the subset switch (DETECTOR_FUNC_SET_SUBSET)
     }
 
     public enum SDK_EVENT
