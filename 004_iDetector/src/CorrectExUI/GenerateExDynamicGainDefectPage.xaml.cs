@@ -53,8 +53,7 @@ namespace iDetector.CorrectExUI
             // The temp directory must exist before buffering writes the cine files into it.
             if (!Utility.IsDirectoryExisted(workDir))
                 Utility.CreateDirectory(workDir);
-            // The thumbnail list is built over the same file names, so its SelectedIndex picks the
-            // buffer used by StartStoreCineData.
+            // The thumbnail list is built over the same file names.
             ImageListVM = new CorrectionCineListVM(CineBufferName, Instance.Detector.Prop_Attr_Width,
                Instance.Detector.Prop_Attr_Height);
             ImageListVM.DisplayThumb += ShowImage;

@@ -8,7 +8,7 @@ namespace iDetector.CorrectExUI.ViewModel
     /// <summary>
     /// "Create Templates" tab of the union-lookup flow: offset, gain and defect are made from one
     /// page. Each button starts its template in the SDK; gain and defect then take their frames and
-    /// generate as the template pages do (start, select the frames, for defect the second half
+    /// generate as the dynamic template pages do (start, select the frames, the second half
     /// dark; generate, update the correction). Frames are shown, and the result events end a step.
     /// </summary>
     class CreateAllTemplatesPageVM : NotifyObject
@@ -129,14 +129,14 @@ namespace iDetector.CorrectExUI.ViewModel
         }
 
         /// <summary>
-        /// Counts the valid frames as the dynamic pages do: a defect's second half is dark, and at
+        /// Counts the valid frames as the dynamic pages do: the second half is dark, and at
         /// the total the template is generated (on a worker thread, as the Generate button does).
         /// </summary>
         private void FrameReceived()
         {
             int received = ValidFrames - StartValidFrames;
             MessageInfo = "Expose: " + received + "/" + TotalFrames + " frames";
-            if (!IsGain && !DarkStarted && received >= TotalFrames / 2 && received < TotalFrames)
+            if (!DarkStarted && received >= TotalFrames / 2 && received < TotalFrames)
             {
                 DarkStarted = true;
                 DetInstance.Shell.ShowMessage("Stop exposure and start to acquire dark images.");
