@@ -400,7 +400,9 @@ namespace iDetector
                     SetPostParams(new ProcessedCoeff
                     {
                         enableReduceNoise = false,
-                        enableSuperostion = false
+                        enableSuperostion = false,
+                        // The post window's file, which SavePostedImage reads back.
+                        tempDataPath = PostProcessWnd.storeFilePath
                     });
                 }
                 PostProcessWnd.ResetPostCoeff();
