@@ -418,8 +418,16 @@ namespace iDetector
             // Layout and display mode are refreshed every time the page becomes visible, not only
             // once.
             IsVisibleChanged += VisibleChanged;
-            System.ComponentModel.DependencyPropertyDescriptor.FromProperty(VisibilityProperty, typeof(AcquirePage))
-                .AddValueChanged(this, (sender, args) => bPageVisible = Visibility == Visibility.Visible);
+        }
+
+        protected override void OnPropertyChanged(DependencyPropertyChangedEventArgs e)
+        {
+            base.OnPropertyChanged(e);
+            // Kept here: a value-changed handler on the property would hold a replaced page alive.
+            if (e.Property == VisibilityProperty)
+            {
+                bPageVisible = Visibility.Visible == (Visibility)e.NewValue;
+            }
         }
 
         /// <summary>

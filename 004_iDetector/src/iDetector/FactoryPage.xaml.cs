@@ -53,11 +53,19 @@ namespace iDetector
             this.bDisplayAcquireMAC = true;
 			Loaded += new RoutedEventHandler(OnLoaded);
 			IsVisibleChanged += new DependencyPropertyChangedEventHandler(OnIsVisibleChanged);
-			DependencyPropertyDescriptor.FromProperty(VisibilityProperty, typeof(FactoryPage)).AddValueChanged(this, (s, e) => _bVisible = Visibility == Visibility.Visible);
 			_monitorAttrs = new List<int>();
 
 			BuildDictionary();
 		}
+
+		protected override void OnPropertyChanged(DependencyPropertyChangedEventArgs e)
+		{
+			base.OnPropertyChanged(e);
+			// Kept here: a value-changed handler on the property would hold a closed window's page alive.
+			if (e.Property == VisibilityProperty)
+				_bVisible = Visibility.Visible == (Visibility)e.NewValue;
+		}
+
 		public virtual Detector Instance
 		{
 			get{return _det;}
