@@ -1776,6 +1776,11 @@ static int DoCommand(Detector* det, int nCmd)
     case CMD_POWER_OFF:
         Notify(cb, nID, EVT_CONNECTION, EVT_LEVEL_INFO, "Powered off", CONN_OFFLINE, 0, 0, NULL);
         break;
+    case CMD_SLEEP:
+    case CMD_WAKEUP:
+        /* the confirmation under the command's own number, which AutoTestCaseWnd waits for */
+        Notify(cb, nID, nCmd, EVT_LEVEL_INFO, nCmd == CMD_SLEEP ? "Sleep" : "Wake up", nCmd, 0, 0, NULL);
+        break;
     case CMD_UPGRADE_FIRMWARE:
         if (access(path, R_OK) != 0)
         {

@@ -158,6 +158,7 @@ namespace iDetector.Tests
             Assert.Equal(0x50000, det.Prop_Attr_CurrentCorrectOption);
             Run(det, events, (int)SDKCommand.SleepDetector);
             Assert.Equal(2, det.Prop_Attr_State);
+            Assert.Equal(1, events.Count(CECommand.CE_CMD_F_SLEEP, CECommand.CE_CMD_F_SLEEP));   // AutoTestCaseWnd's confirmation
             Run(det, events, (int)SDKCommand.WakeUpDetector);
             Assert.Equal(1, det.Prop_Attr_State);
 
