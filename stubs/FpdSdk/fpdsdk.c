@@ -944,12 +944,12 @@ typedef struct
     unsigned char vtMaps[4][1600];
     int nLagCount;                      /* lag/ghost map: item count and bytes, as written */
     int nLagBytes;
-    unsigned char lagMap[8192];
+    unsigned char lagMap[100 * 84];     /* LagCoeffSetWnd: up to 100 items of 84 bytes */
     int bStitching;
     int nStitchFrames;
     int nDeDelayTime;                   /* dual energy: the delay time the mode was selected with */
     int nHistCount;                     /* images kept on the detector, oldest first */
-    int nHistNext;                      /* index the next image gets */
+    int nHistNext;                      /* index the last image got (UploadImageRangeWnd counts from 1) */
     struct { int nIndex; int nImageID; long tTime; int nDelay; int nAttr; } hist[64];
 } Detector;
 
@@ -1421,7 +1421,7 @@ static int SendFrame(Detector* det, int nFrameNo, int nEnergy, int bKeep)
         {
             memmove(&det->hist[0], &det->hist[1], sizeof(det->hist[0]) * 63);
         }
-        det->hist[i].nIndex = det->nHistNext++;
+        det->hist[i].nIndex = ++det->nHistNext;
         det->hist[i].nImageID = nFrameNo;
         det->hist[i].tTime = (long)time(NULL);
         det->hist[i].nDelay = GetInt(det, ATTR_UROM_SEQ_INTERVAL);
@@ -1478,7 +1478,8 @@ static int SendFrame(Detector* det, int nFrameNo, int nEnergy, int bKeep)
 
 /*
  * A sequence: one frame per sequence interval (100 ms when it is 0) until Stop (1005), Abort or
- * nMaxFrames frames (0: no limit). It ends as a stop ends it: the task event of 1005.
+ * nMaxFrames frames (0: no limit). It ends as a stop ends it: the task event of 1005 (a failed
+ * 1004 or 1007 keeps its own number, which the acquire page waits for).
  */
 static void DoSequence(Detector* det, int nMaxFrames)
 {
@@ -1512,7 +1513,7 @@ static void DoSequence(Detector* det, int nMaxFrames)
         }
     }
     pthread_mutex_lock(&g_lock);
-    if (nResult == FPD_OK || nResult == TASK_CANCELED)
+    if (nResult == FPD_OK || nResult == TASK_CANCELED || det->nTaskCmd == CMD_FREE_SEQUENCE_ACQ)
     {
         det->nTaskCmd = CMD_STOP_ACQ;
     }

@@ -165,6 +165,9 @@ namespace iDetector.Tests
             Run(det, events, (int)SDKCommand.ForbidOutExp);
             Assert.Equal(1, det.Invoke((int)SDKCommand.SingleAcq));
             Assert.True(events.Wait(5, 1002));
+            // A free sequence fails as the stop the page unlocks on.
+            Assert.Equal(1, det.Invoke((int)SDKCommand.FreeSequenceAcq, 0));
+            Assert.True(events.Wait(5, 1005));
             Run(det, events, (int)SDKCommand.AllowOutExp);
             Run(det, events, (int)SDKCommand.SingleAcq);
             Mgr.Destroy(det.ID);
@@ -239,10 +242,11 @@ namespace iDetector.Tests
             Run(det, events, 2026);
             XmlParser xml = new XmlParser();
             xml.LoadXml(events.Texts.Last());
-            Assert.Equal(new[] { "0", "1" }, xml.GetNodes("HistoricalImageList/item/index"));
+            Assert.Equal(new[] { "1", "2" }, xml.GetNodes("HistoricalImageList/item/index"));
 
-            Run(det, events, 2028, 1, 5);
-            Assert.Equal(new[] { 9, 1, 0, 0 }, events.Last(9));
+            // UploadImageRangeWnd's range counts from 1.
+            Run(det, events, 2028, 2, 200);
+            Assert.Equal(new[] { 9, 2, 0, 0 }, events.Last(9));
             Assert.Equal(1, events.Count(9));
             Run(det, events, 2040);
             Run(det, events, 2026);
