@@ -1416,10 +1416,12 @@ static int SendFrame(Detector* det, int nFrameNo, int nEnergy, int bKeep)
     nHeight = GetInt(det, ATTR_HEIGHT);
     if (bKeep)
     {
-        int i = det->nHistCount < 64 ? det->nHistCount++ : 63;
-        if (i == 63 && det->nHistCount == 64)
+        int i = det->nHistCount < 64 ? det->nHistCount++ : -1;
+        if (i < 0)
         {
+            /* full: the oldest image makes room */
             memmove(&det->hist[0], &det->hist[1], sizeof(det->hist[0]) * 63);
+            i = 63;
         }
         det->hist[i].nIndex = ++det->nHistNext;
         det->hist[i].nImageID = nFrameNo;
