@@ -1529,6 +1529,43 @@ static float PanelTemperature(Detector* det)
     return 25.0f + (det->nFrameNo % 1000) * 0.01f;
 }
 
+/* The firmware part nDeviceType of the package (the layout FrmFileParser reads: parts after a
+   382-byte header and their count) now runs on the detector, in RAM and ROM, with the package's
+   version of it (240, all in one: its first part). 0 or an error code. Called without g_lock. */
+static int UpgradeFirmware(Detector* det, const char* pszPath, int nDeviceType)
+{
+    unsigned char part[74];
+    int nAttr = nDeviceType == 1 || nDeviceType == 240 ? ATTR_UROM_MAINVERSION : nDeviceType == 2 ? ATTR_UROM_READVERSION
+        : nDeviceType == 5 ? ATTR_UROM_MCUVERSION : nDeviceType == 20 ? ATTR_UROM_DONGLEVERSION : 0;
+    int nCount = 0;
+    int nResult = FPD_ERR_INVALID_PARAMETER;
+    int i;
+    FILE* fp = fopen(pszPath, "rb");
+    if (fp == NULL)
+    {
+        return FPD_ERR_FILE_NOT_FOUND;
+    }
+    if (fseek(fp, 382, SEEK_SET) == 0 && fread(&nCount, sizeof(nCount), 1, fp) == 1)
+    {
+        while (nResult != FPD_OK && nCount-- > 0 && fread(part, 1, sizeof(part), fp) == sizeof(part))
+        {
+            if (part[1] == nDeviceType || nDeviceType == 240)
+            {
+                pthread_mutex_lock(&g_lock);
+                if ((i = FindAttr(nAttr)) >= 0)
+                {
+                    snprintf(det->vals[i].val.strVal, FPD_MAX_STR_LEN, "%d.%d.%d.%d", part[2], part[3], part[4], part[5]);
+                    det->roms[i] = det->vals[i];
+                }
+                pthread_mutex_unlock(&g_lock);
+                nResult = FPD_OK;
+            }
+        }
+    }
+    fclose(fp);
+    return nResult;
+}
+
 /* Writes a text file into the work directory; 0 or an error code. Called without g_lock. */
 static int WriteWorkFile(Detector* det, const char* pszName, const char* pszText)
 {
@@ -1791,7 +1828,7 @@ static int DoCommand(Detector* det, int nCmd)
             pthread_mutex_unlock(&g_lock);
             usleep(20 * 1000);
         }
-        break;
+        return UpgradeFirmware(det, path, p[0]);
     case CMD_WIFI_SCAN:
         /* a native string, read with PtrToStringAuto (ANSI under Mono) */
         Notify(cb, nID, EVT_WIFI_SCAN_LIST, EVT_LEVEL_INFO, "Wifi scan list", 0, 0, (int)strlen(text) + 1, text);
@@ -2221,6 +2258,11 @@ int Create(const char* pszWorkDir, FnCallback fpCallback, int* pnDetectorID)
     SetInt(det, ATTR_HEIGHT, prod ? prod->nFullHeight : 1024);
     SetInt(det, ATTR_STATE, STATE_OFFLINE);
     SetInt(det, ATTR_CONNSTATE, CONNSTATE_BROKEN);
+    /* the firmware it left the factory with; an upgrade replaces it */
+    SetStr(det, ATTR_UROM_MAINVERSION, "1.0.0.0");
+    SetStr(det, ATTR_UROM_READVERSION, "1.0.0.0");
+    SetStr(det, ATTR_UROM_MCUVERSION, "1.0.0.0");
+    SetStr(det, ATTR_UROM_DONGLEVERSION, "1.0.0.0");
     if (IniGet(SettingsPath(), "SDK", "Authority", value, sizeof(value)))
     {
         SetInt(det, ATTR_AUTHORITY, (int)strtol(value, NULL, 0));

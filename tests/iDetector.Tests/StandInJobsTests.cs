@@ -199,9 +199,23 @@ namespace iDetector.Tests
             Assert.True(crc.Load(det.Prop_Attr_WorkDir + "CRCInfo.xml"));
             Assert.Equal("3.300", crc.GetSingleNoteValue("CRCInfoList/VDD_3_3V"));
 
+            // A package as FrmFileParser reads it: its main FPGA part (1.0.3.4) fits the detector's
+            // 1.0 and is then the detector's version.
             string fw = Path.GetTempFileName();
-            Run(det, events, 2008, 1, fw);
+            using (BinaryWriter w = new BinaryWriter(File.Create(fw)))
+            {
+                w.Write("IFRM".ToCharArray());
+                w.Write(new byte[378]);
+                w.Write(1);
+                w.Write(new byte[] { 0, 1, 1, 0, 3, 4 });
+                w.Write(new byte[68]);
+            }
+            FrmFileParser package = new FrmFileParser();
+            Assert.True(package.Load(fw));
+            Assert.Equal("1.0.0.0", det.Prop_Attr_UROM_MainVersion);
+            Run(det, events, 2008, package.SubFileInfo[0].ucDeviceType, fw);
             Assert.Equal(100f, det.Prop_Attr_FWUpdateProgress);
+            Assert.Equal("1.0.3.4", det.Prop_Attr_UROM_MainVersion);
             Mgr.Destroy(det.ID);
         }
 
