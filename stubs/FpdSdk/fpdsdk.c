@@ -948,9 +948,9 @@ typedef struct
     int bStitching;
     int nStitchFrames;
     int nDeDelayTime;                   /* dual energy: the delay time the mode was selected with */
-    int nHistCount;                     /* images kept on the detector, oldest first */
-    int nHistNext;                      /* index the last image got (UploadImageRangeWnd counts from 1) */
-    struct { int nIndex; int nImageID; long tTime; int nDelay; int nAttr; } hist[64];
+    int nHistCount;                     /* images kept on the detector, oldest first: slot i has
+                                           index i + 1 (UploadImageRangeWnd takes 1..200) */
+    struct { int nImageID; long tTime; int nDelay; int nAttr; } hist[64];
 } Detector;
 
 static pthread_mutex_t g_lock = PTHREAD_MUTEX_INITIALIZER;
@@ -1423,7 +1423,6 @@ static int SendFrame(Detector* det, int nFrameNo, int nEnergy, int bKeep)
             memmove(&det->hist[0], &det->hist[1], sizeof(det->hist[0]) * 63);
             i = 63;
         }
-        det->hist[i].nIndex = ++det->nHistNext;
         det->hist[i].nImageID = nFrameNo;
         det->hist[i].tTime = (long)time(NULL);
         det->hist[i].nDelay = GetInt(det, ATTR_UROM_SEQ_INTERVAL);
@@ -1757,7 +1756,7 @@ static int DoCommand(Detector* det, int nCmd)
             strftime(szTime, sizeof(szTime), "%Y-%m-%d %H:%M:%S", localtime(&t));
             len += (size_t)snprintf(text + len, sizeof(text) - len,
                 "<item><index>%d</index><ImageID>%d</ImageID><fileName>Image_%d.raw</fileName><fileTime>%s</fileTime>"
-                "<delayTime>%d</delayTime><imageAttr>%d</imageAttr></item>", det->hist[i].nIndex, det->hist[i].nImageID,
+                "<delayTime>%d</delayTime><imageAttr>%d</imageAttr></item>", i + 1, det->hist[i].nImageID,
                 det->hist[i].nImageID, szTime, det->hist[i].nDelay, det->hist[i].nAttr);
         }
         if (len < sizeof(text))
@@ -1842,7 +1841,7 @@ static int DoCommand(Detector* det, int nCmd)
             int nIndex;
             int nImageID = 0;
             pthread_mutex_lock(&g_lock);
-            nIndex = i < det->nHistCount ? det->hist[i].nIndex : -1;
+            nIndex = i < det->nHistCount ? i + 1 : -1;
             nImageID = i < det->nHistCount ? det->hist[i].nImageID : 0;
             nResult = det->bStop || det->bAbort ? TASK_CANCELED : FPD_OK;
             pthread_mutex_unlock(&g_lock);
