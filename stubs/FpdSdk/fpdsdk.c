@@ -1793,6 +1793,11 @@ static int DoCommand(Detector* det, int nCmd)
     default:
         break;
     }
+    /* the image size follows the binning (2x2, 4x4, 8x8, 16x16, 3x3), as written or restored */
+    i = GetInt(det, ATTR_UROM_BINNINGMODE);
+    i = i >= 1 && i <= 4 ? 1 << i : i == 5 ? 3 : 1;
+    SetInt(det, ATTR_WIDTH, GetInt(det, ATTR_PROD_FULLWIDTH) / i);
+    SetInt(det, ATTR_HEIGHT, GetInt(det, ATTR_PROD_FULLHEIGHT) / i);
     pthread_mutex_unlock(&g_lock);
 
     switch (nCmd)

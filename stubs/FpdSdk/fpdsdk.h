@@ -185,6 +185,7 @@ extern "C" {
 #define ATTR_UROM_DONGLEVERSION     2125
 #define ATTR_UROM_SEQ_INTERVAL      2018
 #define ATTR_UROM_DYNAMICFLAG       2020
+#define ATTR_UROM_BINNINGMODE       2047
 #define ATTR_UROM_EXPMODE           2050
 #define ATTR_UROM_PRODUCTNO         2001
 #define ATTR_UROM_SERIALNO          2062

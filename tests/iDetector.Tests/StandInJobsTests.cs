@@ -178,12 +178,16 @@ namespace iDetector.Tests
         {
             JobEvents events = new JobEvents();
             Detector det = Connect(events);
-            // RAM write takes the edit value; reset restores what ROM holds.
+            // RAM write takes the edit values (2x2 binning halves the image); reset restores what
+            // ROM holds.
             SdkInterface.SetAttr(det.ID, 2505, 200);
+            SdkInterface.SetAttr(det.ID, (int)Enm_AttrId.Attr_UROM_BinningMode_W, (int)Enm_Binning.BIN_2X2);
             Run(det, events, 8);
             Assert.Equal(200, det.Prop_Attr_UROM_SequenceIntervalTime);
+            Assert.Equal(det.Prop_Attr_Prod_FullWidth / 2, det.Prop_Attr_Width);
             Run(det, events, 12);
             Assert.Equal(0, det.Prop_Attr_UROM_SequenceIntervalTime);
+            Assert.Equal(det.Prop_Attr_Prod_FullWidth, det.Prop_Attr_Width);
             SdkInterface.SetAttr(det.ID, 2505, 300);
             Run(det, events, 11);
             Run(det, events, 12);
