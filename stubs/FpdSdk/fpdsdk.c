@@ -2074,11 +2074,14 @@ static int TaskAnswer(int nCmd)
 }
 
 /* One exposure: prepare (no frame), single, clear, Acq2, AEC pre-exposure, or a non-sequence
-   acquire; the frame and then the task event. */
+   acquire; the frame (one per energy: the acquire page's dual-energy subtraction waits for them)
+   and then the task event. */
 static void DoAcquire(Detector* det)
 {
     int nFrameNo = 0;
+    int nEnergies;
     int nResult;
+    int i;
 
     pthread_mutex_lock(&g_lock);
     nResult = det->bAbort ? TASK_CANCELED : det->bForbidExp ? FPD_ERR_EXECUTE : FPD_OK;
@@ -2086,10 +2089,15 @@ static void DoAcquire(Detector* det)
     {
         nFrameNo = ++det->nFrameNo;
     }
+    nEnergies = GetInt(det, ATTR_UROM_IMAGE_ENERGY_TYPE);
     pthread_mutex_unlock(&g_lock);
-    if (nFrameNo > 0)
+    /* one frame per energy of the image energy type (bit n: energy index n + 1), at least one */
+    for (i = 0; nFrameNo > 0 && nResult == FPD_OK && i < 8; i++)
     {
-        nResult = SendFrame(det, nFrameNo, 1, 1);
+        if ((nEnergies >> i & 1) || (i == 0 && nEnergies == 0))
+        {
+            nResult = SendFrame(det, nFrameNo, i + 1, 1);
+        }
     }
     EndTask(det, nResult);
 }

@@ -189,6 +189,7 @@ extern "C" {
 #define ATTR_UROM_EXPMODE           2050
 #define ATTR_UROM_PRODUCTNO         2001
 #define ATTR_UROM_SERIALNO          2062
+#define ATTR_UROM_IMAGE_ENERGY_TYPE 2131
 #define ATTR_FROM_PRODUCTNO         3001
 #define ATTR_FROM_SERIALNO          3002
 #define ATTR_WIFI_CLIENT_SSID_B     4012    /* client n: SSID 4012 + 2n, key 4013 + 2n */

@@ -290,6 +290,15 @@ namespace iDetector.Tests
             Assert.True(events.Wait(7001, 3302));
             Assert.Equal(1, det.Prop_Attr_HwTmpl_MultiEnergy_Offset_Exist);
 
+            // Two energies in the image energy type: one exposure gives a frame per energy, as the
+            // acquire page's subtraction collects them.
+            SdkInterface.SetAttr(det.ID, (int)Enm_AttrId.Attr_UROM_ImageEnergyType_W, 3);
+            Run(det, events, 8);
+            int frames = events.Count(1001);
+            Run(det, events, (int)SDKCommand.SingleAcq);
+            Assert.Equal(frames + 2, events.Count(1001));
+            Assert.Equal(2, events.Image.GetImageAttr((Enm_ImageTag)32794));
+
             // The lag/ghost map as written is read back, with its item count.
             TelmeNiaCmdParam[] w = new TelmeNiaCmdParam[2];
             w[0].var.val.nVal = 1;
