@@ -944,13 +944,13 @@ typedef struct
     unsigned char vtMaps[4][1600];
     int nLagCount;                      /* lag/ghost map: item count and bytes, as written */
     int nLagBytes;
-    unsigned char lagMap[8192];
+    unsigned char lagMap[100 * 84];     /* LagCoeffSetWnd: up to 100 items of 84 bytes */
     int bStitching;
     int nStitchFrames;
     int nDeDelayTime;                   /* dual energy: the delay time the mode was selected with */
-    int nHistCount;                     /* images kept on the detector, oldest first */
-    int nHistNext;                      /* index the next image gets */
-    struct { int nIndex; int nImageID; long tTime; int nDelay; int nAttr; } hist[64];
+    int nHistCount;                     /* images kept on the detector, oldest first: slot i has
+                                           index i + 1 (UploadImageRangeWnd takes 1..200) */
+    struct { int nImageID; long tTime; int nDelay; int nAttr; } hist[64];
 } Detector;
 
 static pthread_mutex_t g_lock = PTHREAD_MUTEX_INITIALIZER;
@@ -1416,12 +1416,13 @@ static int SendFrame(Detector* det, int nFrameNo, int nEnergy, int bKeep)
     nHeight = GetInt(det, ATTR_HEIGHT);
     if (bKeep)
     {
-        int i = det->nHistCount < 64 ? det->nHistCount++ : 63;
-        if (i == 63 && det->nHistCount == 64)
+        int i = det->nHistCount < 64 ? det->nHistCount++ : -1;
+        if (i < 0)
         {
+            /* full: the oldest image makes room */
             memmove(&det->hist[0], &det->hist[1], sizeof(det->hist[0]) * 63);
+            i = 63;
         }
-        det->hist[i].nIndex = det->nHistNext++;
         det->hist[i].nImageID = nFrameNo;
         det->hist[i].tTime = (long)time(NULL);
         det->hist[i].nDelay = GetInt(det, ATTR_UROM_SEQ_INTERVAL);
@@ -1478,7 +1479,8 @@ static int SendFrame(Detector* det, int nFrameNo, int nEnergy, int bKeep)
 
 /*
  * A sequence: one frame per sequence interval (100 ms when it is 0) until Stop (1005), Abort or
- * nMaxFrames frames (0: no limit). It ends as a stop ends it: the task event of 1005.
+ * nMaxFrames frames (0: no limit). It ends as a stop ends it: the task event of 1005 (a failed
+ * 1004 or 1007 keeps its own number, which the acquire page waits for).
  */
 static void DoSequence(Detector* det, int nMaxFrames)
 {
@@ -1512,7 +1514,7 @@ static void DoSequence(Detector* det, int nMaxFrames)
         }
     }
     pthread_mutex_lock(&g_lock);
-    if (nResult == FPD_OK || nResult == TASK_CANCELED)
+    if (nResult == FPD_OK || nResult == TASK_CANCELED || det->nTaskCmd == CMD_FREE_SEQUENCE_ACQ)
     {
         det->nTaskCmd = CMD_STOP_ACQ;
     }
@@ -1524,6 +1526,43 @@ static void DoSequence(Detector* det, int nMaxFrames)
 static float PanelTemperature(Detector* det)
 {
     return 25.0f + (det->nFrameNo % 1000) * 0.01f;
+}
+
+/* The firmware part nDeviceType of the package (the layout FrmFileParser reads: parts after a
+   382-byte header and their count) now runs on the detector, in RAM and ROM, with the package's
+   version of it (240, all in one: its first part). 0 or an error code. Called without g_lock. */
+static int UpgradeFirmware(Detector* det, const char* pszPath, int nDeviceType)
+{
+    unsigned char part[74];
+    int nAttr = nDeviceType == 1 || nDeviceType == 240 ? ATTR_UROM_MAINVERSION : nDeviceType == 2 ? ATTR_UROM_READVERSION
+        : nDeviceType == 5 ? ATTR_UROM_MCUVERSION : nDeviceType == 20 ? ATTR_UROM_DONGLEVERSION : 0;
+    int nCount = 0;
+    int nResult = FPD_ERR_INVALID_PARAMETER;
+    int i;
+    FILE* fp = fopen(pszPath, "rb");
+    if (fp == NULL)
+    {
+        return FPD_ERR_FILE_NOT_FOUND;
+    }
+    if (fseek(fp, 382, SEEK_SET) == 0 && fread(&nCount, sizeof(nCount), 1, fp) == 1)
+    {
+        while (nResult != FPD_OK && nCount-- > 0 && fread(part, 1, sizeof(part), fp) == sizeof(part))
+        {
+            if (part[1] == nDeviceType || nDeviceType == 240)
+            {
+                pthread_mutex_lock(&g_lock);
+                if ((i = FindAttr(nAttr)) >= 0)
+                {
+                    snprintf(det->vals[i].val.strVal, FPD_MAX_STR_LEN, "%d.%d.%d.%d", part[2], part[3], part[4], part[5]);
+                    det->roms[i] = det->vals[i];
+                }
+                pthread_mutex_unlock(&g_lock);
+                nResult = FPD_OK;
+            }
+        }
+    }
+    fclose(fp);
+    return nResult;
 }
 
 /* Writes a text file into the work directory; 0 or an error code. Called without g_lock. */
@@ -1717,7 +1756,7 @@ static int DoCommand(Detector* det, int nCmd)
             strftime(szTime, sizeof(szTime), "%Y-%m-%d %H:%M:%S", localtime(&t));
             len += (size_t)snprintf(text + len, sizeof(text) - len,
                 "<item><index>%d</index><ImageID>%d</ImageID><fileName>Image_%d.raw</fileName><fileTime>%s</fileTime>"
-                "<delayTime>%d</delayTime><imageAttr>%d</imageAttr></item>", det->hist[i].nIndex, det->hist[i].nImageID,
+                "<delayTime>%d</delayTime><imageAttr>%d</imageAttr></item>", i + 1, det->hist[i].nImageID,
                 det->hist[i].nImageID, szTime, det->hist[i].nDelay, det->hist[i].nAttr);
         }
         if (len < sizeof(text))
@@ -1754,6 +1793,11 @@ static int DoCommand(Detector* det, int nCmd)
     default:
         break;
     }
+    /* the image size follows the binning (2x2, 4x4, 8x8, 16x16, 3x3), as written or restored */
+    i = GetInt(det, ATTR_UROM_BINNINGMODE);
+    i = i >= 1 && i <= 4 ? 1 << i : i == 5 ? 3 : 1;
+    SetInt(det, ATTR_WIDTH, GetInt(det, ATTR_PROD_FULLWIDTH) / i);
+    SetInt(det, ATTR_HEIGHT, GetInt(det, ATTR_PROD_FULLHEIGHT) / i);
     pthread_mutex_unlock(&g_lock);
 
     switch (nCmd)
@@ -1793,7 +1837,7 @@ static int DoCommand(Detector* det, int nCmd)
             pthread_mutex_unlock(&g_lock);
             usleep(20 * 1000);
         }
-        break;
+        return UpgradeFirmware(det, path, p[0]);
     case CMD_WIFI_SCAN:
         /* a native string, read with PtrToStringAuto (ANSI under Mono) */
         Notify(cb, nID, EVT_WIFI_SCAN_LIST, EVT_LEVEL_INFO, "Wifi scan list", 0, 0, (int)strlen(text) + 1, text);
@@ -1807,7 +1851,7 @@ static int DoCommand(Detector* det, int nCmd)
             int nIndex;
             int nImageID = 0;
             pthread_mutex_lock(&g_lock);
-            nIndex = i < det->nHistCount ? det->hist[i].nIndex : -1;
+            nIndex = i < det->nHistCount ? i + 1 : -1;
             nImageID = i < det->nHistCount ? det->hist[i].nImageID : 0;
             nResult = det->bStop || det->bAbort ? TASK_CANCELED : FPD_OK;
             pthread_mutex_unlock(&g_lock);
@@ -2035,11 +2079,14 @@ static int TaskAnswer(int nCmd)
 }
 
 /* One exposure: prepare (no frame), single, clear, Acq2, AEC pre-exposure, or a non-sequence
-   acquire; the frame and then the task event. */
+   acquire; the frame (one per energy: the acquire page's dual-energy subtraction waits for them)
+   and then the task event. */
 static void DoAcquire(Detector* det)
 {
     int nFrameNo = 0;
+    int nEnergies;
     int nResult;
+    int i;
 
     pthread_mutex_lock(&g_lock);
     nResult = det->bAbort ? TASK_CANCELED : det->bForbidExp ? FPD_ERR_EXECUTE : FPD_OK;
@@ -2047,10 +2094,15 @@ static void DoAcquire(Detector* det)
     {
         nFrameNo = ++det->nFrameNo;
     }
+    nEnergies = GetInt(det, ATTR_UROM_IMAGE_ENERGY_TYPE);
     pthread_mutex_unlock(&g_lock);
-    if (nFrameNo > 0)
+    /* one frame per energy of the image energy type (bit n: energy index n + 1), at least one */
+    for (i = 0; nFrameNo > 0 && nResult == FPD_OK && i < 8; i++)
     {
-        nResult = SendFrame(det, nFrameNo, 1, 1);
+        if ((nEnergies >> i & 1) || (i == 0 && nEnergies == 0))
+        {
+            nResult = SendFrame(det, nFrameNo, i + 1, 1);
+        }
     }
     EndTask(det, nResult);
 }
@@ -2223,6 +2275,11 @@ int Create(const char* pszWorkDir, FnCallback fpCallback, int* pnDetectorID)
     SetInt(det, ATTR_HEIGHT, prod ? prod->nFullHeight : 1024);
     SetInt(det, ATTR_STATE, STATE_OFFLINE);
     SetInt(det, ATTR_CONNSTATE, CONNSTATE_BROKEN);
+    /* the firmware it left the factory with; an upgrade replaces it */
+    SetStr(det, ATTR_UROM_MAINVERSION, "1.0.0.0");
+    SetStr(det, ATTR_UROM_READVERSION, "1.0.0.0");
+    SetStr(det, ATTR_UROM_MCUVERSION, "1.0.0.0");
+    SetStr(det, ATTR_UROM_DONGLEVERSION, "1.0.0.0");
     if (IniGet(SettingsPath(), "SDK", "Authority", value, sizeof(value)))
     {
         SetInt(det, ATTR_AUTHORITY, (int)strtol(value, NULL, 0));

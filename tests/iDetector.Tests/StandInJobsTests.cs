@@ -166,6 +166,9 @@ namespace iDetector.Tests
             Run(det, events, (int)SDKCommand.ForbidOutExp);
             Assert.Equal(1, det.Invoke((int)SDKCommand.SingleAcq));
             Assert.True(events.Wait(5, 1002));
+            // A free sequence fails as the stop the page unlocks on.
+            Assert.Equal(1, det.Invoke((int)SDKCommand.FreeSequenceAcq, 0));
+            Assert.True(events.Wait(5, 1005));
             Run(det, events, (int)SDKCommand.AllowOutExp);
             Run(det, events, (int)SDKCommand.SingleAcq);
             Mgr.Destroy(det.ID);
@@ -176,12 +179,16 @@ namespace iDetector.Tests
         {
             JobEvents events = new JobEvents();
             Detector det = Connect(events);
-            // RAM write takes the edit value; reset restores what ROM holds.
+            // RAM write takes the edit values (2x2 binning halves the image); reset restores what
+            // ROM holds.
             SdkInterface.SetAttr(det.ID, 2505, 200);
+            SdkInterface.SetAttr(det.ID, (int)Enm_AttrId.Attr_UROM_BinningMode_W, (int)Enm_Binning.BIN_2X2);
             Run(det, events, 8);
             Assert.Equal(200, det.Prop_Attr_UROM_SequenceIntervalTime);
+            Assert.Equal(det.Prop_Attr_Prod_FullWidth / 2, det.Prop_Attr_Width);
             Run(det, events, 12);
             Assert.Equal(0, det.Prop_Attr_UROM_SequenceIntervalTime);
+            Assert.Equal(det.Prop_Attr_Prod_FullWidth, det.Prop_Attr_Width);
             SdkInterface.SetAttr(det.ID, 2505, 300);
             Run(det, events, 11);
             Run(det, events, 12);
@@ -197,9 +204,23 @@ namespace iDetector.Tests
             Assert.True(crc.Load(det.Prop_Attr_WorkDir + "CRCInfo.xml"));
             Assert.Equal("3.300", crc.GetSingleNoteValue("CRCInfoList/VDD_3_3V"));
 
+            // A package as FrmFileParser reads it: its main FPGA part (1.0.3.4) fits the detector's
+            // 1.0 and is then the detector's version.
             string fw = Path.GetTempFileName();
-            Run(det, events, 2008, 1, fw);
+            using (BinaryWriter w = new BinaryWriter(File.Create(fw)))
+            {
+                w.Write("IFRM".ToCharArray());
+                w.Write(new byte[378]);
+                w.Write(1);
+                w.Write(new byte[] { 0, 1, 1, 0, 3, 4 });
+                w.Write(new byte[68]);
+            }
+            FrmFileParser package = new FrmFileParser();
+            Assert.True(package.Load(fw));
+            Assert.Equal("1.0.0.0", det.Prop_Attr_UROM_MainVersion);
+            Run(det, events, 2008, package.SubFileInfo[0].ucDeviceType, fw);
             Assert.Equal(100f, det.Prop_Attr_FWUpdateProgress);
+            Assert.Equal("1.0.3.4", det.Prop_Attr_UROM_MainVersion);
             Mgr.Destroy(det.ID);
         }
 
@@ -240,10 +261,11 @@ namespace iDetector.Tests
             Run(det, events, 2026);
             XmlParser xml = new XmlParser();
             xml.LoadXml(events.Texts.Last());
-            Assert.Equal(new[] { "0", "1" }, xml.GetNodes("HistoricalImageList/item/index"));
+            Assert.Equal(new[] { "1", "2" }, xml.GetNodes("HistoricalImageList/item/index"));
 
-            Run(det, events, 2028, 1, 5);
-            Assert.Equal(new[] { 9, 1, 0, 0 }, events.Last(9));
+            // UploadImageRangeWnd's range counts from 1.
+            Run(det, events, 2028, 2, 200);
+            Assert.Equal(new[] { 9, 2, 0, 0 }, events.Last(9));
             Assert.Equal(1, events.Count(9));
             Run(det, events, 2040);
             Run(det, events, 2026);
@@ -268,6 +290,15 @@ namespace iDetector.Tests
             Assert.Equal(0, det.Invoke(3302));
             Assert.True(events.Wait(7001, 3302));
             Assert.Equal(1, det.Prop_Attr_HwTmpl_MultiEnergy_Offset_Exist);
+
+            // Two energies in the image energy type: one exposure gives a frame per energy, as the
+            // acquire page's subtraction collects them.
+            SdkInterface.SetAttr(det.ID, (int)Enm_AttrId.Attr_UROM_ImageEnergyType_W, 3);
+            Run(det, events, 8);
+            int frames = events.Count(1001);
+            Run(det, events, (int)SDKCommand.SingleAcq);
+            Assert.Equal(frames + 2, events.Count(1001));
+            Assert.Equal(2, events.Image.GetImageAttr((Enm_ImageTag)32794));
 
             // The lag/ghost map as written is read back, with its item count.
             TelmeNiaCmdParam[] w = new TelmeNiaCmdParam[2];
