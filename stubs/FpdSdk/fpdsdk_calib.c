@@ -212,8 +212,9 @@ static CalibState* CalibOf(Detector* det)
         cs->nSinceBright = 1000;
         /* the frames the detector asks for: pages divide by these */
         SetInt(det, ATTR_OFFSET_TOTAL, CAL_FRAMES);
-        SetInt(det, ATTR_GAIN_TOTAL, CAL_FRAMES);
-        SetInt(det, ATTR_DEFECT_TOTAL, CAL_FRAMES);
+        /* gain and defect: the dynamic pages take 3 groups of half light, half dark frames */
+        SetInt(det, ATTR_GAIN_TOTAL, 3 * CAL_FRAMES);
+        SetInt(det, ATTR_DEFECT_TOTAL, 3 * CAL_FRAMES);
         SetInt(det, ATTR_LAG_TOTAL, CAL_FRAMES);
         SetInt(det, ATTR_MULTIGAIN_POINTS, 1);
     }
@@ -1071,6 +1072,12 @@ static void* CalibThread(void* arg)
     cs->bStreaming = 0;
     pthread_mutex_unlock(&g_lock);
     EndTask(det, nResult);
+    if (nResult != FPD_OK && nResult != TASK_CANCELED && nCmd >= CAL_DOWNLOAD && nCmd <= CAL_HW_OFFSET)
+    {
+        /* the static mode page knows a failed file task by its SDK_CALLBACK_ERR code */
+        static const int kErrs[] = { 6404, 6403, 6405, 6406, 6407 };
+        Notify(cb, nID, EVT_TASK_FAILED, EVT_LEVEL_ERROR, "Task failed", kErrs[nCmd - CAL_DOWNLOAD], nResult, 0, NULL);
+    }
     return NULL;
 }
 
@@ -1301,6 +1308,11 @@ static int CalibInvoke(Detector* det, int nCommandID, const TelmeNiaCmdParam* pa
         {
             cs->bStreaming = 0;
         }
+        /* the dark-image defect page takes 0 as "collecting" */
+        else if (nCommandID == CAL_DARK_COLLECT)
+        {
+            *pnRet = FPD_OK;
+        }
         return 1;
     }
 
@@ -1427,9 +1439,11 @@ static int CalibInvoke(Detector* det, int nCommandID, const TelmeNiaCmdParam* pa
         }
         else if (nCommandID == CAL_LAG_ACQ)
         {
+            /* the lag page counts the light frames from 0 up to Attr_LagTotalFrames */
             cs->bStreamDark = 0;
             cs->nSelectLeft = GetInt(det, ATTR_LAG_TOTAL);
             cs->nValidAttr = ATTR_LAG_VALID;
+            SetInt(det, ATTR_LAG_VALID, 0);
         }
         if (nCommandID == CAL_ACQ_DARK && cs->nKind != CAL_LAG)
         {

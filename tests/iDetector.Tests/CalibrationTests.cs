@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Threading;
 using iDetector.Core;
 using iDetector.PopupWnds;
 using Xunit;
@@ -240,6 +241,81 @@ namespace iDetector.Tests
                 ref tags, ref coord, ref comments, ref modeCoord));
             Assert.Equal(new byte[] { 1, 0, 0 }, pixels.Select(i => System.Runtime.InteropServices.Marshal.ReadByte(tags, i)).ToArray());
             SdkInterface.CloseDefectTemplateFile(handle);
+            string workDir = det.Prop_Attr_WorkDir;
+            DetectorTests.Mgr.Destroy(det.ID);
+            Directory.Delete(workDir, true);
+        }
+
+        // The dynamic defect page on a detector set to a sequence mode as the parameter page does
+        // (ExpMode_W, ROM write): per group Acquire streams, the selection counts light frames up to
+        // half the group, the X-rays go off (1010), and the dark frames end the group.
+        [Fact]
+        public void DynamicDefectGroupsOfLightAndDarkFramesMakeTheDefectTemplate()
+        {
+            DetectorTests.Events events = new DetectorTests.Events();
+            Detector det = DetectorTests.Connect(events);
+            SdkInterface.SetAttr(det.ID, (int)Enm_AttrId.Attr_UROM_ExpMode_W, (int)Enm_ExpMode.Enm_ExpMode_SeqScan);
+            Step(events, det, 11, 4);                                       // ROM write
+            Assert.Equal((int)Enm_ExpMode.Enm_ExpMode_SeqScan, det.Prop_Attr_UROM_ExpMode);
+            Step(events, det, 3007, 4);                                     // init (AppMsg_Msg2UI_CorrectDefect)
+            int light = det.Prop_Attr_DefectTotalFrames / 3 / 2;           // as GenerateExDynamicTemplate.InitFinished
+            int dark = det.Prop_Attr_DefectTotalFrames / 3 - light;
+            Assert.True(light > 0 && dark > 0);
+            for (int group = 0; group < 3; group++)
+            {
+                Assert.Equal(1, det.Invoke(1004));                          // Acquire (CMD_Dtor_StartAcq): a sequence
+                int start = det.Prop_Attr_DefectValidFrames;
+                Assert.Equal(1, det.Invoke(3005, group, light + dark));     // select (OPT_SELECT_IMAGELIST)
+                for (int i = 0; i < 200 && det.Prop_Attr_DefectValidFrames - start < light; i++)
+                {
+                    Thread.Sleep(40);
+                }
+                det.Invoke(1010, 0);                                        // X-rays off (OPT_ACQUIRE_DARK)
+                for (int i = 0; i < 200 && det.Prop_Attr_DefectValidFrames - start < light + dark; i++)
+                {
+                    Thread.Sleep(40);
+                }
+                for (int i = 0; i < 200 && det.Prop_Attr_CurrentTask != 0; i++)
+                {
+                    Thread.Sleep(40);                                       // the sequence ends with the group
+                }
+            }
+            Assert.Equal(3 * (light + dark), det.Prop_Attr_DefectValidFrames);
+            Assert.Equal(0, det.Invoke(3410));                              // generate (CMD_Corr_GenerateDefect)
+            string dft = Path.Combine(det.Prop_Attr_WorkDir, "Correct", "Default", "defect_" + det.Prop_Attr_Width + "x" + det.Prop_Attr_Height + ".dft");
+            IntPtr handle = IntPtr.Zero, tags = IntPtr.Zero, coord = IntPtr.Zero, comments = IntPtr.Zero, modeCoord = IntPtr.Zero;
+            ushort width = 0, height = 0;
+            Assert.Equal(0, SdkInterface.OpenDefectTemplateFile(dft, ref handle, ref width, ref height, ref tags, ref coord, ref comments, ref modeCoord));
+            Assert.Equal(1, System.Runtime.InteropServices.Marshal.ReadByte(tags, 0));     // pixel 0 does not respond
+            SdkInterface.CloseDefectTemplateFile(handle);
+            string workDir = det.Prop_Attr_WorkDir;
+            DetectorTests.Mgr.Destroy(det.ID);
+            Directory.Delete(workDir, true);
+        }
+
+        // The lag page: entry, dark frames until Stop, light frames counted up to
+        // Attr_LagTotalFrames (which enables Create), the write, the exit.
+        [Fact]
+        public void LagTemplateIsWrittenAfterTheLightFramesAreCounted()
+        {
+            DetectorTests.Events events = new DetectorTests.Events();
+            Detector det = DetectorTests.Connect(events);
+            det.SubscribeCBEvent((s, nEventID, l, m, p1, p2, n, p) => ExtendDetector.NotifyEvent(nEventID, p1, p2));
+            Assert.Equal(0, ExtendDetector.SyncInvoke(det, 5205, 3000));   // Opt_Calib_LagEntry
+            Assert.Equal(1, det.Invoke(1010, 0));                           // dark (OPT_ACQUIRE_DARK)
+            Thread.Sleep(300);
+            Assert.Equal(0, ExtendDetector.SyncInvoke(det, 5207, 3000));   // Opt_Calib_LagStop
+            Thread.Sleep(200);
+            Assert.Equal(1, det.Invoke(5206));                              // Opt_Calib_LagAcq
+            for (int i = 0; i < 200 && det.Prop_Attr_LagValidFrames != det.Prop_Attr_LagTotalFrames; i++)
+            {
+                Thread.Sleep(50);
+            }
+            Assert.Equal(det.Prop_Attr_LagTotalFrames, det.Prop_Attr_LagValidFrames);
+            Assert.Equal(0, det.Invoke(5208));                              // Opt_Calib_LagWrite
+            Assert.Equal(0, ExtendDetector.SyncInvoke(det, 5209, 3000));   // Opt_Calib_LagExit
+            string lag = Path.Combine(det.Prop_Attr_WorkDir, "Correct", "Default", "lag_" + det.Prop_Attr_Width + "x" + det.Prop_Attr_Height + "_matrix.lag");
+            Assert.True(new BaseFileParser().Load(lag));
             string workDir = det.Prop_Attr_WorkDir;
             DetectorTests.Mgr.Destroy(det.ID);
             Directory.Delete(workDir, true);
