@@ -37,9 +37,9 @@
  * The session ends with the correction update after generate, the lag exit, the optimize pages'
  * restore, the end of the dark collection, or an abort (Cancel).
  * Every command answers "pending" and ends with task succeeded (4) / failed (5) / canceled (6),
- * nParam1 the command; generate and the lag write answer at once with their result, as the
- * pages take it. Registration and the energy parameters are refused (9) by products with one
- * energy.
+ * nParam1 the command; generate and the lag write answer at once with their result, and the
+ * dark collection answers 0, as the pages take it. Registration and the energy parameters are
+ * refused (9) by products with one energy.
  */
 #include <sys/stat.h>
 #include <time.h>
@@ -154,6 +154,7 @@
 #define CORRECT_DEFECT          0x100000
 #define FILE_TYPE_EXT_CONFIG    14      /* Enm_FileTypes.FILE_TYPE_EXT_CONFIG: the .icfg package */
 
+#define CAL_ERR_CANCELED        11      /* Enm_DeviceErrorCode.EDC_OP_CANCEL */
 #define CAL_FRAMES              4       /* frames of each template the detector asks for */
 #define CAL_STREAM_LIMIT        2000    /* a stream nobody stops ends after this many frames */
 #define CAL_FRAME_MS            30
@@ -627,6 +628,10 @@ static int WriteLag(Detector* det, CalibState* cs)
 
 static void StorePath(Detector* det, int nType, int nIndex, const char* pszExt, char* path, size_t size)
 {
+    /* the template pages' model files (10-13) fill the slots the lists show: gain 2, defect 4,
+       factory gain 6, factory defect 7 */
+    static const int kSlots[] = { 2, 4, 6, 7 };
+    nType = nType >= 10 && nType <= 13 ? kSlots[nType - 10] : nType;
     snprintf(path, size, "%s/FpdStore", det->szWorkDir);
     mkdir(path, 0777);
     snprintf(path, size, "%s/FpdStore/%d_%d%s", det->szWorkDir, nType, nIndex, pszExt);
@@ -970,6 +975,8 @@ static void* CalibThread(void* arg)
         {
             Notify(cb, nID, EVT_PROGRESS, EVT_LEVEL_INFO, "Offset created", nCmd, 100, 0, NULL);
         }
+        /* the offset page hears of a cancel as a failure with its cancel code */
+        nResult = nResult == TASK_CANCELED && nCmd == CAL_CREATE_OFFSET ? CAL_ERR_CANCELED : nResult;
         break;
     case CAL_DOWNLOAD:
     case CAL_DARK_DOWNLOAD:

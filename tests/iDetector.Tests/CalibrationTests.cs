@@ -193,8 +193,13 @@ namespace iDetector.Tests
             int[] pixels = { 0, 1000 * det.Prop_Attr_Width + 700, det.Prop_Attr_Width * det.Prop_Attr_Height - 1 };
             var frames = new List<ushort[]>();
             var centres = new List<int>();
+            string list = null;
             det.SubscribeCBEvent((s, nEventID, l, m, p1, p2, n, pParam) =>
             {
+                if (nEventID == 6701)   // ENM_HW_TEMPLATE_LIST, read as the static mode page reads it
+                {
+                    list = System.Runtime.InteropServices.Marshal.PtrToStringAuto(pParam);
+                }
                 if (nEventID == 6601)   // EVT_Dtor_ObtainCalibrationImage
                 {
                     TelmeNiaImage img = (TelmeNiaImage)System.Runtime.InteropServices.Marshal.PtrToStructure(pParam, typeof(TelmeNiaImage));
@@ -233,6 +238,11 @@ namespace iDetector.Tests
             }
             Assert.Equal(0, gn[0]);                             // pixel 0 does not respond
             Assert.InRange(gn[1] * (frames[4][1] - ofs[1]) / (gn[2] * (frames[4][2] - ofs[2])), 0.99, 1.01);
+
+            // the gain page's download (model gain, type 10) is the gain the static mode page lists (type 2)
+            Step(events, det, 3701, 4, 10, 3, Path.Combine(dir, "gain_" + size + ".gn"), "desc");
+            Step(events, det, 3703, 4, 2);
+            Assert.Contains("<Index>3</Index>", list);
 
             // the defect map (read as the dark-image defect page reads it) flags pixel 0 only
             IntPtr handle = IntPtr.Zero, tags = IntPtr.Zero, coord = IntPtr.Zero, comments = IntPtr.Zero, modeCoord = IntPtr.Zero;

@@ -1727,7 +1727,7 @@ namespace iDetector
 
     public static class Util
     {
-        public const int SDK_CMD_SUCCEED = 0;
+        public const int SDK_CMD_SUCCEED = 1;     // accepted: the task event follows (SDK_SUCCESS 0 is done at once)
     }
 
     public enum Enm_EventID
