@@ -11,7 +11,7 @@
  *   a little noise per frame and a few hot pixels; a few pixels are dead (no sensitivity); dark
  *   frames right after an exposure keep a decaying residual (lag). The dose (grey above dark) is
  *   the settings file's [Xray] Dose (default 10000).
- * - A dynamic session (exposure mode >= 128) streams frames on the acquire command until the
+ * - A dynamic session (exposure mode >= 128) streams frames on the start command (1004) until the
  *   selected frames are in, a stop or an abort; the selection counts the valid frames
  *   (Attr_GainValidFrames, Attr_DefectValidFrames, Attr_LagValidFrames).
  * - A defect selection keeps its frames as <workdir>/DefectTemp/<n>.raw (uint16, n counted over
@@ -1353,8 +1353,9 @@ static int CalibInvoke(Detector* det, int nCommandID, const TelmeNiaCmdParam* pa
             *pnRet = FPD_ERR_FPD_BUSY;
             return 1;
         }
-        /* a dynamic detector streams until the frames it is asked for are selected */
-        cs->bStreaming = GetInt(det, ATTR_UROM_EXPMODE) >= 128;
+        /* a dynamic detector's start streams until the frames it is asked for are selected (the
+           other acquisitions are single exposures) */
+        cs->bStreaming = nCommandID == CAL_START_ACQ && GetInt(det, ATTR_UROM_EXPMODE) >= 128;
         cs->bJoinable = !cs->bStreaming;
         cs->bStreamDark = 0;
         cs->bStop = 0;
