@@ -11,7 +11,7 @@
  *   a little noise per frame and a few hot pixels; a few pixels are dead (no sensitivity); dark
  *   frames right after an exposure keep a decaying residual (lag). The dose (grey above dark) is
  *   the settings file's [Xray] Dose (default 10000).
- * - A dynamic session (exposure mode >= 128) streams frames on the acquire command until the
+ * - A dynamic session (exposure mode >= 128) streams frames on the start command (1004) until the
  *   selected frames are in, a stop or an abort; the selection counts the valid frames
  *   (Attr_GainValidFrames, Attr_DefectValidFrames, Attr_LagValidFrames).
  * - A defect selection keeps its frames as <workdir>/DefectTemp/<n>.raw (uint16, n counted over
@@ -37,9 +37,9 @@
  * The session ends with the correction update after generate, the lag exit, the optimize pages'
  * restore, the end of the dark collection, or an abort (Cancel).
  * Every command answers "pending" and ends with task succeeded (4) / failed (5) / canceled (6),
- * nParam1 the command; generate and the lag write answer at once with their result, as the
- * pages take it. Registration and the energy parameters are refused (9) by products with one
- * energy.
+ * nParam1 the command; generate and the lag write answer at once with their result, and the
+ * dark collection answers 0, as the pages take it. Registration and the energy parameters are
+ * refused (9) by products with one energy.
  */
 #include <sys/stat.h>
 #include <time.h>
@@ -154,6 +154,7 @@
 #define CORRECT_DEFECT          0x100000
 #define FILE_TYPE_EXT_CONFIG    14      /* Enm_FileTypes.FILE_TYPE_EXT_CONFIG: the .icfg package */
 
+#define CAL_ERR_CANCELED        11      /* Enm_DeviceErrorCode.EDC_OP_CANCEL */
 #define CAL_FRAMES              4       /* frames of each template the detector asks for */
 #define CAL_STREAM_LIMIT        2000    /* a stream nobody stops ends after this many frames */
 #define CAL_FRAME_MS            30
@@ -212,8 +213,9 @@ static CalibState* CalibOf(Detector* det)
         cs->nSinceBright = 1000;
         /* the frames the detector asks for: pages divide by these */
         SetInt(det, ATTR_OFFSET_TOTAL, CAL_FRAMES);
-        SetInt(det, ATTR_GAIN_TOTAL, CAL_FRAMES);
-        SetInt(det, ATTR_DEFECT_TOTAL, CAL_FRAMES);
+        /* gain and defect: the dynamic pages take 3 groups of half light, half dark frames */
+        SetInt(det, ATTR_GAIN_TOTAL, 3 * CAL_FRAMES);
+        SetInt(det, ATTR_DEFECT_TOTAL, 3 * CAL_FRAMES);
         SetInt(det, ATTR_LAG_TOTAL, CAL_FRAMES);
         SetInt(det, ATTR_MULTIGAIN_POINTS, 1);
     }
@@ -626,6 +628,10 @@ static int WriteLag(Detector* det, CalibState* cs)
 
 static void StorePath(Detector* det, int nType, int nIndex, const char* pszExt, char* path, size_t size)
 {
+    /* the template pages' model files (10-13) fill the slots the lists show: gain 2, defect 4,
+       factory gain 6, factory defect 7 */
+    static const int kSlots[] = { 2, 4, 6, 7 };
+    nType = nType >= 10 && nType <= 13 ? kSlots[nType - 10] : nType;
     snprintf(path, size, "%s/FpdStore", det->szWorkDir);
     mkdir(path, 0777);
     snprintf(path, size, "%s/FpdStore/%d_%d%s", det->szWorkDir, nType, nIndex, pszExt);
@@ -969,6 +975,8 @@ static void* CalibThread(void* arg)
         {
             Notify(cb, nID, EVT_PROGRESS, EVT_LEVEL_INFO, "Offset created", nCmd, 100, 0, NULL);
         }
+        /* the offset page hears of a cancel as a failure with its cancel code */
+        nResult = nResult == TASK_CANCELED && nCmd == CAL_CREATE_OFFSET ? CAL_ERR_CANCELED : nResult;
         break;
     case CAL_DOWNLOAD:
     case CAL_DARK_DOWNLOAD:
@@ -1071,6 +1079,12 @@ static void* CalibThread(void* arg)
     cs->bStreaming = 0;
     pthread_mutex_unlock(&g_lock);
     EndTask(det, nResult);
+    if (nResult != FPD_OK && nResult != TASK_CANCELED && nCmd >= CAL_DOWNLOAD && nCmd <= CAL_HW_OFFSET)
+    {
+        /* the static mode page knows a failed file task by its SDK_CALLBACK_ERR code */
+        static const int kErrs[] = { 6404, 6403, 6405, 6406, 6407 };
+        Notify(cb, nID, EVT_TASK_FAILED, EVT_LEVEL_ERROR, "Task failed", kErrs[nCmd - CAL_DOWNLOAD], nResult, 0, NULL);
+    }
     return NULL;
 }
 
@@ -1301,6 +1315,11 @@ static int CalibInvoke(Detector* det, int nCommandID, const TelmeNiaCmdParam* pa
         {
             cs->bStreaming = 0;
         }
+        /* the dark-image defect page takes 0 as "collecting" */
+        else if (nCommandID == CAL_DARK_COLLECT)
+        {
+            *pnRet = FPD_OK;
+        }
         return 1;
     }
 
@@ -1334,8 +1353,9 @@ static int CalibInvoke(Detector* det, int nCommandID, const TelmeNiaCmdParam* pa
             *pnRet = FPD_ERR_FPD_BUSY;
             return 1;
         }
-        /* a dynamic detector streams until the frames it is asked for are selected */
-        cs->bStreaming = GetInt(det, ATTR_UROM_EXPMODE) >= 128;
+        /* a dynamic detector's start streams until the frames it is asked for are selected (the
+           other acquisitions are single exposures) */
+        cs->bStreaming = nCommandID == CAL_START_ACQ && GetInt(det, ATTR_UROM_EXPMODE) >= 128;
         cs->bJoinable = !cs->bStreaming;
         cs->bStreamDark = 0;
         cs->bStop = 0;
@@ -1427,9 +1447,11 @@ static int CalibInvoke(Detector* det, int nCommandID, const TelmeNiaCmdParam* pa
         }
         else if (nCommandID == CAL_LAG_ACQ)
         {
+            /* the lag page counts the light frames from 0 up to Attr_LagTotalFrames */
             cs->bStreamDark = 0;
             cs->nSelectLeft = GetInt(det, ATTR_LAG_TOTAL);
             cs->nValidAttr = ATTR_LAG_VALID;
+            SetInt(det, ATTR_LAG_VALID, 0);
         }
         if (nCommandID == CAL_ACQ_DARK && cs->nKind != CAL_LAG)
         {
