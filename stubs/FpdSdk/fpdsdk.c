@@ -1277,10 +1277,12 @@ static float GetFloat(Detector* det, int nAttrID)
 }
 
 /* The attribute an edit attribute belongs to: its name without "_SetVal" (or "_W_SetVal"), or
-   without a trailing "_W" (3502 -> 3002, 8039 -> 8038, 8006 -> 8005, 2505 -> 2018); -1 if none. */
+   without a trailing "_W", or with "_R_GetVal" for "_W_SetVal" (3502 -> 3002, 8039 -> 8038,
+   8006 -> 8005, 2505 -> 2018, 8145 -> 8144); -1 if none. */
 static int PairOf(int idx)
 {
-    static const char* cuts[] = { "_SetVal", "_W_SetVal", "_W" };
+    static const char* cuts[] = { "_SetVal", "_W_SetVal", "_W", "_W_SetVal" };
+    static const char* adds[] = { "", "", "", "_R_GetVal" };
     const char* name = g_attrs[idx].pszName;
     size_t len = strlen(name);
     size_t i;
@@ -1288,12 +1290,12 @@ static int PairOf(int idx)
     for (i = 0; i < sizeof(cuts) / sizeof(cuts[0]); i++)
     {
         char buf[128];
-        const char* at = i < 2 ? strstr(name, cuts[i]) : (len > 2 && strcmp(name + len - 2, "_W") == 0 ? name + len - 2 : NULL);
+        const char* at = i != 2 ? strstr(name, cuts[i]) : (len > 2 && strcmp(name + len - 2, "_W") == 0 ? name + len - 2 : NULL);
         if (at == NULL)
         {
             continue;
         }
-        snprintf(buf, sizeof(buf), "%.*s%s", (int)(at - name), name, at + strlen(cuts[i]));
+        snprintf(buf, sizeof(buf), "%.*s%s%s", (int)(at - name), name, adds[i], at + strlen(cuts[i]));
         for (j = 0; j < ATTR_COUNT; j++)
         {
             if (strcmp(g_attrs[j].pszName, buf) == 0)

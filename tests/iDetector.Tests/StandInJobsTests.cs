@@ -329,10 +329,12 @@ namespace iDetector.Tests
             Detector det = Connect(events);
             SdkInterface.SetAttr(det.ID, SdkInterface.Attr_FROM_SerialNo_W_SetVal, "DT0001A");
             SdkInterface.SetAttr(det.ID, SdkInterface.Attr_FROM_TriggerMode_W_SetVal, 3);
+            SdkInterface.SetAttr(det.ID, SdkInterface.Attr_FROM_AutoWakeUpTime_W_SetVal, 30);
             Assert.Equal(1, SdkInterface.Invoke(det.ID, SdkInterface.Srv_FROM_Write, null, 0));
             Assert.True(events.Wait(SdkInterface.Evt_FROM_CmdOk, SdkInterface.Srv_FROM_Write));
             Assert.Equal("DT0001A", det.Prop_Attr_FROM_SerialNo_W);
             Assert.Equal(3, det.Prop_Attr_FROM_TriggerMode_W);
+            Assert.Equal(30, SdkInterface.GetAttrInt(det.ID, SdkInterface.Attr_FROM_AutoWakeUpTime_R_GetVal));
 
             SdkInterface.SetAttr(det.ID, SdkInterface.Attr_FROM_TriggerMode_W_SetVal, 5);
             Assert.Equal(1, SdkInterface.Invoke(det.ID, SdkInterface.Srv_FROM_Read, null, 0));
