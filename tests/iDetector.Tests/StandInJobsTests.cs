@@ -171,6 +171,16 @@ namespace iDetector.Tests
             Assert.True(events.Wait(5, 1005));
             Run(det, events, (int)SDKCommand.AllowOutExp);
             Run(det, events, (int)SDKCommand.SingleAcq);
+
+            // The acquire page's other buttons: pending, then their task event.
+            foreach (int cmd in new[] { 1001, 1003, 1006, 1016, 1018, 1017, 1028 })
+            {
+                Run(det, events, cmd);
+            }
+            Assert.Equal(4, events.Count(1001));    // single, clear, Acq2 and AEC; prepare takes none
+            Assert.Equal(1, det.Prop_Attr_FsmState);
+            Run(det, events, (int)SDKCommand.EnableReverseImageTransfer, 1);
+            Assert.Equal(1, det.Prop_Cfg_RetransferImageEnable);
             Mgr.Destroy(det.ID);
         }
 
@@ -198,6 +208,13 @@ namespace iDetector.Tests
             Assert.Equal(900f, det.Prop_Attr_RdResult_RiskA_Shock_Threshold);
             Run(det, events, 27);
             Assert.Equal(1, events.Count(7));
+            // The page's other buttons and sensor rows: pending, then their task event.
+            foreach (int cmd in new[] { 9, 10, 15, 16, 24, 25, 26, 28, 29, 2010, 2011, 2016, 2017, 2039 })
+            {
+                Run(det, events, cmd);
+            }
+            Assert.Contains("SN=DT0001", File.ReadAllText(det.Prop_Attr_WorkDir + "DetectorLog.txt"));
+            Assert.Equal(25f, det.Prop_Attr_RdResult_T1);   // no frames taken yet: the panel is cold
 
             Run(det, events, 10001);
             XmlParser crc = new XmlParser();
@@ -319,6 +336,18 @@ namespace iDetector.Tests
             Marshal.FreeHGlobal(w[1].blc.pData);
             Marshal.FreeHGlobal(r[0].blc.pData);
             Marshal.FreeHGlobal(r[1].blc.pData);
+
+            // Licence data as written; the stitching frames taken since the start.
+            Assert.Equal(0, det.Invoke(3603, 77));
+            Assert.Equal(0, det.Invoke(3604));
+            Assert.True(events.Wait(5705));
+            Assert.Equal(77, events.Last(5705)[1]);
+            Assert.Equal(0, det.Invoke(7101, 10, 2, 0, 0, 0));
+            Assert.Equal(0, det.Invoke(7102, 100));
+            Assert.True(events.Wait(1001, -1, frames + 3));
+            Assert.Equal(0, det.Invoke(7104, 0));
+            Assert.True(events.Wait(4201));
+            Assert.Equal(1, events.Last(4201)[2]);
             Mgr.Destroy(det.ID);
         }
 
