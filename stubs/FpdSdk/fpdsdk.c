@@ -1584,6 +1584,16 @@ static int WriteWorkFile(Detector* det, const char* pszName, const char* pszText
     return bOk ? FPD_OK : FPD_ERR_EXECUTE;
 }
 
+/* A task whose window waits for no task event: the detector is free before its answer goes out,
+   so the window's next command is taken at once. */
+static void FreeTask(Detector* det)
+{
+    pthread_mutex_lock(&g_lock);
+    det->bBusy = 0;
+    SetInt(det, ATTR_CURRENTTASK, 0);
+    pthread_mutex_unlock(&g_lock);
+}
+
 /*
  * The commands of the acquire page's state buttons, the configuration page, the Wi-Fi page, the
  * image history and the popup windows: each changes the detector's state and sends the events
@@ -1881,24 +1891,31 @@ static int DoCommand(Detector* det, int nCmd)
     case CMD_DE_SELECT:
     case CMD_DE_GEN_OFFSET:
     case CMD_DE_QUIT:
+        FreeTask(det);
         Notify(cb, nID, EVT_MESSAGE_TRANSFER, EVT_LEVEL_INFO, "Dual energy", nCmd, 0, 0, NULL);
         return TASK_QUIET;
     case CMD_QUERY_LAST_IMAGE_ID:
+        FreeTask(det);
         Notify(cb, nID, EVT_QUERY_IMAGE_ID, EVT_LEVEL_INFO, "Last image ID", nVal1, 0, 0, NULL);
         return TASK_QUIET;
     case CMD_QUERY_LAST_IMAGE:
+        FreeTask(det);
         SendFrame(det, p[0], 1, 0);
         return TASK_QUIET;
     case CMD_READ_LICENSE_DATA:
+        FreeTask(det);
         Notify(cb, nID, EVT_QUERY_LICENSE_DATA, EVT_LEVEL_INFO, "License data", nVal1, 0, 0, NULL);
         return TASK_QUIET;
     case CMD_READ_CUSTOM_ROM:
+        FreeTask(det);
         Notify(cb, nID, EVT_QUERY_CUSTOM_ROM, EVT_LEVEL_INFO, "Custom ROM", 0, 0, (int)len, rom);
         return TASK_QUIET;
     case CMD_STITCHING_ACQ_ONCE:
+        FreeTask(det);
         SendFrame(det, nVal1, 1, 1);
         return TASK_QUIET;
     case CMD_STITCHING_RETRIEVE:
+        FreeTask(det);
         Notify(cb, nID, EVT_STITCH_DOWNLOAD_READY, EVT_LEVEL_INFO, "Stitching images ready", nVal1, nVal2, 0, NULL);
         return TASK_QUIET;
     default:
@@ -2180,12 +2197,7 @@ static void* TaskThread(void* arg)
         if (nResult != TASK_QUIET)
         {
             EndTask(det, nResult);
-            break;
         }
-        pthread_mutex_lock(&g_lock);
-        det->bBusy = 0;
-        SetInt(det, ATTR_CURRENTTASK, 0);
-        pthread_mutex_unlock(&g_lock);
         break;
     }
     return NULL;
