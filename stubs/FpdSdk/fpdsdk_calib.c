@@ -85,8 +85,8 @@
 #define CAL_HW_OFFSET           3705    /* EM_DETECTOR_FUNC.DETECTOR_FUNC_UPDATE_OFFSET, SDK_INTERFACE.SDK_UPDATE_HW_OFFSET_TEMPLATE */
 #define CAL_FREQ_COEFF          3706    /* EM_DETECTOR_FUNC.DETECTOR_FUNC_UPDATE_FREQCOEFF, SDK_INTERFACE.SDK_HW_AEC_UPDATE_FREQ_COEFF */
 #define CAL_EXPODYN_RECOVERY    3707    /* EM_DETECTOR_FUNC.DETECTOR_FUNC_EXPODYNAMIC_RECOVERY */
-#define CAL_CREATE_OFFSET       5005
-#define CAL_LOAD_DEFECT_FILE    5302    /* AttrID.FPD_ATTR_ID_LOAD_TEMPORARY_DEFECT_FILE (folder, index) */    /* Enm_InvokeActionCode.ICode_Correct_CreateOfstWithDynDefs */
+#define CAL_CREATE_OFFSET       5005    /* Enm_InvokeActionCode.ICode_Correct_CreateOfstWithDynDefs */
+#define CAL_LOAD_DEFECT_FILE    5302    /* AttrID.FPD_ATTR_ID_LOAD_TEMPORARY_DEFECT_FILE (folder, index) */
 #define CAL_INIT_GRID           5101    /* Enm_MsgID.AppMsg_Msg2UI_CorrectGrid */
 #define CAL_LAG_ENTRY           5205    /* Enm_Operation.Opt_Calib_LagEntry */
 #define CAL_LAG_ACQ             5206    /* Enm_Operation.Opt_Calib_LagAcq */

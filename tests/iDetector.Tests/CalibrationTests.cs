@@ -134,6 +134,7 @@ namespace iDetector.Tests
             Assert.Equal(new[] { "Offset", "Gain", "Defect", "Lag", "ModelG", "ModelD", "FactoryModelG", "FactoryModelD" },
                 new[] { 1, 2, 4, 5, 10, 11, 12, 13 }.Select(t => ((Enm_FileTypes)t).ToString().Remove(0, "Enm_File_".Length)));
             Assert.Equal(new[] { "Manual", "AEC" }, new[] { 0, 1 }.Select(m => ((Enm_ExpMode)m).ToString().Replace("Enm_ExpMode_", "")));
+            Assert.Equal("ZOOM_0", ((Enm_Zoom)0).ToString());                     // EditAppModeWnd shows the mode's zoom
         }
 
         [Fact]
@@ -159,18 +160,47 @@ namespace iDetector.Tests
                     SDK_CALLBACK_TASK.TASK_HW_AEC_UPDATE_FREQ_COEFF, SDK_CALLBACK_TASK.TASK_GET_SUBSET_STATUS }.Select(t => (int)t));
         }
 
+        // The dark-image defect page: SyncInvoke switches the correction option with its argument
+        // (off, then back), the dark frames come as plain images until the page's handler stops
+        // them, and the defect map is made from them.
         [Fact]
-        public void SyncInvokeSendsTheCommandsArguments()
+        public void DarkImageDefectPageCollectsWithTheCorrectionOffAndRestoresIt()
         {
-            string dir = NewDir();
-            File.WriteAllText(Path.Combine(dir, "config.ini"), "[System]\nCfg_ProductNo=3\nCfg_SN=CAL0001\n");
-            FpdMgr mgr = new FpdMgr();
-            int id = 0;
-            Assert.Equal(0, mgr.Create(dir + Path.DirectorySeparatorChar, ref id));
-            Detector det = mgr.FindDetector(id);
-            Assert.Equal(0, ExtendDetector.SyncInvoke(det, (int)Enm_InvokeAction.ACT_SETLOGLEVEL, 3000, 4));
-            Assert.Equal(4, det.Prop_Cfg_LogLevel);
-            mgr.Destroy(id);
+            DetectorTests.Events events = new DetectorTests.Events();
+            Detector det = DetectorTests.Connect(events);
+            int pixels = det.Prop_Attr_Width * det.Prop_Attr_Height;
+            short[] dark = new short[3 * pixels];
+            int left = 3;
+            det.SubscribeCBEvent((s, nEventID, l, m, p1, p2, n, p) =>
+            {
+                ExtendDetector.NotifyEvent(nEventID, p1, p2);
+                if (nEventID == 1001 && left > 0)                                  // SdkCallbackEventImage
+                {
+                    TelmeNiaImage img = (TelmeNiaImage)System.Runtime.InteropServices.Marshal.PtrToStructure(p, typeof(TelmeNiaImage));
+                    System.Runtime.InteropServices.Marshal.Copy(img.pData, dark, (3 - left) * pixels, pixels);
+                    if (--left == 0)
+                    {
+                        det.Invoke(6905);                                           // SdkCallbackEventStopCollect
+                    }
+                }
+            });
+            int option = det.Prop_Attr_CurrentCorrectOption | 0x10000;
+            Assert.Equal(0, ExtendDetector.SyncInvoke(det, 6901, 3000, option));   // SdkCallbackEventCalibOpProcess
+            Assert.Equal(option, det.Prop_Attr_CurrentCorrectOption);
+            Assert.Equal(0, ExtendDetector.SyncInvoke(det, 6901, 3000, 0));        // PushbackContext: SETTINGS_MODE_NORMAL
+            Assert.Equal(0, det.Prop_Attr_CurrentCorrectOption);
+            Assert.Equal(0, det.Invoke(6904, 0));                                   // SdkCallbackEventStartCollectOffsetImage
+            for (int i = 0; i < 200 && (left > 0 || det.Prop_Attr_CurrentTask != 0); i++)
+            {
+                Thread.Sleep(40);
+            }
+            byte[] map = SpliceCorrect.CrateDefectByDarkImage(new FindDefectSdkParams { nImageWidth = det.Prop_Attr_Width, nImageHeight = det.Prop_Attr_Height }, null, dark);
+            Assert.Equal(new byte[] { 1, 0 }, new[] { map[0], map[1] });           // pixel 0 is hot
+            Assert.Equal(0, ExtendDetector.SyncInvoke(det, 6901, 3000, option));   // PopbackContext
+            Assert.Equal(option, det.Prop_Attr_CurrentCorrectOption);
+            string workDir = det.Prop_Attr_WorkDir;
+            DetectorTests.Mgr.Destroy(det.ID);
+            Directory.Delete(workDir, true);
         }
 
         // ---------- the SDK stand-in's calibration commands (issue 21, item 10) ----------

@@ -44,7 +44,7 @@ namespace iDetector.CustomizedControl
     {
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            return value is int && (int)value == (int)Enm_DetectorState.Enm_State_Ready;
+            return value is int && (int)value == (int)Enm_DetectorState.Enm_State_Idle;
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)

@@ -236,7 +236,7 @@ namespace iDetector
 
                 // Zoom and ROI are always written as zoom disabled and the full sensor frame
                 // (0..width-1, 0..height-1), whatever the read-only Zoom and ROI fields show.
-                Instance.Prop_Attr_AcqParam_Zoom_W = (int)Enm_Zoom.EN_ZOOM_Disable;
+                Instance.Prop_Attr_AcqParam_Zoom_W = (int)Enm_Zoom.ZOOM_0;
                 Instance.Prop_Attr_AcqParam_ROIColStartPos_W = 0;
                 Instance.Prop_Attr_AcqParam_ROIColEndPos_W = Instance.Prop_Attr_Prod_FullWidth - 1;
                 Instance.Prop_Attr_AcqParam_ROIRowStartPos_W = 0;

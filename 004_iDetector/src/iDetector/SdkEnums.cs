@@ -1639,7 +1639,6 @@ namespace iDetector
         DS_WAKEUP = 3,
         DS_OPERATION = 4,
         Enm_State_Idle = 1,
-        Enm_State_Ready = 1,
     }
 
     public enum Enm_State
@@ -2004,7 +2003,6 @@ namespace iDetector
     public enum Enm_Zoom
     {
         ZOOM_0 = 0,
-        EN_ZOOM_Disable = 0,
         ZOOM_1X1 = 1,
         ZOOM_8 = 8,
         ZOOM_9 = 9,
