@@ -24,7 +24,8 @@
  *   response), grid_WxH.grd (float: pixel response / mean response), lag_WxH_matrix.lag (float:
  *   residual / response), each after the 1024-byte header of CalibFileHeaders.cs (byte order
  *   0x4949, creation time, file type); defect_WxH.dft in the defect template format of
- *   fpdsdk.c (pixels whose response or dark level is outside the limits). A factory init makes
+ *   fpdsdk.c (pixels whose response or dark level is outside the limits; from groups of light
+ *   and dark frames the gain too, as the gain&defect page takes both). A factory init makes
  *   gain_WxH.fac.gn and factory_defect_WxH.dft (in Correct/Default, as the pages look for them).
  * - The detector's correction file store is <workdir>/FpdStore/: download copies a file there
  *   (<type>_<index>.bin and its description), upload copies it back, select marks the active
@@ -1220,7 +1221,9 @@ static int CalibGenerate(Detector* det, CalibState* cs, int nCmd)
         nRet = WriteLag(det, cs);
         break;
     default:
-        nRet = WriteDefect(det, cs);
+        /* groups of light and dark frames (the gain&defect page) make the gain as well */
+        nRet = nCmd == CAL_GEN_DEFECT && cs->nDark > 0 ? WriteGain(det, cs, 0) : FPD_OK;
+        nRet = nRet == FPD_OK ? WriteDefect(det, cs) : nRet;
         break;
     }
     pthread_mutex_lock(&g_lock);

@@ -288,9 +288,10 @@ namespace iDetector.Tests
             Directory.Delete(workDir, true);
         }
 
-        // The dynamic defect page on a detector set to a sequence mode as the parameter page does
-        // (ExpMode_W, ROM write): per group Acquire streams, the selection counts light frames up to
-        // half the group, the X-rays go off (1010), and the dark frames end the group.
+        // The dynamic defect and gain&defect pages on a detector set to a sequence mode as the
+        // parameter page does (ExpMode_W, ROM write): per group Acquire streams, the selection counts
+        // light frames up to half the group, the X-rays go off (1010), and the dark frames end the
+        // group; the generation makes the defect map and the gain.
         [Fact]
         public void DynamicDefectGroupsOfLightAndDarkFramesMakeTheDefectTemplate()
         {
@@ -330,6 +331,7 @@ namespace iDetector.Tests
             Assert.Equal(0, SdkInterface.OpenDefectTemplateFile(dft, ref handle, ref width, ref height, ref tags, ref coord, ref comments, ref modeCoord));
             Assert.Equal(1, System.Runtime.InteropServices.Marshal.ReadByte(tags, 0));     // pixel 0 does not respond
             SdkInterface.CloseDefectTemplateFile(handle);
+            Assert.True(new BaseFileParser().Load(dft.Replace("defect_", "gain_").Replace(".dft", ".gn")));
             string workDir = det.Prop_Attr_WorkDir;
             DetectorTests.Mgr.Destroy(det.ID);
             Directory.Delete(workDir, true);
