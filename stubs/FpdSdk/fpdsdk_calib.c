@@ -24,7 +24,8 @@
  *   response), grid_WxH.grd (float: pixel response / mean response), lag_WxH_matrix.lag (float:
  *   residual / response), each after the 1024-byte header of CalibFileHeaders.cs (byte order
  *   0x4949, creation time, file type); defect_WxH.dft in the defect template format of
- *   fpdsdk.c (pixels whose response or dark level is outside the limits). A factory init makes
+ *   fpdsdk.c (pixels whose response or dark level is outside the limits; from groups of light
+ *   and dark frames the gain too, as the gain&defect page takes both). A factory init makes
  *   gain_WxH.fac.gn and factory_defect_WxH.dft (in Correct/Default, as the pages look for them).
  * - The detector's correction file store is <workdir>/FpdStore/: download copies a file there
  *   (<type>_<index>.bin and its description), upload copies it back, select marks the active
@@ -85,8 +86,8 @@
 #define CAL_HW_OFFSET           3705    /* EM_DETECTOR_FUNC.DETECTOR_FUNC_UPDATE_OFFSET, SDK_INTERFACE.SDK_UPDATE_HW_OFFSET_TEMPLATE */
 #define CAL_FREQ_COEFF          3706    /* EM_DETECTOR_FUNC.DETECTOR_FUNC_UPDATE_FREQCOEFF, SDK_INTERFACE.SDK_HW_AEC_UPDATE_FREQ_COEFF */
 #define CAL_EXPODYN_RECOVERY    3707    /* EM_DETECTOR_FUNC.DETECTOR_FUNC_EXPODYNAMIC_RECOVERY */
-#define CAL_CREATE_OFFSET       5005
-#define CAL_LOAD_DEFECT_FILE    5302    /* AttrID.FPD_ATTR_ID_LOAD_TEMPORARY_DEFECT_FILE (folder, index) */    /* Enm_InvokeActionCode.ICode_Correct_CreateOfstWithDynDefs */
+#define CAL_CREATE_OFFSET       5005    /* Enm_InvokeActionCode.ICode_Correct_CreateOfstWithDynDefs */
+#define CAL_LOAD_DEFECT_FILE    5302    /* AttrID.FPD_ATTR_ID_LOAD_TEMPORARY_DEFECT_FILE (folder, index) */
 #define CAL_INIT_GRID           5101    /* Enm_MsgID.AppMsg_Msg2UI_CorrectGrid */
 #define CAL_LAG_ENTRY           5205    /* Enm_Operation.Opt_Calib_LagEntry */
 #define CAL_LAG_ACQ             5206    /* Enm_Operation.Opt_Calib_LagAcq */
@@ -1220,7 +1221,9 @@ static int CalibGenerate(Detector* det, CalibState* cs, int nCmd)
         nRet = WriteLag(det, cs);
         break;
     default:
-        nRet = WriteDefect(det, cs);
+        /* groups of light and dark frames (the gain&defect page) make the gain as well */
+        nRet = nCmd == CAL_GEN_DEFECT && cs->nDark > 0 ? WriteGain(det, cs, 0) : FPD_OK;
+        nRet = nRet == FPD_OK ? WriteDefect(det, cs) : nRet;
         break;
     }
     pthread_mutex_lock(&g_lock);

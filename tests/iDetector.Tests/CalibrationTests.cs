@@ -134,6 +134,7 @@ namespace iDetector.Tests
             Assert.Equal(new[] { "Offset", "Gain", "Defect", "Lag", "ModelG", "ModelD", "FactoryModelG", "FactoryModelD" },
                 new[] { 1, 2, 4, 5, 10, 11, 12, 13 }.Select(t => ((Enm_FileTypes)t).ToString().Remove(0, "Enm_File_".Length)));
             Assert.Equal(new[] { "Manual", "AEC" }, new[] { 0, 1 }.Select(m => ((Enm_ExpMode)m).ToString().Replace("Enm_ExpMode_", "")));
+            Assert.Equal("ZOOM_0", ((Enm_Zoom)0).ToString());                     // EditAppModeWnd shows the mode's zoom
         }
 
         [Fact]
@@ -159,18 +160,47 @@ namespace iDetector.Tests
                     SDK_CALLBACK_TASK.TASK_HW_AEC_UPDATE_FREQ_COEFF, SDK_CALLBACK_TASK.TASK_GET_SUBSET_STATUS }.Select(t => (int)t));
         }
 
+        // The dark-image defect page: SyncInvoke switches the correction option with its argument
+        // (off, then back), the dark frames come as plain images until the page's handler stops
+        // them, and the defect map is made from them.
         [Fact]
-        public void SyncInvokeSendsTheCommandsArguments()
+        public void DarkImageDefectPageCollectsWithTheCorrectionOffAndRestoresIt()
         {
-            string dir = NewDir();
-            File.WriteAllText(Path.Combine(dir, "config.ini"), "[System]\nCfg_ProductNo=3\nCfg_SN=CAL0001\n");
-            FpdMgr mgr = new FpdMgr();
-            int id = 0;
-            Assert.Equal(0, mgr.Create(dir + Path.DirectorySeparatorChar, ref id));
-            Detector det = mgr.FindDetector(id);
-            Assert.Equal(0, ExtendDetector.SyncInvoke(det, (int)Enm_InvokeAction.ACT_SETLOGLEVEL, 3000, 4));
-            Assert.Equal(4, det.Prop_Cfg_LogLevel);
-            mgr.Destroy(id);
+            DetectorTests.Events events = new DetectorTests.Events();
+            Detector det = DetectorTests.Connect(events);
+            int pixels = det.Prop_Attr_Width * det.Prop_Attr_Height;
+            short[] dark = new short[3 * pixels];
+            int left = 3;
+            det.SubscribeCBEvent((s, nEventID, l, m, p1, p2, n, p) =>
+            {
+                ExtendDetector.NotifyEvent(nEventID, p1, p2);
+                if (nEventID == 1001 && left > 0)                                  // SdkCallbackEventImage
+                {
+                    TelmeNiaImage img = (TelmeNiaImage)System.Runtime.InteropServices.Marshal.PtrToStructure(p, typeof(TelmeNiaImage));
+                    System.Runtime.InteropServices.Marshal.Copy(img.pData, dark, (3 - left) * pixels, pixels);
+                    if (--left == 0)
+                    {
+                        det.Invoke(6905);                                           // SdkCallbackEventStopCollect
+                    }
+                }
+            });
+            int option = det.Prop_Attr_CurrentCorrectOption | 0x10000;
+            Assert.Equal(0, ExtendDetector.SyncInvoke(det, 6901, 3000, option));   // SdkCallbackEventCalibOpProcess
+            Assert.Equal(option, det.Prop_Attr_CurrentCorrectOption);
+            Assert.Equal(0, ExtendDetector.SyncInvoke(det, 6901, 3000, 0));        // PushbackContext: SETTINGS_MODE_NORMAL
+            Assert.Equal(0, det.Prop_Attr_CurrentCorrectOption);
+            Assert.Equal(0, det.Invoke(6904, 0));                                   // SdkCallbackEventStartCollectOffsetImage
+            for (int i = 0; i < 200 && (left > 0 || det.Prop_Attr_CurrentTask != 0); i++)
+            {
+                Thread.Sleep(40);
+            }
+            byte[] map = SpliceCorrect.CrateDefectByDarkImage(new FindDefectSdkParams { nImageWidth = det.Prop_Attr_Width, nImageHeight = det.Prop_Attr_Height }, null, dark);
+            Assert.Equal(new byte[] { 1, 0 }, new[] { map[0], map[1] });           // pixel 0 is hot
+            Assert.Equal(0, ExtendDetector.SyncInvoke(det, 6901, 3000, option));   // PopbackContext
+            Assert.Equal(option, det.Prop_Attr_CurrentCorrectOption);
+            string workDir = det.Prop_Attr_WorkDir;
+            DetectorTests.Mgr.Destroy(det.ID);
+            Directory.Delete(workDir, true);
         }
 
         // ---------- the SDK stand-in's calibration commands (issue 21, item 10) ----------
@@ -258,9 +288,10 @@ namespace iDetector.Tests
             Directory.Delete(workDir, true);
         }
 
-        // The dynamic defect page on a detector set to a sequence mode as the parameter page does
-        // (ExpMode_W, ROM write): per group Acquire streams, the selection counts light frames up to
-        // half the group, the X-rays go off (1010), and the dark frames end the group.
+        // The dynamic defect and gain&defect pages on a detector set to a sequence mode as the
+        // parameter page does (ExpMode_W, ROM write): per group Acquire streams, the selection counts
+        // light frames up to half the group, the X-rays go off (1010), and the dark frames end the
+        // group; the generation makes the defect map and the gain.
         [Fact]
         public void DynamicDefectGroupsOfLightAndDarkFramesMakeTheDefectTemplate()
         {
@@ -300,6 +331,7 @@ namespace iDetector.Tests
             Assert.Equal(0, SdkInterface.OpenDefectTemplateFile(dft, ref handle, ref width, ref height, ref tags, ref coord, ref comments, ref modeCoord));
             Assert.Equal(1, System.Runtime.InteropServices.Marshal.ReadByte(tags, 0));     // pixel 0 does not respond
             SdkInterface.CloseDefectTemplateFile(handle);
+            Assert.True(new BaseFileParser().Load(dft.Replace("defect_", "gain_").Replace(".dft", ".gn")));
             string workDir = det.Prop_Attr_WorkDir;
             DetectorTests.Mgr.Destroy(det.ID);
             Directory.Delete(workDir, true);
