@@ -1391,6 +1391,34 @@ static int IsSequenceTask(Detector* det)
         || det->nTaskCmd == CMD_ACQUIRE);
 }
 
+/* Reports a frame with the tags the pages read (frame number, energy index, centre-region
+   average). The image is valid only during the callback. */
+static void NotifyImage(FnCallback cb, int nID, int nEventID, const char* pszMsg, unsigned short* pixels,
+                        int nWidth, int nHeight, int nFrameNo, int nEnergy, int nCenterAverage)
+{
+    TelmeNiaImage image;
+    TelmeNiaVariantMapItem tags[3];
+    memset(tags, 0, sizeof(tags));
+    tags[0].nMapKey = TAG_CURRENT_FRAME_NO;
+    tags[0].varMapVal.vt = VT_INT;
+    tags[0].varMapVal.val.nVal = nFrameNo;
+    tags[1].nMapKey = TAG_ENERGY_INDEX;
+    tags[1].varMapVal.vt = VT_INT;
+    tags[1].varMapVal.val.nVal = nEnergy;
+    tags[2].nMapKey = TAG_CENTER_AVERAGE;
+    tags[2].varMapVal.vt = VT_INT;
+    tags[2].varMapVal.val.nVal = nCenterAverage;
+
+    memset(&image, 0, sizeof(image));
+    image.nWidth = nWidth;
+    image.nHeight = nHeight;
+    image.nBytesPerPixel = 2;
+    image.pData = pixels;
+    image.nParamCount = 3;
+    image.pParams = tags;
+    Notify(cb, nID, nEventID, EVT_LEVEL_INFO, pszMsg, nFrameNo, 0, (int)sizeof(image), &image);
+}
+
 /*
  * The frame maker: computes one frame of Width x Height (a diagonal gradient shifted by the frame
  * number) and sends it as an image event, tagged with the frame number, the energy index
@@ -1399,8 +1427,6 @@ static int IsSequenceTask(Detector* det)
  */
 static int SendFrame(Detector* det, int nFrameNo, int nEnergy, int bKeep)
 {
-    TelmeNiaImage image;
-    TelmeNiaVariantMapItem tags[3];
     unsigned short* pixels;
     double sum = 0.0;
     long n = 0;
@@ -1455,26 +1481,8 @@ static int SendFrame(Detector* det, int nFrameNo, int nEnergy, int bKeep)
             }
         }
     }
-    memset(tags, 0, sizeof(tags));
-    tags[0].nMapKey = TAG_CURRENT_FRAME_NO;
-    tags[0].varMapVal.vt = VT_INT;
-    tags[0].varMapVal.val.nVal = nFrameNo;
-    tags[1].nMapKey = TAG_ENERGY_INDEX;
-    tags[1].varMapVal.vt = VT_INT;
-    tags[1].varMapVal.val.nVal = nEnergy;
-    tags[2].nMapKey = TAG_CENTER_AVERAGE;
-    tags[2].varMapVal.vt = VT_INT;
-    tags[2].varMapVal.val.nVal = n > 0 ? (int)(sum / n + 0.5) : 0;
-
-    memset(&image, 0, sizeof(image));
-    image.nWidth = nWidth;
-    image.nHeight = nHeight;
-    image.nBytesPerPixel = 2;
-    image.pData = pixels;
-    image.nParamCount = 3;
-    image.pParams = tags;
-    /* The image is valid only during the callback. */
-    Notify(cb, nID, EVT_IMAGE, EVT_LEVEL_INFO, "Image received", nFrameNo, 0, (int)sizeof(image), &image);
+    NotifyImage(cb, nID, EVT_IMAGE, "Image received", pixels, nWidth, nHeight, nFrameNo, nEnergy,
+                n > 0 ? (int)(sum / n + 0.5) : 0);
     free(pixels);
     return FPD_OK;
 }

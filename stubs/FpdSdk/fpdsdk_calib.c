@@ -149,7 +149,6 @@
 #define ATTR_LAG_VALID          5036
 #define ATTR_MULTIGAIN_POINTS   5041
 
-#define TAG_CENTER_AVG          TAG_CENTER_AVERAGE  /* MapKeys.MKEY_Dtor_CenterRegionAvgVal */
 #define CORRECT_OFFSET          0x10000 /* Enm_CorrectOption */
 #define CORRECT_GAIN            0x40000
 #define CORRECT_DEFECT          0x100000
@@ -299,8 +298,6 @@ static void ClearSums(CalibState* cs)
  */
 static void MakeFrame(Detector* det, CalibState* cs, double dose, unsigned int* sum, int nEventID, const char* pszSave)
 {
-    TelmeNiaImage image;
-    TelmeNiaVariantMapItem tags[3];
     unsigned short* pixels;
     double residual;
     double center = 0.0;
@@ -343,23 +340,6 @@ static void MakeFrame(Detector* det, CalibState* cs, double dose, unsigned int* 
             }
         }
     }
-    memset(tags, 0, sizeof(tags));
-    tags[0].nMapKey = TAG_CURRENT_FRAME_NO;
-    tags[0].varMapVal.vt = VT_INT;
-    tags[0].varMapVal.val.nVal = nFrameNo;
-    tags[1].nMapKey = TAG_ENERGY_INDEX;
-    tags[1].varMapVal.vt = VT_INT;
-    tags[1].varMapVal.val.nVal = 1;
-    tags[2].nMapKey = TAG_CENTER_AVG;
-    tags[2].varMapVal.vt = VT_INT;
-    tags[2].varMapVal.val.nVal = nCenter > 0 ? (int)(center / nCenter + 0.5) : 0;
-    memset(&image, 0, sizeof(image));
-    image.nWidth = cs->nWidth;
-    image.nHeight = cs->nHeight;
-    image.nBytesPerPixel = 2;
-    image.pData = pixels;
-    image.nParamCount = 3;
-    image.pParams = tags;
     if (pszSave != NULL)
     {
         FILE* fp = fopen(pszSave, "wb");
@@ -371,7 +351,8 @@ static void MakeFrame(Detector* det, CalibState* cs, double dose, unsigned int* 
     }
     if (nEventID != 0)
     {
-        Notify(cb, nID, nEventID, EVT_LEVEL_INFO, "Calibration image", nFrameNo, 0, (int)sizeof(image), &image);
+        NotifyImage(cb, nID, nEventID, "Calibration image", pixels, cs->nWidth, cs->nHeight, nFrameNo, 1,
+                    nCenter > 0 ? (int)(center / nCenter + 0.5) : 0);
     }
     free(pixels);
 }
