@@ -70,6 +70,8 @@ typedef struct
     int nGateSize;
     int nGateEdge;
     int nAfeChSize;
+    int nSubProductNo;          /* in user ROM with the configuration code (0 and "" if not given) */
+    const char* pszConfigCode;
 } ProdDesc;
 
 /* ---------- tables: mirror the C# enums (Enm_AttrId, SdkInterface.Attr_FROM_*, Enm_ProdType,
@@ -892,8 +894,11 @@ static const EnumListDesc g_enumLists[] =
     { "Enm_HWOffsetType", g_enum_HWOffsetType, (int)(sizeof(g_enum_HWOffsetType) / sizeof(g_enum_HWOffsetType[0])) },
 };
 
-/* Products (the Enm_Prd_ names of Enm_ProdType); every one has a 3072 x 3072 panel of 139 um,
-   gates and AFE channels of 256 pixels and gate edges of 128 pixels (sizes in pixels). */
+/* Products (the names Enm_ProdType prints for them, less "Enm_Prd_": their template folders); every
+   one has a 3072 x 3072 panel of 139 um, gates and AFE channels of 256 pixels and gate edges of 128
+   pixels (sizes in pixels). 24 has more than one energy, 831 is in the configuration page's group
+   with log upload and recover, 234, 256 and 296 open the static mode page's AEC, frequency
+   coefficient and (sub product 10, code letter 13 'I') TFT template buttons. */
 static const ProdDesc g_prods[] =
 {
     { 3, "G32RID", 3072, 3072, 139, 256, 128, 256 },
@@ -904,6 +909,11 @@ static const ProdDesc g_prods[] =
     { 12, "MarsPlus", 3072, 3072, 139, 256, 128, 256 },
     { 13, "MarsScan", 3072, 3072, 139, 256, 128, 256 },
     { 14, "SaturnK", 3072, 3072, 139, 256, 128, 256 },
+    { 24, "X24I_3", 3072, 3072, 139, 256, 128, 256 },
+    { 234, "ENM_PROD_COMLIGENT1012BC", 3072, 3072, 139, 256, 128, 256 },
+    { 256, "ENM_PROD_MERCURY1717PLUS", 3072, 3072, 139, 256, 128, 256 },
+    { 296, "ENM_PROD_VIDIUS2430", 3072, 3072, 139, 256, 128, 256, 10, "0000000000000I00" },
+    { 831, "UIS1414P_B1_D", 3072, 3072, 139, 256, 128, 256 },
 };
 
 /* ---------- end of tables ---------- */
@@ -2240,6 +2250,10 @@ int Create(const char* pszWorkDir, FnCallback fpCallback, int* pnDetectorID)
     {
         return FPD_ERR_FILE_NOT_FOUND;
     }
+    /* the templates' folder, which the calibration pages list (a new work dir holds only config.ini) */
+    snprintf(cfgPath, sizeof(cfgPath), "%s/Correct", workDir);
+    mkdir(cfgPath, 0777);
+    snprintf(cfgPath, sizeof(cfgPath), "%s/config.ini", workDir);
 
     pthread_mutex_lock(&g_lock);
     for (i = 0; i < MAX_DETECTORS; i++)
@@ -2285,6 +2299,8 @@ int Create(const char* pszWorkDir, FnCallback fpCallback, int* pnDetectorID)
     SetInt(det, ATTR_UROM_PRODUCTNO, i);
     SetInt(det, ATTR_FROM_PRODUCTNO, i);
     prod = FindProd(i);
+    SetInt(det, ATTR_UROM_SUBPRODUCTNO, prod ? prod->nSubProductNo : 0);
+    SetStr(det, ATTR_UROM_CONFIGCODE, prod ? prod->pszConfigCode : NULL);
     SetInt(det, ATTR_PROD_FULLWIDTH, prod ? prod->nFullWidth : 1024);
     SetInt(det, ATTR_PROD_FULLHEIGHT, prod ? prod->nFullHeight : 1024);
     SetInt(det, ATTR_PROD_PIXELSIZE, prod ? prod->nPhysicalPixelSize : 139);
