@@ -11,25 +11,6 @@ namespace iDetector.Tests
 {
     public class ConfigTests
     {
-        // A product number only the Layout.cfg written below lists.
-        const int LayoutProduct = 9001;
-
-        static ConfigTests()
-        {
-            // VisibilityManager reads ./Layout.cfg (hex-coded XML) once, on first use.
-            string xml = "<?xml version=\"1.0\"?><iDetectorLayout PublishDate=\"1\"><Products>" +
-                "<ProductInfo name=\"Test\" ID=\"" + LayoutProduct + "\">" +
-                "<DetPageButtons>" +
-                "<Item name=\"_wifiTab\"><VisibleConditions><OptionalCondition>" +
-                "<Condition AttrName=\"ProductNo\" AttrID=\"2001\" ExpectedValue=\"" + LayoutProduct + "\" /></OptionalCondition></VisibleConditions></Item>" +
-                "<Item name=\"_sensorTab\"><VisibleConditions><OptionalCondition>" +
-                "<Condition AttrName=\"ProductNo\" AttrID=\"2001\" ExpectedValue=\"1\" /></OptionalCondition></VisibleConditions></Item>" +
-                "</DetPageButtons>" +
-                "<UserAttrs><Item ReadID=\"2001\" WriteID=\"0\" /><Item ReadID=\"2019\" WriteID=\"2506\" /></UserAttrs>" +
-                "</ProductInfo></Products></iDetectorLayout>";
-            File.WriteAllText("Layout.cfg", string.Concat(Encoding.ASCII.GetBytes(xml).Select(b => b.ToString("x2"))));
-        }
-
         static readonly FpdMgr Mgr = new FpdMgr();
 
         static Detector CreateDetector(int productNo)
@@ -42,32 +23,102 @@ namespace iDetector.Tests
             return Mgr.FindDetector(id);
         }
 
-        [Fact]
-        public void ParamRowsComeFromLayoutOrFromProductTable()
+        // As Scan makes a work dir: the product's shipped template copied in, its SN written.
+        static Detector FromTemplate(Enm_ProdType product)
         {
-            // Listed in Layout.cfg: its rows, named by the SDK.
-            Detector det = CreateDetector(LayoutProduct);
-            var rows = DetectorParamsFactory.LoadAttr(det);
-            Assert.Equal(new[] { 2001, 2019 }, rows.Select(r => r.ReadAttrID));
-            Assert.Equal(new[] { 0, 2506 }, rows.Select(r => r.WriteAttrID));
-            AttrInfo info = new AttrInfo();
-            SdkInterface.GetAttrInfo(det.ID, 2019, ref info);
-            Assert.Equal(info.strDisplayName, rows[1].Label);
-
-            // Not listed: the product's own table.
-            rows = DetectorParamsFactory.LoadAttr(CreateDetector((int)Enm_ProdType.OXI1717LCR));
-            Assert.Equal(new[] { "Product No", "Serial No", "Main Version", "Usb Version", "Sequence Interval Time" }, rows.Select(r => r.Label));
-            Assert.Equal(2505, rows[4].WriteAttrID);
+            string name = product.ToString().Replace("Enm_Prd_", "");
+            string dir = Path.Combine(Path.GetTempPath(), name + "_" + Guid.NewGuid().ToString("N"));
+            Utility.CopyFolders(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "work_dir_templates", name), dir);
+            IniParser.WritePrivateProfileString("System", "Cfg_SN", "CFG" + (int)product, Path.Combine(dir, "config.ini"));
+            int id = 0;
+            Assert.Equal(0, Mgr.Create(dir, ref id));
+            return Mgr.FindDetector(id);
         }
 
         [Fact]
-        public void DetPageButtonRulesFollowDetectorAttributes()
+        public void ParamRowsComeFromLayoutOrFromProductTable()
         {
-            Detector det = CreateDetector(LayoutProduct);
-            Assert.True(VisibilityManager.Instance.IsDetPageButtonVisible(det, "_wifiTab"));
-            Assert.False(VisibilityManager.Instance.IsDetPageButtonVisible(det, "_sensorTab"));
-            Assert.False(VisibilityManager.Instance.IsDetPageButtonVisible(det, "_imagesTab"));
-            Assert.False(VisibilityManager.Instance.IsDetPageButtonVisible(CreateDetector((int)Enm_ProdType.OXI1717LCR), "_wifiTab"));
+            // Listed in the shipped Layout.cfg: its rows, named by the SDK, with the energy type.
+            Detector det = FromTemplate(Enm_ProdType.X24I_3);
+            var rows = DetectorParamsFactory.LoadAttr(det);
+            Assert.Equal(new[] { 2001, 2062, 2002, 2003, 2019, 2050, 2013, 2018, 2030, 2047, 2131 }, rows.Select(r => r.ReadAttrID));
+            Assert.Equal(2569, rows[10].WriteAttrID);
+            AttrInfo info = new AttrInfo();
+            SdkInterface.GetAttrInfo(det.ID, 2131, ref info);
+            Assert.Equal(info.strDisplayName, rows[10].Label);
+            Assert.DoesNotContain(rows, r => string.IsNullOrEmpty(r.Label));
+            Mgr.Destroy(det.ID);
+
+            // Not listed: the product's own table.
+            det = CreateDetector((int)Enm_ProdType.OXI1717LCR);
+            rows = DetectorParamsFactory.LoadAttr(det);
+            Assert.Equal(new[] { "Product No", "Serial No", "Main Version", "Usb Version", "Sequence Interval Time" }, rows.Select(r => r.Label));
+            Assert.Equal(2505, rows[4].WriteAttrID);
+            Assert.False(VisibilityManager.Instance.IsDetPageButtonVisible(det, "_wifiTab"));
+            Mgr.Destroy(det.ID);
+        }
+
+        [Fact]
+        public void ShippedProductsOpenTheConfigurationPagesParts()
+        {
+            // Wi-Fi, Images and Sensors tabs from Layout.cfg; ship mode from iDetectorConfig.ini.
+            Detector det = FromTemplate(Enm_ProdType.X24I_3);
+            foreach (string tab in new[] { "_wifiTab", "_imagesTab", "_sensorTab" })
+            {
+                Assert.True(VisibilityManager.Instance.IsDetPageButtonVisible(det, tab), tab);
+            }
+            Assert.Equal(1u, IniParser.GetPrivateProfileInt("WorkFlow", "ShipModeCtrl_Enable", 0, det.Prop_Attr_WorkDir + "iDetectorConfig.ini"));
+            Mgr.Destroy(det.ID);
+
+            // Upload Log and Recover: DetCfgPage's product switch, on a product Layout.cfg leaves to it.
+            det = FromTemplate(Enm_ProdType.UIS1414P_B1_D);
+            Assert.Equal(Enm_ProdType.UIS1414P_B1_D, (Enm_ProdType)det.Prop_Attr_UROM_ProductNo);
+            Assert.False(VisibilityManager.Instance.IsProductCfgExisted(det.Prop_Attr_UROM_ProductNo));
+            Mgr.Destroy(det.ID);
+        }
+
+        [Fact]
+        public void ShippedProductsOpenTheAcquirePagesParts()
+        {
+            Detector det = FromTemplate(Enm_ProdType.X24I_3);
+            foreach (string btn in new[] { "SleepBtn", "WackupBtn", "SeqSaveSet", "StopAcqBtn", "PowerOffBtn", "ActiveSensorBtn", "DeactiveSensorBtn",
+                "EnableOutExpBtn", "ProhibitOutExpBtn", "Acq2Btn", "AecPreExpBtn", "ClearBtn", "EnableDESubtractionCBX" })
+            {
+                Assert.True(VisibilityManager.Instance.IsAcqPageButtonVisible(det, btn), btn);
+            }
+            // DE subtraction needs an image energy type of two energies, which only such products have.
+            Assert.True(det.IsSupportMultiEnergy());
+            Mgr.Destroy(det.ID);
+        }
+
+        [Fact]
+        public void ShippedProductsOpenTheCalibrationWindowsParts()
+        {
+            // The dynamic pages, defect by dark, registration and digital gain (Layout.cfg), grid and lag.
+            Detector det = FromTemplate(Enm_ProdType.X24I_3);
+            foreach (string item in new[] { "IsDynamicDetector", "EnableCreateDefectByDark", "IsMultiGlass", "EnableDigitalGain" })
+            {
+                Assert.True(VisibilityManager.Instance.IsCalibPageButtonVisible(det, item), item);
+            }
+            string ini = det.Prop_Attr_WorkDir + "iDetectorConfig.ini";
+            Assert.Equal(1u, IniParser.GetPrivateProfileInt("Grid", "Grid_Enable", 0, ini));
+            Assert.Equal(1u, IniParser.GetPrivateProfileInt("Lag", "Lag_Enable", 0, ini));
+            Mgr.Destroy(det.ID);
+
+            // The static mode page's AEC, frequency coefficient and TFT (IsChipsyMode's sub product
+            // and code) template buttons; on a new work dir it lists the Correct folder's subsets.
+            Detector[] dets = new[] { Enm_ProdType.ENM_PROD_COMLIGENT1012BC, Enm_ProdType.ENM_PROD_MERCURY1717PLUS, Enm_ProdType.ENM_PROD_VIDIUS2430 }.Select(FromTemplate).ToArray();
+            foreach (Detector d in dets)
+            {
+                Assert.False(VisibilityManager.Instance.IsCalibPageButtonVisible(d, "IsDynamicDetector"));
+                Assert.Empty(new DirectoryInfo(d.Prop_Attr_WorkDir + "Correct" + "\\").GetDirectories());
+            }
+            Assert.Equal(10, dets[2].Prop_Attr_UROM_SubProductNo);
+            Assert.Equal('I', dets[2].Prop_Attr_UROM_ProductConfigCode[13]);
+            foreach (Detector d in dets)
+            {
+                Mgr.Destroy(d.ID);
+            }
         }
 
         [Fact]
