@@ -9,15 +9,16 @@
  * - The "network" is the settings file FpdSdk.ini in the current directory (or the file named
  *   by FPDSDK_SETTINGS): sections [Detector1], [Detector2]... with SN, IP, ProductNo; section
  *   [SDK] Authority (default 0). ScanOnce answers those detectors; connect succeeds for a
- *   listed SN with the same product number, else ends with EN_DETECTOR_ATTRIB_CHANGED
- *   (AttrChange_CurState, 34 not found / 23 product mismatch).
+ *   listed SN with the configured product number (Cfg_ProductNo, as set at that time), else ends
+ *   with EN_DETECTOR_ATTRIB_CHANGED (AttrChange_CurState, 34 not found / 23 product mismatch).
  * - Commands that talk to the detector return "pending" (or 0 where the window takes only 0) and
  *   report from a thread of their own, with the events the page waits for (see DoCommand): connect,
- *   acquisitions (images of Width x Height, a gradient shifted by the frame number, made by
- *   SendFrame), sequences until Stop (1005) or Abort, state, configuration, Wi-Fi, image history,
- *   popup and factory ROM commands. One task at a time per detector; Abort makes the running task
- *   end with a task-canceled event. Stop, auto swap and the popups' writes and map reads are
- *   answered at once (AnswerNow). Calibration commands are in fpdsdk_calib.c.
+ *   acquisitions (in an exposure window, events 1005/1006; images of Width x Height, a gradient
+ *   shifted by the frame number and steeper for a higher energy, made by SendFrame), sequences
+ *   until Stop (1005) or Abort, state, configuration, Wi-Fi, image history, popup and factory ROM
+ *   commands. One task at a time per detector; Abort makes the running task end with a
+ *   task-canceled event. Stop, auto swap and the popups' writes and map reads are answered at
+ *   once (AnswerNow). Calibration commands are in fpdsdk_calib.c.
  * - Defect templates are files: "DFT1", width, height (uint16), width*height defect bytes,
  *   16 bytes coordinates, 256 bytes comments, 16 bytes FPD mode coordinates.
  */
@@ -1111,6 +1112,13 @@ static Detector* FindDetector(int nDetectorID)
 }
 
 /* Caller holds g_lock. */
+static int GetInt(Detector* det, int nAttrID)
+{
+    int idx = FindAttr(nAttrID);
+    return idx >= 0 ? det->vals[idx].val.nVal : 0;
+}
+
+/* Caller holds g_lock. */
 static void SetInt(Detector* det, int nAttrID, int nVal)
 {
     int idx = FindAttr(nAttrID);
@@ -1118,6 +1126,13 @@ static void SetInt(Detector* det, int nAttrID, int nVal)
     {
         det->vals[idx].val.nVal = nVal;
         det->vals[idx].val.fVal = (float)nVal;
+    }
+    /* the image size follows the binning (2x2, 4x4, 8x8, 16x16, 3x3) wherever it is written */
+    if (nAttrID == ATTR_UROM_BINNINGMODE)
+    {
+        nVal = nVal >= 1 && nVal <= 4 ? 1 << nVal : nVal == 5 ? 3 : 1;
+        SetInt(det, ATTR_WIDTH, GetInt(det, ATTR_PROD_FULLWIDTH) / nVal);
+        SetInt(det, ATTR_HEIGHT, GetInt(det, ATTR_PROD_FULLHEIGHT) / nVal);
     }
 }
 
@@ -1129,13 +1144,6 @@ static void SetStr(Detector* det, int nAttrID, const char* pszVal)
     {
         CopyStr(det->vals[idx].val.strVal, pszVal, FPD_MAX_STR_LEN);
     }
-}
-
-/* Caller holds g_lock. */
-static int GetInt(Detector* det, int nAttrID)
-{
-    int idx = FindAttr(nAttrID);
-    return idx >= 0 ? det->vals[idx].val.nVal : 0;
 }
 
 /* Sets an attribute from its text form, as read from config.ini. Caller holds g_lock. */
@@ -1154,6 +1162,26 @@ static void SetFromText(Detector* det, int idx, const char* text)
         CopyStr(var->val.strVal, text, FPD_MAX_STR_LEN);
         break;
     }
+}
+
+/* The product's attributes: its number (also as kept in ROM), its panel and, through the
+   binning, the image size. Caller holds g_lock. */
+static void SetProduct(Detector* det, int nProdNo)
+{
+    const ProdDesc* prod = FindProd(nProdNo);
+    SetInt(det, ATTR_UROM_PRODUCTNO, nProdNo);
+    SetInt(det, ATTR_FROM_PRODUCTNO, nProdNo);
+    det->roms[FindAttr(ATTR_UROM_PRODUCTNO)] = det->vals[FindAttr(ATTR_UROM_PRODUCTNO)];
+    det->roms[FindAttr(ATTR_FROM_PRODUCTNO)] = det->vals[FindAttr(ATTR_FROM_PRODUCTNO)];
+    SetInt(det, ATTR_PROD_FULLWIDTH, prod ? prod->nFullWidth : 1024);
+    SetInt(det, ATTR_PROD_FULLHEIGHT, prod ? prod->nFullHeight : 1024);
+    SetInt(det, ATTR_PROD_PIXELSIZE, prod ? prod->nPhysicalPixelSize : 139);
+    /* the physical sizes in um, as the acquire page divides them by the pixel size */
+    SetInt(det, ATTR_PROD_GATESIZE, (prod ? prod->nGateSize : 256) * GetInt(det, ATTR_PROD_PIXELSIZE));
+    SetInt(det, ATTR_PROD_AFECHSIZE, (prod ? prod->nAfeChSize : 256) * GetInt(det, ATTR_PROD_PIXELSIZE));
+    SetInt(det, ATTR_PROD_GATETOPEDGE, (prod ? prod->nGateEdge : 128) * GetInt(det, ATTR_PROD_PIXELSIZE));
+    SetInt(det, ATTR_PROD_GATEBOTTOMEDGE, (prod ? prod->nGateEdge : 128) * GetInt(det, ATTR_PROD_PIXELSIZE));
+    SetInt(det, ATTR_UROM_BINNINGMODE, GetInt(det, ATTR_UROM_BINNINGMODE));
 }
 
 /* ---------- tasks ---------- */
@@ -1208,7 +1236,8 @@ static void DoConnect(Detector* det)
     nID = det->nID;
     cb = det->fpCallback;
     CopyStr(sn, det->vals[FindAttr(ATTR_UROM_SERIALNO)].val.strVal, sizeof(sn));
-    nProdNo = GetInt(det, ATTR_UROM_PRODUCTNO);
+    /* the configured product, which the SDK config page may have set since Create */
+    nProdNo = GetInt(det, ATTR_CFG_PRODUCTNO);
     pthread_mutex_unlock(&g_lock);
 
     snprintf(msg, sizeof(msg), "Connecting to detector %s", sn);
@@ -1225,6 +1254,10 @@ static void DoConnect(Detector* det)
     }
 
     pthread_mutex_lock(&g_lock);
+    if (nResult == FPD_OK)
+    {
+        SetProduct(det, nProdNo);
+    }
     SetInt(det, ATTR_CONNSTATE, nResult == FPD_OK ? CONNSTATE_SWITCHED : CONNSTATE_FAILED);
     SetInt(det, ATTR_STATE, nResult == FPD_OK ? STATE_READY : STATE_OFFLINE);
     pthread_mutex_unlock(&g_lock);
@@ -1420,9 +1453,10 @@ static void NotifyImage(FnCallback cb, int nID, int nEventID, const char* pszMsg
 }
 
 /*
- * The frame maker: computes one frame of Width x Height (a diagonal gradient shifted by the frame
- * number) and sends it as an image event, tagged with the frame number, the energy index
- * (counted from 1) and the centre-region average; bKeep keeps it in the detector's image history.
+ * The frame maker: computes one frame of Width x Height (a diagonal gradient, steeper for a
+ * higher energy, shifted by the frame number) and sends it as an image event, tagged with the
+ * frame number, the energy index (counted from 1) and the centre-region average; bKeep keeps it
+ * in the detector's image history.
  * Called without g_lock; returns 0 or an error code.
  */
 static int SendFrame(Detector* det, int nFrameNo, int nEnergy, int bKeep)
@@ -1471,7 +1505,8 @@ static int SendFrame(Detector* det, int nFrameNo, int nEnergy, int bKeep)
     {
         for (x = 0; x < nWidth; x++)
         {
-            unsigned short v = (unsigned short)(((long)(x + y) * 60000L / (nWidth + nHeight) + nFrameNo * 16) % 65536);
+            unsigned short v = (unsigned short)(((long)(x + y) * (60000L * nEnergy / (nEnergy + 1)) / (nWidth + nHeight)
+                                                 + nFrameNo * 16) % 65536);
             pixels[(size_t)y * nWidth + x] = v;
             /* the centre region: the middle eighth of each side */
             if (x >= nWidth * 7 / 16 && x < nWidth * 9 / 16 && y >= nHeight * 7 / 16 && y < nHeight * 9 / 16)
@@ -1487,6 +1522,32 @@ static int SendFrame(Detector* det, int nFrameNo, int nEnergy, int bKeep)
     return FPD_OK;
 }
 
+/* Opens the exposure window (its length in ms is Attr_UROM_ExpWindowTime) and waits it out, the
+   exposures coming at its end; a stop (the window's cancel) or an abort ends it early. Or
+   (bOpen 0) closes it after the exposures. Called without g_lock. */
+static void ExpWindow(Detector* det, int bOpen)
+{
+    int nWindow;
+    int nWaited;
+    int nID;
+    FnCallback cb;
+    pthread_mutex_lock(&g_lock);
+    nID = det->nID;
+    cb = det->fpCallback;
+    nWindow = GetInt(det, ATTR_UROM_EXPWINDOW);
+    pthread_mutex_unlock(&g_lock);
+    if (!bOpen)
+    {
+        Notify(cb, nID, EVT_EXP_WINDOW_CLOSED, EVT_LEVEL_INFO, "Exposure window closed", 0, 0, 0, NULL);
+        return;
+    }
+    Notify(cb, nID, EVT_EXP_WINDOW, EVT_LEVEL_INFO, "Exposure window", nWindow, 0, 0, NULL);
+    for (nWaited = 0; nWaited < nWindow && !det->bStop && !det->bAbort; nWaited += 10)
+    {
+        usleep(10 * 1000);
+    }
+}
+
 /*
  * A sequence: one frame per sequence interval (100 ms when it is 0) until Stop (1005), Abort or
  * nMaxFrames frames (0: no limit). It ends as a stop ends it: the task event of 1005 (a failed
@@ -1497,6 +1558,14 @@ static void DoSequence(Detector* det, int nMaxFrames)
     int nFrames = 0;
     int nResult = FPD_OK;
     int nWaited;
+    int bWindow;
+    pthread_mutex_lock(&g_lock);
+    bWindow = !det->bAbort && !det->bForbidExp;
+    pthread_mutex_unlock(&g_lock);
+    if (bWindow)
+    {
+        ExpWindow(det, 1);
+    }
     for (;;)
     {
         int nFrameNo = 0;
@@ -1522,6 +1591,10 @@ static void DoSequence(Detector* det, int nMaxFrames)
         {
             usleep(10 * 1000);
         }
+    }
+    if (bWindow)
+    {
+        ExpWindow(det, 0);
     }
     pthread_mutex_lock(&g_lock);
     if (nResult == FPD_OK || nResult == TASK_CANCELED || det->nTaskCmd == CMD_FREE_SEQUENCE_ACQ)
@@ -1813,11 +1886,8 @@ static int DoCommand(Detector* det, int nCmd)
     default:
         break;
     }
-    /* the image size follows the binning (2x2, 4x4, 8x8, 16x16, 3x3), as written or restored */
-    i = GetInt(det, ATTR_UROM_BINNINGMODE);
-    i = i >= 1 && i <= 4 ? 1 << i : i == 5 ? 3 : 1;
-    SetInt(det, ATTR_WIDTH, GetInt(det, ATTR_PROD_FULLWIDTH) / i);
-    SetInt(det, ATTR_HEIGHT, GetInt(det, ATTR_PROD_FULLHEIGHT) / i);
+    /* the image size follows the binning as written or restored */
+    SetInt(det, ATTR_UROM_BINNINGMODE, GetInt(det, ATTR_UROM_BINNINGMODE));
     pthread_mutex_unlock(&g_lock);
 
     switch (nCmd)
@@ -2106,23 +2176,29 @@ static int TaskAnswer(int nCmd)
 }
 
 /* One exposure: prepare (no frame), single, clear, Acq2, AEC pre-exposure, or a non-sequence
-   acquire; the frame (one per energy: the acquire page's dual-energy subtraction waits for them)
-   and then the task event. */
+   acquire; the exposure window, the frame (one per energy: the acquire page's dual-energy
+   subtraction waits for them), the window's close and then the task event. */
 static void DoAcquire(Detector* det)
 {
     int nFrameNo = 0;
     int nEnergies;
     int nResult;
+    int bWindow;
     int i;
 
     pthread_mutex_lock(&g_lock);
     nResult = det->bAbort ? TASK_CANCELED : det->bForbidExp ? FPD_ERR_EXECUTE : FPD_OK;
-    if (nResult == FPD_OK && det->nTaskCmd != CMD_PREPARE_ACQ)
-    {
-        nFrameNo = ++det->nFrameNo;
-    }
+    bWindow = nResult == FPD_OK && det->nTaskCmd != CMD_PREPARE_ACQ;
     nEnergies = GetInt(det, ATTR_UROM_IMAGE_ENERGY_TYPE);
     pthread_mutex_unlock(&g_lock);
+    if (bWindow)
+    {
+        ExpWindow(det, 1);
+        pthread_mutex_lock(&g_lock);
+        nResult = det->bAbort || det->bStop ? TASK_CANCELED : FPD_OK;
+        nFrameNo = nResult == FPD_OK ? ++det->nFrameNo : 0;
+        pthread_mutex_unlock(&g_lock);
+    }
     /* one frame per energy of the image energy type (bit n: energy index n + 1), at least one */
     for (i = 0; nFrameNo > 0 && nResult == FPD_OK && i < 8; i++)
     {
@@ -2130,6 +2206,10 @@ static void DoAcquire(Detector* det)
         {
             nResult = SendFrame(det, nFrameNo, i + 1, 1);
         }
+    }
+    if (bWindow)
+    {
+        ExpWindow(det, 0);
     }
     EndTask(det, nResult);
 }
@@ -2221,7 +2301,6 @@ int Create(const char* pszWorkDir, FnCallback fpCallback, int* pnDetectorID)
     char cfgPath[MAX_PATH_LEN + 16];
     char value[FPD_MAX_STR_LEN];
     Detector* det = NULL;
-    const ProdDesc* prod;
     size_t len;
     int i;
 
@@ -2281,20 +2360,7 @@ int Create(const char* pszWorkDir, FnCallback fpCallback, int* pnDetectorID)
         SetStr(det, ATTR_UROM_SERIALNO, value);
         SetStr(det, ATTR_FROM_SERIALNO, value);
     }
-    i = GetInt(det, ATTR_CFG_PRODUCTNO);
-    SetInt(det, ATTR_UROM_PRODUCTNO, i);
-    SetInt(det, ATTR_FROM_PRODUCTNO, i);
-    prod = FindProd(i);
-    SetInt(det, ATTR_PROD_FULLWIDTH, prod ? prod->nFullWidth : 1024);
-    SetInt(det, ATTR_PROD_FULLHEIGHT, prod ? prod->nFullHeight : 1024);
-    SetInt(det, ATTR_PROD_PIXELSIZE, prod ? prod->nPhysicalPixelSize : 139);
-    /* the physical sizes in um, as the acquire page divides them by the pixel size */
-    SetInt(det, ATTR_PROD_GATESIZE, (prod ? prod->nGateSize : 256) * GetInt(det, ATTR_PROD_PIXELSIZE));
-    SetInt(det, ATTR_PROD_AFECHSIZE, (prod ? prod->nAfeChSize : 256) * GetInt(det, ATTR_PROD_PIXELSIZE));
-    SetInt(det, ATTR_PROD_GATETOPEDGE, (prod ? prod->nGateEdge : 128) * GetInt(det, ATTR_PROD_PIXELSIZE));
-    SetInt(det, ATTR_PROD_GATEBOTTOMEDGE, (prod ? prod->nGateEdge : 128) * GetInt(det, ATTR_PROD_PIXELSIZE));
-    SetInt(det, ATTR_WIDTH, prod ? prod->nFullWidth : 1024);
-    SetInt(det, ATTR_HEIGHT, prod ? prod->nFullHeight : 1024);
+    SetProduct(det, GetInt(det, ATTR_CFG_PRODUCTNO));
     SetInt(det, ATTR_STATE, STATE_OFFLINE);
     SetInt(det, ATTR_CONNSTATE, CONNSTATE_BROKEN);
     /* the firmware it left the factory with; an upgrade replaces it */
@@ -2306,9 +2372,12 @@ int Create(const char* pszWorkDir, FnCallback fpCallback, int* pnDetectorID)
     {
         SetInt(det, ATTR_AUTHORITY, (int)strtol(value, NULL, 0));
     }
-    /* the inner trigger: the program starts each exposure (no generator triggers the stand-in) */
+    /* the inner trigger: the program starts each exposure (no generator triggers the stand-in),
+       in an exposure window of 100 ms */
     SetInt(det, ATTR_UROM_TRIGGERMODE, 1);
-    SetInt(det, ATTR_UROM_TRIGGERMODE_W, 1);
+    SetInt(det, ATTR_UROM_EXPWINDOW, 100);
+    /* each edit attribute starts at the value it edits (the factory page's boxes, a RAM write) */
+    CopyPairs(det, "Attr_", 0);
     /* what the device keeps in ROM; its clock counts from 2000-01-01 at power on */
     memcpy(det->roms, det->vals, sizeof(det->roms));
     det->nRtcOffset = (int)(946684800L - (long)time(NULL));

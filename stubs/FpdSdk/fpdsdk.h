@@ -45,6 +45,8 @@ extern "C" {
 #define EVT_WIFI_SCAN_LIST          13      /* WiFiPageVM: the scan list (XML) */
 #define EVT_HISTORY_LIST            14      /* LocalImagesVM: the history list (XML) */
 #define EVT_IMAGE                   1001
+#define EVT_EXP_WINDOW              1005    /* the exposure window opens (nParam1 its length in ms) */
+#define EVT_EXP_WINDOW_CLOSED       1006
 #define EVT_SDK_INIT                3001
 #define EVT_CONNECTION              3002
 #define EVT_ATTRIB_CHANGED          3003
@@ -185,6 +187,7 @@ extern "C" {
 #define ATTR_UROM_DONGLEVERSION     2125
 #define ATTR_UROM_SEQ_INTERVAL      2018
 #define ATTR_UROM_DYNAMICFLAG       2020
+#define ATTR_UROM_EXPWINDOW         2025
 #define ATTR_UROM_BINNINGMODE       2047
 #define ATTR_UROM_EXPMODE           2050
 #define ATTR_UROM_PRODUCTNO         2001

@@ -85,8 +85,22 @@ namespace iDetector.Tests
         [Fact]
         public void ConnectsThroughTheConnectionEvent()
         {
+            // A work dir of another product fails ("Product info doesn't match!"); once the SDK
+            // config page has set the product, Connect on the same instance (ConnectThread) succeeds.
+            string dir = WorkDir(null);
+            File.WriteAllText(Path.Combine(dir, "config.ini"), "[System]\nCfg_ProductNo=" + (ProductNo + 1) + "\nCfg_SN=DT0001\n");
+            int id = 0;
+            Assert.Equal((int)ErrorCode.NO_ERROR, Mgr.Create(dir, ref id));
+            Detector det = Mgr.FindDetector(id);
             Events events = new Events();
-            Detector det = Connect(events);
+            det.SubscribeCBEvent(events.OnSdkCallback);
+            Assert.Equal((int)ErrorCode.ERROR_TASK_PENDING, det.Invoke(2));
+            Assert.True(events.Wait(5));
+            Assert.Equal(Enm_ConnectionState.Conn_FAILED, (Enm_ConnectionState)det.Prop_Attr_ConnState);
+            SdkInterface.SetAttr(id, (int)Enm_AttrId.Cfg_ProductNo, ProductNo);
+            Assert.Equal((int)ErrorCode.ERROR_TASK_PENDING, det.Invoke(2));
+            Assert.True(events.Wait((int)IMGSDK.EventEnum.EN_DETECTOR_CONNECTION_EVENT));
+            Assert.Equal(ProductNo, det.Prop_Attr_UROM_ProductNo);
             Assert.Equal(1, det.Prop_Attr_State);
             Assert.Equal(Enm_ConnectionState.Conn_SWITCHED, (Enm_ConnectionState)det.Prop_Attr_ConnState);
             Assert.Equal("DT0001", det.Prop_Attr_UROM_SerialNo);
@@ -99,11 +113,26 @@ namespace iDetector.Tests
         {
             Events events = new Events();
             Detector det = Connect(events);
+            lock (events.Ids)
+            {
+                events.Ids.Clear();
+            }
             Assert.Equal((int)ErrorCode.ERROR_TASK_PENDING, det.Invoke((int)SDKCommand.SingleAcq));
-            Assert.True(events.Wait(1001));
+            Assert.True(events.Wait(4));
             Assert.Equal(det.Prop_Attr_Width, events.Image.nWidth);
             Assert.Equal(det.Prop_Attr_Height, events.Image.nHeight);
             Assert.Equal(det.Prop_Attr_Width * det.Prop_Attr_Height * 2, events.Image.ImgData.Length);
+
+            // The mode edit (EditFPSWnd's OK: PGA, binning, interval) sizes the next frame.
+            lock (events.Ids)
+            {
+                events.Ids.Clear();
+            }
+            Assert.Equal((int)ErrorCode.ERROR_TASK_PENDING, det.Invoke((int)EnumCb.CB_SETFOCALSPOT, 0, (int)Enm_Binning.BIN_2X2, 40000));
+            Assert.True(events.Wait(4));
+            Assert.Equal((int)ErrorCode.ERROR_TASK_PENDING, det.Invoke((int)SDKCommand.SingleAcq));
+            Assert.True(events.Wait(1001));
+            Assert.Equal(det.Prop_Attr_Prod_FullWidth / 2, events.Image.nWidth);
             Mgr.Destroy(det.ID);
         }
 

@@ -171,6 +171,10 @@ namespace iDetector.Tests
             Assert.True(events.Wait(5, 1005));
             Run(det, events, (int)SDKCommand.AllowOutExp);
             Run(det, events, (int)SDKCommand.SingleAcq);
+            // The exposure window (DetPage's countdown, p1 in ms) opens before the frame and closes after it.
+            Assert.Equal(new[] { 1005, 1001, 1006, 4 }, events.All.Skip(events.All.Count - 4).Select(e => e[0]));
+            Assert.True(det.Prop_Attr_UROM_ExpWindowTime > 0);
+            Assert.Equal(det.Prop_Attr_UROM_ExpWindowTime, events.Last(1005)[1]);
 
             // The acquire page's other buttons: pending, then their task event.
             foreach (int cmd in new[] { 1001, 1003, 1006, 1016, 1018, 1017, 1028 })
@@ -309,13 +313,25 @@ namespace iDetector.Tests
             Assert.Equal(1, det.Prop_Attr_HwTmpl_MultiEnergy_Offset_Exist);
 
             // Two energies in the image energy type: one exposure gives a frame per energy, as the
-            // acquire page's subtraction collects them.
+            // acquire page's subtraction collects them; the energies differ, so it is no black image.
             SdkInterface.SetAttr(det.ID, (int)Enm_AttrId.Attr_UROM_ImageEnergyType_W, 3);
             Run(det, events, 8);
+            SpliceCorrectProxy splice = new SpliceCorrectProxy();
+            splice.Init(det.Prop_Attr_UROM_ImageEnergyType, det.Prop_Attr_WorkDir);
+            det.SubscribeCBEvent((s, nEventID, l, m, p1, p2, n, pParam) =>
+            {
+                if (nEventID == 1001)
+                {
+                    TelmeNiaImage img = (TelmeNiaImage)Marshal.PtrToStructure(pParam, typeof(TelmeNiaImage));
+                    TelmeNiaImageData data = new TelmeNiaImageData(ref img);
+                    splice.PushImage(data.GetImageAttr((Enm_ImageTag)32794), data.ImgData);
+                }
+            });
             int frames = events.Count(1001);
             Run(det, events, (int)SDKCommand.SingleAcq);
             Assert.Equal(frames + 2, events.Count(1001));
             Assert.Equal(2, events.Image.GetImageAttr((Enm_ImageTag)32794));
+            Assert.Contains(Assert.Single(splice.DualEnergySubtraction(det.Prop_Attr_Width, det.Prop_Attr_Height).Item2), b => b != 0);
 
             // The lag/ghost map as written is read back, with its item count.
             TelmeNiaCmdParam[] w = new TelmeNiaCmdParam[2];
@@ -356,12 +372,14 @@ namespace iDetector.Tests
         {
             JobEvents events = new JobEvents();
             Detector det = Connect(events);
-            SdkInterface.SetAttr(det.ID, SdkInterface.Attr_FROM_SerialNo_W_SetVal, "DT0001A");
+            // The set values start at what they set (the factory page's SN box): a write of other
+            // values (ImgChSetWnd's OK) keeps the serial.
+            Assert.Equal("DT0001", det.GetAttrStrInfo(SdkInterface.Attr_FROM_SerialNo_W_SetVal));
             SdkInterface.SetAttr(det.ID, SdkInterface.Attr_FROM_TriggerMode_W_SetVal, 3);
             SdkInterface.SetAttr(det.ID, SdkInterface.Attr_FROM_AutoWakeUpTime_W_SetVal, 30);
             Assert.Equal(1, SdkInterface.Invoke(det.ID, SdkInterface.Srv_FROM_Write, null, 0));
             Assert.True(events.Wait(SdkInterface.Evt_FROM_CmdOk, SdkInterface.Srv_FROM_Write));
-            Assert.Equal("DT0001A", det.Prop_Attr_FROM_SerialNo_W);
+            Assert.Equal("DT0001", det.Prop_Attr_FROM_SerialNo_W);
             Assert.Equal(3, det.Prop_Attr_FROM_TriggerMode_W);
             Assert.Equal(30, SdkInterface.GetAttrInt(det.ID, SdkInterface.Attr_FROM_AutoWakeUpTime_R_GetVal));
 
