@@ -2568,6 +2568,10 @@ int GetAttr(int nDetectorID, int nAttrID, TelmeNiaVariant* pVar)
         return FPD_ERR_INVALID_ATTR;
     }
     *pVar = det->vals[idx];
+    if (nAttrID == ATTR_CONNSTATE && pVar->val.nVal == CONNSTATE_SWITCHED && CalibOpen(det))
+    {
+        pVar->val.nVal = CONNSTATE_PREPARED;
+    }
     pthread_mutex_unlock(&g_lock);
     return FPD_OK;
 }

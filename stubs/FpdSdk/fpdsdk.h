@@ -71,6 +71,7 @@ extern "C" {
 #define CONNSTATE_BROKEN            0
 #define CONNSTATE_FAILED            2
 #define CONNSTATE_SWITCHED          4
+#define CONNSTATE_PREPARED          6       /* CS_PREPARED: a calibration session is open */
 
 /* Enm_DetectorState (value of the State attribute) */
 #define STATE_OFFLINE               0

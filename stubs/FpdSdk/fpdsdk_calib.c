@@ -13,9 +13,13 @@
  *   the settings file's [Xray] Dose (default 10000).
  * - A dynamic session (exposure mode >= 128) streams frames on the start command (1004) until the
  *   selected frames are in, a stop or an abort; the selection counts the valid frames
- *   (Attr_GainValidFrames, Attr_DefectValidFrames, Attr_LagValidFrames).
- * - A defect selection keeps its frames as <workdir>/DefectTemp/<n>.raw (uint16, n counted over
- *   the groups); the Load File command reads such a frame back from the folder it is given.
+ *   (Attr_GainValidFrames, Attr_DefectValidFrames, Attr_LagValidFrames). A selection of a group
+ *   (3005) counts light frames up to half the group, streams on uncounted until the X-rays go off
+ *   (1010), then counts the dark rest.
+ * - A grid session answers each exposure with the X-ray ready message (4, nParam1 5107).
+ * - A defect selection (streamed or static) keeps its frames as <workdir>/DefectTemp/<n>.raw
+ *   (uint16, n counted over the groups); the Load File command reads such a frame back from the
+ *   folder it is given.
  * - The offset command takes CAL_FRAMES dark frames (reported as 6601) and ends with event 5301.
  *   The dark-image defect page's collection streams dark frames as plain images (1001), as do the
  *   optimize pages' acquisitions.
@@ -23,7 +27,8 @@
  *   offset_WxH.off (mean dark frame, uint16), gain_WxH.gn (float: mean response / pixel
  *   response), grid_WxH.grd (float: pixel response / mean response), lag_WxH_matrix.lag (float:
  *   residual / response), each after the 1024-byte header of CalibFileHeaders.cs (byte order
- *   0x4949, creation time, file type); defect_WxH.dft in the defect template format of
+ *   0x4949, creation time, file type; the lag from the frame that follows the light frames, as the
+ *   residual decays); defect_WxH.dft in the defect template format of
  *   fpdsdk.c (pixels whose response or dark level is outside the limits; from groups of light
  *   and dark frames the gain too, as the gain&defect page takes both). A factory init makes
  *   gain_WxH.fac.gn and factory_defect_WxH.dft (in Correct/Default, as the pages look for them).
@@ -34,7 +39,11 @@
  * - Subsets: select sets Attr_CurrentSubset; the mode download stores a mode of the detector's
  *   application mode list (from the Attr_AcqParam_*_W attributes); the subset status answers the
  *   list (event 18): the stored modes, else the work dir's ApplicationMode.ini; the mode edit
- *   commands set PGA, binning and frame interval.
+ *   commands set PGA, binning and frame interval, and so does the subset switch (7) from the
+ *   subset's mode in ApplicationMode.ini. The switch and the correction update set the template
+ *   validity attributes (1 valid, 0 absent) from the files in Correct/<subset>.
+ * - The offset method (3412) puts its offset bit into the correction option.
+ * - While a session is open, Attr_ConnState reads CS_PREPARED (6).
  * The session ends with the correction update after generate, the lag exit, the optimize pages'
  * restore, the end of the dark collection, or an abort (Cancel).
  * Every command answers "pending" and ends with task succeeded (4) / failed (5) / canceled (6),
@@ -154,6 +163,11 @@
 #define CORRECT_DEFECT          0x100000
 #define FILE_TYPE_EXT_CONFIG    14      /* Enm_FileTypes.FILE_TYPE_EXT_CONFIG: the .icfg package */
 
+#define CAL_OFFSET_BITS         0x30003 /* offset bits: software pre 0x10000, post 0x20000; hardware pre 0x1, post 0x2 */
+#define CAL_XRAY_READY          5107    /* Enm_MsgID.AppMsg_Msg2UI_XrayReady (nParam1 of 4) */
+#define ATTR_OFFSET_VALIDITY    5028
+#define ATTR_GAIN_VALIDITY      5031
+#define ATTR_DEFECT_VALIDITY    5034
 #define CAL_ERR_CANCELED        11      /* Enm_DeviceErrorCode.EDC_OP_CANCEL */
 #define CAL_FRAMES              4       /* frames of each template the detector asks for */
 #define CAL_STREAM_LIMIT        2000    /* a stream nobody stops ends after this many frames */
@@ -187,6 +201,7 @@ typedef struct
     int bStreamDark;
     int bStop;
     int nSelectLeft;        /* frames still to select, -1 when not selecting */
+    int nDarkPart;          /* of these, the dark ones (light frames are counted only above it) */
     int bJoinable;          /* a single exposure running: a selection turns it into a sequence */
     int nValidAttr;         /* the valid-frame attribute the selection counts */
     int nAcks[4];           /* commands answered by the stream at its next frame */
@@ -220,6 +235,14 @@ static CalibState* CalibOf(Detector* det)
         SetInt(det, ATTR_MULTIGAIN_POINTS, 1);
     }
     return cs;
+}
+
+/* A calibration session is open: Attr_ConnState reads CS_PREPARED (an abort ends it). Caller
+   holds g_lock. */
+static int CalibOpen(Detector* det)
+{
+    CalibState* cs = &g_calib[det - g_dets];
+    return cs->nDetID == det->nID && cs->nKind != CAL_NONE && !(det->bAbort && !det->bBusy);
 }
 
 /* Products with more than one energy per exposure (the dual-energy products the pages name). */
@@ -353,6 +376,36 @@ static void MakeFrame(Detector* det, CalibState* cs, double dose, unsigned int* 
     {
         NotifyImage(cb, nID, nEventID, "Calibration image", pixels, cs->nWidth, cs->nHeight, nFrameNo, 1,
                     nCenter > 0 ? (int)(center / nCenter + 0.5) : 0);
+    }
+    free(pixels);
+}
+
+/* <workdir>/DefectTemp/<n>.raw, where a defect selection keeps its frames (making the folder). */
+static void DefectTempPath(Detector* det, int nIndex, char* path, size_t size)
+{
+    snprintf(path, size, "%s/DefectTemp", det->szWorkDir);
+    mkdir(path, 0777);
+    snprintf(path, size, "%s/DefectTemp/%d.raw", det->szWorkDir, nIndex);
+}
+
+/* Keeps a selected exposure (one frame in its sum) as the stream keeps its frames. */
+static void KeepDefectFrame(Detector* det, CalibState* cs, int nIndex)
+{
+    char path[MAX_PATH_LEN + 32];
+    size_t n = (size_t)cs->nWidth * cs->nHeight;
+    unsigned short* pixels = (unsigned short*)malloc(n * sizeof(unsigned short));
+    FILE* fp;
+    size_t i;
+    DefectTempPath(det, nIndex, path, sizeof(path));
+    fp = pixels != NULL ? fopen(path, "wb") : NULL;
+    if (fp != NULL)
+    {
+        for (i = 0; i < n; i++)
+        {
+            pixels[i] = (unsigned short)cs->pPending[i];
+        }
+        fwrite(pixels, sizeof(unsigned short), n, fp);
+        fclose(fp);
     }
     free(pixels);
 }
@@ -574,11 +627,15 @@ static int WriteOffset(Detector* det, CalibState* cs)
     return nRet;
 }
 
-/* Lag: per pixel, the residual of the dark frames after the exposure over the response. */
+/*
+ * Lag: per pixel, the residual of the frame that follows the light frames (read now: the decay
+ * of the last exposure) over the response, both above the dark frames taken before.
+ */
 static int WriteLag(Detector* det, CalibState* cs)
 {
     size_t n = (size_t)cs->nWidth * cs->nHeight;
     char path[MAX_PATH_LEN];
+    unsigned int* pDecay;
     float* pLag;
     size_t i;
     int nRet;
@@ -587,17 +644,21 @@ static int WriteLag(Detector* det, CalibState* cs)
         return FPD_ERR_EXECUTE;
     }
     pLag = (float*)malloc(n * sizeof(float));
-    if (pLag == NULL)
+    pDecay = (unsigned int*)calloc(n, sizeof(unsigned int));
+    if (pLag == NULL || pDecay == NULL)
     {
+        free(pLag);
+        free(pDecay);
         return FPD_ERR_INTERNAL;
     }
+    MakeFrame(det, cs, 0.0, pDecay, 0, NULL);
     for (i = 0; i < n; i++)
     {
         double dark = (double)cs->pDark[i] / cs->nDark;
-        double base = DarkLevel((int)(i % cs->nWidth), (int)(i / cs->nWidth), 0);
-        double resp = (double)cs->pBright[i] / cs->nBright - base;
-        pLag[i] = resp > 0.0 ? (float)((dark - base) / resp) : 0.0f;
+        double resp = (double)cs->pBright[i] / cs->nBright - dark;
+        pLag[i] = resp > 0.0 ? (float)((pDecay[i] - dark) / resp) : 0.0f;
     }
+    free(pDecay);
     pthread_mutex_lock(&g_lock);
     TemplatePath(det, 0, "lag", "_matrix.lag", path, sizeof(path));
     pthread_mutex_unlock(&g_lock);
@@ -804,6 +865,86 @@ static void ModeListXml(Detector* det, char* xml, size_t size)
     snprintf(xml + len, size - len, "</ApplicationModeList>");
 }
 
+/* PGA, binning and frame interval (us) of a mode become the detector's. Caller holds g_lock. */
+static void ApplyModeParams(Detector* det, int nPGA, int nBinning, int nInterval)
+{
+    SetInt(det, ATTR_UROM_PGA, nPGA);
+    SetInt(det, ATTR_UROM_BINNING, nBinning);
+    SetInt(det, ATTR_UROM_SEQINTERVAL_HP, nInterval);
+    SetInt(det, ATTR_UROM_SEQINTERVAL, nInterval / 1000);
+}
+
+/*
+ * The mode of the subset in the work dir's ApplicationMode.ini (PGA as the mode page reads it:
+ * FullWell, AnalogGain or PGA) becomes the detector's, with an interval the mode's frequency
+ * matches. Caller holds g_lock.
+ */
+static void ApplySubsetMode(Detector* det, const char* pszSubset)
+{
+    char ini[MAX_PATH_LEN + 32];
+    char section[32];
+    char value[FPD_MAX_STR_LEN];
+    int nPGA = GetInt(det, ATTR_UROM_PGA);
+    int nBinning = GetInt(det, ATTR_UROM_BINNING);
+    int nInterval = GetInt(det, ATTR_UROM_SEQINTERVAL_HP);
+    int i;
+    snprintf(ini, sizeof(ini), "%s/ApplicationMode.ini", det->szWorkDir);
+    for (i = 1; i <= 64; i++)
+    {
+        snprintf(section, sizeof(section), "ApplicationMode%d", i);
+        if (!IniGet(ini, section, "Subset", value, sizeof(value)) || strcmp(value, pszSubset) != 0)
+        {
+            continue;
+        }
+        if (IniGet(ini, section, "FullWell", value, sizeof(value)) || IniGet(ini, section, "AnalogGain", value, sizeof(value))
+            || IniGet(ini, section, "PGA", value, sizeof(value)))
+        {
+            nPGA = atoi(value);
+        }
+        if (IniGet(ini, section, "Binning", value, sizeof(value)))
+        {
+            nBinning = atoi(value);
+        }
+        if (IniGet(ini, section, "Zoom", value, sizeof(value)))
+        {
+            SetInt(det, ATTR_UROM_ZOOM, atoi(value));
+        }
+        /* truncated: the page's band (1e6 / (n + 1), 1e6 / n] holds the frequency */
+        if (IniGet(ini, section, "Freq", value, sizeof(value)) && atof(value) > 0.0)
+        {
+            nInterval = (int)(1000000.0 / atof(value));
+        }
+        ApplyModeParams(det, nPGA, nBinning, nInterval);
+        return;
+    }
+}
+
+/*
+ * The templates of the current subset: sets their validity attributes (1 valid, 0 absent) and
+ * returns the correction options they allow. Caller holds g_lock.
+ */
+static int SubsetTemplates(Detector* det)
+{
+    static const struct { const char* pszPrefix; const char* pszExt; int nOption; int nValidity; } kinds[] =
+    {
+        { "offset", ".off", CORRECT_OFFSET, ATTR_OFFSET_VALIDITY },
+        { "gain", ".gn", CORRECT_GAIN, ATTR_GAIN_VALIDITY },
+        { "defect", ".dft", CORRECT_DEFECT, ATTR_DEFECT_VALIDITY },
+    };
+    char path[MAX_PATH_LEN];
+    int nOption = 0;
+    int bValid;
+    int i;
+    for (i = 0; i < 3; i++)
+    {
+        TemplatePath(det, 0, kinds[i].pszPrefix, kinds[i].pszExt, path, sizeof(path));
+        bValid = access(path, R_OK) == 0;
+        SetInt(det, kinds[i].nValidity, bValid);
+        nOption |= bValid ? kinds[i].nOption : 0;
+    }
+    return nOption;
+}
+
 /* ---------- tasks ---------- */
 
 /* The stream: frames until the selection is in, a stop, an abort or CAL_STREAM_LIMIT. */
@@ -828,7 +969,7 @@ static int RunStream(Detector* det, CalibState* cs, int nMax)
         memcpy(acks, cs->nAcks, sizeof(acks));
         cs->nAckCount = 0;
         bDark = cs->bStreamDark;
-        bSelect = cs->nSelectLeft > 0 && !det->bAbort && !cs->bStop && cb != NULL;
+        bSelect = cs->nSelectLeft > (bDark ? 0 : cs->nDarkPart) && !det->bAbort && !cs->bStop && cb != NULL;
         if (bSelect)
         {
             /* counted before the frame is reported: a page reading the count then sees it */
@@ -842,9 +983,7 @@ static int RunStream(Detector* det, CalibState* cs, int nMax)
             }
             SetInt(det, cs->nValidAttr, GetInt(det, cs->nValidAttr) + 1);
             /* the defect frames are kept as temporary files <n>.raw, n counted over the groups */
-            snprintf(save, sizeof(save), "%s/DefectTemp", det->szWorkDir);
-            mkdir(save, 0777);
-            snprintf(save, sizeof(save), "%s/DefectTemp/%d.raw", det->szWorkDir, cs->nBright + cs->nDark - 1);
+            DefectTempPath(det, cs->nBright + cs->nDark - 1, save, sizeof(save));
             if (--cs->nSelectLeft == 0)
             {
                 cs->nGroups++;
@@ -881,6 +1020,7 @@ static void* CalibThread(void* arg)
     char* xml;
     size_t n;
     int nResult = FPD_OK;
+    int bReady = 0;
     int nCmd;
     int nID;
     int k;
@@ -932,6 +1072,7 @@ static void* CalibThread(void* arg)
             pthread_mutex_lock(&g_lock);
             cs->nBright += bGrid;
             pthread_mutex_unlock(&g_lock);
+            bReady = bGrid;
         }
         break;
     case CAL_SELECT_LIST:
@@ -1061,6 +1202,11 @@ static void* CalibThread(void* arg)
     cs->bStreaming = 0;
     pthread_mutex_unlock(&g_lock);
     EndTask(det, nResult);
+    if (bReady && nResult == FPD_OK)
+    {
+        /* the grid page enables Acquire and Generate again on the X-ray ready message */
+        Notify(cb, nID, EVT_TASK_SUCCEED, EVT_LEVEL_INFO, "X-ray ready", CAL_XRAY_READY, 0, 0, NULL);
+    }
     if (nResult != FPD_OK && nResult != TASK_CANCELED && nCmd >= CAL_DOWNLOAD && nCmd <= CAL_HW_OFFSET)
     {
         /* the static mode page knows a failed file task by its SDK_CALLBACK_ERR code */
@@ -1374,6 +1520,11 @@ static int CalibInvoke(Detector* det, int nCommandID, const TelmeNiaCmdParam* pa
             cs->pBright[i] += cs->pPending[i];
         }
         cs->nBright += cs->nPending;
+        /* the static defect page's Load File reads the selected frames back */
+        if (cs->nKind == CAL_DEFECT)
+        {
+            KeepDefectFrame(det, cs, cs->nBright + cs->nDark - 1);
+        }
         cs->nPending = 0;
         cs->nGroups++;
         SetInt(det, cs->nKind == CAL_DEFECT ? ATTR_DEFECT_VALID : ATTR_GAIN_VALID, cs->nBright);
@@ -1403,8 +1554,9 @@ static int CalibInvoke(Detector* det, int nCommandID, const TelmeNiaCmdParam* pa
             {
                 cs->bStreamDark = 0;
             }
-            /* nParam 2: light and dark frames of the group */
+            /* nParam 2: light and dark frames of the group, the second half dark */
             cs->nSelectLeft = ArgInt(pars, nParCount, 1) > 0 ? ArgInt(pars, nParCount, 1) : CAL_FRAMES;
+            cs->nDarkPart = cs->nSelectLeft - cs->nSelectLeft / 2;
             cs->nValidAttr = cs->nKind == CAL_DEFECT ? ATTR_DEFECT_VALID : ATTR_GAIN_VALID;
         }
         else if (nCommandID == CAL_ACQ_DARK)
@@ -1434,6 +1586,7 @@ static int CalibInvoke(Detector* det, int nCommandID, const TelmeNiaCmdParam* pa
             /* the lag page counts the light frames from 0 up to Attr_LagTotalFrames */
             cs->bStreamDark = 0;
             cs->nSelectLeft = GetInt(det, ATTR_LAG_TOTAL);
+            cs->nDarkPart = 0;
             cs->nValidAttr = ATTR_LAG_VALID;
             SetInt(det, ATTR_LAG_VALID, 0);
         }
@@ -1523,29 +1676,12 @@ static int CalibInvoke(Detector* det, int nCommandID, const TelmeNiaCmdParam* pa
         *pnRet = CalibStart(det, nCommandID);
         return 1;
     case CAL_UPDATE_CORRECT:
-        {
-            /* the correction uses the templates of the current subset */
-            static const struct { const char* pszPrefix; const char* pszExt; int nOption; } kinds[] =
-            {
-                { "offset", ".off", CORRECT_OFFSET },
-                { "gain", ".gn", CORRECT_GAIN },
-                { "defect", ".dft", CORRECT_DEFECT },
-            };
-            char path[MAX_PATH_LEN];
-            int nOption = GetInt(det, ATTR_CORRECTOPTION);
-            for (i = 0; i < 3; i++)
-            {
-                TemplatePath(det, 0, kinds[i].pszPrefix, kinds[i].pszExt, path, sizeof(path));
-                if (access(path, R_OK) == 0)
-                {
-                    nOption |= kinds[i].nOption;
-                }
-            }
-            SetInt(det, ATTR_CORRECTOPTION, nOption);
-            cs->nKind = CAL_NONE;
-            *pnRet = CalibStart(det, nCommandID);
-            return 1;
-        }
+        /* the correction uses the templates of the current subset; an offset method chosen stays */
+        i = GetInt(det, ATTR_CORRECTOPTION);
+        SetInt(det, ATTR_CORRECTOPTION, i | (SubsetTemplates(det) & ~((i & CAL_OFFSET_BITS) != 0 ? CORRECT_OFFSET : 0)));
+        cs->nKind = CAL_NONE;
+        *pnRet = CalibStart(det, nCommandID);
+        return 1;
     case CAL_DOWNLOAD:
     case CAL_DARK_DOWNLOAD:
     case CAL_UPLOAD:
@@ -1574,6 +1710,8 @@ static int CalibInvoke(Detector* det, int nCommandID, const TelmeNiaCmdParam* pa
             return 1;
         }
         SetStr(det, ATTR_CURRENTSUBSET, pars[0].var.val.strVal);
+        ApplySubsetMode(det, pars[0].var.val.strVal);
+        SubsetTemplates(det);
         *pnRet = CalibStart(det, nCommandID);
         return 1;
     case CAL_EDIT_MODE:
@@ -1586,10 +1724,7 @@ static int CalibInvoke(Detector* det, int nCommandID, const TelmeNiaCmdParam* pa
                 *pnRet = FPD_ERR_INVALID_PARAMETER;
                 return 1;
             }
-            SetInt(det, ATTR_UROM_PGA, ArgInt(pars, nParCount, nFirst));
-            SetInt(det, ATTR_UROM_BINNING, ArgInt(pars, nParCount, nFirst + 1));
-            SetInt(det, ATTR_UROM_SEQINTERVAL_HP, ArgInt(pars, nParCount, nFirst + 2));
-            SetInt(det, ATTR_UROM_SEQINTERVAL, ArgInt(pars, nParCount, nFirst + 2) / 1000);
+            ApplyModeParams(det, ArgInt(pars, nParCount, nFirst), ArgInt(pars, nParCount, nFirst + 1), ArgInt(pars, nParCount, nFirst + 2));
             *pnRet = CalibStart(det, nCommandID);
             return 1;
         }
@@ -1612,7 +1747,9 @@ static int CalibInvoke(Detector* det, int nCommandID, const TelmeNiaCmdParam* pa
         *pnRet = i == FPD_OK ? CalibStart(det, nCommandID) : i;
         return 1;
     case CAL_SET_OFFSET_METHOD:
-        SetInt(det, ATTR_UROM_HWOFFSETTYPE, ArgInt(pars, nParCount, 0));
+        /* the option's offset bit becomes the one chosen; its hardware part is the offset type */
+        SetInt(det, ATTR_CORRECTOPTION, (GetInt(det, ATTR_CORRECTOPTION) & ~CAL_OFFSET_BITS) | (ArgInt(pars, nParCount, 0) & CAL_OFFSET_BITS));
+        SetInt(det, ATTR_UROM_HWOFFSETTYPE, ArgInt(pars, nParCount, 0) & 3);
         *pnRet = CalibStart(det, nCommandID);
         return 1;
     case CAL_DARK_OPTION:
