@@ -225,9 +225,17 @@ namespace iDetector.Tests
             int[] pixels = { 0, 1000 * det.Prop_Attr_Width + 700, det.Prop_Attr_Width * det.Prop_Attr_Height - 1 };
             var frames = new List<ushort[]>();
             var centres = new List<int>();
+            var succeeded = new List<int>();
             string list = null;
             det.SubscribeCBEvent((s, nEventID, l, m, p1, p2, n, pParam) =>
             {
+                if (nEventID == 4)
+                {
+                    lock (succeeded)
+                    {
+                        succeeded.Add(p1);
+                    }
+                }
                 if (nEventID == 6701)   // ENM_HW_TEMPLATE_LIST, read as the static mode page reads it
                 {
                     list = System.Runtime.InteropServices.Marshal.PtrToStringAuto(pParam);
@@ -243,10 +251,15 @@ namespace iDetector.Tests
 
             Step(events, det, 5005, 4);                         // offset (ICode_Correct_CreateOfstWithDynDefs)
             Assert.Contains(5301, events.Ids);                  // EID_Notify_Progress: the offset page's "done"
-            Step(events, det, 3002, 4);                         // gain init (enm_Fun_Map_InitGain2)
+            Step(events, det, 3412, 5401, 0x20000);             // gain page: offset method (software post); the detector restarts
+            Assert.Equal(0x20000, det.Prop_Attr_CurrentCorrectOption & 0x30003);
+            Step(events, det, 3002, 4);                         // gain init (enm_Fun_Map_InitGain2), as the page does on the break
+            Assert.Equal((int)Enm_ConnectionState.CS_PREPARED, det.Prop_Attr_ConnState);
             Step(events, det, 1004, 4);                         // acquire (CMD_Dtor_StartAcq)
             Step(events, det, 3004, 4, 0, 0);                   // select image (enm_Fun_Map_SelectImage)
             Assert.Equal(0, det.Invoke(3409));                  // generate gain (CMD_Corr_GenerateGain) answers when written
+            Step(events, det, 3407, 4);                         // update the correction (CMD_Corr_UpdateCorrect): the method stays
+            Assert.Equal(0x20000, det.Prop_Attr_CurrentCorrectOption & 0x30003);
             Step(events, det, 3007, 4);                         // defect init (AppMsg_Msg2UI_CorrectDefect)
             Step(events, det, 1004, 4);
             Step(events, det, 3009, 4, 0);                      // select image (AppMsg_Msg2UI_CorrectDefectSetNo)
@@ -283,6 +296,29 @@ namespace iDetector.Tests
                 ref tags, ref coord, ref comments, ref modeCoord));
             Assert.Equal(new byte[] { 1, 0, 0 }, pixels.Select(i => System.Runtime.InteropServices.Marshal.ReadByte(tags, i)).ToArray());
             SdkInterface.CloseDefectTemplateFile(handle);
+
+            // the dynamic mode page's Activate (SET_SUBSET): the mode's interval, and the validity of the subset's templates
+            File.WriteAllText(Path.Combine(det.Prop_Attr_WorkDir, ApplicationMode.IniFileName), "[ApplicationMode1]\nSubset=Default\nPGA=6\nBinning=0\nFreq=30\n");
+            Step(events, det, 7, 4, "Default");
+            Assert.Equal(new[] { 1, 1, 1 }, new[] { det.Prop_Attr_OffsetValidityState, det.Prop_Attr_GainValidityState, det.Prop_Attr_DefectValidityState });
+            Assert.Equal("6", det.ConvertPGAToString());
+            Assert.Equal(33333, det.Prop_Attr_UROM_SequenceIntervalTime_HighPrecision);   // 30 fps in IsSelectModeEqualCurrentMode's band
+
+            // the static defect page's Load File (FPD_ATTR_ID_LOAD_TEMPORARY_DEFECT_FILE) finds the frame selected above
+            Step(events, det, 3007, 4);
+            Assert.Equal(0, det.Invoke(5302, Path.Combine(det.Prop_Attr_WorkDir, "DefectTemp"), 0));
+            Assert.Equal(1, det.Prop_Attr_DefectValidFrames);
+
+            // the grid page enables Generate on the X-ray ready message after an exposure
+            Step(events, det, 5101, 4);                         // AppMsg_Msg2UI_CorrectGrid
+            Step(events, det, 1004, 4);
+            Assert.True(SpinWait.SpinUntil(() => { lock (succeeded) { return succeeded.Contains(5107); } }, 5000));   // AppMsg_Msg2UI_XrayReady
+
+            // closing the calibration window aborts the prepared session: a plain acquisition is an image again
+            Assert.Equal((int)Enm_ConnectionState.CS_PREPARED, det.Prop_Attr_ConnState);
+            Assert.Equal(0, det.Abort());
+            Assert.Equal((int)Enm_ConnectionState.Conn_SWITCHED, det.Prop_Attr_ConnState);
+            Step(events, det, (int)SDKCommand.SingleAcq, 1001);
             string workDir = det.Prop_Attr_WorkDir;
             DetectorTests.Mgr.Destroy(det.ID);
             Directory.Delete(workDir, true);
@@ -290,8 +326,10 @@ namespace iDetector.Tests
 
         // The dynamic defect and gain&defect pages on a detector set to a sequence mode as the
         // parameter page does (ExpMode_W, ROM write): per group Acquire streams, the selection counts
-        // light frames up to half the group, the X-rays go off (1010), and the dark frames end the
-        // group; the generation makes the defect map and the gain.
+        // light frames up to half the group (the stream goes on uncounted through the page's prompt),
+        // the X-rays go off (1010), and the dark frames end the group; the generation makes the
+        // defect map and the gain. Then the all-templates page's gain: one such group of all the
+        // frames, generate, update, and the detector is idle.
         [Fact]
         public void DynamicDefectGroupsOfLightAndDarkFramesMakeTheDefectTemplate()
         {
@@ -304,24 +342,20 @@ namespace iDetector.Tests
             int light = det.Prop_Attr_DefectTotalFrames / 3 / 2;           // as GenerateExDynamicTemplate.InitFinished
             int dark = det.Prop_Attr_DefectTotalFrames / 3 - light;
             Assert.True(light > 0 && dark > 0);
-            for (int group = 0; group < 3; group++)
+            void Group(Func<int> valid, int group, int frames)
             {
                 Assert.Equal(1, det.Invoke(1004));                          // Acquire (CMD_Dtor_StartAcq): a sequence
-                int start = det.Prop_Attr_DefectValidFrames;
-                Assert.Equal(1, det.Invoke(3005, group, light + dark));     // select (OPT_SELECT_IMAGELIST)
-                for (int i = 0; i < 200 && det.Prop_Attr_DefectValidFrames - start < light; i++)
-                {
-                    Thread.Sleep(40);
-                }
-                det.Invoke(1010, 0);                                        // X-rays off (OPT_ACQUIRE_DARK)
-                for (int i = 0; i < 200 && det.Prop_Attr_DefectValidFrames - start < light + dark; i++)
-                {
-                    Thread.Sleep(40);
-                }
-                for (int i = 0; i < 200 && det.Prop_Attr_CurrentTask != 0; i++)
-                {
-                    Thread.Sleep(40);                                       // the sequence ends with the group
-                }
+                int start = valid();
+                Assert.Equal(1, det.Invoke(3005, group, frames));           // select (OPT_SELECT_IMAGELIST)
+                Assert.True(SpinWait.SpinUntil(() => valid() - start >= frames / 2, 10000));
+                Thread.Sleep(300);                                          // the page's "Stop exposure" prompt
+                Assert.Equal(frames / 2, valid() - start);
+                Assert.Equal(1, det.Invoke(1010, 0));                       // X-rays off (OPT_ACQUIRE_DARK)
+                Assert.True(SpinWait.SpinUntil(() => valid() - start == frames && det.Prop_Attr_CurrentTask == 0, 10000));
+            }
+            for (int group = 0; group < 3; group++)
+            {
+                Group(() => det.Prop_Attr_DefectValidFrames, group, light + dark);
             }
             Assert.Equal(3 * (light + dark), det.Prop_Attr_DefectValidFrames);
             Assert.Equal(0, det.Invoke(3410));                              // generate (CMD_Corr_GenerateDefect)
@@ -332,13 +366,21 @@ namespace iDetector.Tests
             Assert.Equal(1, System.Runtime.InteropServices.Marshal.ReadByte(tags, 0));     // pixel 0 does not respond
             SdkInterface.CloseDefectTemplateFile(handle);
             Assert.True(new BaseFileParser().Load(dft.Replace("defect_", "gain_").Replace(".dft", ".gn")));
+
+            Step(events, det, 3002, 4);                                     // CreateAllTemplatesPageVM: OPT_CAL_GAIN
+            Group(() => det.Prop_Attr_GainValidFrames, 0, det.Prop_Attr_GainTotalFrames);
+            Assert.Equal(0, det.Invoke(3409));                              // CMD_Corr_GenerateGain
+            Step(events, det, 3407, 4);                                     // CMD_Corr_UpdateCorrect
+            Assert.Equal(0, det.Prop_Attr_CurrentTask);
+            Assert.Equal((int)Enm_ConnectionState.Conn_SWITCHED, det.Prop_Attr_ConnState);
             string workDir = det.Prop_Attr_WorkDir;
             DetectorTests.Mgr.Destroy(det.ID);
             Directory.Delete(workDir, true);
         }
 
         // The lag page: entry, dark frames until Stop, light frames counted up to
-        // Attr_LagTotalFrames (which enables Create), the write, the exit.
+        // Attr_LagTotalFrames (which enables Create), the write, the exit. The template holds the
+        // stand-in's lag: the frame after an exposure keeps 2 % of it.
         [Fact]
         public void LagTemplateIsWrittenAfterTheLightFramesAreCounted()
         {
@@ -360,6 +402,9 @@ namespace iDetector.Tests
             Assert.Equal(0, ExtendDetector.SyncInvoke(det, 5209, 3000));   // Opt_Calib_LagExit
             string lag = Path.Combine(det.Prop_Attr_WorkDir, "Correct", "Default", "lag_" + det.Prop_Attr_Width + "x" + det.Prop_Attr_Height + "_matrix.lag");
             Assert.True(new BaseFileParser().Load(lag));
+            byte[] matrix = File.ReadAllBytes(lag);
+            int centre = det.Prop_Attr_Width * det.Prop_Attr_Height / 2 + 5;
+            Assert.InRange(BitConverter.ToSingle(matrix, 1024 + 4 * centre), 0.015f, 0.025f);
             string workDir = det.Prop_Attr_WorkDir;
             DetectorTests.Mgr.Destroy(det.ID);
             Directory.Delete(workDir, true);
