@@ -87,7 +87,7 @@ namespace iDetector.Tests
         {
             Events events = new Events();
             Detector det = Connect(events);
-            Assert.Equal(1, det.Prop_Attr_State);
+            Assert.Equal((int)ProdStatus.Run, det.Prop_Attr_State);                 // what the grid page waits for
             Assert.Equal(Enm_ConnectionState.Conn_SWITCHED, (Enm_ConnectionState)det.Prop_Attr_ConnState);
             Assert.Equal("DT0001", det.Prop_Attr_UROM_SerialNo);
             Assert.Equal((int)ErrorCode.NO_ERROR, Mgr.Destroy(det.ID));

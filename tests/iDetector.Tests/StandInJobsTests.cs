@@ -156,6 +156,8 @@ namespace iDetector.Tests
             Detector det = Connect(events);
             Run(det, events, 6, 0x40000 | 0x10000);
             Assert.Equal(0x50000, det.Prop_Attr_CurrentCorrectOption);
+            // the template pages' offset bits: the acquire page's SW pre-offset is their pre-offset
+            Assert.Equal(0x10000, det.Prop_Attr_CurrentCorrectOption & (int)AcqPipelinePreprocessOption.ACQ_PreProc_Offset & (int)TemplateType.CorrectOption_OffsetPre);
             Run(det, events, (int)SDKCommand.SleepDetector);
             Assert.Equal(2, det.Prop_Attr_State);
             Assert.Equal(1, events.Count(CECommand.CE_CMD_F_SLEEP, CECommand.CE_CMD_F_SLEEP));   // AutoTestCaseWnd's confirmation

@@ -1254,19 +1254,19 @@ namespace iDetector
     [Flags]
     public enum AcqPipelinePreprocessOption
     {
-        ACQ_PreProc_Offset = 0x1,
-        ACQ_PreProc_Post_Offset = 0x2,
-        ACQ_PreProc_Hardware_Offset = 0x4,
-        ACQ_PreProc_Hardware_Post_Offset = 0x8,
+        ACQ_PreProc_Offset = 0x10000,
+        ACQ_PreProc_Post_Offset = 0x20000,
+        ACQ_PreProc_Hardware_Offset = 0x1,
+        ACQ_PreProc_Hardware_Post_Offset = 0x2,
     }
 
     [Flags]
     public enum TemplateType
     {
-        CorrectOption_OffsetPre = 0x1,
-        CorrectOption_OffsetPost = 0x2,
-        CorrectOption_OffsetHardware = 0x4,
-        CorrectOption_OffsetPostHardware = 0x8,
+        CorrectOption_OffsetPre = 0x10000,
+        CorrectOption_OffsetPost = 0x20000,
+        CorrectOption_OffsetHardware = 0x1,
+        CorrectOption_OffsetPostHardware = 0x2,
     }
 
     [Flags]
@@ -1653,8 +1653,8 @@ namespace iDetector
 
     public enum ProdStatus
     {
-        Run = 2,
-        Breakoff = 3,
+        Run = 1,
+        Breakoff = 0,
     }
 
     public enum Enm_DeviceErrorCode
