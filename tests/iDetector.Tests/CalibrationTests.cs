@@ -61,7 +61,7 @@ namespace iDetector.Tests
             Assert.Equal(2, modes.Count);
             Assert.Equal("Mode1", modes[0].SubsetName);
             Assert.Equal(7.5, modes[0].Freq);
-            Assert.Equal("invalid", modes[1].Activity);
+            Assert.Equal(new[] { "in use", "invalid" }, modes.Select(m => m.Activity));   // the static mode page's current mode is the one in use
             // an imported list names no subsets; a broken or empty list gives null
             Assert.Null(AcquisitionMode.ParseAppModeList(xml, false)[0].Subset);
             Assert.Null(AcquisitionMode.ParseAppModeList("<ApplicationModeList><Mode>", false));

@@ -365,6 +365,11 @@ namespace iDetector.CorrectExUI
                                 ModeMessageColor = WarningColor;
                                 _txtModeMessage.Text = "App Mode list is null";
                             }
+                            else
+                            {
+                                // the mode in use is the current one until Active picks another
+                                InitApplicationModeStatus(_mAcqModeList);
+                            }
                         }
                         break;
                     default:
@@ -436,7 +441,7 @@ namespace iDetector.CorrectExUI
             {
                 if (!bFindInUse)
                 {
-                    if (mode[i].AcqMode.Equals("in use"))
+                    if (mode[i].Activity == "in use")
                     {
                         bFindInUse = true;
                         _mCurMode = mode[i];
@@ -1237,8 +1242,8 @@ namespace iDetector.CorrectExUI
                             {
                                 // Order matters here. UpdateApplicationModeEx sets _mCurMode from
                                 // _mActiveMode before the rescan, and UpdateActiveSubset then
-                                // reads _mCurMode.Subset, so a current mode must exist by this
-                                // point.
+                                // reads _mCurMode.Subset, so a current mode (the list's mode in
+                                // use, or the one Active picked) must exist by this point.
                                 EnableView(true);
                                 UpdateApplicationModeEx();
                                 InitSubsetSettings();
@@ -1613,6 +1618,10 @@ namespace iDetector.CorrectExUI
                         {
                             ModeMessageColor = WarningColor;
                             _txtModeMessage.Text = "App Mode list is null";
+                        }
+                        else
+                        {
+                            InitApplicationModeStatus(_mAcqModeList);
                         }
                         InitSubsetSettings();
                     }));
