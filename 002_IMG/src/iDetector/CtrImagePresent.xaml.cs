@@ -62,8 +62,9 @@ namespace iDetector
             ImagePropPanel.ReverseBtn.Click += (s, e) => { ImagePropPanel.DoContRarotate(); ImageView.OnRotation(ImagePropPanel.Angle); };
             ImagePropPanel.MirrorBtn.Click += (s, e) => { ImagePropPanel.DoMirror(); ImageView.DoMirror(); };
             xImageList.MouseDoubleClick += OnDisplayThumbImage;
-            // A click on the image brings back the play bar, which hides itself after 5 s.
-            ImageView.MouseLeftButtonDown += (s, e) => xPlayerBar.Show();
+            // A click on the image brings back the play bar, which hides itself after 5 s. The
+            // view's ScrollViewer marks left clicks handled, so handled ones are taken too.
+            ImageView.AddHandler(MouseLeftButtonDownEvent, new MouseButtonEventHandler((s, e) => xPlayerBar.Show()), true);
             // WW/WL and ROI tools: a right-button drag on the image sets the window, wired as
             // FullRegionPresent wires its view.
             ImagePropPanel.WinwidthLevelBtn.Checked += (s, e) => { ImageView.MouseRightButtonDown += ImageView.PrepareAdjustWWAndWL; };

@@ -1,5 +1,6 @@
 using System;
 using System.Windows;
+using System.Windows.Input;
 using IMG;
 
 namespace iDetector
@@ -36,6 +37,11 @@ namespace iDetector
         public void SetSource(ImageProcessor view)
         {
             mImageView = view;
+            // The view's ScrollViewer marks left clicks handled, so the page's
+            // OnMouseLeftButtonDown misses them: the window takes them itself while it is open.
+            MouseButtonEventHandler onClick = (s, e) => UpdatePosition();
+            view.AddHandler(MouseLeftButtonDownEvent, onClick, true);
+            Closed += (s, e) => view.RemoveHandler(MouseLeftButtonDownEvent, onClick);
         }
 
         public void InitDefectData(ref byte[] data, int width, int height, string path)

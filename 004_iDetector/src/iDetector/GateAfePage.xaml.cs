@@ -27,6 +27,8 @@ namespace iDetector
             InitializeComponent();
             Owner = Application.Current.MainWindow;
             Initialize(info);
+            // The view paints only while visible: the frame given above is shown again once it is.
+            ContentRendered += (s, e) => ImageViewCtrl.DisplayImage(imageData, nWidth, nHeight);
         }
         /*初始化*/
         private int Initialize(GateValueInfo info)
