@@ -92,6 +92,20 @@ namespace iDetector.Tests
             Assert.Equal("DT0001", det.Prop_Attr_UROM_SerialNo);
             Assert.Equal((int)ErrorCode.NO_ERROR, Mgr.Destroy(det.ID));
             Assert.Null(Mgr.FindDetector(det.ID));
+
+            // A failed connect (an SN the network lacks) keeps its instance, which holds the work
+            // dir until it is destroyed; then the factory window makes its own there.
+            string dir = WorkDir("DT0002");
+            int id = 0, factoryId = 0;
+            Mgr.Create(dir, ref id);
+            Events failed = new Events();
+            Mgr.FindDetector(id).SubscribeCBEvent(failed.OnSdkCallback);
+            Assert.Equal((int)ErrorCode.ERROR_TASK_PENDING, Mgr.FindDetector(id).Invoke(2));
+            Assert.True(failed.Wait((int)IMGSDK.EventEnum.EN_DETECTOR_ATTRIB_CHANGED));
+            Assert.Equal((int)ErrorCode.ERR_IS_OCCUPIED, Mgr.Create(dir, ref factoryId));
+            Mgr.Destroy(id);
+            Assert.Equal((int)ErrorCode.NO_ERROR, Mgr.Create(dir, ref factoryId));
+            Mgr.Destroy(factoryId);
         }
 
         [Fact]

@@ -397,6 +397,9 @@ namespace iDetector
                 MessageBoxShow("Please disconnect the detector firstly!");
                 return;
             }
+            // A failed connect keeps its instance, which holds the work dir the factory window
+            // makes its own instance on: it is released first, as Close releases it.
+            _btnClose_Click(null, null);
             FactoryWnd flWnd = new FactoryWnd(item.WorkDir);
             flWnd.Owner = this;
             flWnd.ShowDialog();
@@ -1477,6 +1480,8 @@ namespace iDetector
 						}
 	           
 						EnableDetListView();
+						// The kept instance can still be closed, as after a disconnect.
+						UpdateButtonState(true);
 						// The page stays in the container (the SDK Config page is still
 						// reached through the row); AddPage replaces it on reconnect.
 					}
