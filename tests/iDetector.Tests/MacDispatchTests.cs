@@ -7,12 +7,31 @@ using Xunit;
 namespace iDetector.Tests
 {
     /// <summary>
+    /// The dispatcher's first connection, made once before the tests: it has the dispatcher's 3 s
+    /// connect timeout (a miss reads as 5000), so it is waited for here as long as the tests' own
+    /// connections wait (15 s); whichever test ran first depended on it. MySQL.ini is read from
+    /// the current directory, which BindRecordsTests (same collection) changes and restores.
+    /// </summary>
+    public class MacDispatchConnection
+    {
+        public MacDispatchConnection()
+        {
+            File.WriteAllText(Path.Combine(Directory.GetCurrentDirectory(), "MySQL.ini"),
+                "[Mysql]\r\nServer=127.0.0.1\r\nPort=3306\r\nDBUserName=idetector\r\nDBUserPassword=idetector\r\n");
+            CMACDispatchDatabaseSingleton.Instance.Init("", "");
+            for (int i = 0; i < 5 && CMACDispatchDatabaseSingleton.Instance.ValidateUserInfo() == (int)ErrorCode.MacDispatchfDatabaseConnectionError; i++)
+            {
+            }
+            CMACDispatchDatabaseSingleton.Instance.DeInit();
+        }
+    }
+
+    /// <summary>
     /// The MAC dispatcher against the macdispatch_schema database of the MariaDB on this machine
     /// (started by .ci/run, user idetector/idetector). Without the database these tests fail.
-    /// MySQL.ini is read from the current directory, which other tests change.
     /// </summary>
     [Collection("CurrentDirectory")]
-    public class MacDispatchTests : IDisposable
+    public class MacDispatchTests : IDisposable, IClassFixture<MacDispatchConnection>
     {
         const string Db = "server=127.0.0.1;port=3306;user id=idetector;password=idetector;database=macdispatch_schema;sslMode=none";
         const long RangeA = 0x001122000000;
@@ -21,8 +40,6 @@ namespace iDetector.Tests
 
         public MacDispatchTests()
         {
-            File.WriteAllText(Path.Combine(Directory.GetCurrentDirectory(), "MySQL.ini"),
-                "[Mysql]\r\nServer=127.0.0.1\r\nPort=3306\r\nDBUserName=idetector\r\nDBUserPassword=idetector\r\n");
             Sql("DELETE FROM tb_operator_record; DELETE FROM tb_user_info; DELETE FROM tb_available_mac; DELETE FROM tb_server_info; DELETE FROM tb_power_user; DELETE FROM tb_location_map;");
             Sql("INSERT INTO tb_location_map VALUES (1, 'SZ'), (2, 'SH'); INSERT INTO tb_power_user VALUES (1, 1, 'operator');");
             Sql("INSERT INTO tb_user_info (pk_nuser_id, fk_nLocation_key, fk_npower_id, nisOnLine, sname, spwd, sUserName) VALUES (7, 1, 1, 0, 'Alice', 'secret1', 'alice')");
