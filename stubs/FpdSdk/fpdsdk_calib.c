@@ -822,6 +822,12 @@ static void ModeListXml(Detector* det, char* xml, size_t size)
     size_t len;
     int bValid;
     int i;
+    if (current[0] == '\0')
+    {
+        /* before any switch the detector is in its default subset, as TemplatePath takes it */
+        current = det->vals[FindAttr(ATTR_CFG_DEFAULTSUBSET)].val.strVal[0] != '\0'
+                  ? det->vals[FindAttr(ATTR_CFG_DEFAULTSUBSET)].val.strVal : "Default";
+    }
     snprintf(ini, sizeof(ini), "%s/ApplicationMode.ini", det->szWorkDir);
     snprintf(xml, size, "<ApplicationModeList>");
     for (i = 1; i <= 64; i++)

@@ -61,7 +61,7 @@ namespace iDetector.Tests
             Assert.Equal(2, modes.Count);
             Assert.Equal("Mode1", modes[0].SubsetName);
             Assert.Equal(7.5, modes[0].Freq);
-            Assert.Equal("invalid", modes[1].Activity);
+            Assert.Equal(new[] { "in use", "invalid" }, modes.Select(m => m.Activity));   // the static mode page's current mode is the one in use
             // an imported list names no subsets; a broken or empty list gives null
             Assert.Null(AcquisitionMode.ParseAppModeList(xml, false)[0].Subset);
             Assert.Null(AcquisitionMode.ParseAppModeList("<ApplicationModeList><Mode>", false));
@@ -236,7 +236,7 @@ namespace iDetector.Tests
                         succeeded.Add(p1);
                     }
                 }
-                if (nEventID == 6701)   // ENM_HW_TEMPLATE_LIST, read as the static mode page reads it
+                if (nEventID == 6701 || nEventID == 18)   // ENM_HW_TEMPLATE_LIST and the mode list, read as the static mode page reads them
                 {
                     list = System.Runtime.InteropServices.Marshal.PtrToStringAuto(pParam);
                 }
@@ -299,6 +299,8 @@ namespace iDetector.Tests
 
             // the dynamic mode page's Activate (SET_SUBSET): the mode's interval, and the validity of the subset's templates
             File.WriteAllText(Path.Combine(det.Prop_Attr_WorkDir, ApplicationMode.IniFileName), "[ApplicationMode1]\nSubset=Default\nPGA=6\nBinning=0\nFreq=30\n");
+            Step(events, det, 6509, 4);                         // SDK_GET_SUBSET_STATUS: before any switch the default subset's mode is in use
+            Assert.Equal("in use", AcquisitionMode.ParseAppModeList(list, true)[0].Activity);
             Step(events, det, 7, 4, "Default");
             Assert.Equal(new[] { 1, 1, 1 }, new[] { det.Prop_Attr_OffsetValidityState, det.Prop_Attr_GainValidityState, det.Prop_Attr_DefectValidityState });
             Assert.Equal("6", det.ConvertPGAToString());

@@ -97,15 +97,21 @@ namespace iDetector.Tests
             Assert.Equal((int)ErrorCode.ERROR_TASK_PENDING, det.Invoke(2));
             Assert.True(events.Wait(5));
             Assert.Equal(Enm_ConnectionState.Conn_FAILED, (Enm_ConnectionState)det.Prop_Attr_ConnState);
+            int factoryId = 0;
+            Assert.Equal((int)ErrorCode.ERR_IS_OCCUPIED, Mgr.Create(dir, ref factoryId));   // the failed instance holds its work dir
             SdkInterface.SetAttr(id, (int)Enm_AttrId.Cfg_ProductNo, ProductNo);
             Assert.Equal((int)ErrorCode.ERROR_TASK_PENDING, det.Invoke(2));
             Assert.True(events.Wait((int)IMGSDK.EventEnum.EN_DETECTOR_CONNECTION_EVENT));
             Assert.Equal(ProductNo, det.Prop_Attr_UROM_ProductNo);
-            Assert.Equal(1, det.Prop_Attr_State);
+            Assert.Equal((int)ProdStatus.Run, det.Prop_Attr_State);                 // what the grid page waits for
             Assert.Equal(Enm_ConnectionState.Conn_SWITCHED, (Enm_ConnectionState)det.Prop_Attr_ConnState);
             Assert.Equal("DT0001", det.Prop_Attr_UROM_SerialNo);
             Assert.Equal((int)ErrorCode.NO_ERROR, Mgr.Destroy(det.ID));
             Assert.Null(Mgr.FindDetector(det.ID));
+
+            // Once destroyed, the work dir is free for the factory window's own instance.
+            Assert.Equal((int)ErrorCode.NO_ERROR, Mgr.Create(dir, ref id));
+            Mgr.Destroy(id);
         }
 
         [Fact]
