@@ -1174,8 +1174,8 @@ static void SetFromText(Detector* det, int idx, const char* text)
     }
 }
 
-/* The product's attributes: its number (also as kept in ROM), its panel and, through the
-   binning, the image size. Caller holds g_lock. */
+/* The product's attributes: its number, sub product and code (also as kept in ROM), its panel
+   and, through the binning, the image size. Caller holds g_lock. */
 static void SetProduct(Detector* det, int nProdNo)
 {
     const ProdDesc* prod = FindProd(nProdNo);
@@ -1185,6 +1185,8 @@ static void SetProduct(Detector* det, int nProdNo)
     det->roms[FindAttr(ATTR_FROM_PRODUCTNO)] = det->vals[FindAttr(ATTR_FROM_PRODUCTNO)];
     SetInt(det, ATTR_UROM_SUBPRODUCTNO, prod ? prod->nSubProductNo : 0);
     SetStr(det, ATTR_UROM_CONFIGCODE, prod ? prod->pszConfigCode : NULL);
+    det->roms[FindAttr(ATTR_UROM_SUBPRODUCTNO)] = det->vals[FindAttr(ATTR_UROM_SUBPRODUCTNO)];
+    det->roms[FindAttr(ATTR_UROM_CONFIGCODE)] = det->vals[FindAttr(ATTR_UROM_CONFIGCODE)];
     SetInt(det, ATTR_PROD_FULLWIDTH, prod ? prod->nFullWidth : 1024);
     SetInt(det, ATTR_PROD_FULLHEIGHT, prod ? prod->nFullHeight : 1024);
     SetInt(det, ATTR_PROD_PIXELSIZE, prod ? prod->nPhysicalPixelSize : 139);

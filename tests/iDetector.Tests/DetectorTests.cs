@@ -85,10 +85,11 @@ namespace iDetector.Tests
         [Fact]
         public void ConnectsThroughTheConnectionEvent()
         {
-            // A work dir of another product fails ("Product info doesn't match!"); once the SDK
-            // config page has set the product, Connect on the same instance (ConnectThread) succeeds.
+            // A work dir of another product (296, with a sub product) fails ("Product info doesn't
+            // match!"); once the SDK config page has set the product, Connect on the same instance
+            // (ConnectThread) succeeds.
             string dir = WorkDir(null);
-            File.WriteAllText(Path.Combine(dir, "config.ini"), "[System]\nCfg_ProductNo=" + (ProductNo + 1) + "\nCfg_SN=DT0001\n");
+            File.WriteAllText(Path.Combine(dir, "config.ini"), "[System]\nCfg_ProductNo=296\nCfg_SN=DT0001\n");
             int id = 0;
             Assert.Equal((int)ErrorCode.NO_ERROR, Mgr.Create(dir, ref id));
             Detector det = Mgr.FindDetector(id);
@@ -106,6 +107,14 @@ namespace iDetector.Tests
             Assert.Equal((int)ProdStatus.Run, det.Prop_Attr_State);                 // what the grid page waits for
             Assert.Equal(Enm_ConnectionState.Conn_SWITCHED, (Enm_ConnectionState)det.Prop_Attr_ConnState);
             Assert.Equal("DT0001", det.Prop_Attr_UROM_SerialNo);
+            // The ROM holds the connected product: a reset (configuration page) keeps its sub product.
+            lock (events.Ids)
+            {
+                events.Ids.Clear();
+            }
+            Assert.Equal((int)ErrorCode.ERROR_TASK_PENDING, det.Invoke(12));
+            Assert.True(events.Wait(4));
+            Assert.Equal(0, det.Prop_Attr_UROM_SubProductNo);
             Assert.Equal((int)ErrorCode.NO_ERROR, Mgr.Destroy(det.ID));
             Assert.Null(Mgr.FindDetector(det.ID));
 
