@@ -103,6 +103,7 @@ namespace iDetector.Tests
             string ini = det.Prop_Attr_WorkDir + "iDetectorConfig.ini";
             Assert.Equal(1u, IniParser.GetPrivateProfileInt("Grid", "Grid_Enable", 0, ini));
             Assert.Equal(1u, IniParser.GetPrivateProfileInt("Lag", "Lag_Enable", 0, ini));
+            Assert.Single(ApplicationMode.ParseIni(det.Prop_Attr_WorkDir));   // the dynamic mode page's mode to activate
             Mgr.Destroy(det.ID);
 
             // The static mode page's AEC, frequency coefficient and TFT (IsChipsyMode's sub product
@@ -115,6 +116,11 @@ namespace iDetector.Tests
             }
             Assert.Equal(10, dets[2].Prop_Attr_UROM_SubProductNo);
             Assert.Equal('I', dets[2].Prop_Attr_UROM_ProductConfigCode[13]);
+            // Upload To Workdir saves under the [UploadFileName] name; 256's mode list (read on show)
+            // has its mode in use, the current mode a mode edit before Active updates.
+            Assert.All(dets, d => Assert.Equal("lag_3072x3072_matrix.lag", IniParser.GetPrivateProfileString("UploadFileName", "Binning_Lag", "", d.Prop_Attr_WorkDir + "iDetectorConfig.ini")));
+            AcquisitionMode inUse = AcquisitionMode.ParseAppModeList(File.ReadAllText(dets[1].Prop_Attr_WorkDir + "ApplicationMode.xml"), true).Single(m => m.Activity == "in use");
+            Assert.Equal(dets[1].Prop_Cfg_DefaultSubset, inUse.Subset);
             foreach (Detector d in dets)
             {
                 Mgr.Destroy(d.ID);
