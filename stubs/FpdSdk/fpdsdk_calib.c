@@ -40,8 +40,9 @@
  *   application mode list (from the Attr_AcqParam_*_W attributes); the subset status answers the
  *   list (event 18): the stored modes, else the work dir's ApplicationMode.ini; the mode edit
  *   commands set PGA, binning and frame interval, and so does the subset switch (7) from the
- *   subset's mode in ApplicationMode.ini. The switch and the correction update set the template
- *   validity attributes (1 valid, 0 absent) from the files in Correct/<subset>.
+ *   subset's mode in ApplicationMode.ini (with its exposure mode). The switch and the correction
+ *   update set the template validity attributes (1 valid, 0 absent) from the files in
+ *   Correct/<subset>.
  * - The offset method (3412) puts its offset bit into the correction option.
  * - While a session is open, Attr_ConnState reads CS_PREPARED (6).
  * The session ends with the correction update after generate, the lag exit, the optimize pages'
@@ -882,8 +883,8 @@ static void ApplyModeParams(Detector* det, int nPGA, int nBinning, int nInterval
 
 /*
  * The mode of the subset in the work dir's ApplicationMode.ini (PGA as the mode page reads it:
- * FullWell, AnalogGain or PGA) becomes the detector's, with an interval the mode's frequency
- * matches. Caller holds g_lock.
+ * FullWell, AnalogGain or PGA; binning, zoom, exposure mode) becomes the detector's, with an
+ * interval the mode's frequency matches. Caller holds g_lock.
  */
 static void ApplySubsetMode(Detector* det, const char* pszSubset)
 {
@@ -893,6 +894,7 @@ static void ApplySubsetMode(Detector* det, const char* pszSubset)
     int nPGA = GetInt(det, ATTR_UROM_PGA);
     int nBinning = GetInt(det, ATTR_UROM_BINNING);
     int nInterval = GetInt(det, ATTR_UROM_SEQINTERVAL_HP);
+    size_t k;
     int i;
     snprintf(ini, sizeof(ini), "%s/ApplicationMode.ini", det->szWorkDir);
     for (i = 1; i <= 64; i++)
@@ -914,6 +916,18 @@ static void ApplySubsetMode(Detector* det, const char* pszSubset)
         if (IniGet(ini, section, "Zoom", value, sizeof(value)))
         {
             SetInt(det, ATTR_UROM_ZOOM, atoi(value));
+        }
+        /* the exposure mode, named as the page compares it (Enm_ExpMode without "Enm_ExpMode_") */
+        if (IniGet(ini, section, "ExpMode", value, sizeof(value)))
+        {
+            for (k = 0; k < sizeof(g_enum_ExpMode) / sizeof(g_enum_ExpMode[0]); k++)
+            {
+                const char* pszName = g_enum_ExpMode[k].pszName;
+                if (strcmp(strncmp(pszName, "Enm_ExpMode_", 12) == 0 ? pszName + 12 : pszName, value) == 0)
+                {
+                    SetInt(det, ATTR_UROM_EXPMODE, g_enum_ExpMode[k].nVal);
+                }
+            }
         }
         /* truncated: the page's band (1e6 / (n + 1), 1e6 / n] holds the frequency */
         if (IniGet(ini, section, "Freq", value, sizeof(value)) && atof(value) > 0.0)

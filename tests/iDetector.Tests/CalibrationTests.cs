@@ -298,13 +298,14 @@ namespace iDetector.Tests
             SdkInterface.CloseDefectTemplateFile(handle);
 
             // the dynamic mode page's Activate (SET_SUBSET): the mode's interval, and the validity of the subset's templates
-            File.WriteAllText(Path.Combine(det.Prop_Attr_WorkDir, ApplicationMode.IniFileName), "[ApplicationMode1]\nSubset=Default\nPGA=6\nBinning=0\nFreq=30\n");
+            File.WriteAllText(Path.Combine(det.Prop_Attr_WorkDir, ApplicationMode.IniFileName), "[ApplicationMode1]\nSubset=Default\nPGA=6\nBinning=0\nFreq=30\nExpMode=SeqScan\n");
             Step(events, det, 6509, 4);                         // SDK_GET_SUBSET_STATUS: before any switch the default subset's mode is in use
             Assert.Equal("in use", AcquisitionMode.ParseAppModeList(list, true)[0].Activity);
             Step(events, det, 7, 4, "Default");
             Assert.Equal(new[] { 1, 1, 1 }, new[] { det.Prop_Attr_OffsetValidityState, det.Prop_Attr_GainValidityState, det.Prop_Attr_DefectValidityState });
             Assert.Equal("6", det.ConvertPGAToString());
             Assert.Equal(33333, det.Prop_Attr_UROM_SequenceIntervalTime_HighPrecision);   // 30 fps in IsSelectModeEqualCurrentMode's band
+            Assert.Equal((int)Enm_ExpMode.Enm_ExpMode_SeqScan, det.Prop_Attr_UROM_ExpMode);      // and the exposure mode it compares
 
             // the static defect page's Load File (FPD_ATTR_ID_LOAD_TEMPORARY_DEFECT_FILE) finds the frame selected above
             Step(events, det, 3007, 4);
@@ -313,7 +314,7 @@ namespace iDetector.Tests
 
             // the grid page enables Generate on the X-ray ready message after an exposure
             Step(events, det, 5101, 4);                         // AppMsg_Msg2UI_CorrectGrid
-            Step(events, det, 1004, 4);
+            Step(events, det, 1002, 4);                         // the page's exposure on product 24 (SingleAcq)
             Assert.True(SpinWait.SpinUntil(() => { lock (succeeded) { return succeeded.Contains(5107); } }, 5000));   // AppMsg_Msg2UI_XrayReady
 
             // closing the calibration window aborts the prepared session: a plain acquisition is an image again

@@ -103,6 +103,7 @@ namespace iDetector.Tests
             string ini = det.Prop_Attr_WorkDir + "iDetectorConfig.ini";
             Assert.Equal(1u, IniParser.GetPrivateProfileInt("Grid", "Grid_Enable", 0, ini));
             Assert.Equal(1u, IniParser.GetPrivateProfileInt("Lag", "Lag_Enable", 0, ini));
+            Assert.Equal("SeqScan", ApplicationMode.ParseIni(det.Prop_Attr_WorkDir).Single().ExpMode);   // the dynamic mode-file page's list
             Mgr.Destroy(det.ID);
 
             // The static mode page's AEC, frequency coefficient and TFT (IsChipsyMode's sub product
