@@ -314,7 +314,7 @@ namespace iDetector.Tests
 
             // the grid page enables Generate on the X-ray ready message after an exposure
             Step(events, det, 5101, 4);                         // AppMsg_Msg2UI_CorrectGrid
-            Step(events, det, 1002, 4);                         // the page's exposure on product 24 (SingleAcq)
+            Step(events, det, 1002, 4);                         // a single exposure (1004 streams in the sequence mode activated above)
             Assert.True(SpinWait.SpinUntil(() => { lock (succeeded) { return succeeded.Contains(5107); } }, 5000));   // AppMsg_Msg2UI_XrayReady
 
             // closing the calibration window aborts the prepared session: a plain acquisition is an image again
