@@ -193,7 +193,6 @@ extern "C" {
 #define ATTR_UROM_EXPMODE           2050
 #define ATTR_UROM_PRODUCTNO         2001
 #define ATTR_UROM_TRIGGERMODE       2019
-#define ATTR_UROM_TRIGGERMODE_W     2506
 #define ATTR_UROM_SERIALNO          2062
 #define ATTR_UROM_CONFIGCODE        2128
 #define ATTR_UROM_SUBPRODUCTNO      2130

@@ -120,7 +120,6 @@
 #define CAL_DARK_DOWNLOAD       6908    /* SdkCallbackEventType.SdkCallbackEventDownloadSoftwareStart */
 
 /* Events */
-#define EVT_EXP_WINDOW          1005    /* SDK_Callback_Events.EVT_Dtor_EnableExpWindowTimer (nParam1 ms) */
 #define EVT_EXP_WINDOW_STOP     1008    /* SDK_Callback_Events.EVT_Dtor_StopExpWindowTimer */
 #define EVT_CONN_OK             5401    /* Enm_SdkEvent_Level1.Enm_SdkEvLevel1_ConnectionOK */
 #define EVT_CONN_BREAK          5402    /* Enm_SdkEvent_Level1.Enm_SdkEvLevel1_ConnectionBreak */
@@ -135,7 +134,6 @@
 
 /* Attributes (Enm_AttrId) */
 #define ATTR_UROM_SEQINTERVAL   2018
-#define ATTR_UROM_EXPWINDOW     2025
 #define ATTR_UROM_PGA           2030
 #define ATTR_UROM_HWOFFSETTYPE  2045
 #define ATTR_UROM_BINNING       2047
@@ -413,23 +411,26 @@ static void KeepDefectFrame(Detector* det, CalibState* cs, int nIndex)
 
 /* ---------- template files ---------- */
 
+/* The current subset: the one selected, else (before any switch) the default subset, else
+   Default. Caller holds g_lock. */
+static const char* CurrentSubset(Detector* det)
+{
+    const char* subset = det->vals[FindAttr(ATTR_CURRENTSUBSET)].val.strVal;
+    if (subset[0] == '\0')
+    {
+        subset = det->vals[FindAttr(ATTR_CFG_DEFAULTSUBSET)].val.strVal;
+    }
+    return subset[0] != '\0' ? subset : "Default";
+}
+
 /* <workdir>/Correct/<subset>/<name>, making the folders; factory templates are in Default unless
    the factory map method (2) takes the subset. Caller holds g_lock. */
 static void TemplatePath(Detector* det, int bFactory, const char* pszPrefix, const char* pszExt, char* path, size_t size)
 {
-    char subset[FPD_MAX_STR_LEN];
-    CopyStr(subset, det->vals[FindAttr(ATTR_CURRENTSUBSET)].val.strVal, sizeof(subset));
-    if (bFactory && GetInt(det, ATTR_UROM_FACMAPMETHOD) != 2)
-    {
-        CopyStr(subset, "Default", sizeof(subset));
-    }
-    if (subset[0] == '\0')
-    {
-        CopyStr(subset, det->vals[FindAttr(ATTR_CFG_DEFAULTSUBSET)].val.strVal, sizeof(subset));
-    }
+    const char* subset = bFactory && GetInt(det, ATTR_UROM_FACMAPMETHOD) != 2 ? "Default" : CurrentSubset(det);
     snprintf(path, size, "%s/Correct", det->szWorkDir);
     mkdir(path, 0777);
-    snprintf(path, size, "%s/Correct/%s", det->szWorkDir, subset[0] != '\0' ? subset : "Default");
+    snprintf(path, size, "%s/Correct/%s", det->szWorkDir, subset);
     mkdir(path, 0777);
     snprintf(path + strlen(path), size - strlen(path), "/%s_%dx%d%s", pszPrefix,
              GetInt(det, ATTR_WIDTH), GetInt(det, ATTR_HEIGHT), pszExt);
@@ -809,7 +810,7 @@ static int StoreMode(Detector* det, int nSlot, int bValid)
 
 /*
  * The application mode list: the modes stored on the detector, else the work dir's
- * ApplicationMode.ini; the mode of the current subset is "in use". Caller holds g_lock.
+ * ApplicationMode.ini; the mode of the current subset (CurrentSubset) is "in use". Caller holds g_lock.
  */
 static void ModeListXml(Detector* det, char* xml, size_t size)
 {
@@ -819,16 +820,10 @@ static void ModeListXml(Detector* det, char* xml, size_t size)
     char subset[FPD_MAX_STR_LEN];
     char value[FPD_MAX_STR_LEN];
     char fields[1024];
-    const char* current = det->vals[FindAttr(ATTR_CURRENTSUBSET)].val.strVal;
+    const char* current = CurrentSubset(det);
     size_t len;
     int bValid;
     int i;
-    if (current[0] == '\0')
-    {
-        /* before any switch the detector is in its default subset, as TemplatePath takes it */
-        current = det->vals[FindAttr(ATTR_CFG_DEFAULTSUBSET)].val.strVal[0] != '\0'
-                  ? det->vals[FindAttr(ATTR_CFG_DEFAULTSUBSET)].val.strVal : "Default";
-    }
     snprintf(ini, sizeof(ini), "%s/ApplicationMode.ini", det->szWorkDir);
     snprintf(xml, size, "<ApplicationModeList>");
     for (i = 1; i <= 64; i++)
