@@ -61,13 +61,15 @@ namespace iDetector.Tests
         [Fact]
         public void ShippedProductsOpenTheConfigurationPagesParts()
         {
-            // Wi-Fi, Images and Sensors tabs from Layout.cfg; ship mode from iDetectorConfig.ini.
+            // Wi-Fi, Images and Sensors tabs from Layout.cfg; ship mode and the Wi-Fi page's
+            // country-channel database from iDetectorConfig.ini.
             Detector det = FromTemplate(Enm_ProdType.X24I_3);
             foreach (string tab in new[] { "_wifiTab", "_imagesTab", "_sensorTab" })
             {
                 Assert.True(VisibilityManager.Instance.IsDetPageButtonVisible(det, tab), tab);
             }
             Assert.Equal(1u, IniParser.GetPrivateProfileInt("WorkFlow", "ShipModeCtrl_Enable", 0, det.Prop_Attr_WorkDir + "iDetectorConfig.ini"));
+            Assert.Equal(1u, IniParser.GetPrivateProfileInt("WorkFlow", "CountryCodeDataBase_Enable", 0, det.Prop_Attr_WorkDir + "iDetectorConfig.ini"));
             Mgr.Destroy(det.ID);
 
             // Upload Log and Recover: DetCfgPage's product switch, on a product Layout.cfg leaves to it.

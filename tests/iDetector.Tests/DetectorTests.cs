@@ -103,6 +103,7 @@ namespace iDetector.Tests
             SdkInterface.SetAttr(id, (int)Enm_AttrId.Cfg_ProductNo, ProductNo);
             Assert.Equal((int)ErrorCode.ERROR_TASK_PENDING, det.Invoke(2));
             Assert.True(events.Wait((int)IMGSDK.EventEnum.EN_DETECTOR_CONNECTION_EVENT));
+            Assert.True(events.Wait(4));
             Assert.Equal(ProductNo, det.Prop_Attr_UROM_ProductNo);
             Assert.Equal((int)ProdStatus.Run, det.Prop_Attr_State);                 // what the grid page waits for
             Assert.Equal(Enm_ConnectionState.Conn_SWITCHED, (Enm_ConnectionState)det.Prop_Attr_ConnState);

@@ -609,7 +609,10 @@ namespace iDetector
                     _tabCalibration.Items.Remove(_tabItemOffset);
                     _tabCalibration.Items.Remove(_tabItemGain);
                     _tabCalibration.Items.Remove(_tabItemDefect);
-                    _tabCalibration.Items.Add(_AllTemplatesTabItem);
+                    if (!_tabCalibration.Items.Contains(_AllTemplatesTabItem))
+                    {
+                        _tabCalibration.Items.Add(_AllTemplatesTabItem);
+                    }
                 }
                 else if (!_tabCalibration.Items.Contains(_tabItemGainDefect))           //BP模式
                 {
