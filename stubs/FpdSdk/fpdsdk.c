@@ -5,7 +5,8 @@
  * What it does:
  * - Create(workdir) makes a detector from <workdir>/config.ini (Cfg_ProductNo, Cfg_SN and the
  *   other Cfg_ keys); backslashes in paths are taken as '/'. It keeps an attribute table per
- *   detector (the IDs of Enm_AttrId and SdkInterface.Attr_FROM_*, mirrored in g_attrs).
+ *   detector (the IDs of Enm_AttrId and SdkInterface.Attr_FROM_*, mirrored in g_attrs). A Cfg_
+ *   item that is set is written back into that config.ini.
  * - The "network" is the settings file FpdSdk.ini in the current directory (or the file named
  *   by FPDSDK_SETTINGS): sections [Detector1], [Detector2]... with SN, IP, ProductNo; section
  *   [SDK] Authority (default 0). ScanOnce answers those detectors; connect succeeds for a
@@ -1198,6 +1199,42 @@ static void SetProduct(Detector* det, int nProdNo)
     SetInt(det, ATTR_UROM_BINNINGMODE, GetInt(det, ATTR_UROM_BINNINGMODE));
 }
 
+/* Its network, in user and factory ROM (the factory page's Write ROM takes no empty row): the
+   source IP as the settings list its serial, the destination this machine, and MACs of 12 hex
+   digits without separators (as FactoryPage and FacBinParser take them) made from the serial,
+   locally administered, ending in 01 (source) and 02. Caller holds g_lock. */
+static void SetNetwork(Detector* det)
+{
+    DetectorProfile profiles[64];
+    const char* sn = det->vals[FindAttr(ATTR_UROM_SERIALNO)].val.strVal;
+    const char* ip = "";
+    unsigned long h = 2166136261UL;
+    char src[16];
+    char dest[16];
+    int n = ReadProfiles(profiles, 64);
+    int i;
+    for (i = 0; i < n; i++)
+    {
+        if (strcmp(profiles[i].strSN, sn) == 0)
+        {
+            ip = profiles[i].strIP;
+        }
+    }
+    for (; *sn != '\0'; sn++)
+    {
+        h = ((h ^ (unsigned char)*sn) * 16777619UL) & 0xFFFFFFFFUL;    /* FNV-1a */
+    }
+    snprintf(src, sizeof(src), "02%08lX01", h);
+    snprintf(dest, sizeof(dest), "02%08lX02", h);
+    for (i = 0; i <= 1000; i += 1000)
+    {
+        SetStr(det, ATTR_UROM_SRCIP + i, ip);
+        SetStr(det, ATTR_UROM_SRCMAC + i, src);
+        SetStr(det, ATTR_UROM_DESTIP + i, "127.0.0.1");
+        SetStr(det, ATTR_UROM_DESTMAC + i, dest);
+    }
+}
+
 /* ---------- tasks ---------- */
 
 static void Notify(FnCallback cb, int nID, int nEventID, int nLevel, const char* pszMsg, int p1, int p2, int nLen, void* pParam)
@@ -1536,6 +1573,22 @@ static int SendFrame(Detector* det, int nFrameNo, int nEnergy, int bKeep)
     return FPD_OK;
 }
 
+/* One frame per energy of the image energy type (bit n: energy index n + 1), at least one.
+   Called without g_lock; returns 0 or an error code. */
+static int SendEnergies(Detector* det, int nFrameNo, int nEnergies)
+{
+    int nResult = FPD_OK;
+    int i;
+    for (i = 0; nResult == FPD_OK && i < 8; i++)
+    {
+        if ((nEnergies >> i & 1) || (i == 0 && nEnergies == 0))
+        {
+            nResult = SendFrame(det, nFrameNo, i + 1, 1);
+        }
+    }
+    return nResult;
+}
+
 /* Opens the exposure window (its length in ms is Attr_UROM_ExpWindowTime) and waits it out, the
    exposures coming at its end; a stop (the window's cancel) or an abort ends it early. Or
    (bOpen 0) closes it after the exposures. Called without g_lock. */
@@ -1563,9 +1616,10 @@ static void ExpWindow(Detector* det, int bOpen)
 }
 
 /*
- * A sequence: one frame per sequence interval (100 ms when it is 0) until Stop (1005), Abort or
- * nMaxFrames frames (0: no limit). It ends as a stop ends it: the task event of 1005 (a failed
- * 1004 or 1007 keeps its own number, which the acquire page waits for).
+ * A sequence: one exposure per sequence interval (100 ms when it is 0), a frame per energy as in
+ * DoAcquire, until Stop (1005), Abort or nMaxFrames exposures (0: no limit). It ends as a stop
+ * ends it: the task event of 1005 (a failed 1004 or 1007 keeps its own number, which the acquire
+ * page waits for).
  */
 static void DoSequence(Detector* det, int nMaxFrames)
 {
@@ -1573,8 +1627,10 @@ static void DoSequence(Detector* det, int nMaxFrames)
     int nResult = FPD_OK;
     int nWaited;
     int bWindow;
+    int nEnergies;
     pthread_mutex_lock(&g_lock);
     bWindow = !det->bAbort && !det->bForbidExp;
+    nEnergies = GetInt(det, ATTR_UROM_IMAGE_ENERGY_TYPE);
     pthread_mutex_unlock(&g_lock);
     if (bWindow)
     {
@@ -1596,7 +1652,7 @@ static void DoSequence(Detector* det, int nMaxFrames)
         {
             break;
         }
-        nResult = SendFrame(det, nFrameNo, 1, 1);
+        nResult = SendEnergies(det, nFrameNo, nEnergies);
         if (nResult != FPD_OK || (nMaxFrames > 0 && ++nFrames >= nMaxFrames))
         {
             break;
@@ -2198,7 +2254,6 @@ static void DoAcquire(Detector* det)
     int nEnergies;
     int nResult;
     int bWindow;
-    int i;
 
     pthread_mutex_lock(&g_lock);
     nResult = det->bAbort ? TASK_CANCELED : det->bForbidExp ? FPD_ERR_EXECUTE : FPD_OK;
@@ -2213,13 +2268,9 @@ static void DoAcquire(Detector* det)
         nFrameNo = nResult == FPD_OK ? ++det->nFrameNo : 0;
         pthread_mutex_unlock(&g_lock);
     }
-    /* one frame per energy of the image energy type (bit n: energy index n + 1), at least one */
-    for (i = 0; nFrameNo > 0 && nResult == FPD_OK && i < 8; i++)
+    if (nFrameNo > 0 && nResult == FPD_OK)
     {
-        if ((nEnergies >> i & 1) || (i == 0 && nEnergies == 0))
-        {
-            nResult = SendFrame(det, nFrameNo, i + 1, 1);
-        }
+        nResult = SendEnergies(det, nFrameNo, nEnergies);
     }
     if (bWindow)
     {
@@ -2379,6 +2430,7 @@ int Create(const char* pszWorkDir, FnCallback fpCallback, int* pnDetectorID)
         SetStr(det, ATTR_FROM_SERIALNO, value);
     }
     SetProduct(det, GetInt(det, ATTR_CFG_PRODUCTNO));
+    SetNetwork(det);
     SetInt(det, ATTR_STATE, STATE_OFFLINE);
     SetInt(det, ATTR_CONNSTATE, CONNSTATE_BROKEN);
     /* the firmware it left the factory with; an upgrade replaces it */
@@ -2598,6 +2650,62 @@ int MonitorImage(int nDetectorID, int nEnable)
     return SetFlag(nDetectorID, offsetof(Detector, bMonitorImage), nEnable != 0);
 }
 
+/* Writes a configuration item as now set into the work dir's config.ini, which Create reads:
+   its line replaced, or added at the end; the other lines kept. Caller holds g_lock. */
+static void SaveCfgItem(Detector* det, int idx)
+{
+    char path[MAX_PATH_LEN + 16];
+    char tmp[MAX_PATH_LEN + 32];
+    char line[1024];
+    char item[FPD_MAX_STR_LEN + 128];
+    const char* name = g_attrs[idx].pszName;
+    size_t len = strlen(name);
+    int bDone = 0;
+    int bEol = 1;
+    FILE* in;
+    FILE* out;
+    if (det->vals[idx].vt == VT_INT)
+    {
+        snprintf(item, sizeof(item), "%s=%d\n", name, det->vals[idx].val.nVal);
+    }
+    else if (det->vals[idx].vt == VT_FLOAT)
+    {
+        snprintf(item, sizeof(item), "%s=%g\n", name, det->vals[idx].val.fVal);
+    }
+    else
+    {
+        snprintf(item, sizeof(item), "%s=%s\n", name, det->vals[idx].val.strVal);
+    }
+    snprintf(path, sizeof(path), "%s/config.ini", det->szWorkDir);
+    snprintf(tmp, sizeof(tmp), "%s.tmp", path);
+    if ((out = fopen(tmp, "w")) == NULL)
+    {
+        return;
+    }
+    if ((in = fopen(path, "r")) != NULL)
+    {
+        while (fgets(line, sizeof(line), in) != NULL)
+        {
+            char* s = line + strspn(line, " \t");
+            if (!bDone && strncasecmp(s, name, len) == 0 && s[len + strspn(s + len, " \t")] == '=')
+            {
+                fputs(item, out);
+                bDone = 1;
+                continue;
+            }
+            fputs(line, out);
+            bEol = line[strlen(line) - 1] == '\n';
+        }
+        fclose(in);
+    }
+    if (!bDone)
+    {
+        fprintf(out, "%s%s", bEol ? "" : "\n", item);
+    }
+    fclose(out);
+    rename(tmp, path);
+}
+
 int SetAttr(int nDetectorID, int nAttrID, const TelmeNiaVariant* pVar)
 {
     Detector* det;
@@ -2629,6 +2737,11 @@ int SetAttr(int nDetectorID, int nAttrID, const TelmeNiaVariant* pVar)
     default:
         CopyStr(det->vals[idx].val.strVal, pVar->val.strVal, FPD_MAX_STR_LEN);
         break;
+    }
+    /* a configuration item set (the SDK config page) is kept for the next instance */
+    if (g_attrs[idx].bIsConfigItem)
+    {
+        SaveCfgItem(det, idx);
     }
     pthread_mutex_unlock(&g_lock);
     return FPD_OK;

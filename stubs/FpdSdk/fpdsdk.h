@@ -190,6 +190,10 @@ extern "C" {
 #define ATTR_UROM_DYNAMICFLAG       2020
 #define ATTR_UROM_EXPWINDOW         2025
 #define ATTR_UROM_BINNINGMODE       2047
+#define ATTR_UROM_SRCIP             2036    /* the factory ROM's rows are 1000 on (3036...) */
+#define ATTR_UROM_SRCMAC            2037
+#define ATTR_UROM_DESTIP            2039
+#define ATTR_UROM_DESTMAC           2040
 #define ATTR_UROM_EXPMODE           2050
 #define ATTR_UROM_PRODUCTNO         2001
 #define ATTR_UROM_TRIGGERMODE       2019

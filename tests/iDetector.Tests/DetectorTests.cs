@@ -18,7 +18,7 @@ namespace iDetector.Tests
         {
             // The stand-in's "network": the detectors a scan finds and a connect reaches.
             string settings = Path.Combine(Path.GetTempPath(), "fpdsdk-" + Guid.NewGuid().ToString("N") + ".ini");
-            File.WriteAllText(settings, "[Detector1]\nSN=DT0001\nProductNo=" + ProductNo + "\n");
+            File.WriteAllText(settings, "[Detector1]\nSN=DT0001\nIP=127.0.0.1\nProductNo=" + ProductNo + "\n");
             Environment.SetEnvironmentVariable("FPDSDK_SETTINGS", settings);
         }
 
@@ -87,7 +87,7 @@ namespace iDetector.Tests
         {
             // A work dir of another product (296, with a sub product) fails ("Product info doesn't
             // match!"); once the SDK config page has set the product, Connect on the same instance
-            // (ConnectThread) succeeds.
+            // (ConnectThread) succeeds, and so does a new instance (config.ini keeps it).
             string dir = WorkDir(null);
             File.WriteAllText(Path.Combine(dir, "config.ini"), "[System]\nCfg_ProductNo=296\nCfg_SN=DT0001\n");
             int id = 0;
@@ -119,8 +119,10 @@ namespace iDetector.Tests
             Assert.Null(Mgr.FindDetector(det.ID));
 
             // Once destroyed, the work dir is free for the factory window's own instance.
-            Assert.Equal((int)ErrorCode.NO_ERROR, Mgr.Create(dir, ref id));
-            Mgr.Destroy(id);
+            det = Connect(new Events(), dir);
+            Assert.Equal(ProductNo, det.Prop_Cfg_ProductNo);
+            Assert.Contains("Cfg_SN=DT0001", File.ReadAllText(Path.Combine(dir, "config.ini")));
+            Mgr.Destroy(det.ID);
         }
 
         [Fact]

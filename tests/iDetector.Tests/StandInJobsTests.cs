@@ -143,6 +143,14 @@ namespace iDetector.Tests
             // A counted sequence ends by itself; an aborted one is canceled.
             Assert.Equal(1, det.Invoke((int)SDKCommand.SequenceAcq, 2));
             Assert.True(events.Wait(4, 1005, 2));
+            // With two energies in the image energy type, each exposure gives a frame per energy.
+            SdkInterface.SetAttr(det.ID, (int)Enm_AttrId.Attr_UROM_ImageEnergyType_W, 3);
+            Run(det, events, 8);
+            int frames = events.Count(1001);
+            Assert.Equal(1, det.Invoke((int)SDKCommand.SequenceAcq, 2));
+            Assert.True(events.Wait(4, 1005, 3));
+            Assert.Equal(frames + 4, events.Count(1001));
+            Assert.Equal(2, events.Image.GetImageAttr((Enm_ImageTag)32794));
             Assert.Equal(1, det.Invoke((int)SDKCommand.SequenceAcq, 0));
             Assert.Equal(0, det.Abort());
             Assert.True(events.Wait(6, 1005));
@@ -377,11 +385,20 @@ namespace iDetector.Tests
             // The set values start at what they set (the factory page's SN box): a write of other
             // values (ImgChSetWnd's OK) keeps the serial.
             Assert.Equal("DT0001", det.GetAttrStrInfo(SdkInterface.Attr_FROM_SerialNo_W_SetVal));
+            // Its network rows are never empty (AcceptAll refuses an empty one): the IP the settings
+            // list, this machine, and distinct MACs of 12 hex digits.
+            Assert.Equal("127.0.0.1", det.GetAttrStrInfo(SdkInterface.Attr_FROM_SrcIP_W_SetVal));
+            Assert.Equal("127.0.0.1", det.GetAttrStrInfo(SdkInterface.Attr_FROM_DestIP_W_SetVal));
+            string mac = det.GetAttrStrInfo(SdkInterface.Attr_FROM_SrcMAC_W_SetVal);
+            Assert.Matches("^[0-9A-F]{12}$", mac);
+            Assert.Matches("^[0-9A-F]{12}$", det.GetAttrStrInfo(SdkInterface.Attr_FROM_DestMAC_W_SetVal));
+            Assert.NotEqual(mac, det.GetAttrStrInfo(SdkInterface.Attr_FROM_DestMAC_W_SetVal));
             SdkInterface.SetAttr(det.ID, SdkInterface.Attr_FROM_TriggerMode_W_SetVal, 3);
             SdkInterface.SetAttr(det.ID, SdkInterface.Attr_FROM_AutoWakeUpTime_W_SetVal, 30);
             Assert.Equal(1, SdkInterface.Invoke(det.ID, SdkInterface.Srv_FROM_Write, null, 0));
             Assert.True(events.Wait(SdkInterface.Evt_FROM_CmdOk, SdkInterface.Srv_FROM_Write));
             Assert.Equal("DT0001", det.Prop_Attr_FROM_SerialNo_W);
+            Assert.Equal(mac, det.GetAttrStrInfo(SdkInterface.Attr_FROM_SrcMAC_W));
             Assert.Equal(3, det.Prop_Attr_FROM_TriggerMode_W);
             Assert.Equal(30, SdkInterface.GetAttrInt(det.ID, SdkInterface.Attr_FROM_AutoWakeUpTime_R_GetVal));
 
