@@ -1128,12 +1128,24 @@ static int GetInt(Detector* det, int nAttrID)
     return idx >= 0 ? det->vals[idx].val.nVal : 0;
 }
 
-/* Caller holds g_lock. */
+static int PairOf(int idx);
+
+/* A change reaches the attribute's edit value too, as Write RAM/ROM copies that back. Caller
+   holds g_lock. */
 static void SetInt(Detector* det, int nAttrID, int nVal)
 {
     int idx = FindAttr(nAttrID);
+    int j;
     if (idx >= 0)
     {
+        for (j = 0; j < ATTR_COUNT && det->vals[idx].val.nVal != nVal; j++)
+        {
+            if (j != idx && strncmp(g_attrs[j].pszName, g_attrs[idx].pszName, strlen(g_attrs[idx].pszName)) == 0 && PairOf(j) == idx)
+            {
+                det->vals[j].val.nVal = nVal;
+                det->vals[j].val.fVal = (float)nVal;
+            }
+        }
         det->vals[idx].val.nVal = nVal;
         det->vals[idx].val.fVal = (float)nVal;
     }
@@ -1234,6 +1246,8 @@ static void EndTask(Detector* det, int nResult)
     }
 }
 
+static void ConnectSubset(Detector* det);    /* fpdsdk_calib.c */
+
 static void DoConnect(Detector* det)
 {
     DetectorProfile profiles[64];
@@ -1271,6 +1285,7 @@ static void DoConnect(Detector* det)
     if (nResult == FPD_OK)
     {
         SetProduct(det, nProdNo);
+        ConnectSubset(det);
     }
     SetInt(det, ATTR_CONNSTATE, nResult == FPD_OK ? CONNSTATE_SWITCHED : CONNSTATE_FAILED);
     SetInt(det, ATTR_STATE, nResult == FPD_OK ? STATE_READY : STATE_OFFLINE);

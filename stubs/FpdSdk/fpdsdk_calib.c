@@ -37,11 +37,12 @@
  *   index of a type, list answers an HWCalibrationFileList (events 3501 and 6701). The .icfg
  *   package (type 14) must carry the package header.
  * - Subsets: select sets Attr_CurrentSubset; the mode download stores a mode of the detector's
- *   application mode list (from the Attr_AcqParam_*_W attributes); the subset status answers the
- *   list (event 18): the stored modes, else the work dir's ApplicationMode.ini; the mode edit
- *   commands set PGA, binning and frame interval, and so does the subset switch (7) from the
- *   subset's mode in ApplicationMode.ini (with its exposure mode). The switch and the correction
- *   update set the template validity attributes (1 valid, 0 absent) from the files in
+ *   application mode list (from the Attr_AcqParam_*_W attributes, a disabled zoom as 1); the
+ *   subset status answers the list (event 18): the stored modes, else the work dir's
+ *   ApplicationMode.ini or ApplicationMode.xml; the mode edit commands set PGA, binning and frame
+ *   interval, and so does the subset switch (7) from the subset's mode in that list (with its zoom
+ *   and exposure mode); the first connect switches to the default subset. The switch and the
+ *   correction update set the template validity attributes (1 valid, 0 absent) from the files in
  *   Correct/<subset>.
  * - The offset method (3412) puts its offset bit into the correction option.
  * - While a session is open, Attr_ConnState reads CS_PREPARED (6).
@@ -780,6 +781,7 @@ static int StoreMode(Detector* det, int nSlot, int bValid)
     const char* pszAcqMode = "STATIC";
     char path[MAX_PATH_LEN];
     int nInterval = GetInt(det, ATTR_ACQ_SEQINTERVAL_HP_W);
+    int nZoom = GetInt(det, ATTR_ACQ_MODE_W + 2);   /* 0 (the mode editor's "zoom disabled") is the full frame, 1 */
     size_t i;
     FILE* fp;
     for (i = 0; i < sizeof(g_enum_AcqMode) / sizeof(g_enum_AcqMode[0]); i++)
@@ -799,7 +801,7 @@ static int StoreMode(Detector* det, int nSlot, int bValid)
             "<SetDelayTime>%d</SetDelayTime><FluroSync>%d</FluroSync><IntegrationMethod>%d</IntegrationMethod>"
             "<Freq>%.3f</Freq><OffsetType>%d</OffsetType><HwOffsetEn>%d</HwOffsetEn><PreSampNum>%d</PreSampNum>"
             "<PreClrNum>%d</PreClrNum><NumberOfFramesDiscardedInSeqAcq>%d</NumberOfFramesDiscardedInSeqAcq>\n",
-            bValid, pszAcqMode, GetInt(det, ATTR_ACQ_MODE_W + 1), GetInt(det, ATTR_ACQ_MODE_W + 2),
+            bValid, pszAcqMode, GetInt(det, ATTR_ACQ_MODE_W + 1), nZoom != 0 ? nZoom : 1,
             GetInt(det, ATTR_ACQ_MODE_W + 3), GetInt(det, ATTR_ACQ_MODE_W + 4), GetInt(det, ATTR_ACQ_MODE_W + 5),
             GetInt(det, ATTR_ACQ_MODE_W + 6), GetInt(det, ATTR_ACQ_MODE_W + 7),
             nInterval > 0 ? 1000000.0 / nInterval : 0.0, GetInt(det, ATTR_ACQ_MODE_W + 9),
@@ -808,9 +810,43 @@ static int StoreMode(Detector* det, int nSlot, int bValid)
     return fclose(fp) == 0 ? FPD_OK : FPD_ERR_EXECUTE;
 }
 
+/* The text of element <tag> in xml; 0 if it has none. */
+static int XmlGet(const char* xml, const char* tag, char* out, size_t size)
+{
+    char open[64];
+    char close[64];
+    const char* a;
+    const char* b;
+    snprintf(open, sizeof(open), "<%s>", tag);
+    snprintf(close, sizeof(close), "</%s>", tag);
+    if ((a = strstr(xml, open)) == NULL || (b = strstr(a += strlen(open), close)) == NULL)
+    {
+        return 0;
+    }
+    snprintf(out, size, "%.*s", (int)(b - a), a);
+    return 1;
+}
+
+/* Drops element <tag> from xml. */
+static void XmlDrop(char* xml, const char* tag)
+{
+    char value[FPD_MAX_STR_LEN];
+    char elem[FPD_MAX_STR_LEN + 140];
+    char* at;
+    if (XmlGet(xml, tag, value, sizeof(value)))
+    {
+        snprintf(elem, sizeof(elem), "<%s>%s</%s>", tag, value, tag);
+        if ((at = strstr(xml, elem)) != NULL)
+        {
+            memmove(at, at + strlen(elem), strlen(at + strlen(elem)) + 1);
+        }
+    }
+}
+
 /*
  * The application mode list: the modes stored on the detector, else the work dir's
- * ApplicationMode.ini; the mode of the current subset (CurrentSubset) is "in use". Caller holds g_lock.
+ * ApplicationMode.ini or ApplicationMode.xml (a mode's subset is named by the ini, else the xml,
+ * else Mode<n>); the mode of the current subset (CurrentSubset) is "in use". Caller holds g_lock.
  */
 static void ModeListXml(Detector* det, char* xml, size_t size)
 {
@@ -820,17 +856,41 @@ static void ModeListXml(Detector* det, char* xml, size_t size)
     char subset[FPD_MAX_STR_LEN];
     char value[FPD_MAX_STR_LEN];
     char fields[1024];
+    char listed[1024];
+    char* list = (char*)calloc(1, 65536);
     const char* current = CurrentSubset(det);
+    const char* p;
+    const char* end;
     size_t len;
     int bValid;
     int i;
+    FILE* fp;
+    snprintf(ini, sizeof(ini), "%s/ApplicationMode.xml", det->szWorkDir);
+    fp = list != NULL ? fopen(ini, "r") : NULL;
+    if (fp != NULL)
+    {
+        len = fread(list, 1, 65535, fp);
+        fclose(fp);
+    }
     snprintf(ini, sizeof(ini), "%s/ApplicationMode.ini", det->szWorkDir);
     snprintf(xml, size, "<ApplicationModeList>");
     for (i = 1; i <= 64; i++)
     {
-        FILE* fp;
         bValid = 1;
         fields[0] = '\0';
+        /* the xml's mode of this index, without what the list sets itself */
+        listed[0] = '\0';
+        for (p = list != NULL ? strstr(list, "<Mode>") : NULL; p != NULL && (end = strstr(p, "</Mode>")) != NULL; p = strstr(end, "<Mode>"))
+        {
+            snprintf(listed, sizeof(listed), "%.*s", (int)(end - p - 6), p + 6);
+            if (XmlGet(listed, "Index", value, sizeof(value)) && atoi(value) == i)
+            {
+                break;
+            }
+            listed[0] = '\0';
+        }
+        XmlDrop(listed, "Index");
+        XmlDrop(listed, "Activity");
         snprintf(section, sizeof(section), "ApplicationMode%d", i);
         StorePath(det, 0, i, ".mode", path, sizeof(path));
         fp = fopen(path, "r");
@@ -846,16 +906,31 @@ static void ModeListXml(Detector* det, char* xml, size_t size)
         }
         else if (IniGet(ini, section, "Subset", subset, sizeof(subset)))
         {
-            int nPGA = IniGet(ini, section, "PGA", value, sizeof(value)) ? atoi(value) : 0;
+            /* PGA as the mode page reads it: FullWell, AnalogGain or PGA; zoom and exposure mode where given */
+            int nPGA = IniGet(ini, section, "FullWell", value, sizeof(value)) || IniGet(ini, section, "AnalogGain", value, sizeof(value))
+                       || IniGet(ini, section, "PGA", value, sizeof(value)) ? atoi(value) : 0;
             int nBinning = IniGet(ini, section, "Binning", value, sizeof(value)) ? atoi(value) : 0;
-            snprintf(fields, sizeof(fields), "<PGA>%d</PGA><Binning>%d</Binning><Freq>%g</Freq>", nPGA, nBinning,
-                     IniGet(ini, section, "Freq", value, sizeof(value)) ? atof(value) : 0.0);
+            snprintf(fields, sizeof(fields), "<PGA>%d</PGA><Binning>%d</Binning><Freq>%s</Freq>", nPGA, nBinning,
+                     IniGet(ini, section, "Freq", value, sizeof(value)) ? value : "0");
+            if (IniGet(ini, section, "Zoom", value, sizeof(value)))
+            {
+                snprintf(fields + strlen(fields), sizeof(fields) - strlen(fields), "<Zoom>%d</Zoom>", atoi(value));
+            }
+            if (IniGet(ini, section, "ExpMode", value, sizeof(value)))
+            {
+                snprintf(fields + strlen(fields), sizeof(fields) - strlen(fields), "<ExpMode>%s</ExpMode>", value);
+            }
+        }
+        else if (listed[0] != '\0')
+        {
+            CopyStr(fields, listed, sizeof(fields));
+            XmlDrop(fields, "Subset");
         }
         else
         {
             continue;
         }
-        if (!IniGet(ini, section, "Subset", subset, sizeof(subset)))
+        if (!IniGet(ini, section, "Subset", subset, sizeof(subset)) && !XmlGet(listed, "Subset", subset, sizeof(subset)))
         {
             snprintf(subset, sizeof(subset), "Mode%d", i);
         }
@@ -863,6 +938,7 @@ static void ModeListXml(Detector* det, char* xml, size_t size)
         snprintf(xml + len, size - len, "<Mode><Index>%d</Index><Activity>%s</Activity><Subset>%s</Subset>%s</Mode>",
                  i, !bValid ? "invalid" : strcmp(subset, current) == 0 ? "in use" : "valid", subset, fields);
     }
+    free(list);
     len = strlen(xml);
     snprintf(xml + len, size - len, "</ApplicationModeList>");
 }
@@ -877,61 +953,63 @@ static void ApplyModeParams(Detector* det, int nPGA, int nBinning, int nInterval
 }
 
 /*
- * The mode of the subset in the work dir's ApplicationMode.ini (PGA as the mode page reads it:
- * FullWell, AnalogGain or PGA; binning, zoom, exposure mode) becomes the detector's, with an
- * interval the mode's frequency matches. Caller holds g_lock.
+ * The subset's mode in the mode list (the stored one where the mode was edited; PGA, binning,
+ * zoom, exposure mode) becomes the detector's, with an interval the mode's frequency matches.
+ * Caller holds g_lock.
  */
 static void ApplySubsetMode(Detector* det, const char* pszSubset)
 {
-    char ini[MAX_PATH_LEN + 32];
-    char section[32];
-    char value[FPD_MAX_STR_LEN];
+    char value[FPD_MAX_STR_LEN + 32];
+    char* list = (char*)malloc(65536);
+    char* mode;
+    char* end;
     int nPGA = GetInt(det, ATTR_UROM_PGA);
     int nBinning = GetInt(det, ATTR_UROM_BINNING);
     int nInterval = GetInt(det, ATTR_UROM_SEQINTERVAL_HP);
     size_t k;
-    int i;
-    snprintf(ini, sizeof(ini), "%s/ApplicationMode.ini", det->szWorkDir);
-    for (i = 1; i <= 64; i++)
+    if (list == NULL)
     {
-        snprintf(section, sizeof(section), "ApplicationMode%d", i);
-        if (!IniGet(ini, section, "Subset", value, sizeof(value)) || strcmp(value, pszSubset) != 0)
-        {
-            continue;
-        }
-        if (IniGet(ini, section, "FullWell", value, sizeof(value)) || IniGet(ini, section, "AnalogGain", value, sizeof(value))
-            || IniGet(ini, section, "PGA", value, sizeof(value)))
-        {
-            nPGA = atoi(value);
-        }
-        if (IniGet(ini, section, "Binning", value, sizeof(value)))
-        {
-            nBinning = atoi(value);
-        }
-        if (IniGet(ini, section, "Zoom", value, sizeof(value)))
-        {
-            SetInt(det, ATTR_UROM_ZOOM, atoi(value));
-        }
-        /* the exposure mode, named as the page compares it (Enm_ExpMode without "Enm_ExpMode_") */
-        if (IniGet(ini, section, "ExpMode", value, sizeof(value)))
-        {
-            for (k = 0; k < sizeof(g_enum_ExpMode) / sizeof(g_enum_ExpMode[0]); k++)
-            {
-                const char* pszName = g_enum_ExpMode[k].pszName;
-                if (strcmp(strncmp(pszName, "Enm_ExpMode_", 12) == 0 ? pszName + 12 : pszName, value) == 0)
-                {
-                    SetInt(det, ATTR_UROM_EXPMODE, g_enum_ExpMode[k].nVal);
-                }
-            }
-        }
-        /* truncated: the page's band (1e6 / (n + 1), 1e6 / n] holds the frequency */
-        if (IniGet(ini, section, "Freq", value, sizeof(value)) && atof(value) > 0.0)
-        {
-            nInterval = (int)(1000000.0 / atof(value));
-        }
-        ApplyModeParams(det, nPGA, nBinning, nInterval);
         return;
     }
+    ModeListXml(det, list, 65536);
+    snprintf(value, sizeof(value), "<Subset>%s</Subset>", pszSubset);
+    if ((mode = strstr(list, value)) == NULL || (end = strstr(mode, "</Mode>")) == NULL)
+    {
+        free(list);
+        return;
+    }
+    *end = '\0';
+    if (XmlGet(mode, "PGA", value, sizeof(value)))
+    {
+        nPGA = atoi(value);
+    }
+    if (XmlGet(mode, "Binning", value, sizeof(value)))
+    {
+        nBinning = atoi(value);
+    }
+    if (XmlGet(mode, "Zoom", value, sizeof(value)))
+    {
+        SetInt(det, ATTR_UROM_ZOOM, atoi(value));
+    }
+    /* the exposure mode, named as the page compares it (Enm_ExpMode without "Enm_ExpMode_") */
+    if (XmlGet(mode, "ExpMode", value, sizeof(value)))
+    {
+        for (k = 0; k < sizeof(g_enum_ExpMode) / sizeof(g_enum_ExpMode[0]); k++)
+        {
+            const char* pszName = g_enum_ExpMode[k].pszName;
+            if (strcmp(strncmp(pszName, "Enm_ExpMode_", 12) == 0 ? pszName + 12 : pszName, value) == 0)
+            {
+                SetInt(det, ATTR_UROM_EXPMODE, g_enum_ExpMode[k].nVal);
+            }
+        }
+    }
+    /* truncated: the page's band (1e6 / (n + 1), 1e6 / n] holds the frequency */
+    if (XmlGet(mode, "Freq", value, sizeof(value)) && atof(value) > 0.0)
+    {
+        nInterval = (int)(1000000.0 / atof(value));
+    }
+    ApplyModeParams(det, nPGA, nBinning, nInterval);
+    free(list);
 }
 
 /*
@@ -958,6 +1036,18 @@ static int SubsetTemplates(Detector* det)
         nOption |= bValid ? kinds[i].nOption : 0;
     }
     return nOption;
+}
+
+/* The first connect puts the detector into its default subset (CurrentSubset), in that subset's
+   mode, as the mode list shows it in use. Caller holds g_lock. */
+static void ConnectSubset(Detector* det)
+{
+    if (det->vals[FindAttr(ATTR_CURRENTSUBSET)].val.strVal[0] == '\0')
+    {
+        SetStr(det, ATTR_CURRENTSUBSET, CurrentSubset(det));
+        ApplySubsetMode(det, CurrentSubset(det));
+        SubsetTemplates(det);
+    }
 }
 
 /* ---------- tasks ---------- */

@@ -327,6 +327,34 @@ namespace iDetector.Tests
             Directory.Delete(workDir, true);
         }
 
+        // The static mode page on a new 256 work dir: Refresh (SDK_GET_SUBSET_STATUS) lists its
+        // ApplicationMode.xml, the default subset's mode in use; Edit (EN_AP_DOWNLOAD: PGA 6 at
+        // 10 fps, zoom disabled) lists the zoom the page's size table knows, and Active
+        // (SDK_SW_SWITCH_SUBSET) applies the edited mode.
+        [Fact]
+        public void StaticModePageListsTheWorkDirsModesAndActiveAppliesAnEditedOne()
+        {
+            DetectorTests.Events events = new DetectorTests.Events();
+            Detector det = DetectorTests.Connect(events, DetectorTests.TemplateWorkDir(Enm_ProdType.ENM_PROD_MERCURY1717PLUS, "DT0256"));
+            string list = null;
+            det.SubscribeCBEvent((s, nEventID, l, m, p1, p2, n, p) => list = nEventID == 18 ? System.Runtime.InteropServices.Marshal.PtrToStringAuto(p) : list);
+            Step(events, det, 6509, 4);
+            AcquisitionMode mode = AcquisitionMode.ParseAppModeList(list, true).Single();
+            Assert.Equal(new[] { "Mode1", "in use" }, new[] { mode.Subset, mode.Activity });
+            det.Prop_Attr_AcqParam_PGA_W = 6;
+            det.Prop_Attr_AcqParam_Zoom_W = (int)Enm_Zoom.ZOOM_0;
+            det.Prop_Attr_AcqParam_SequenceIntervalTime_HighPrecision_W = 100000;
+            Step(events, det, 4801, 4, mode.Index, 1);
+            Step(events, det, 6509, 4);
+            Assert.Equal((int)Enm_Zoom.ZOOM_1X1, AcquisitionMode.ParseAppModeList(list, true).Single().Zoom);
+            Step(events, det, 7, 4, mode.SubsetName);
+            Assert.Equal("6", det.ConvertPGAToString());
+            Assert.Equal(100000, det.Prop_Attr_UROM_SequenceIntervalTime_HighPrecision);
+            string workDir = det.Prop_Attr_WorkDir;
+            DetectorTests.Mgr.Destroy(det.ID);
+            Directory.Delete(workDir, true);
+        }
+
         // The dynamic defect and gain&defect pages on a detector set to a sequence mode as the
         // parameter page does (ExpMode_W, ROM write): per group Acquire streams, the selection counts
         // light frames up to half the group (the stream goes on uncounted through the page's prompt),

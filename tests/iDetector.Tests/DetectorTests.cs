@@ -18,7 +18,7 @@ namespace iDetector.Tests
         {
             // The stand-in's "network": the detectors a scan finds and a connect reaches.
             string settings = Path.Combine(Path.GetTempPath(), "fpdsdk-" + Guid.NewGuid().ToString("N") + ".ini");
-            File.WriteAllText(settings, "[Detector1]\nSN=DT0001\nProductNo=" + ProductNo + "\n");
+            File.WriteAllText(settings, "[Detector1]\nSN=DT0001\nProductNo=" + ProductNo + "\n[Detector2]\nSN=DT0024\nProductNo=24\n[Detector3]\nSN=DT0256\nProductNo=256\n");
             Environment.SetEnvironmentVariable("FPDSDK_SETTINGS", settings);
         }
 
@@ -31,6 +31,15 @@ namespace iDetector.Tests
                 File.WriteAllText(Path.Combine(dir, "config.ini"), "[System]\nCfg_ProductNo=" + ProductNo + "\nCfg_SN=" + sn + "\n");
             }
             return dir;
+        }
+
+        // A work dir as Scan makes it: the product's template copied in and the SN written.
+        internal static string TemplateWorkDir(Enm_ProdType product, string sn)
+        {
+            string workDir = WorkDir(null);
+            Utility.CopyFolders(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "work_dir_templates", product.ToString().Replace("Enm_Prd_", "")), workDir);
+            IniParser.WritePrivateProfileString("System", "Cfg_SN", sn, Path.Combine(workDir, "config.ini"));
+            return workDir;
         }
 
         // Records the events of a detector; Wait returns once an event with the ID has come.
@@ -204,9 +213,8 @@ namespace iDetector.Tests
             mgr.ScanResultNotify += (s, e) => notified++;
             mgr.StartScan();
             Assert.Equal(1, notified);
-            DetectorProfile profile = Assert.Single(mgr.ScanProfiles);
-            Assert.Equal("DT0001", profile.strSN);
-            Assert.Equal(ProductNo, profile.nProdNo);
+            Assert.Equal(new[] { "DT0001", "DT0024", "DT0256" }, mgr.ScanProfiles.ConvertAll(p => p.strSN));
+            Assert.Equal(ProductNo, mgr.ScanProfiles[0].nProdNo);
         }
 
         [Fact]
@@ -265,11 +273,7 @@ namespace iDetector.Tests
                 Assert.Equal(Path.GetFileName(dir), ((Enm_ProdType)productNo).ToString().Replace("Enm_Prd_", ""));
             }
 
-            // As Scan does: the scanned product's template copied in and the SN written.
-            string workDir = WorkDir(null);
-            Utility.CopyFolders(Path.Combine(templates, ((Enm_ProdType)ProductNo).ToString().Replace("Enm_Prd_", "")), workDir);
-            IniParser.WritePrivateProfileString("System", "Cfg_SN", "DT0001", Path.Combine(workDir, "config.ini"));
-            Detector det = Connect(new Events(), workDir);
+            Detector det = Connect(new Events(), TemplateWorkDir((Enm_ProdType)ProductNo, "DT0001"));
             Assert.Equal(ProductNo, det.Prop_Attr_UROM_ProductNo);
             Mgr.Destroy(det.ID);
         }

@@ -72,10 +72,10 @@ namespace iDetector.Tests
             }
         }
 
-        static Detector Connect(JobEvents events)
+        static Detector Connect(JobEvents events, string workDir = null)
         {
             int id = 0;
-            Assert.Equal((int)ErrorCode.NO_ERROR, Mgr.Create(WorkDir("DT0001"), ref id));
+            Assert.Equal((int)ErrorCode.NO_ERROR, Mgr.Create(workDir ?? WorkDir("DT0001"), ref id));
             Detector det = Mgr.FindDetector(id);
             det.SubscribeCBEvent(events.OnSdkCallback);
             Assert.Equal(1, det.Invoke(2));
@@ -244,6 +244,26 @@ namespace iDetector.Tests
             Run(det, events, 2008, package.SubFileInfo[0].ucDeviceType, fw);
             Assert.Equal(100f, det.Prop_Attr_FWUpdateProgress);
             Assert.Equal("1.0.3.4", det.Prop_Attr_UROM_MainVersion);
+            Mgr.Destroy(det.ID);
+        }
+
+        // A new X24I_3 work dir connects in its default subset's sequence mode; the dynamic mode
+        // page's Edit FPS (2x2, 50 ms) and the energy type's RAM write (the acquire page's DE
+        // prompt) keep it.
+        [Fact]
+        public void NewX24I3ConnectsInItsDefaultModeWhichRamWriteKeeps()
+        {
+            JobEvents events = new JobEvents();
+            Detector det = Connect(events, TemplateWorkDir(Enm_ProdType.X24I_3, "DT0024"));
+            Assert.Equal("Default", det.Prop_Attr_CurrentSubset);
+            Assert.Equal((int)Enm_ExpMode.Enm_ExpMode_SeqScan, det.Prop_Attr_UROM_ExpMode);
+            Run(det, events, 5603, 6, (int)Enm_Binning.BIN_2X2, 50000);    // CB_SETFOCALSPOT
+            SdkInterface.SetAttr(det.ID, (int)Enm_AttrId.Attr_UROM_ImageEnergyType_W, 3);
+            Run(det, events, 8);
+            Assert.Equal(3, det.Prop_Attr_UROM_ImageEnergyType);
+            Assert.Equal((int)Enm_ExpMode.Enm_ExpMode_SeqScan, det.Prop_Attr_UROM_ExpMode);
+            Assert.Equal(50, det.Prop_Attr_UROM_SequenceIntervalTime);
+            Assert.Equal(det.Prop_Attr_Prod_FullWidth / 2, det.Prop_Attr_Width);
             Mgr.Destroy(det.ID);
         }
 
