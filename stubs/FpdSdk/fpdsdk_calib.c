@@ -41,9 +41,9 @@
  *   subset status answers the list (event 18): the stored modes, else the work dir's
  *   ApplicationMode.ini or ApplicationMode.xml; the mode edit commands set PGA, binning and frame
  *   interval, and so does the subset switch (7) from the subset's mode in that list (with its zoom
- *   and exposure mode); the first connect switches to the default subset. The switch and the
- *   correction update set the template validity attributes (1 valid, 0 absent) from the files in
- *   Correct/<subset>.
+ *   and exposure mode); the first connect switches to the default subset. The switch, the mode
+ *   edit and the correction update set the template validity attributes (1 valid, 0 absent) from
+ *   the files in Correct/<subset>.
  * - The offset method (3412) puts its offset bit into the correction option.
  * - While a session is open, Attr_ConnState reads CS_PREPARED (6).
  * The session ends with the correction update after generate, the lag exit, the optimize pages'
@@ -1830,6 +1830,7 @@ static int CalibInvoke(Detector* det, int nCommandID, const TelmeNiaCmdParam* pa
                 return 1;
             }
             ApplyModeParams(det, ArgInt(pars, nParCount, nFirst), ArgInt(pars, nParCount, nFirst + 1), ArgInt(pars, nParCount, nFirst + 2));
+            SubsetTemplates(det);
             *pnRet = CalibStart(det, nCommandID);
             return 1;
         }

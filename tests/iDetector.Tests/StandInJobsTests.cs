@@ -256,16 +256,21 @@ namespace iDetector.Tests
         }
 
         // A new X24I_3 work dir connects in its default subset's sequence mode; the dynamic mode
-        // page's Edit FPS (2x2, 50 ms) and the energy type's RAM write (the acquire page's DE
-        // prompt) keep it.
+        // page's Edit FPS (2x2, 50 ms: the full-frame offset no longer fits) and the energy type's
+        // RAM write (the acquire page's DE prompt) keep it.
         [Fact]
         public void NewX24I3ConnectsInItsDefaultModeWhichRamWriteKeeps()
         {
             JobEvents events = new JobEvents();
-            Detector det = Connect(events, TemplateWorkDir(Enm_ProdType.X24I_3, "DT0024"));
+            string workDir = TemplateWorkDir(Enm_ProdType.X24I_3, "DT0024");
+            Directory.CreateDirectory(Path.Combine(workDir, "Correct", "Default"));
+            File.WriteAllBytes(Path.Combine(workDir, "Correct", "Default", "offset_3072x3072.off"), new byte[0]);
+            Detector det = Connect(events, workDir);
             Assert.Equal("Default", det.Prop_Attr_CurrentSubset);
             Assert.Equal((int)Enm_ExpMode.Enm_ExpMode_SeqScan, det.Prop_Attr_UROM_ExpMode);
+            Assert.Equal(1, det.Prop_Attr_OffsetValidityState);
             Run(det, events, 5603, 6, (int)Enm_Binning.BIN_2X2, 50000);    // CB_SETFOCALSPOT
+            Assert.Equal(0, det.Prop_Attr_OffsetValidityState);
             SdkInterface.SetAttr(det.ID, (int)Enm_AttrId.Attr_UROM_ImageEnergyType_W, 3);
             Run(det, events, 8);
             Assert.Equal(3, det.Prop_Attr_UROM_ImageEnergyType);
