@@ -2453,6 +2453,11 @@ int Create(const char* pszWorkDir, FnCallback fpCallback, int* pnDetectorID)
     SetStr(det, ATTR_UROM_READVERSION, "1.0.0.0");
     SetStr(det, ATTR_UROM_MCUVERSION, "1.0.0.0");
     SetStr(det, ATTR_UROM_DONGLEVERSION, "1.0.0.0");
+    /* its access point on channel 1 of the US region: the Wi-Fi page maps a region to the end of
+       its name ("US") and looks that letter code up in the channel database */
+    SetInt(det, ATTR_WIFI_AP_COUNTRY, 8);
+    SetStr(det, ATTR_WIFI_AP_LETTERS, "US");
+    SetInt(det, ATTR_WIFI_AP_CHANNEL, 1);
     if (IniGet(SettingsPath(), "SDK", "Authority", value, sizeof(value)))
     {
         SetInt(det, ATTR_AUTHORITY, (int)strtol(value, NULL, 0));

@@ -207,8 +207,11 @@ extern "C" {
 #define ATTR_WIFI_ENABLE            4500
 #define ATTR_WIFI_AP_SSID           4502
 #define ATTR_WIFI_AP_FREQUENCY      4505
+#define ATTR_WIFI_AP_COUNTRY        4506
+#define ATTR_WIFI_AP_CHANNEL        4508
 #define ATTR_WIFI_CLIENT_LISTNUM    4510
 #define ATTR_WIFI_CLIENT_CURSEL     4512
+#define ATTR_WIFI_AP_LETTERS        4513
 #define ATTR_WIFI_AP_TXPOWER        4515
 #define ATTR_WIFISTATU_LINKEDAP     4600
 #define ATTR_WIFISTATU_BAND         4601

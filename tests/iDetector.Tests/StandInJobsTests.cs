@@ -280,6 +280,12 @@ namespace iDetector.Tests
         {
             JobEvents events = new JobEvents();
             Detector det = Connect(events);
+            // Its access point as Read WiFi Config shows it with the channel database on (X24I_3):
+            // WiFiPageVM looks the letter code up and finds the AP's channel in the list.
+            string letter = det.Prop_Attr_Wifi_AP_CountryCode_ByLetter;
+            Assert.EndsWith(letter, Enum.GetName(typeof(Enm_Wifi_CountryCode), det.Prop_Attr_Wifi_AP_CountryCode));
+            Assert.Contains(det.Prop_Attr_Wifi_AP_ChannelSel.ToString(), CountryChannelsDatabaseSingleton.Instance.GetChannel(letter,
+                (Enm_Wifi_Frequency)det.Prop_Attr_Wifi_AP_FrequencySel, (Enm_Wifi_BandWidth)det.Prop_Attr_Wifi_AP_BandWidthSel).Split(','));
             SdkInterface.SetAttr(det.ID, 4510, 2);
             // Clients as WiFiPageVM numbers them; WifiClient.LoadParam reads them back.
             SdkInterface.SetAttr(det.ID, (int)Enm_AttrId.WIFI_CLIENT_SSID_B, "Ward");

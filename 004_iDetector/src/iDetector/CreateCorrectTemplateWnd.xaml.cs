@@ -603,14 +603,14 @@ namespace iDetector
                 if (Enm_CalibrationFlow.CF_UnionLookup == (Enm_CalibrationFlow)Instance.Prop_Cfg_CalibrationFlow)
                 {//融合一张合格率图模式
                     // Relies on _genAllTemplatesPage and _AllTemplatesTabItem having been created
-                    // in Initialize under the same union-lookup flow.
-                    _genAllTemplatesPage.Initialize();
-
+                    // in Initialize under the same union-lookup flow; the page is initialized
+                    // there, and again only after a 1x1 choice has cleared it.
                     _tabCalibration.Items.Remove(_tabItemOffset);
                     _tabCalibration.Items.Remove(_tabItemGain);
                     _tabCalibration.Items.Remove(_tabItemDefect);
                     if (!_tabCalibration.Items.Contains(_AllTemplatesTabItem))
                     {
+                        _genAllTemplatesPage.Initialize();
                         _tabCalibration.Items.Add(_AllTemplatesTabItem);
                     }
                 }
