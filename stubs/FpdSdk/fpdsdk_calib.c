@@ -1039,7 +1039,8 @@ static int SubsetTemplates(Detector* det)
 }
 
 /* The first connect puts the detector into its default subset (CurrentSubset), in that subset's
-   mode, as the mode list shows it in use. Caller holds g_lock. */
+   mode, as the mode list shows it in use; its ROM holds that mode, so a reset or ROM read keeps
+   it. Caller holds g_lock. */
 static void ConnectSubset(Detector* det)
 {
     if (det->vals[FindAttr(ATTR_CURRENTSUBSET)].val.strVal[0] == '\0')
@@ -1047,6 +1048,7 @@ static void ConnectSubset(Detector* det)
         SetStr(det, ATTR_CURRENTSUBSET, CurrentSubset(det));
         ApplySubsetMode(det, CurrentSubset(det));
         SubsetTemplates(det);
+        RomCopy(det, "Attr_UROM_", 1);
     }
 }
 

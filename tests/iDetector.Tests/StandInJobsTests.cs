@@ -277,6 +277,8 @@ namespace iDetector.Tests
             Assert.Equal((int)Enm_ExpMode.Enm_ExpMode_SeqScan, det.Prop_Attr_UROM_ExpMode);
             Assert.Equal(50, det.Prop_Attr_UROM_SequenceIntervalTime);
             Assert.Equal(det.Prop_Attr_Prod_FullWidth / 2, det.Prop_Attr_Width);
+            Run(det, events, 10);                                            // ROM read: the mode it connected in
+            Assert.Equal((int)Enm_ExpMode.Enm_ExpMode_SeqScan, det.Prop_Attr_UROM_ExpMode);
             Mgr.Destroy(det.ID);
         }
 
