@@ -232,7 +232,7 @@ namespace iDetector
             if (bChange && _comboIndex.SelectedIndex >= 0 && _comboAcqMode.SelectedIndex >= 0)
             {
                 Instance.Prop_Attr_AcqParam_Mode_W = (int)_comboAcqMode.SelectedValue;
-                Instance.Prop_Attr_AcqParam_Binning_W = (int)_comboBinning.SelectedValue;
+                Instance.Prop_Attr_AcqParam_Binning_W = editInfo.Binning;
 
                 // Zoom and ROI are always written as zoom disabled and the full sensor frame
                 // (0..width-1, 0..height-1), whatever the read-only Zoom and ROI fields show.

@@ -1679,7 +1679,7 @@ namespace iDetector
               // current callback's ResetClientAP has already updated the selections.
               UIUser.Dispatcher.BeginInvoke(new Action(() =>
               {                 
-                  if (bCountryCodeSuportDataBase)      // 信道列表配置
+                  if (65535 == CurWifiCountry.Val && bCountryCodeSuportDataBase)      // 信道列表配置
                   {
                       #region 通道列表读取和配置限值 方式 1. 自定义csv+条件扩展
                       try
