@@ -76,8 +76,9 @@ namespace iDetector.Tests
             proxy.ProcessImage(Frame(2, 20), 2);
             proxy.ProcessImage(Frame(2, 33), 3);
             Assert.Equal(Frame(2, 21), proxy.GetAverage());
-            // The next run (CtrImagePresent.StartStoreCineData) averages its own frames only.
-            proxy.ResetParams(2, 1);
+            // The next run (CtrImagePresent.StartStoreCineData) averages its own frames only, at their
+            // size, not at the view's last size (after Edit FPS).
+            proxy.ResetParams(2, 2);
             proxy.ProcessImage(Frame(2, 7), 1);
             Assert.Equal(Frame(2, 7), proxy.GetAverage());
         }
@@ -129,7 +130,8 @@ namespace iDetector.Tests
         public void CineWrittenThroughProxyPlaysBackSameFrames()
         {
             string dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
-            CineBufferProxy cine = new CineBufferProxy(dir + "\\cine.cin", new List<int> { 0 }, 139, 3, 2, 2);
+            // Sized from the view's last size; the frames (after Edit FPS) are smaller.
+            CineBufferProxy cine = new CineBufferProxy(dir + "\\cine.cin", new List<int> { 0 }, 139, 3, 4, 4);
             Assert.True(cine.StartWrite(0));
             for (ushort n = 1; n <= 4; n++)
             {
@@ -140,7 +142,8 @@ namespace iDetector.Tests
             Assert.Equal(3, cine.FrameCount);
 
             IPlayer player = PlayerFactory.Create(cine.CurDisplayCinePath);
-            Assert.Equal(3, player.InitParas(cine.CurDisplayCinePath, 2, 2));
+            // CtrImagePresent plays and saves the recording at the cine's size.
+            Assert.Equal(3, player.InitParas(cine.CurDisplayCinePath, cine.ImgWidth, cine.ImgHeight));
             TelmeNiaImageData read = new TelmeNiaImageData(2, 2, 2);
             for (ushort n = 1; n <= 3; n++)
             {

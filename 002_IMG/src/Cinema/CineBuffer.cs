@@ -69,6 +69,13 @@ namespace Cinema
                 {
                     return;
                 }
+                // A run records at the size of its frames, not the view's last size (Edit FPS
+                // changes the binning without resizing the view).
+                if (FrameCount == 0)
+                {
+                    ImgWidth = image.nWidth;
+                    ImgHeight = image.nHeight;
+                }
                 mWriter.Write(image.ImgData, 0, image.ImgData.Length);
                 mWriter.Flush();
                 mParams.Add(image.Params);

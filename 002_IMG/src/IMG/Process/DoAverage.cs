@@ -16,11 +16,15 @@ namespace IMG.Process
             _framenumber = 0;
         }
         /// <summary>
-        /// Frames whose pixel count differs from the constructor size are silently ignored and not
-        /// counted.
+        /// The first frame sets the pixel count (the view may have another size, e.g. after Edit
+        /// FPS); later frames of another pixel count are silently ignored and not counted.
         /// </summary>
         public void ProcessImage(byte[] imgData, int frameIndex)
         {
+            if (_framenumber == 0 && _sumData.Length != imgData.Length / 2)
+            {
+                _sumData = new int[imgData.Length / 2];
+            }
             if (_sumData.Length != imgData.Length / 2)
             {
                 return;
