@@ -33,8 +33,9 @@
  *   and dark frames the gain too, as the gain&defect page takes both). A factory init makes
  *   gain_WxH.fac.gn and factory_defect_WxH.dft (in Correct/Default, as the pages look for them).
  * - The detector's correction file store is <workdir>/FpdStore/: download copies a file there
- *   (<type>_<index>.bin and its description), upload copies it back, select marks the active
- *   index of a type, list answers an HWCalibrationFileList (events 3501 and 6701). The .icfg
+ *   (<type>_<index>.bin, and <type>_<index>.txt: the PGA, binning and zoom it was downloaded at,
+ *   then its description), upload copies it back, select marks the active index of a type, list
+ *   answers an HWCalibrationFileList (events 3501 and 6701), each file at its .txt's mode. The .icfg
  *   package (type 14) must carry the package header.
  * - Subsets: select sets Attr_CurrentSubset; the mode download stores a mode of the detector's
  *   application mode list (from the Attr_AcqParam_*_W attributes, a disabled zoom as 1); the
@@ -735,13 +736,15 @@ static int ActiveIndex(Detector* det, int nType)
     return nIndex;
 }
 
-/* The HWCalibrationFileList of one type (the pages read Index, Type, Activity, Validity, DespInfo). */
+/* The HWCalibrationFileList of one type (the pages read Index, Type, PGA, Binning, Zoom, Activity,
+   Validity, DespInfo). */
 static void FileListXml(Detector* det, int nType, char* xml, size_t size)
 {
     char path[MAX_PATH_LEN];
     char desc[FPD_MAX_STR_LEN];
     int nActive = ActiveIndex(det, nType);
     int nIndex;
+    int nPGA, nBinning, nZoom;
     size_t len;
     snprintf(xml, size, "<HWCalibrationFileList>");
     for (nIndex = 0; nIndex <= 16; nIndex++)
@@ -753,11 +756,15 @@ static void FileListXml(Detector* det, int nType, char* xml, size_t size)
             continue;
         }
         desc[0] = '\0';
+        nPGA = GetInt(det, ATTR_UROM_PGA);
+        nBinning = GetInt(det, ATTR_UROM_BINNING);
+        nZoom = GetInt(det, ATTR_UROM_ZOOM);
         StorePath(det, nType, nIndex, ".txt", path, sizeof(path));
         fp = fopen(path, "r");
         if (fp != NULL)
         {
-            if (fgets(desc, sizeof(desc), fp) == NULL)
+            /* the PGA, binning and zoom it was downloaded at, then its description */
+            if (fscanf(fp, "%d %d %d", &nPGA, &nBinning, &nZoom) != 3 || fgetc(fp) != '\n' || fgets(desc, sizeof(desc), fp) == NULL)
             {
                 desc[0] = '\0';
             }
@@ -767,8 +774,7 @@ static void FileListXml(Detector* det, int nType, char* xml, size_t size)
         snprintf(xml + len, size - len,
                  "<FileItem><Type>%d</Type><Index>%d</Index><PGA>%d</PGA><Binning>%d</Binning><Zoom>%d</Zoom>"
                  "<Activity>%d</Activity><Validity>1</Validity><DespInfo>%s</DespInfo></FileItem>",
-                 nType, nIndex, GetInt(det, ATTR_UROM_PGA), GetInt(det, ATTR_UROM_BINNING), GetInt(det, ATTR_UROM_ZOOM),
-                 nIndex == nActive, desc);
+                 nType, nIndex, nPGA, nBinning, nZoom, nIndex == nActive, desc);
     }
     len = strlen(xml);
     snprintf(xml + len, size - len, "</HWCalibrationFileList>");
@@ -1213,15 +1219,19 @@ static void* CalibThread(void* arg)
         {
             char dst[MAX_PATH_LEN];
             FILE* fp;
+            int nPGA, nBinning, nZoom;
             pthread_mutex_lock(&g_lock);
             StorePath(det, cs->nArgs[0], cs->nArgs[1], ".bin", dst, sizeof(dst));
             MapPath(cs->szArg, path, sizeof(path));
+            nPGA = GetInt(det, ATTR_UROM_PGA);
+            nBinning = GetInt(det, ATTR_UROM_BINNING);
+            nZoom = GetInt(det, ATTR_UROM_ZOOM);
             pthread_mutex_unlock(&g_lock);
             nResult = CopyFile(path, dst, cs->nArgs[0] == FILE_TYPE_EXT_CONFIG);
             StorePath(det, cs->nArgs[0], cs->nArgs[1], ".txt", dst, sizeof(dst));
             if (nResult == FPD_OK && (fp = fopen(dst, "w")) != NULL)
             {
-                fputs(cs->szArg2, fp);
+                fprintf(fp, "%d %d %d\n%s", nPGA, nBinning, nZoom, cs->szArg2);
                 fclose(fp);
             }
             if (nCmd == CAL_DARK_DOWNLOAD)

@@ -269,8 +269,16 @@ namespace iDetector.Tests
             Assert.Equal("Default", det.Prop_Attr_CurrentSubset);
             Assert.Equal((int)Enm_ExpMode.Enm_ExpMode_SeqScan, det.Prop_Attr_UROM_ExpMode);
             Assert.Equal(1, det.Prop_Attr_OffsetValidityState);
+            // a gain file downloaded now (1x1) is still listed at 1x1 after Edit FPS
+            string list = null;
+            det.SubscribeCBEvent((s, nEventID, l, m, p1, p2, n, p) => list = nEventID == 6701 ? Marshal.PtrToStringAuto(p) : list);
+            Run(det, events, 3701, 2, 1, Path.Combine(workDir, "Correct", "Default", "offset_3072x3072.off"), "desc");
             Run(det, events, 5603, 6, (int)Enm_Binning.BIN_2X2, 50000);    // CB_SETFOCALSPOT
             Assert.Equal(0, det.Prop_Attr_OffsetValidityState);
+            Run(det, events, 3703, 2);
+            XmlParser files = new XmlParser();
+            files.LoadXml(list);
+            Assert.Equal(new[] { "0", "desc" }, new[] { "Binning", "DespInfo" }.Select(t => files.GetSingleNoteValue("HWCalibrationFileList/FileItem/" + t)));
             SdkInterface.SetAttr(det.ID, (int)Enm_AttrId.Attr_UROM_ImageEnergyType_W, 3);
             Run(det, events, 8);
             Assert.Equal(3, det.Prop_Attr_UROM_ImageEnergyType);
