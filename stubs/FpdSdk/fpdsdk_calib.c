@@ -39,11 +39,12 @@
  * - Subsets: select sets Attr_CurrentSubset; the mode download stores a mode of the detector's
  *   application mode list (from the Attr_AcqParam_*_W attributes, a disabled zoom as 1); the
  *   subset status answers the list (event 18): the stored modes, else the work dir's
- *   ApplicationMode.ini or ApplicationMode.xml; the mode edit commands set PGA, binning and frame
- *   interval, and so does the subset switch (7) from the subset's mode in that list (with its zoom
- *   and exposure mode); the first connect switches to the default subset. The switch, the mode
- *   edit and the correction update set the template validity attributes (1 valid, 0 absent) from
- *   the files in Correct/<subset>.
+ *   ApplicationMode.ini or ApplicationMode.xml; the mode download and the subset switch write the
+ *   list to the work dir's ApplicationMode.xml where it has one; the mode edit commands set PGA,
+ *   binning and frame interval, and so does the subset switch (7) from the subset's mode in that
+ *   list (with its zoom and exposure mode); the first connect switches to the default subset.
+ *   The switch, the mode edit and the correction update set the template validity attributes
+ *   (1 valid, 0 absent) from the files in Correct/<subset>.
  * - The offset method (3412) puts its offset bit into the correction option.
  * - While a session is open, Attr_ConnState reads CS_PREPARED (6).
  * The session ends with the correction update after generate, the lag exit, the optimize pages'
@@ -943,6 +944,27 @@ static void ModeListXml(Detector* det, char* xml, size_t size)
     snprintf(xml + len, size - len, "</ApplicationModeList>");
 }
 
+/* The work dir's ApplicationMode.xml, which the static mode page reads on every show, is the
+   detector's mode list: a mode download or a subset switch writes the list there (in the form of
+   the subset status), where the work dir has one. Caller holds g_lock. */
+static void SaveModeList(Detector* det)
+{
+    char path[MAX_PATH_LEN + 32];
+    char* xml = (char*)malloc(65536);
+    FILE* fp;
+    snprintf(path, sizeof(path), "%s/ApplicationMode.xml", det->szWorkDir);
+    if (xml != NULL && access(path, F_OK) == 0)
+    {
+        ModeListXml(det, xml, 65536);   /* read before the file is rewritten */
+        if ((fp = fopen(path, "w")) != NULL)
+        {
+            fputs(xml, fp);
+            fclose(fp);
+        }
+    }
+    free(xml);
+}
+
 /* PGA, binning and frame interval (us) of a mode become the detector's. Caller holds g_lock. */
 static void ApplyModeParams(Detector* det, int nPGA, int nBinning, int nInterval)
 {
@@ -1819,6 +1841,7 @@ static int CalibInvoke(Detector* det, int nCommandID, const TelmeNiaCmdParam* pa
         SetStr(det, ATTR_CURRENTSUBSET, pars[0].var.val.strVal);
         ApplySubsetMode(det, pars[0].var.val.strVal);
         SubsetTemplates(det);
+        SaveModeList(det);
         *pnRet = CalibStart(det, nCommandID);
         return 1;
     case CAL_EDIT_MODE:
@@ -1852,6 +1875,10 @@ static int CalibInvoke(Detector* det, int nCommandID, const TelmeNiaCmdParam* pa
             return 1;
         }
         i = StoreMode(det, ArgInt(pars, nParCount, 0), ArgInt(pars, nParCount, 1));
+        if (i == FPD_OK)
+        {
+            SaveModeList(det);
+        }
         *pnRet = i == FPD_OK ? CalibStart(det, nCommandID) : i;
         return 1;
     case CAL_SET_OFFSET_METHOD:
