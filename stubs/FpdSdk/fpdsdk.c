@@ -961,8 +961,9 @@ typedef struct
     int nStitchFrames;
     int nDeDelayTime;                   /* dual energy: the delay time the mode was selected with */
     int nHistCount;                     /* images kept on the detector, oldest first: slot i has
-                                           index i + 1 (UploadImageRangeWnd takes 1..200) */
-    struct { int nImageID; long tTime; int nDelay; int nAttr; } hist[64];
+                                           index i + 1 (UploadImageRangeWnd takes 1..200), a slot per
+                                           energy of an exposure */
+    struct { int nImageID; int nEnergy; long tTime; int nDelay; int nAttr; } hist[64];
 } Detector;
 
 static pthread_mutex_t g_lock = PTHREAD_MUTEX_INITIALIZER;
@@ -1552,6 +1553,7 @@ static int SendFrame(Detector* det, int nFrameNo, int nEnergy, int bKeep)
             i = 63;
         }
         det->hist[i].nImageID = nFrameNo;
+        det->hist[i].nEnergy = nEnergy;
         det->hist[i].tTime = (long)time(NULL);
         det->hist[i].nDelay = GetInt(det, ATTR_UROM_SEQ_INTERVAL);
         det->hist[i].nAttr = GetInt(det, ATTR_CURRENT_CORRECT_OPTION);
@@ -1588,9 +1590,9 @@ static int SendFrame(Detector* det, int nFrameNo, int nEnergy, int bKeep)
     return FPD_OK;
 }
 
-/* One frame per energy of the image energy type (bit n: energy index n + 1), at least one.
-   Called without g_lock; returns 0 or an error code. */
-static int SendEnergies(Detector* det, int nFrameNo, int nEnergies)
+/* One frame per energy of the image energy type (bit n: energy index n + 1), at least one; bKeep
+   as in SendFrame. Called without g_lock; returns 0 or an error code. */
+static int SendEnergies(Detector* det, int nFrameNo, int nEnergies, int bKeep)
 {
     int nResult = FPD_OK;
     int i;
@@ -1598,7 +1600,7 @@ static int SendEnergies(Detector* det, int nFrameNo, int nEnergies)
     {
         if ((nEnergies >> i & 1) || (i == 0 && nEnergies == 0))
         {
-            nResult = SendFrame(det, nFrameNo, i + 1, 1);
+            nResult = SendFrame(det, nFrameNo, i + 1, bKeep);
         }
     }
     return nResult;
@@ -1667,7 +1669,7 @@ static void DoSequence(Detector* det, int nMaxFrames)
         {
             break;
         }
-        nResult = SendEnergies(det, nFrameNo, nEnergies);
+        nResult = SendEnergies(det, nFrameNo, nEnergies, 1);
         if (nResult != FPD_OK || (nMaxFrames > 0 && ++nFrames >= nMaxFrames))
         {
             break;
@@ -1933,9 +1935,9 @@ static int DoCommand(Detector* det, int nCmd)
             time_t t = (time_t)det->hist[i].tTime;
             strftime(szTime, sizeof(szTime), "%Y-%m-%d %H:%M:%S", localtime(&t));
             len += (size_t)snprintf(text + len, sizeof(text) - len,
-                "<item><index>%d</index><ImageID>%d</ImageID><fileName>Image_%d.raw</fileName><fileTime>%s</fileTime>"
+                "<item><index>%d</index><ImageID>%d</ImageID><fileName>Image_%d_E%d.raw</fileName><fileTime>%s</fileTime>"
                 "<delayTime>%d</delayTime><imageAttr>%d</imageAttr></item>", i + 1, det->hist[i].nImageID,
-                det->hist[i].nImageID, szTime, det->hist[i].nDelay, det->hist[i].nAttr);
+                det->hist[i].nImageID, det->hist[i].nEnergy, szTime, det->hist[i].nDelay, det->hist[i].nAttr);
         }
         if (len < sizeof(text))
         {
@@ -1944,6 +1946,13 @@ static int DoCommand(Detector* det, int nCmd)
         break;
     case CMD_CLEAR_IMAGE_LIST:
         det->nHistCount = 0;
+        break;
+    case CMD_QUERY_LAST_IMAGE:
+        /* the energies the history keeps of that image (none: energy 1) */
+        for (i = 0; i < det->nHistCount; i++)
+        {
+            nVal1 |= det->hist[i].nImageID == p[0] ? 1 << (det->hist[i].nEnergy - 1) : 0;
+        }
         break;
     case CMD_DE_SELECT:
     case CMD_DE_QUIT:
@@ -2025,9 +2034,11 @@ static int DoCommand(Detector* det, int nCmd)
         {
             int nIndex;
             int nImageID = 0;
+            int nEnergy = 1;
             pthread_mutex_lock(&g_lock);
             nIndex = i < det->nHistCount ? i + 1 : -1;
             nImageID = i < det->nHistCount ? det->hist[i].nImageID : 0;
+            nEnergy = i < det->nHistCount ? det->hist[i].nEnergy : 1;
             nResult = det->bStop || det->bAbort ? TASK_CANCELED : FPD_OK;
             pthread_mutex_unlock(&g_lock);
             if (nResult != FPD_OK || nIndex < 0)
@@ -2036,7 +2047,7 @@ static int DoCommand(Detector* det, int nCmd)
             }
             if (nIndex >= p[0] && nIndex <= p[1])
             {
-                int nRet = SendFrame(det, nImageID, 1, 0);
+                int nRet = SendFrame(det, nImageID, nEnergy, 0);
                 Notify(cb, nID, EVT_HISTORY_IMAGE, EVT_LEVEL_INFO, "History image", nIndex, nRet, 0, NULL);
             }
         }
@@ -2063,7 +2074,7 @@ static int DoCommand(Detector* det, int nCmd)
         return TASK_QUIET;
     case CMD_QUERY_LAST_IMAGE:
         FreeTask(det);
-        SendFrame(det, p[0], 1, 0);
+        SendEnergies(det, p[0], nVal1, 0);
         return TASK_QUIET;
     case CMD_READ_LICENSE_DATA:
         FreeTask(det);
@@ -2285,7 +2296,7 @@ static void DoAcquire(Detector* det)
     }
     if (nFrameNo > 0 && nResult == FPD_OK)
     {
-        nResult = SendEnergies(det, nFrameNo, nEnergies);
+        nResult = SendEnergies(det, nFrameNo, nEnergies, 1);
     }
     if (bWindow)
     {

@@ -318,19 +318,29 @@ namespace iDetector.Tests
         [Fact]
         public void ImageHistoryListsUploadsAndClears()
         {
+            // Two energies (X24I_3): an exposure is kept as a row per energy, named with its energy.
             JobEvents events = new JobEvents();
-            Detector det = Connect(events);
-            Run(det, events, (int)SDKCommand.SingleAcq);
+            Detector det = Connect(events, TemplateWorkDir(Enm_ProdType.X24I_3, "DT0024"));
+            SdkInterface.SetAttr(det.ID, (int)Enm_AttrId.Attr_UROM_ImageEnergyType_W, 3);
+            Run(det, events, 8);
             Run(det, events, (int)SDKCommand.SingleAcq);
             Run(det, events, 2026);
             XmlParser xml = new XmlParser();
             xml.LoadXml(events.Texts.Last());
             Assert.Equal(new[] { "1", "2" }, xml.GetNodes("HistoricalImageList/item/index"));
+            string id = xml.GetNodes("HistoricalImageList/item/ImageID")[1];
+            Assert.Equal(new[] { "Image_" + id + "_E1.raw", "Image_" + id + "_E2.raw" }, xml.GetNodes("HistoricalImageList/item/fileName"));
 
-            // UploadImageRangeWnd's range counts from 1.
+            // UploadImageRangeWnd's range counts from 1; each row uploads at its energy.
             Run(det, events, 2028, 2, 200);
             Assert.Equal(new[] { 9, 2, 0, 0 }, events.Last(9));
             Assert.Equal(1, events.Count(9));
+            Assert.Equal(2, events.Image.GetImageAttr((Enm_ImageTag)32794));
+            // ImageRecoveryWnd's Get Image By ID: a frame per energy kept, energy 2 last (after the
+            // exposure's two and the upload's one).
+            Assert.Equal(0, det.Invoke(3602, int.Parse(id)));
+            Assert.True(events.Wait(1001, int.Parse(id), 5));
+            Assert.Equal(2, events.Image.GetImageAttr((Enm_ImageTag)32794));
             Run(det, events, 2040);
             Run(det, events, 2026);
             xml.LoadXml(events.Texts.Last());
