@@ -43,9 +43,9 @@
  *   ApplicationMode.ini or ApplicationMode.xml; the mode download and the subset switch write the
  *   list to the work dir's ApplicationMode.xml where it has one; the mode edit commands set PGA,
  *   binning and frame interval, and so does the subset switch (7) from the subset's mode in that
- *   list (with its zoom and exposure mode); the first connect switches to the default subset.
- *   The switch, the mode edit and the correction update set the template validity attributes
- *   (1 valid, 0 absent) from the files in Correct/<subset>.
+ *   list (with its zoom and exposure mode); the first connect switches to the default subset
+ *   (and writes the list). The switch, the mode edit and the correction update set the template
+ *   validity attributes (1 valid, 0 absent) from the files in Correct/<subset>.
  * - The offset method (3412) puts its offset bit into the correction option.
  * - While a session is open, Attr_ConnState reads CS_PREPARED (6).
  * The session ends with the correction update after generate, the lag exit, the optimize pages'
@@ -951,8 +951,8 @@ static void ModeListXml(Detector* det, char* xml, size_t size)
 }
 
 /* The work dir's ApplicationMode.xml, which the static mode page reads on every show, is the
-   detector's mode list: a mode download or a subset switch writes the list there (in the form of
-   the subset status), where the work dir has one. Caller holds g_lock. */
+   detector's mode list: a mode download, a subset switch or the first connect writes the list
+   there (in the form of the subset status), where the work dir has one. Caller holds g_lock. */
 static void SaveModeList(Detector* det)
 {
     char path[MAX_PATH_LEN + 32];
@@ -1077,6 +1077,7 @@ static void ConnectSubset(Detector* det)
         ApplySubsetMode(det, CurrentSubset(det));
         SubsetTemplates(det);
         RomCopy(det, "Attr_UROM_", 1);
+        SaveModeList(det);
     }
 }
 

@@ -331,7 +331,8 @@ namespace iDetector.Tests
         // ApplicationMode.xml, the default subset's mode in use; Edit into slot 2 (EN_AP_DOWNLOAD:
         // PGA 6 at 10 fps, zoom disabled, the mode's own binning as 256 has no binning list) lists
         // the zoom the page's size table knows, and Active (SDK_SW_SWITCH_SUBSET) applies the
-        // edited mode; shown again, the page reads both from the work dir's ApplicationMode.xml.
+        // edited mode; shown again, the page reads both from the work dir's ApplicationMode.xml,
+        // and after a new instance's first connect the default subset's mode in use.
         [Fact]
         public void StaticModePageListsTheWorkDirsModesAndActiveAppliesAnEditedOne()
         {
@@ -356,6 +357,11 @@ namespace iDetector.Tests
             Assert.Equal(new[] { "Mode1 valid", "Mode2 in use" }, shown.Select(m => m.Subset + " " + m.Activity));
             Assert.Equal(new object[] { 2, 6, mode.Binning, 10.0 }, new object[] { shown[1].Index, shown[1].PGA, shown[1].Binning, shown[1].Freq });
             string workDir = det.Prop_Attr_WorkDir;
+            DetectorTests.Mgr.Destroy(det.ID);
+            // a new instance's first connect puts the detector back into the default subset, and the file shows it
+            det = DetectorTests.Connect(new DetectorTests.Events(), workDir);
+            shown = AcquisitionMode.ParseAppModeList(File.ReadAllText(Path.Combine(workDir, "ApplicationMode.xml")), true);
+            Assert.Equal(new[] { "Mode1 in use", "Mode2 valid" }, shown.Select(m => m.Subset + " " + m.Activity));
             DetectorTests.Mgr.Destroy(det.ID);
             Directory.Delete(workDir, true);
         }
