@@ -1480,12 +1480,13 @@ namespace iDetector
             WifiKey = Instance.Prop_Attr_Wifi_AP_Key;
             CurCountryCodeLetter = Instance.Prop_Attr_Wifi_AP_CountryCode_ByLetter;
             // When the country is not the 65535 entry, or the channel database is unavailable, a
-            // non-empty letter code read from the detector overrides the numeric country. An
-            // unknown letter maps to -1, and the list lookup then resolves it as it resolves any
-            // missing value.
+            // non-empty letter code read from the detector overrides the numeric country, unless it
+            // is the code Enm2Letter gives that country (several countries share one, "an" for
+            // Japan and Taiwan). An unknown letter maps to -1, and the list lookup then resolves it
+            // as it resolves any missing value.
             if (65535 != CurWifiCountry.Val || !bCountryCodeSuportDataBase)
             {
-                if (CurCountryCodeLetter.Length > 0)
+                if (CurCountryCodeLetter.Length > 0 && CurCountryCodeLetter != Enm2Letter(CurWifiCountry.Val))
                 {
                     CurWifiCountry = SDKEnumCollector.GetItem(WifiCountryList, Letter2Enm(CurCountryCodeLetter));
                 }
