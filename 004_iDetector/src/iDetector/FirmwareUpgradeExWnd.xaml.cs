@@ -601,7 +601,9 @@ namespace iDetector
 
         private void OnCboMethodSelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            Instance.Prop_Cfg_FwUpgradeMethod = cboMethod.SelectedIndex;
+            // Items.Clear on a later Browse deselects (-1); the saved method is kept for it.
+            if (cboMethod.SelectedIndex >= 0)
+                Instance.Prop_Cfg_FwUpgradeMethod = cboMethod.SelectedIndex;
         }
 
     }
