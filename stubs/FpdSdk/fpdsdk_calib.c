@@ -764,8 +764,16 @@ static void FileListXml(Detector* det, int nType, char* xml, size_t size)
         fp = fopen(path, "r");
         if (fp != NULL)
         {
-            /* the PGA, binning and zoom it was downloaded at, then its description */
-            if (fscanf(fp, "%d %d %d", &nPGA, &nBinning, &nZoom) != 3 || fgetc(fp) != '\n' || fgets(desc, sizeof(desc), fp) == NULL)
+            /* the PGA, binning and zoom it was downloaded at, then its description (a file stored
+               by an older run has only its description, such as "2026-12-14 03:32:22": the current mode) */
+            if (fscanf(fp, "%d %d %d", &nPGA, &nBinning, &nZoom) != 3 || fgetc(fp) != '\n')
+            {
+                nPGA = GetInt(det, ATTR_UROM_PGA);
+                nBinning = GetInt(det, ATTR_UROM_BINNING);
+                nZoom = GetInt(det, ATTR_UROM_ZOOM);
+                rewind(fp);
+            }
+            if (fgets(desc, sizeof(desc), fp) == NULL)
             {
                 desc[0] = '\0';
             }

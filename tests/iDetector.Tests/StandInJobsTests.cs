@@ -275,10 +275,13 @@ namespace iDetector.Tests
             Run(det, events, 3701, 2, 1, Path.Combine(workDir, "Correct", "Default", "offset_3072x3072.off"), "desc");
             Run(det, events, 5603, 6, (int)Enm_Binning.BIN_2X2, 50000);    // CB_SETFOCALSPOT
             Assert.Equal(0, det.Prop_Attr_OffsetValidityState);
+            // and one stored by an older run (its description only) at the current mode (2x2)
+            File.Copy(Path.Combine(workDir, "FpdStore", "2_1.bin"), Path.Combine(workDir, "FpdStore", "2_2.bin"));
+            File.WriteAllText(Path.Combine(workDir, "FpdStore", "2_2.txt"), "2026-12-14 03:32:22");
             Run(det, events, 3703, 2);
             XmlParser files = new XmlParser();
             files.LoadXml(list);
-            Assert.Equal(new[] { "0", "desc" }, new[] { "Binning", "DespInfo" }.Select(t => files.GetSingleNoteValue("HWCalibrationFileList/FileItem/" + t)));
+            Assert.Equal(new[] { "0", "1", "desc", "2026-12-14 03:32:22" }, new[] { "Binning", "DespInfo" }.SelectMany(t => files.GetNodes("HWCalibrationFileList/FileItem/" + t)));
             SdkInterface.SetAttr(det.ID, (int)Enm_AttrId.Attr_UROM_ImageEnergyType_W, 3);
             Run(det, events, 8);
             Assert.Equal(3, det.Prop_Attr_UROM_ImageEnergyType);
