@@ -1831,6 +1831,8 @@ static int DoCommand(Detector* det, int nCmd)
         SetFloat(det, ATTR_RD_RISK_A + 4, (float)p[3]);
         SetFloat(det, ATTR_RD_RISK_A + 2, (float)p[4]);
         SetFloat(det, ATTR_RD_RISK_A + 5, (float)p[5]);
+        /* the shock sensor keeps them: a reset or recover restores what was written */
+        RomCopy(det, "Attr_RdResult_Risk", 1);
         break;
     case CMD_READ_SHOCK_LOG:
         snprintf(text, sizeof(text), "HiRisk=%.0f\nMiRisk=%.0f\nLwRisk=%.0f\nShocks=0\n", GetFloat(det, ATTR_RD_RISK_A),

@@ -218,7 +218,9 @@ namespace iDetector.Tests
             Run(det, events, 12);
             Assert.Equal(300, det.Prop_Attr_UROM_SequenceIntervalTime);
 
+            // Shock thresholds as written, kept through a reset.
             Run(det, events, 23, 900, 0, 600, 0, 300, 0);
+            Run(det, events, 12);
             Assert.Equal(900f, det.Prop_Attr_RdResult_RiskA_Shock_Threshold);
             Run(det, events, 27);
             Assert.Equal(1, events.Count(7));
