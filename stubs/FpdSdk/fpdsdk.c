@@ -2474,9 +2474,11 @@ int Create(const char* pszWorkDir, FnCallback fpCallback, int* pnDetectorID)
         SetInt(det, ATTR_AUTHORITY, (int)strtol(value, NULL, 0));
     }
     /* the inner trigger: the program starts each exposure (no generator triggers the stand-in),
-       in an exposure window of 100 ms */
+       in an exposure window of 100 ms; a sequence takes one exposure each 100 ms (the acquire
+       page shows its rate from that interval) */
     SetInt(det, ATTR_UROM_TRIGGERMODE, 1);
     SetInt(det, ATTR_UROM_EXPWINDOW, 100);
+    SetInt(det, ATTR_UROM_SEQ_INTERVAL, 100);
     /* each edit attribute starts at the value it edits (the factory page's boxes, a RAM write) */
     CopyPairs(det, "Attr_", 0);
     /* what the device keeps in ROM; its clock counts from 2000-01-01 at power on */

@@ -59,6 +59,11 @@ namespace iDetector.Tests
                 Assert.True(param.SaveTofile(img));
                 Assert.True(param.SaveTofile(img));
                 Assert.Equal(8, File.ReadAllBytes(param.Path).Length);
+
+                // A TIFF it cannot write is reported as a failed save (on the SDK's thread), not thrown.
+                param.EnableSaveToOneFile = false;
+                param.Path = Path.Combine(dir, "missing", "seq.tif");
+                Assert.False(param.SaveTofile(img));
             }
             finally
             {

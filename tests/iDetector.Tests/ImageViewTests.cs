@@ -89,6 +89,11 @@ namespace iDetector.Tests
             // The acquire page writes every frame into one TelmeNiaImageData, whose array Write reuses.
             SpliceCorrectProxy splice = new SpliceCorrectProxy();
             splice.Init(3, null);
+            // Each frame passes the view's processing first, here as the Process tab's OK with
+            // nothing checked (or averaging turned off) leaves it.
+            ProcessImageProxy processor = new ProcessImageProxy();
+            ProcessedCoeff none = new ProcessedCoeff { tempDataPath = TempFile(".cin") };
+            processor.SetDenoiseParams(ref none, 8);
             TelmeNiaImageData cur = new TelmeNiaImageData();
             ushort[] values = { 100, 300 };
             for (int energy = 1; energy <= 2; energy++)
@@ -97,11 +102,13 @@ namespace iDetector.Tests
                 TelmeNiaImage image = new TelmeNiaImage { nWidth = 2, nHeight = 2, nBytesPerPixel = 2, pData = pixels.AddrOfPinnedObject() };
                 cur.Write(ref image);
                 pixels.Free();
+                processor.ProcessImage(cur.ImgData, 1);    // both energies carry frame number 1
                 splice.PushImage(energy, cur.ImgData);
             }
             Tuple<int, List<byte[]>> result = splice.DualEnergySubtraction(2, 2);
             Assert.Equal(0, result.Item1);
             Assert.Equal(Frame(4, 200), Assert.Single(result.Item2));
+            processor.Close();
         }
 
         [Fact]

@@ -111,6 +111,7 @@ namespace iDetector.Tests
             int afe = det.Prop_Attr_Prod_PhysicalAfeChSize / det.Prop_Attr_Prod_PhysicalPixelSize;
             Assert.Equal(256, afe);
             Assert.True(det.Prop_Attr_Prod_PhysicalGateSize > 0 && det.Prop_Attr_Prod_PhysicalGateTopEdgeSize > 0);
+            Assert.Equal(100, det.Prop_Attr_UROM_SequenceIntervalTime);    // its sequence's pace; the rate shown is 1000 / it
             Assert.Equal(0, det.Prop_Attr_Width % afe);
             Assert.Equal(dir + "\\", det.Prop_Attr_WorkDir);
             Assert.Equal("DT0001", det.Prop_Attr_FROM_SerialNo_W);
@@ -211,7 +212,7 @@ namespace iDetector.Tests
             Assert.Equal(200, det.Prop_Attr_UROM_SequenceIntervalTime);
             Assert.Equal(det.Prop_Attr_Prod_FullWidth / 2, det.Prop_Attr_Width);
             Run(det, events, 12);
-            Assert.Equal(0, det.Prop_Attr_UROM_SequenceIntervalTime);
+            Assert.Equal(100, det.Prop_Attr_UROM_SequenceIntervalTime);
             Assert.Equal(det.Prop_Attr_Prod_FullWidth, det.Prop_Attr_Width);
             SdkInterface.SetAttr(det.ID, 2505, 300);
             Run(det, events, 11);

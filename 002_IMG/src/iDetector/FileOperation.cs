@@ -56,7 +56,16 @@ namespace iDetector
 
         public static bool SaveTiffFile(string path, TelmeNiaImage image)
         {
-            return FileSave.Save(path, new TelmeNiaImageData(ref image));
+            // The acquire page's OQC save calls this on the SDK's thread: a failure is reported, not thrown.
+            try
+            {
+                return FileSave.Save(path, new TelmeNiaImageData(ref image));
+            }
+            catch (Exception err)
+            {
+                Log.Instance().Write("Save {0} failed! {1}", path, err.Message);
+                return false;
+            }
         }
 
         private static bool WriteRaw(string path, byte[] data, int length, FileMode mode)

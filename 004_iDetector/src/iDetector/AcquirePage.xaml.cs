@@ -2624,6 +2624,9 @@ namespace iDetector
                             }
                             break;
                         case 1005:
+                            // A sequence that ends by itself (its frame count, the average's)
+                            // ends as Stop ends it: a later Acquire is no sequence.
+                            StatusControler.UpdateStatusAfterStopAcq();
                             if (Visibility == Visibility.Visible)
                             {
                                 ImageViewCtrl.EnterCinePlayMode();
@@ -2672,6 +2675,7 @@ namespace iDetector
                             EnableAllUIElement(true);
                             break;
                         case 1005:
+                            StatusControler.UpdateStatusAfterStopAcq();
                             if (Visibility == Visibility.Visible)
                             {
                                 ImageViewCtrl.EnterCinePlayMode();
@@ -2686,6 +2690,10 @@ namespace iDetector
                     }
                     break;
                 case 6:
+                    if (1005 == nParam1)
+                    {
+                        StatusControler.UpdateStatusAfterStopAcq();
+                    }
                     EnableAllUIElement(true);
                     if (1005 == nParam1 && Visibility == Visibility.Visible)
                     {

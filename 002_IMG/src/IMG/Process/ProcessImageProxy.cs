@@ -181,7 +181,9 @@ namespace IMG.Process
                 return;
             }
 
-            if (!IsProcessing)
+            // Without a processor nothing is cached: a frame number that comes again (each energy
+            // of one exposure) would read back the other frame.
+            if (!IsProcessing || processors.Count == 0)
             {
                 return;
             }
