@@ -31,7 +31,9 @@
  *   residual decays); defect_WxH.dft in the defect template format of
  *   fpdsdk.c (pixels whose response or dark level is outside the limits; from groups of light
  *   and dark frames the gain too, as the gain&defect page takes both). A factory init makes
- *   gain_WxH.fac.gn and factory_defect_WxH.dft (in Correct/Default, as the pages look for them).
+ *   gain_WxH_b<binning>_p<PGA>.fac.gn and factory_defect_WxH_b<binning>_p<PGA>.dft (without
+ *   _b_p in the compatible mode or with Cfg_Calib_FactoryInSubset 1; in Correct/Default), as the
+ *   pages look for them.
  * - The detector's correction file store is <workdir>/FpdStore/: download copies a file there
  *   (<type>_<index>.bin, and <type>_<index>.txt: the PGA, binning and zoom it was downloaded at,
  *   then its description), upload copies it back, select marks the active index of a type, list
@@ -151,6 +153,9 @@
 #define ATTR_ACQ_SEQINTERVAL_HP_W 5209
 #define ATTR_CORRECTOPTION      5012
 #define ATTR_CFG_DEFAULTSUBSET  1002
+#define ATTR_CFG_GAIN_COMPATIBLE 1004   /* Cfg_Calib_GenGainWithCompatibleMode */
+#define ATTR_CFG_FAC_IN_SUBSET  1005    /* Cfg_Calib_FactoryInSubset */
+#define ATTR_CFG_FAC_GAINPOINTS 1006    /* Cfg_Calib_GainPoints_FactoryMode; _I follows */
 #define ATTR_OFFSET_TOTAL       5027
 #define ATTR_GAIN_TOTAL         5029
 #define ATTR_GAIN_VALID         5030
@@ -219,6 +224,7 @@ static CalibState g_calib[MAX_DETECTORS];
 static CalibState* CalibOf(Detector* det)
 {
     CalibState* cs = &g_calib[det - g_dets];
+    int i;
     if (cs->nDetID != det->nID)
     {
         free(cs->pPending);
@@ -235,6 +241,14 @@ static CalibState* CalibOf(Detector* det)
         SetInt(det, ATTR_DEFECT_TOTAL, 3 * CAL_FRAMES);
         SetInt(det, ATTR_LAG_TOTAL, CAL_FRAMES);
         SetInt(det, ATTR_MULTIGAIN_POINTS, 1);
+        /* the gain page's factory mode divides by its gain points: one where config.ini gives none */
+        for (i = ATTR_CFG_FAC_GAINPOINTS; i <= ATTR_CFG_FAC_GAINPOINTS + 1; i++)
+        {
+            if (GetInt(det, i) == 0)
+            {
+                SetInt(det, i, 1);
+            }
+        }
     }
     return cs;
 }
@@ -427,7 +441,9 @@ static const char* CurrentSubset(Detector* det)
 }
 
 /* <workdir>/Correct/<subset>/<name>, making the folders; factory templates are in Default unless
-   the factory map method (2) takes the subset. Caller holds g_lock. */
+   the factory map method (2) takes the subset, and are named with binning and PGA
+   (<name>_WxH_b<binning>_p<PGA><ext>) unless the compatible mode or Cfg_Calib_FactoryInSubset 1 is
+   set, as the pages name them. Caller holds g_lock. */
 static void TemplatePath(Detector* det, int bFactory, const char* pszPrefix, const char* pszExt, char* path, size_t size)
 {
     const char* subset = bFactory && GetInt(det, ATTR_UROM_FACMAPMETHOD) != 2 ? "Default" : CurrentSubset(det);
@@ -435,8 +451,12 @@ static void TemplatePath(Detector* det, int bFactory, const char* pszPrefix, con
     mkdir(path, 0777);
     snprintf(path, size, "%s/Correct/%s", det->szWorkDir, subset);
     mkdir(path, 0777);
-    snprintf(path + strlen(path), size - strlen(path), "/%s_%dx%d%s", pszPrefix,
-             GetInt(det, ATTR_WIDTH), GetInt(det, ATTR_HEIGHT), pszExt);
+    snprintf(path + strlen(path), size - strlen(path), "/%s_%dx%d", pszPrefix, GetInt(det, ATTR_WIDTH), GetInt(det, ATTR_HEIGHT));
+    if (bFactory && GetInt(det, ATTR_CFG_GAIN_COMPATIBLE) == 0 && GetInt(det, ATTR_CFG_FAC_IN_SUBSET) != 1)
+    {
+        snprintf(path + strlen(path), size - strlen(path), "_b%d_p%d", GetInt(det, ATTR_UROM_BINNING), GetInt(det, ATTR_UROM_PGA));
+    }
+    snprintf(path + strlen(path), size - strlen(path), "%s", pszExt);
 }
 
 /* A template: the 1024-byte file header (FpdFileHeader), then the data. */

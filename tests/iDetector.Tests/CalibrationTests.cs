@@ -317,6 +317,15 @@ namespace iDetector.Tests
             Step(events, det, 1002, 4);                         // a single exposure (1004 streams in the sequence mode activated above)
             Assert.True(SpinWait.SpinUntil(() => { lock (succeeded) { return succeeded.Contains(5107); } }, 5000));   // AppMsg_Msg2UI_XrayReady
 
+            // the gain page's Factory Mode divides by the factory gain points; its template is where
+            // Download Factory Map looks (GetFactoryGainName: no compatible mode, not in the subset)
+            Assert.Equal(new[] { 1, 1 }, new[] { det.Prop_Cfg_Calib_GainPoints_FactoryMode, det.Prop_Cfg_Calib_GainPoints_FactoryMode_I });
+            Step(events, det, 4008, 4);                         // enm_Fun_Map_InitFactoryGain
+            Step(events, det, 1002, 4);
+            Step(events, det, 3004, 4, 0, 0);
+            Assert.Equal(0, det.Invoke(3409));
+            Assert.True(File.Exists(Path.Combine(dir, "gain_" + size + "_b" + det.Prop_Attr_UROM_BinningMode + "_p" + det.Prop_Attr_UROM_PGA + ".fac.gn")));
+
             // closing the calibration window aborts the prepared session: a plain acquisition is an image again
             Assert.Equal((int)Enm_ConnectionState.CS_PREPARED, det.Prop_Attr_ConnState);
             Assert.Equal(0, det.Abort());
