@@ -10,7 +10,8 @@
  *   average). A frame is dark + dose x pixel sensitivity: the dark level has a fixed pattern,
  *   a little noise per frame and a few hot pixels; a few pixels are dead (no sensitivity); dark
  *   frames right after an exposure keep a decaying residual (lag). The dose (grey above dark) is
- *   the settings file's [Xray] Dose (default 10000).
+ *   the settings file's [Xray] Dose (default 10000). A frame is reported once per energy of the
+ *   image energy type, as an acquisition sends them.
  * - A dynamic session (exposure mode >= 128) streams frames on the start command (1004) until the
  *   selected frames are in, a stop or an abort; the selection counts the valid frames
  *   (Attr_GainValidFrames, Attr_DefectValidFrames, Attr_LagValidFrames). A selection of a group
@@ -342,7 +343,9 @@ static void MakeFrame(Detector* det, CalibState* cs, double dose, unsigned int* 
     double center = 0.0;
     long nCenter = 0;
     int nFrameNo;
+    int nEnergies;
     int nID;
+    int i;
     int x;
     int y;
     FnCallback cb;
@@ -351,6 +354,7 @@ static void MakeFrame(Detector* det, CalibState* cs, double dose, unsigned int* 
     nID = det->nID;
     cb = det->fpCallback;
     nFrameNo = ++cs->nFrameNo;
+    nEnergies = GetInt(det, ATTR_UROM_ENERGYTYPE);
     /* a dark frame right after an exposure keeps 2 % of it, halved each frame */
     residual = dose > 0.0 || cs->nSinceBright > 30 ? 0.0 : CalibDose() * 0.02 / (1 << cs->nSinceBright);
     cs->nSinceBright = dose > 0.0 ? 0 : cs->nSinceBright + 1;
@@ -388,10 +392,15 @@ static void MakeFrame(Detector* det, CalibState* cs, double dose, unsigned int* 
             fclose(fp);
         }
     }
-    if (nEventID != 0)
+    /* one report per energy of the image energy type (at least one), as an acquisition sends
+       them: the static pages take an exposure's grey at its last energy */
+    for (i = 0; nEventID != 0 && i < 8; i++)
     {
-        NotifyImage(cb, nID, nEventID, "Calibration image", pixels, cs->nWidth, cs->nHeight, nFrameNo, 1,
-                    nCenter > 0 ? (int)(center / nCenter + 0.5) : 0);
+        if ((nEnergies >> i & 1) || (i == 0 && nEnergies == 0))
+        {
+            NotifyImage(cb, nID, nEventID, "Calibration image", pixels, cs->nWidth, cs->nHeight, nFrameNo, i + 1,
+                        nCenter > 0 ? (int)(center / nCenter + 0.5) : 0);
+        }
     }
     free(pixels);
 }

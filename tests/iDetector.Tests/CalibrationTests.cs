@@ -226,6 +226,7 @@ namespace iDetector.Tests
             var frames = new List<ushort[]>();
             var centres = new List<int>();
             var succeeded = new List<int>();
+            int energy = 0;
             string list = null;
             det.SubscribeCBEvent((s, nEventID, l, m, p1, p2, n, pParam) =>
             {
@@ -245,6 +246,7 @@ namespace iDetector.Tests
                     TelmeNiaImage img = (TelmeNiaImage)System.Runtime.InteropServices.Marshal.PtrToStructure(pParam, typeof(TelmeNiaImage));
                     TelmeNiaImageData data = new TelmeNiaImageData(ref img);
                     centres.Add(data.GetImageAttr((Enm_ImageTag)MapKeys.MKEY_Dtor_CenterRegionAvgVal));
+                    energy = data.GetEnergyIndex();
                     frames.Add(pixels.Select(i => BitConverter.ToUInt16(data.ImgData, 2 * i)).ToArray());
                 }
             });
@@ -316,6 +318,12 @@ namespace iDetector.Tests
             Step(events, det, 5101, 4);                         // AppMsg_Msg2UI_CorrectGrid
             Step(events, det, 1002, 4);                         // a single exposure (1004 streams in the sequence mode activated above)
             Assert.True(SpinWait.SpinUntil(() => { lock (succeeded) { return succeeded.Contains(5107); } }, 5000));   // AppMsg_Msg2UI_XrayReady
+            // with two energies an exposure gives a frame per energy, as an acquisition does: the
+            // static pages take its grey at the last one
+            SdkInterface.SetAttr(det.ID, (int)Enm_AttrId.Attr_UROM_ImageEnergyType_W, 3);
+            Step(events, det, 8, 4);
+            Step(events, det, 1002, 4);
+            Assert.True(det.IsLastFrameOfMultiEnergy(energy));
 
             // the gain page's Factory Mode divides by the factory gain points; its template is where
             // Download Factory Map looks (GetFactoryGainName: no compatible mode, not in the subset)
