@@ -264,6 +264,7 @@ namespace iDetector
                         // A WPF Label treats a single underscore as an access-key marker. Doubling
                         // it shows the bind name literally.
                         xDetName.Content = item.BindName.Replace("_", "__");
+                        curWorkDir = item.WorkDir;
                         break;
                     }
                 }
@@ -295,6 +296,7 @@ namespace iDetector
 				if (page.Equals(item.Page))
 				{
 					xDetName.Content = item.BindName.Replace("_", "__");
+					curWorkDir = item.WorkDir;
 					break;
 				}
 			}
@@ -1762,7 +1764,8 @@ namespace iDetector
 					try
 					{
 						// F7 to F12 open files in curWorkDir with the shell's default program.
-						// curWorkDir is set by connect or display, and any failure is ignored.
+						// curWorkDir is set by connect and by each detector page shown, and any
+						// failure is ignored.
 						string strFile = curWorkDir + "\\config.ini";
 						Process.Start(strFile);
 					}
