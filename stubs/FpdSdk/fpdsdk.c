@@ -1894,8 +1894,9 @@ static int DoCommand(Detector* det, int nCmd)
         SetInt(det, ATTR_BATTERY_EXTPOWER, 0);
         break;
     case CMD_WIFI_READ_STATUS:
+        /* linked to the selected client network; in AP mode to none */
         i = GetInt(det, ATTR_WIFI_CLIENT_CURSEL);
-        if (i >= 0 && i < GetInt(det, ATTR_WIFI_CLIENT_LISTNUM) && i < 10)
+        if (GetInt(det, ATTR_WIFI_AP_APMODEEN) == 0 && i >= 0 && i < GetInt(det, ATTR_WIFI_CLIENT_LISTNUM) && i < 10)
         {
             SetStr(det, ATTR_WIFISTATU_LINKEDAP, det->vals[FindAttr(ATTR_WIFI_CLIENT_SSID_B + 2 * i)].val.strVal);
             SetInt(det, ATTR_WIFISTATU_SIGNAL, -40 - 5 * i);
@@ -1928,6 +1929,10 @@ static int DoCommand(Detector* det, int nCmd)
         break;
     case CMD_WIFI_WRITE:
         CopyPairs(det, "Attr_Wifi_", 1);
+        break;
+    case CMD_WIFI_READ:
+        /* the edit values start again at what is read (a client selected and not written goes) */
+        CopyPairs(det, "Attr_Wifi_", 0);
         break;
     case CMD_QUERY_IMAGE_LIST:
         len = (size_t)snprintf(text, sizeof(text), "<HistoricalImageList>");

@@ -205,6 +205,7 @@ extern "C" {
 #define ATTR_FROM_SERIALNO          3002
 #define ATTR_WIFI_CLIENT_SSID_B     4012    /* client n: SSID 4012 + 2n, key 4013 + 2n */
 #define ATTR_WIFI_ENABLE            4500
+#define ATTR_WIFI_AP_APMODEEN       4501
 #define ATTR_WIFI_AP_SSID           4502
 #define ATTR_WIFI_AP_FREQUENCY      4505
 #define ATTR_WIFI_AP_COUNTRY        4506

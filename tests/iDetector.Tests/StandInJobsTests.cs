@@ -319,8 +319,18 @@ namespace iDetector.Tests
             SdkInterface.SetAttr(det.ID, 4511, 1);
             Run(det, events, 2023);
             Assert.Equal(1, det.Prop_Attr_Wifi_Client_CurrentSel);
+            // Select Ward, then Read WiFi Config: the page shows Theatre selected, and Delete and
+            // the next Write go from Theatre.
+            SdkInterface.SetAttr(det.ID, 4511, 0);
+            Run(det, events, 2024);
+            Assert.Equal(1, det.Prop_Attr_Wifi_Client_CurrentSel_W);
             Run(det, events, 2021);
             Assert.Equal("Theatre", det.Prop_Attr_WifiStatu_LinkedAP);
+            // Written in AP mode it is linked to no network.
+            SdkInterface.SetAttr(det.ID, (int)Enm_AttrId.WIFI_AP_APMODEEN, 1);
+            Run(det, events, 2023);
+            Run(det, events, 2021);
+            Assert.Equal("", det.Prop_Attr_WifiStatu_LinkedAP);
 
             Run(det, events, 2022);
             XmlParser xml = new XmlParser();
