@@ -2486,6 +2486,7 @@ int Create(const char* pszWorkDir, FnCallback fpCallback, int* pnDetectorID)
     SetInt(det, ATTR_UROM_TRIGGERMODE, 1);
     SetInt(det, ATTR_UROM_EXPWINDOW, 100);
     SetInt(det, ATTR_UROM_SEQ_INTERVAL, 100);
+    SetInt(det, ATTR_UROM_SEQ_INTERVAL_HP, 100000);
     /* each edit attribute starts at the value it edits (the factory page's boxes, a RAM write) */
     CopyPairs(det, "Attr_", 0);
     /* what the device keeps in ROM; its clock counts from 2000-01-01 at power on */

@@ -187,6 +187,7 @@ extern "C" {
 #define ATTR_UROM_MCUVERSION        2004
 #define ATTR_UROM_DONGLEVERSION     2125
 #define ATTR_UROM_SEQ_INTERVAL      2018
+#define ATTR_UROM_SEQ_INTERVAL_HP   2129    /* the same in us */
 #define ATTR_UROM_DYNAMICFLAG       2020
 #define ATTR_UROM_EXPWINDOW         2025
 #define ATTR_UROM_BINNINGMODE       2047

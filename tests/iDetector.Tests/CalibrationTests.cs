@@ -355,6 +355,7 @@ namespace iDetector.Tests
         {
             DetectorTests.Events events = new DetectorTests.Events();
             Detector det = DetectorTests.Connect(events, DetectorTests.TemplateWorkDir(Enm_ProdType.ENM_PROD_MERCURY1717PLUS, "DT0256"));
+            Assert.Equal(100, det.Prop_Attr_UROM_SequenceIntervalTime);     // Mode1 has no frequency: the acquire page's rate stays 10 FPS
             string list = null;
             det.SubscribeCBEvent((s, nEventID, l, m, p1, p2, n, p) => list = nEventID == 18 ? System.Runtime.InteropServices.Marshal.PtrToStringAuto(p) : list);
             Step(events, det, 6509, 4);
