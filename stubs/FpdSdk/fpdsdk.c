@@ -6,7 +6,8 @@
  * - Create(workdir) makes a detector from <workdir>/config.ini (Cfg_ProductNo, Cfg_SN and the
  *   other Cfg_ keys); backslashes in paths are taken as '/'. It keeps an attribute table per
  *   detector (the IDs of Enm_AttrId and SdkInterface.Attr_FROM_*, mirrored in g_attrs). A Cfg_
- *   item that is set is written back into that config.ini.
+ *   item that is set is written back into that config.ini. Destroy closes the SDK's side only:
+ *   the next Create of that work dir in the process finds the detector as it was left.
  * - The "network" is the settings file FpdSdk.ini in the current directory (or the file named
  *   by FPDSDK_SETTINGS): sections [Detector1], [Detector2]... with SN, IP, ProductNo; section
  *   [SDK] Authority (default 0). ScanOnce answers those detectors; connect succeeds for a
@@ -1003,7 +1004,8 @@ static char* Trim(char* s)
     return s;
 }
 
-/* Reads key from [section] (any section when section is NULL); 1 when found. */
+/* Reads key from [section] (any section when section is NULL); 1 when found. A UTF-8 BOM is
+   skipped: the program's IniParser writes one under Mono (ApplicationMode.ini after Edit FPS). */
 static int IniGet(const char* path, const char* section, const char* key, char* out, size_t size)
 {
     char line[1024];
@@ -1015,7 +1017,7 @@ static int IniGet(const char* path, const char* section, const char* key, char* 
     }
     while (fgets(line, sizeof(line), fp) != NULL)
     {
-        char* s = Trim(line);
+        char* s = Trim(strncmp(line, "\xEF\xBB\xBF", 3) == 0 ? line + 3 : line);
         char* eq;
         if (*s == ';' || *s == '#' || *s == '\0')
         {
@@ -2400,6 +2402,7 @@ int Create(const char* pszWorkDir, FnCallback fpCallback, int* pnDetectorID)
     char value[FPD_MAX_STR_LEN];
     Detector* det = NULL;
     size_t len;
+    int bKnown;
     int i;
 
     if (pszWorkDir == NULL || pnDetectorID == NULL)
@@ -2430,7 +2433,9 @@ int Create(const char* pszWorkDir, FnCallback fpCallback, int* pnDetectorID)
             pthread_mutex_unlock(&g_lock);
             return FPD_ERR_IS_OCCUPIED;
         }
-        if (!g_dets[i].bUsed && det == NULL)
+        /* a free slot: the one this work dir's detector was closed in, else one no detector has used */
+        if (!g_dets[i].bUsed && (det == NULL || strcmp(g_dets[i].szWorkDir, workDir) == 0
+                                 || (g_dets[i].nID == 0 && strcmp(det->szWorkDir, workDir) != 0)))
         {
             det = &g_dets[i];
         }
@@ -2440,10 +2445,17 @@ int Create(const char* pszWorkDir, FnCallback fpCallback, int* pnDetectorID)
         pthread_mutex_unlock(&g_lock);
         return FPD_ERR_INTERNAL;
     }
-    memset(det, 0, sizeof(Detector));
+    /* the detector closed before in this process is found as it was left (RAM, ROM, Wi-Fi, firmware,
+       images); only the SDK's side of it starts again */
+    bKnown = strcmp(det->szWorkDir, workDir) == 0;
+    if (!bKnown)
+    {
+        memset(det, 0, sizeof(Detector));
+    }
     det->bUsed = 1;
     det->nID = g_nNextID++;
     det->fpCallback = fpCallback;
+    det->bAbort = det->bPullImage = det->bMonitorImage = 0;
     CopyStr(det->szWorkDir, workDir, sizeof(det->szWorkDir));
     for (i = 0; i < ATTR_COUNT; i++)
     {
@@ -2463,9 +2475,18 @@ int Create(const char* pszWorkDir, FnCallback fpCallback, int* pnDetectorID)
         SetStr(det, ATTR_FROM_SERIALNO, value);
     }
     SetProduct(det, GetInt(det, ATTR_CFG_PRODUCTNO));
-    SetNetwork(det);
     SetInt(det, ATTR_STATE, STATE_OFFLINE);
     SetInt(det, ATTR_CONNSTATE, CONNSTATE_BROKEN);
+    SetInt(det, ATTR_AUTHORITY, IniGet(SettingsPath(), "SDK", "Authority", value, sizeof(value)) ? (int)strtol(value, NULL, 0) : 0);
+    if (bKnown)
+    {
+        /* its first connect switches it to the default subset again */
+        SetStr(det, ATTR_CURRENTSUBSET, "");
+        *pnDetectorID = det->nID;
+        pthread_mutex_unlock(&g_lock);
+        return FPD_OK;
+    }
+    SetNetwork(det);
     /* the firmware it left the factory with; an upgrade replaces it */
     SetStr(det, ATTR_UROM_MAINVERSION, "1.0.0.0");
     SetStr(det, ATTR_UROM_READVERSION, "1.0.0.0");
@@ -2476,10 +2497,6 @@ int Create(const char* pszWorkDir, FnCallback fpCallback, int* pnDetectorID)
     SetInt(det, ATTR_WIFI_AP_COUNTRY, 8);
     SetStr(det, ATTR_WIFI_AP_LETTERS, "US");
     SetInt(det, ATTR_WIFI_AP_CHANNEL, 1);
-    if (IniGet(SettingsPath(), "SDK", "Authority", value, sizeof(value)))
-    {
-        SetInt(det, ATTR_AUTHORITY, (int)strtol(value, NULL, 0));
-    }
     /* the inner trigger: the program starts each exposure (no generator triggers the stand-in),
        in an exposure window of 100 ms; a sequence takes one exposure each 100 ms (the acquire
        page shows its rate from that interval) */

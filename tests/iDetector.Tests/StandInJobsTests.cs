@@ -255,12 +255,20 @@ namespace iDetector.Tests
             Run(det, events, 2008, package.SubFileInfo[0].ucDeviceType, fw);
             Assert.Equal(100f, det.Prop_Attr_FWUpdateProgress);
             Assert.Equal("1.0.3.4", det.Prop_Attr_UROM_MainVersion);
+            // Closed and connected again (the main window's Close, Connect): the detector is as it was left.
+            string workDir = det.Prop_Attr_WorkDir;
+            Mgr.Destroy(det.ID);
+            det = Connect(events = new JobEvents(), workDir);
+            Run(det, events, 12);
+            Assert.Equal(300, det.Prop_Attr_UROM_SequenceIntervalTime);
+            Assert.Equal("1.0.3.4", det.Prop_Attr_UROM_MainVersion);
             Mgr.Destroy(det.ID);
         }
 
         // A new X24I_3 work dir connects in its default subset's sequence mode; the dynamic mode
         // page's Edit FPS (2x2, 50 ms: the full-frame offset no longer fits) and the energy type's
-        // RAM write (the acquire page's DE prompt) keep it.
+        // RAM write (the acquire page's DE prompt) keep it; after a ROM read Active applies the
+        // mode as the page wrote it to ApplicationMode.ini.
         [Fact]
         public void NewX24I3ConnectsInItsDefaultModeWhichRamWriteKeeps()
         {
@@ -293,6 +301,13 @@ namespace iDetector.Tests
             Assert.Equal(det.Prop_Attr_Prod_FullWidth / 2, det.Prop_Attr_Width);
             Run(det, events, 10);                                            // ROM read: the mode it connected in
             Assert.Equal((int)Enm_ExpMode.Enm_ExpMode_SeqScan, det.Prop_Attr_UROM_ExpMode);
+            // the page wrote the edited mode to ApplicationMode.ini (a BOM under Mono): Active applies it
+            ApplicationMode mode = ApplicationMode.ParseIni(workDir)[0];
+            mode.Binning = (int)Enm_Binning.BIN_2X2;
+            mode.Freq = 20;
+            ApplicationMode.UpdateAppMode2File(workDir, mode);
+            Run(det, events, 7, "Default");
+            Assert.Equal(det.Prop_Attr_Prod_FullWidth / 2, det.Prop_Attr_Width);
             Mgr.Destroy(det.ID);
         }
 
@@ -336,6 +351,14 @@ namespace iDetector.Tests
             XmlParser xml = new XmlParser();
             xml.LoadXml(events.Texts.Single());
             Assert.Equal(new[] { "Ward", "Theatre" }, xml.GetNodes("WifiScanList/item/ssid"));
+            // closed and connected again, Read WiFi Config shows what was written
+            string workDir = det.Prop_Attr_WorkDir;
+            Mgr.Destroy(det.ID);
+            det = Connect(events = new JobEvents(), workDir);
+            Run(det, events, 2024);
+            clients.Clear();
+            WifiClient.LoadParam(clients, det);
+            Assert.Equal(new[] { "Ward", "Theatre" }, clients.Select(c => c.SSID));
             Mgr.Destroy(det.ID);
         }
 
