@@ -1592,15 +1592,22 @@ static int SendFrame(Detector* det, int nFrameNo, int nEnergy, int bKeep)
     return FPD_OK;
 }
 
-/* One frame per energy of the image energy type (bit n: energy index n + 1), at least one; bKeep
-   as in SendFrame. Called without g_lock; returns 0 or an error code. */
+/* Whether energy index i + 1 is one of the image energy type's (bit n: energy index n + 1; a type
+   of 0 gives energy 1 alone). */
+static int HasEnergy(int nEnergies, int i)
+{
+    return (nEnergies >> i & 1) || (i == 0 && nEnergies == 0);
+}
+
+/* One frame per energy of the image energy type, at least one; bKeep as in SendFrame. Called
+   without g_lock; returns 0 or an error code. */
 static int SendEnergies(Detector* det, int nFrameNo, int nEnergies, int bKeep)
 {
     int nResult = FPD_OK;
     int i;
     for (i = 0; nResult == FPD_OK && i < 8; i++)
     {
-        if ((nEnergies >> i & 1) || (i == 0 && nEnergies == 0))
+        if (HasEnergy(nEnergies, i))
         {
             nResult = SendFrame(det, nFrameNo, i + 1, bKeep);
         }

@@ -396,7 +396,7 @@ static void MakeFrame(Detector* det, CalibState* cs, double dose, unsigned int* 
        them: the static pages take an exposure's grey at its last energy */
     for (i = 0; nEventID != 0 && i < 8; i++)
     {
-        if ((nEnergies >> i & 1) || (i == 0 && nEnergies == 0))
+        if (HasEnergy(nEnergies, i))
         {
             NotifyImage(cb, nID, nEventID, "Calibration image", pixels, cs->nWidth, cs->nHeight, nFrameNo, i + 1,
                         nCenter > 0 ? (int)(center / nCenter + 0.5) : 0);
