@@ -146,6 +146,8 @@ namespace iDetector.Tests
                 cine.WriteData(ref image);
             }
             cine.StopWrite();
+            // Showing the acquire page again (SetImageEnergyMode) with the same energies keeps the recording.
+            cine.Reset(new List<int> { 0 });
             Assert.Equal(3, cine.FrameCount);
 
             IPlayer player = PlayerFactory.Create(cine.CurDisplayCinePath);
@@ -159,6 +161,8 @@ namespace iDetector.Tests
             }
             Assert.Equal(2, player.ReadPrevImage(ref read));
             player.Close();
+            cine.Reset(new List<int> { 0, 1 });
+            Assert.Equal(0, cine.FrameCount);
             cine.Close();
             Directory.Delete(dir, true);
         }

@@ -2,6 +2,7 @@ using Cinema;
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 
 namespace iDetector
 {
@@ -102,11 +103,12 @@ namespace iDetector
         }
         /// <summary>
         /// Rebuilds buffers for a new TFT list with the old dimensions and original path; with no
-        /// buffers it does nothing, because those dimensions would read as 0.
+        /// buffers it does nothing, because those dimensions would read as 0, and with the same TFT
+        /// list it keeps the recording.
         /// </summary>
         public void Reset(List<int> tftList)
         {
-            if (_cineList.Count == 0)
+            if (_cineList.Count == 0 || tftList.SequenceEqual(_cineList.Select(item => item.TftIndex)))
                 return;
             int size = PhysicalPixelSize;
             int maxFrames = MaxFrameCount;

@@ -399,6 +399,8 @@ namespace iDetector
 
         public void StartStoreCineData()
         {
+            // The last recording's player would draw its frames between the new run's.
+            ClosePlayer();
             // Each run starts its own average (averaging runs have no cine).
             mProcessor.ResetParams(ImgViewWidth, ImgViewHeight);
             if (mCineProxy == null)
