@@ -964,7 +964,7 @@ typedef struct
     int nHistCount;                     /* images kept on the detector, oldest first: slot i has
                                            index i + 1 (UploadImageRangeWnd takes 1..200), a slot per
                                            energy of an exposure */
-    struct { int nImageID; int nEnergy; long tTime; int nDelay; int nAttr; } hist[64];
+    struct { int nImageID; int nEnergy; long tTime; int nDelay; int nAttr; int nWidth; int nHeight; } hist[64];
 } Detector;
 
 static pthread_mutex_t g_lock = PTHREAD_MUTEX_INITIALIZER;
@@ -1525,7 +1525,7 @@ static void NotifyImage(FnCallback cb, int nID, int nEventID, const char* pszMsg
  * The frame maker: computes one frame of Width x Height (a diagonal gradient, steeper for a
  * higher energy, shifted by the frame number) and sends it as an image event, tagged with the
  * frame number, the energy index (counted from 1) and the centre-region average; bKeep keeps it
- * in the detector's image history.
+ * in the detector's image history, else a kept image of that number and energy is sent at its size.
  * Called without g_lock; returns 0 or an error code.
  */
 static int SendFrame(Detector* det, int nFrameNo, int nEnergy, int bKeep)
@@ -1559,6 +1559,16 @@ static int SendFrame(Detector* det, int nFrameNo, int nEnergy, int bKeep)
         det->hist[i].tTime = (long)time(NULL);
         det->hist[i].nDelay = GetInt(det, ATTR_UROM_SEQ_INTERVAL);
         det->hist[i].nAttr = GetInt(det, ATTR_CURRENT_CORRECT_OPTION);
+        det->hist[i].nWidth = nWidth;
+        det->hist[i].nHeight = nHeight;
+    }
+    for (x = 0; !bKeep && x < det->nHistCount; x++)
+    {
+        if (det->hist[x].nImageID == nFrameNo && det->hist[x].nEnergy == nEnergy)
+        {
+            nWidth = det->hist[x].nWidth;
+            nHeight = det->hist[x].nHeight;
+        }
     }
     pthread_mutex_unlock(&g_lock);
 
@@ -1923,7 +1933,7 @@ static int DoCommand(Detector* det, int nCmd)
     case CMD_WIFI_SCAN:
         /* the networks in reach: the clients the detector knows */
         len = (size_t)snprintf(text, sizeof(text), "<WifiScanList>");
-        for (i = 0; i < 10; i++)
+        for (i = 0; i < GetInt(det, ATTR_WIFI_CLIENT_LISTNUM) && i < 10; i++)
         {
             const char* ssid = det->vals[FindAttr(ATTR_WIFI_CLIENT_SSID_B + 2 * i)].val.strVal;
             if (*ssid != '\0' && len < sizeof(text))
@@ -2479,7 +2489,10 @@ int Create(const char* pszWorkDir, FnCallback fpCallback, int* pnDetectorID)
     if (IniGet(cfgPath, NULL, "Cfg_SN", value, sizeof(value)))
     {
         SetStr(det, ATTR_UROM_SERIALNO, value);
-        SetStr(det, ATTR_FROM_SERIALNO, value);
+        if (!bKnown)
+        {
+            SetStr(det, ATTR_FROM_SERIALNO, value);
+        }
     }
     SetProduct(det, GetInt(det, ATTR_CFG_PRODUCTNO));
     SetInt(det, ATTR_STATE, STATE_OFFLINE);
@@ -2489,6 +2502,7 @@ int Create(const char* pszWorkDir, FnCallback fpCallback, int* pnDetectorID)
     {
         /* its first connect switches it to the default subset again */
         SetStr(det, ATTR_CURRENTSUBSET, "");
+        CopyPairs(det, "Attr_", 0);
         *pnDetectorID = det->nID;
         pthread_mutex_unlock(&g_lock);
         return FPD_OK;

@@ -351,14 +351,23 @@ namespace iDetector.Tests
             XmlParser xml = new XmlParser();
             xml.LoadXml(events.Texts.Single());
             Assert.Equal(new[] { "Ward", "Theatre" }, xml.GetNodes("WifiScanList/item/ssid"));
-            // closed and connected again, Read WiFi Config shows what was written
+            // closed and connected again, Read WiFi Config shows what was written, also the
+            // selection (Ward was selected and not written)
             string workDir = det.Prop_Attr_WorkDir;
+            SdkInterface.SetAttr(det.ID, 4511, 0);
             Mgr.Destroy(det.ID);
             det = Connect(events = new JobEvents(), workDir);
+            Assert.Equal(1, det.Prop_Attr_Wifi_Client_CurrentSel_W);
             Run(det, events, 2024);
             clients.Clear();
             WifiClient.LoadParam(clients, det);
             Assert.Equal(new[] { "Ward", "Theatre" }, clients.Select(c => c.SSID));
+            // Theatre deleted and written (the page writes the count and the clients left): Scan lists Ward alone
+            SdkInterface.SetAttr(det.ID, 4510, 1);
+            Run(det, events, 2023);
+            Run(det, events, 2022);
+            xml.LoadXml(events.Texts.Last());
+            Assert.Equal(new[] { "Ward" }, xml.GetNodes("WifiScanList/item/ssid"));
             Mgr.Destroy(det.ID);
         }
 
@@ -377,17 +386,23 @@ namespace iDetector.Tests
             Assert.Equal(new[] { "1", "2" }, xml.GetNodes("HistoricalImageList/item/index"));
             string id = xml.GetNodes("HistoricalImageList/item/ImageID")[1];
             Assert.Equal(new[] { "Image_" + id + "_E1.raw", "Image_" + id + "_E2.raw" }, xml.GetNodes("HistoricalImageList/item/fileName"));
+            // Edit FPS (2x2) halves the size; the kept images come back at the size they were taken at
+            int width = det.Prop_Attr_Width;
+            Run(det, events, 5603, 6, (int)Enm_Binning.BIN_2X2, 50000);
+            Assert.Equal(width / 2, det.Prop_Attr_Width);
 
             // UploadImageRangeWnd's range counts from 1; each row uploads at its energy.
             Run(det, events, 2028, 2, 200);
             Assert.Equal(new[] { 9, 2, 0, 0 }, events.Last(9));
             Assert.Equal(1, events.Count(9));
             Assert.Equal(2, events.Image.GetImageAttr((Enm_ImageTag)32794));
+            Assert.Equal(width, events.Image.nWidth);
             // ImageRecoveryWnd's Get Image By ID: a frame per energy kept, energy 2 last (after the
             // exposure's two and the upload's one).
             Assert.Equal(0, det.Invoke(3602, int.Parse(id)));
             Assert.True(events.Wait(1001, int.Parse(id), 5));
             Assert.Equal(2, events.Image.GetImageAttr((Enm_ImageTag)32794));
+            Assert.Equal(width, events.Image.nWidth);
             Run(det, events, 2040);
             Run(det, events, 2026);
             xml.LoadXml(events.Texts.Last());
@@ -496,6 +511,14 @@ namespace iDetector.Tests
             Assert.Equal(1, SdkInterface.Invoke(det.ID, SdkInterface.Srv_FROM_Read, null, 0));
             Assert.True(events.Wait(SdkInterface.Evt_FROM_CmdOk, SdkInterface.Srv_FROM_Read));
             Assert.Equal(3, SdkInterface.GetAttrInt(det.ID, SdkInterface.Attr_FROM_TriggerMode_W_SetVal));
+            // a serial written to ROM is what the Factory window reads after Close and Connect
+            SdkInterface.SetAttr(det.ID, SdkInterface.Attr_FROM_SerialNo_W_SetVal, "DT0002");
+            Assert.Equal(1, SdkInterface.Invoke(det.ID, SdkInterface.Srv_FROM_Write, null, 0));
+            Assert.True(events.Wait(SdkInterface.Evt_FROM_CmdOk, SdkInterface.Srv_FROM_Write, 2));
+            string workDir = det.Prop_Attr_WorkDir;
+            Mgr.Destroy(det.ID);
+            det = Connect(events = new JobEvents(), workDir);
+            Assert.Equal("DT0002", det.Prop_Attr_FROM_SerialNo_W);
             Mgr.Destroy(det.ID);
         }
     }
