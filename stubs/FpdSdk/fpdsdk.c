@@ -25,6 +25,7 @@
  *   16 bytes coordinates, 256 bytes comments, 16 bytes FPD mode coordinates.
  */
 #include <ctype.h>
+#include <stdarg.h>
 #include <stddef.h>
 #include <pthread.h>
 #include <stdio.h>
@@ -1252,10 +1253,41 @@ static void SetNetwork(Detector* det)
 
 /* ---------- tasks ---------- */
 
+/* Appends a line, after the time, to a log of the work dir (the program opens them with F9 and F12). */
+static void AppendLine(const char* pszWorkDir, const char* pszName, const char* pszFormat, ...)
+{
+    char path[MAX_PATH_LEN + 32];
+    char stamp[32];
+    time_t now = time(NULL);
+    struct tm tmNow;
+    va_list args;
+    FILE* fp;
+    snprintf(path, sizeof(path), "%s/%s", pszWorkDir, pszName);
+    if ((fp = fopen(path, "a")) != NULL)
+    {
+        strftime(stamp, sizeof(stamp), "%Y-%m-%d %H:%M:%S", localtime_r(&now, &tmNow));
+        fprintf(fp, "%s ", stamp);
+        va_start(args, pszFormat);
+        vfprintf(fp, pszFormat, args);
+        va_end(args);
+        fputc('\n', fp);
+        fclose(fp);
+    }
+}
+
 static void Notify(FnCallback cb, int nID, int nEventID, int nLevel, const char* pszMsg, int p1, int p2, int nLen, void* pParam)
 {
+    int i;
     if (cb != NULL)
     {
+        /* the detector's log; read without g_lock (callers may hold it): a work dir stays while its ID lives */
+        for (i = 0; i < MAX_DETECTORS && g_dets[i].nID != nID; i++)
+        {
+        }
+        if (i < MAX_DETECTORS)
+        {
+            AppendLine(g_dets[i].szWorkDir, "Detector.Log", "Event %d (%s) %d %d", nEventID, pszMsg, p1, p2);
+        }
         cb(nID, nEventID, nLevel, pszMsg, p1, p2, nLen, pParam);
     }
 }
@@ -2612,6 +2644,7 @@ int Invoke(int nDetectorID, int nCommandID, const TelmeNiaCmdParam* pars, int nP
     /* Calibration commands are answered in fpdsdk_calib.c. */
     if (CalibInvoke(det, nCommandID, pars, nParCount, &nRet))
     {
+        AppendLine(det->szWorkDir, "calibration.log", "Command %d answered %d", nCommandID, nRet);
         pthread_mutex_unlock(&g_lock);
         return nRet;
     }

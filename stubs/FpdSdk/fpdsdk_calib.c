@@ -890,7 +890,8 @@ static void XmlDrop(char* xml, const char* tag)
 /*
  * The application mode list: the modes stored on the detector, else the work dir's
  * ApplicationMode.ini or ApplicationMode.xml (a mode's subset is named by the ini, else the xml,
- * else Mode<n>); the mode of the current subset (CurrentSubset) is "in use". Caller holds g_lock.
+ * else Mode<n>); the mode of the current subset (CurrentSubset) is "in use", valid or not (the
+ * detector is in it). Caller holds g_lock.
  */
 static void ModeListXml(Detector* det, char* xml, size_t size)
 {
@@ -980,7 +981,7 @@ static void ModeListXml(Detector* det, char* xml, size_t size)
         }
         len = strlen(xml);
         snprintf(xml + len, size - len, "<Mode><Index>%d</Index><Activity>%s</Activity><Subset>%s</Subset>%s</Mode>",
-                 i, !bValid ? "invalid" : strcmp(subset, current) == 0 ? "in use" : "valid", subset, fields);
+                 i, strcmp(subset, current) == 0 ? "in use" : !bValid ? "invalid" : "valid", subset, fields);
     }
     free(list);
     len = strlen(xml);
@@ -1305,8 +1306,16 @@ static void* CalibThread(void* arg)
     case CAL_UPLOAD:
         {
             char src[MAX_PATH_LEN];
+            char* slash;
             StorePath(det, cs->nArgs[0], cs->nArgs[1], ".bin", src, sizeof(src));
             MapPath(cs->szArg, path, sizeof(path));
+            /* the destination's mode folder (Correct/<mode>), which a mode never made Active lacks */
+            if ((slash = strrchr(path, '/')) != NULL)
+            {
+                *slash = '\0';
+                mkdir(path, 0777);
+                *slash = '/';
+            }
             nResult = CopyFile(src, path, 0);
         }
         break;

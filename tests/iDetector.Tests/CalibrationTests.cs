@@ -345,11 +345,13 @@ namespace iDetector.Tests
         }
 
         // The static mode page on a new 256 work dir: Refresh (SDK_GET_SUBSET_STATUS) lists its
-        // ApplicationMode.xml, the default subset's mode in use; Edit into slot 2 (EN_AP_DOWNLOAD:
+        // ApplicationMode.xml, the default subset's mode in use, still in use when Edit sets it
+        // invalid (the page's current mode); Edit into slot 2 (EN_AP_DOWNLOAD:
         // PGA 6 at 10 fps, zoom disabled, the mode's own binning as 256 has no binning list) lists
-        // the zoom the page's size table knows, and Active (SDK_SW_SWITCH_SUBSET) applies the
-        // edited mode; shown again, the page reads both from the work dir's ApplicationMode.xml,
-        // and after a new instance's first connect the default subset's mode in use.
+        // the zoom the page's size table knows, Upload FPD File goes into its new folder, and Active
+        // (SDK_SW_SWITCH_SUBSET) applies the edited mode; shown again, the page reads both from the
+        // work dir's ApplicationMode.xml, and after a new instance's first connect the default
+        // subset's mode in use.
         [Fact]
         public void StaticModePageListsTheWorkDirsModesAndActiveAppliesAnEditedOne()
         {
@@ -365,14 +367,20 @@ namespace iDetector.Tests
             det.Prop_Attr_AcqParam_Binning_W = mode.Binning;       // Edit's OK, the binning box empty on 256
             det.Prop_Attr_AcqParam_Zoom_W = (int)Enm_Zoom.ZOOM_0;
             det.Prop_Attr_AcqParam_SequenceIntervalTime_HighPrecision_W = 100000;
+            Step(events, det, 4801, 4, mode.Index, 0);              // Valid Off: InitApplicationModeStatus still finds Mode1
+            Step(events, det, 6509, 4);
+            Assert.Equal("Mode1", AcquisitionMode.ParseAppModeList(list, true).First(m => m.Activity == "in use").Subset);
             Step(events, det, 4801, 4, mode.Index + 1, 1);
             Step(events, det, 6509, 4);
             Assert.Equal((int)Enm_Zoom.ZOOM_1X1, AcquisitionMode.ParseAppModeList(list, true)[1].Zoom);
+            Step(events, det, 3701, 4, 2, 1, Path.Combine(det.Prop_Attr_WorkDir, "config.ini"), "desc");
+            Step(events, det, 3702, 4, 2, 1, det.Prop_Attr_WorkDir + "Correct\\Mode2\\gain_3072x3072.gn");
+            Assert.True(File.Exists(Path.Combine(det.Prop_Attr_WorkDir, "Correct", "Mode2", "gain_3072x3072.gn")));
             Step(events, det, 7, 4, "Mode2");
             Assert.Equal("6", det.ConvertPGAToString());
             Assert.Equal(100000, det.Prop_Attr_UROM_SequenceIntervalTime_HighPrecision);
             List<AcquisitionMode> shown = AcquisitionMode.ParseAppModeList(File.ReadAllText(Path.Combine(det.Prop_Attr_WorkDir, "ApplicationMode.xml")), true);
-            Assert.Equal(new[] { "Mode1 valid", "Mode2 in use" }, shown.Select(m => m.Subset + " " + m.Activity));
+            Assert.Equal(new[] { "Mode1 invalid", "Mode2 in use" }, shown.Select(m => m.Subset + " " + m.Activity));
             Assert.Equal(new object[] { 2, 6, mode.Binning, 10.0 }, new object[] { shown[1].Index, shown[1].PGA, shown[1].Binning, shown[1].Freq });
             string workDir = det.Prop_Attr_WorkDir;
             DetectorTests.Mgr.Destroy(det.ID);
