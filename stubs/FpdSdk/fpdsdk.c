@@ -2469,7 +2469,7 @@ int Create(const char* pszWorkDir, FnCallback fpCallback, int* pnDetectorID)
     {
         return FPD_ERR_FILE_NOT_FOUND;
     }
-    /* the templates' folder, which the calibration pages list (a new work dir holds only config.ini) */
+    /* the templates' folder, which the calibration pages list (a new work dir has none) */
     snprintf(cfgPath, sizeof(cfgPath), "%s/Correct", workDir);
     mkdir(cfgPath, 0777);
     snprintf(cfgPath, sizeof(cfgPath), "%s/config.ini", workDir);
