@@ -2006,7 +2006,7 @@ static int DoCommand(Detector* det, int nCmd)
         det->nHistCount = 0;
         break;
     case CMD_QUERY_LAST_IMAGE:
-        /* the energies the history keeps of that image (none: energy 1) */
+        /* the energies the history keeps of that image (none: the task fails) */
         for (i = 0; i < det->nHistCount; i++)
         {
             nVal1 |= det->hist[i].nImageID == p[0] ? 1 << (det->hist[i].nEnergy - 1) : 0;
@@ -2131,6 +2131,10 @@ static int DoCommand(Detector* det, int nCmd)
         Notify(cb, nID, EVT_QUERY_IMAGE_ID, EVT_LEVEL_INFO, "Last image ID", nVal1, 0, 0, NULL);
         return TASK_QUIET;
     case CMD_QUERY_LAST_IMAGE:
+        if (nVal1 == 0)
+        {
+            return FPD_ERR_INVALID_PARAMETER;
+        }
         FreeTask(det);
         SendEnergies(det, p[0], nVal1, 0);
         return TASK_QUIET;

@@ -407,6 +407,11 @@ namespace iDetector.Tests
             Run(det, events, 2026);
             xml.LoadXml(events.Texts.Last());
             Assert.Empty(xml.GetNodes("HistoricalImageList/item/index"));
+            // a cleared image is no longer fetched by ID
+            int images = events.Count(1001);
+            Assert.Equal(0, det.Invoke(3602, int.Parse(id)));
+            Assert.True(events.Wait(5, 3602));
+            Assert.Equal(images, events.Count(1001));
             Mgr.Destroy(det.ID);
         }
 
