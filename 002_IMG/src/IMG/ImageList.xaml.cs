@@ -175,6 +175,12 @@ namespace IMG
 
 
             }
+            else if (item.Header.ToString() == "Delete" && ImageListPanel.SelectedIndex >= 0)
+            {
+                // The map drops the same item, so list positions keep matching map items.
+                fileMap.RemoveItem(ImageListPanel.SelectedIndex);
+                ImageListPanel.Items.RemoveAt(ImageListPanel.SelectedIndex);
+            }
 
         }
 

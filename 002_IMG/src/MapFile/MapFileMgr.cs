@@ -177,6 +177,21 @@ namespace MapFile
             }
         }
 
+        /// <summary>
+        /// Drops item index; the later items move up one, as in the thumbnail list.
+        /// </summary>
+        public void RemoveItem(int index)
+        {
+            lock (mLocker)
+            {
+                if (index >= 0 && index < mOrder.Count)
+                {
+                    mSlots[mOrder[index]] = null;
+                    mOrder.RemoveAt(index);
+                }
+            }
+        }
+
         public void ResetFileMap()
         {
             lock (mLocker)

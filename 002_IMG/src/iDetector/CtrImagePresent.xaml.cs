@@ -356,7 +356,11 @@ namespace iDetector
             IMG.ImageItem item = e.OriginalSource is DependencyObject ? FindItem(e.OriginalSource as DependencyObject) : null;
             if (item != null && MapFile.Enum_ItemType.CineImage == item.ItemType)
             {
-                EnterCinePlayMode();
+                // Plays the recording as it stands; one being written goes on recording.
+                if (!mStoreCine && mCineProxy != null && mCineProxy.FrameCount > 0)
+                {
+                    StartPlayCine(mCineProxy.CurDisplayCinePath, mCineProxy.ImgWidth, mCineProxy.ImgHeight);
+                }
                 return;
             }
             TelmeNiaImageData image = xImageList.ReadSelectedImage();
