@@ -891,7 +891,7 @@ static void XmlDrop(char* xml, const char* tag)
  * The application mode list: the modes stored on the detector, else the work dir's
  * ApplicationMode.ini or ApplicationMode.xml (a mode's subset is named by the ini, else the xml,
  * else Mode<n>); the mode of the current subset (CurrentSubset) is "in use", valid or not (the
- * detector is in it). Caller holds g_lock.
+ * detector is in it). Each mode listed has its folder Correct/<subset>. Caller holds g_lock.
  */
 static void ModeListXml(Detector* det, char* xml, size_t size)
 {
@@ -979,6 +979,9 @@ static void ModeListXml(Detector* det, char* xml, size_t size)
         {
             snprintf(subset, sizeof(subset), "Mode%d", i);
         }
+        /* the mode's template folder, where the static mode page's Import and Upload write */
+        snprintf(path, sizeof(path), "%s/Correct/%s", det->szWorkDir, subset);
+        mkdir(path, 0777);
         len = strlen(xml);
         snprintf(xml + len, size - len, "<Mode><Index>%d</Index><Activity>%s</Activity><Subset>%s</Subset>%s</Mode>",
                  i, strcmp(subset, current) == 0 ? "in use" : !bValid ? "invalid" : "valid", subset, fields);
@@ -1309,7 +1312,7 @@ static void* CalibThread(void* arg)
             char* slash;
             StorePath(det, cs->nArgs[0], cs->nArgs[1], ".bin", src, sizeof(src));
             MapPath(cs->szArg, path, sizeof(path));
-            /* the destination's mode folder (Correct/<mode>), which a mode never made Active lacks */
+            /* the destination's folder (Correct/<subset>) where it is missing */
             if ((slash = strrchr(path, '/')) != NULL)
             {
                 *slash = '\0';

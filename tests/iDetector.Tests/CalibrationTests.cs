@@ -348,7 +348,7 @@ namespace iDetector.Tests
         // ApplicationMode.xml, the default subset's mode in use, still in use when Edit sets it
         // invalid (the page's current mode); Edit into slot 2 (EN_AP_DOWNLOAD:
         // PGA 6 at 10 fps, zoom disabled, the mode's own binning as 256 has no binning list) lists
-        // the zoom the page's size table knows, Upload FPD File goes into its new folder, and Active
+        // the zoom the page's size table knows, Import and Upload FPD File find its folder, and Active
         // (SDK_SW_SWITCH_SUBSET) applies the edited mode; shown again, the page reads both from the
         // work dir's ApplicationMode.xml, and after a new instance's first connect the default
         // subset's mode in use.
@@ -371,6 +371,7 @@ namespace iDetector.Tests
             Step(events, det, 6509, 4);
             Assert.Equal("Mode1", AcquisitionMode.ParseAppModeList(list, true).First(m => m.Activity == "in use").Subset);
             Step(events, det, 4801, 4, mode.Index + 1, 1);
+            Assert.True(Directory.Exists(Path.Combine(det.Prop_Attr_WorkDir, "Correct", "Mode2")));   // where Import copies a template
             Step(events, det, 6509, 4);
             Assert.Equal((int)Enm_Zoom.ZOOM_1X1, AcquisitionMode.ParseAppModeList(list, true)[1].Zoom);
             Step(events, det, 3701, 4, 2, 1, Path.Combine(det.Prop_Attr_WorkDir, "config.ini"), "desc");

@@ -1034,12 +1034,12 @@ namespace iDetector.CorrectExUI
                     case Enm_AcqMode.FLEXIBLY_DYNAMIC:
                     case Enm_AcqMode.DYNAMIC8064:
                     case Enm_AcqMode.DYNAMIC_HG:
-                        // IsDynamicModeSelected is called without a null check, so it must be
-                        // assigned before any mode with an AcqMode becomes current.
-                        IsDynamicModeSelected(true);
+                        // Only some products' template windows take IsDynamicModeSelected;
+                        // without one, the detector page's refresh after this still runs.
+                        IsDynamicModeSelected?.Invoke(true);
                         break;
                     default:
-                        IsDynamicModeSelected(false);
+                        IsDynamicModeSelected?.Invoke(false);
                         break;
                 }
             }
