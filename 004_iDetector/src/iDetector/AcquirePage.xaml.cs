@@ -2660,6 +2660,11 @@ namespace iDetector
                                 return;
                             }
                             EnableAllUIElement(true);
+                            if (StatusControler.IsSequenceAcq)
+                            {
+                                // A failed sequence ends its recording as Stop does.
+                                ImageViewCtrl.EnterCinePlayMode();
+                            }
                             StatusControler.UpdateStatusAfterStopAcq();
                             ImageViewCtrl.EnableUpdateImageList(true);
                             break;
