@@ -1851,6 +1851,11 @@ static int DoCommand(Detector* det, int nCmd)
     case CMD_RAM_WRITE:
     case CMD_ROM_WRITE:
         CopyPairs(det, "Attr_UROM_", 1);
+        /* the interval in us (a subset switch keeps it where its mode names no frequency) is the one written */
+        if (GetInt(det, ATTR_UROM_SEQ_INTERVAL_HP) / 1000 != GetInt(det, ATTR_UROM_SEQ_INTERVAL))
+        {
+            SetInt(det, ATTR_UROM_SEQ_INTERVAL_HP, GetInt(det, ATTR_UROM_SEQ_INTERVAL) * 1000);
+        }
         if (nCmd == CMD_ROM_WRITE)
         {
             RomCopy(det, "Attr_UROM_", 1);
@@ -2532,8 +2537,13 @@ int Create(const char* pszWorkDir, FnCallback fpCallback, int* pnDetectorID)
     SetInt(det, ATTR_AUTHORITY, IniGet(SettingsPath(), "SDK", "Authority", value, sizeof(value)) ? (int)strtol(value, NULL, 0) : 0);
     if (bKnown)
     {
-        /* its first connect switches it to the default subset again */
+        /* back in the default subset, in RAM only: its ROM stays as it was left (ConnectSubset,
+           as on a first connect, would write all of RAM there) */
         SetStr(det, ATTR_CURRENTSUBSET, "");
+        SetStr(det, ATTR_CURRENTSUBSET, CurrentSubset(det));
+        ApplySubsetMode(det, CurrentSubset(det));
+        SubsetTemplates(det);
+        SaveModeList(det);
         CopyPairs(det, "Attr_", 0);
         *pnDetectorID = det->nID;
         pthread_mutex_unlock(&g_lock);

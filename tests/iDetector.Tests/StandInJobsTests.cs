@@ -202,8 +202,11 @@ namespace iDetector.Tests
         [Fact]
         public void ConfigPageWritesRamAndRomAndReadsSensorsAndCrc()
         {
+            // A 256 (its mode names no frequency) beside an X24I_3, which the 256's jobs leave alone.
             JobEvents events = new JobEvents();
-            Detector det = Connect(events);
+            JobEvents other = new JobEvents();
+            Detector x24 = Connect(other, TemplateWorkDir(Enm_ProdType.X24I_3, "DT0024"));
+            Detector det = Connect(events, TemplateWorkDir(Enm_ProdType.ENM_PROD_MERCURY1717PLUS, "DT0256"));
             // RAM write takes the edit values (2x2 binning halves the image); reset restores what
             // ROM holds.
             SdkInterface.SetAttr(det.ID, 2505, 200);
@@ -230,7 +233,7 @@ namespace iDetector.Tests
             {
                 Run(det, events, cmd);
             }
-            Assert.Contains("SN=DT0001", File.ReadAllText(det.Prop_Attr_WorkDir + "DetectorLog.txt"));
+            Assert.Contains("SN=DT0256", File.ReadAllText(det.Prop_Attr_WorkDir + "DetectorLog.txt"));
             Assert.Equal(25f, det.Prop_Attr_RdResult_T1);   // no frames taken yet: the panel is cold
 
             Run(det, events, 10001);
@@ -255,14 +258,26 @@ namespace iDetector.Tests
             Run(det, events, 2008, package.SubFileInfo[0].ucDeviceType, fw);
             Assert.Equal(100f, det.Prop_Attr_FWUpdateProgress);
             Assert.Equal("1.0.3.4", det.Prop_Attr_UROM_MainVersion);
-            // Closed and connected again (the main window's Close, Connect): the detector is as it was left.
+            // Closed and connected again (the main window's Close, Connect): the detector is as it was
+            // left, a value written to RAM only is not in its ROM.
+            SdkInterface.SetAttr(det.ID, 2512, 700);
+            Run(det, events, 8);
             string workDir = det.Prop_Attr_WorkDir;
             Mgr.Destroy(det.ID);
             det = Connect(events = new JobEvents(), workDir);
+            Assert.Equal(700, det.Prop_Attr_UROM_ExpWindowTime);
+            Assert.Equal(300, det.Prop_Attr_UROM_SequenceIntervalTime);
             Run(det, events, 12);
             Assert.Equal(300, det.Prop_Attr_UROM_SequenceIntervalTime);
+            Assert.Equal(100, det.Prop_Attr_UROM_ExpWindowTime);
             Assert.Equal("1.0.3.4", det.Prop_Attr_UROM_MainVersion);
             Mgr.Destroy(det.ID);
+            Assert.Equal(4, x24.Prop_Attr_ConnState);
+            Assert.Equal(66, x24.Prop_Attr_UROM_SequenceIntervalTime);
+            Assert.Equal("1.0.0.0", x24.Prop_Attr_UROM_MainVersion);
+            Assert.DoesNotContain("2008", File.ReadAllText(x24.Prop_Attr_WorkDir + "Detector.Log"));
+            Assert.Equal(new[] { 3001, 3002, 4 }, other.All.Select(e => e[0]));
+            Mgr.Destroy(x24.ID);
         }
 
         // A new X24I_3 work dir connects in its default subset's sequence mode; the dynamic mode
