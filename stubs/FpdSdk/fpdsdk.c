@@ -2459,6 +2459,7 @@ int Create(const char* pszWorkDir, FnCallback fpCallback, int* pnDetectorID)
     char cfgPath[MAX_PATH_LEN + 16];
     char value[FPD_MAX_STR_LEN];
     Detector* det = NULL;
+    char* full;
     size_t len;
     int bKnown;
     int i;
@@ -2477,6 +2478,13 @@ int Create(const char* pszWorkDir, FnCallback fpCallback, int* pnDetectorID)
     if (access(cfgPath, R_OK) != 0)
     {
         return FPD_ERR_FILE_NOT_FOUND;
+    }
+    /* one detector per folder, however the program spells it (F2 lists work dirs by their full path) */
+    full = realpath(workDir, NULL);
+    if (full != NULL)
+    {
+        CopyStr(workDir, full, sizeof(workDir));
+        free(full);
     }
     /* the templates' folder, which the calibration pages list (a new work dir has none) */
     snprintf(cfgPath, sizeof(cfgPath), "%s/Correct", workDir);

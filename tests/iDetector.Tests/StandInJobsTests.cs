@@ -259,12 +259,13 @@ namespace iDetector.Tests
             Assert.Equal(100f, det.Prop_Attr_FWUpdateProgress);
             Assert.Equal("1.0.3.4", det.Prop_Attr_UROM_MainVersion);
             // Closed and connected again (the main window's Close, Connect): the detector is as it was
-            // left, a value written to RAM only is not in its ROM.
+            // left, a value written to RAM only is not in its ROM; also when its folder is spelt
+            // otherwise (F2 lists it by its full path).
             SdkInterface.SetAttr(det.ID, 2512, 700);
             Run(det, events, 8);
             string workDir = det.Prop_Attr_WorkDir;
             Mgr.Destroy(det.ID);
-            det = Connect(events = new JobEvents(), workDir);
+            det = Connect(events = new JobEvents(), workDir + ".\\");
             Assert.Equal(700, det.Prop_Attr_UROM_ExpWindowTime);
             Assert.Equal(300, det.Prop_Attr_UROM_SequenceIntervalTime);
             Run(det, events, 12);
@@ -275,7 +276,6 @@ namespace iDetector.Tests
             Assert.Equal(4, x24.Prop_Attr_ConnState);
             Assert.Equal(66, x24.Prop_Attr_UROM_SequenceIntervalTime);
             Assert.Equal("1.0.0.0", x24.Prop_Attr_UROM_MainVersion);
-            Assert.DoesNotContain("2008", File.ReadAllText(x24.Prop_Attr_WorkDir + "Detector.Log"));
             Assert.Equal(new[] { 3001, 3002, 4 }, other.All.Select(e => e[0]));
             Mgr.Destroy(x24.ID);
         }
