@@ -205,8 +205,8 @@ namespace CCustomAction
             // then 2019.
             using (StreamWriter CCmdWriter = new StreamWriter(this.WorkDir + "InstallCmd.bat", false))
             {
-                string VCInstallCmd2013 = this.WorkDir + "env\\2013\\vcredist_x86.exe /s /v /qn /norestart REBOOT=Suppress";
-                string VCInstallCmd2019 = this.WorkDir + "env\\2019\\vcredist_x86.exe /s /v /qn /norestart REBOOT=Suppress";
+                string VCInstallCmd2013 = "\"" + this.WorkDir + "env\\2013\\vcredist_x86.exe\" /s /v /qn /norestart REBOOT=Suppress";
+                string VCInstallCmd2019 = "\"" + this.WorkDir + "env\\2019\\vcredist_x86.exe\" /s /v /qn /norestart REBOOT=Suppress";
                 CCmdWriter.WriteLine(VCInstallCmd2013);//bat file
                 CCmdWriter.WriteLine(VCInstallCmd2019);//bat file
             }
