@@ -1735,7 +1735,7 @@ static void DoSequence(Detector* det, int nMaxFrames)
         ExpWindow(det, 0);
     }
     pthread_mutex_lock(&g_lock);
-    if (nResult == FPD_OK || nResult == TASK_CANCELED || det->nTaskCmd == CMD_FREE_SEQUENCE_ACQ)
+    if (nResult == FPD_OK || nResult == TASK_CANCELED || (det->nTaskCmd != CMD_ACQUIRE && det->nTaskCmd != CMD_SEQUENCE_ACQ))
     {
         det->nTaskCmd = CMD_STOP_ACQ;
     }

@@ -177,9 +177,11 @@ namespace iDetector.Tests
             Run(det, events, (int)SDKCommand.ForbidOutExp);
             Assert.Equal(1, det.Invoke((int)SDKCommand.SingleAcq));
             Assert.True(events.Wait(5, 1002));
-            // A free sequence fails as the stop the page unlocks on.
+            // A free sequence and a comb acquisition fail as the stop the page unlocks on.
             Assert.Equal(1, det.Invoke((int)SDKCommand.FreeSequenceAcq, 0));
             Assert.True(events.Wait(5, 1005));
+            Assert.Equal(0, det.Invoke((int)SDKCommand.AcquireCalibrationImage, 2, 1));
+            Assert.True(events.Wait(5, 1005, 2));
             Run(det, events, (int)SDKCommand.AllowOutExp);
             Run(det, events, (int)SDKCommand.SingleAcq);
             // The exposure window (DetPage's countdown, p1 in ms) opens before the frame and closes after it.
