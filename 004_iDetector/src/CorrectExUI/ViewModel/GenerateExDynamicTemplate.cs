@@ -42,6 +42,7 @@ namespace iDetector.CorrectExUI.ViewModel
         {
             this.ProgressValueVisibility = true;
             this.ExProgressVisibility = true;
+            this.GenerateBtnVisibility = true;
             LoadImageFromFile = new DelegateCommand(OnLoadImageFromFile);
         }
 
@@ -296,6 +297,12 @@ namespace iDetector.CorrectExUI.ViewModel
                 return;
             }
             base.ProcessFailedEvent(cmdID, errorCode);
+        }
+
+        protected override void OnClickCancelBtn()
+        {
+            StopMonitor();
+            base.OnClickCancelBtn();
         }
 
         protected override void CancelCurrentTask()

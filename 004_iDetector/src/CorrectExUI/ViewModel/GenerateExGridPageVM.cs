@@ -25,6 +25,7 @@ namespace iDetector.CorrectExUI.ViewModel
         {
             SetOffsetType(true);
             CurGenerationType = GenerationType.Generation_Grid;
+            GenerateBtnVisibility = true;
             InitCheckDownload(1);
             LoadCfgParams();
         }
