@@ -324,6 +324,7 @@ namespace iDetector.Tests
             Step(events, det, 8, 4);
             Step(events, det, 1002, 4);
             Assert.True(det.IsLastFrameOfMultiEnergy(energy));
+            Assert.True(SpinWait.SpinUntil(() => { lock (succeeded) { return succeeded.Count(p => p == 5107) >= 2; } }, 5000));   // before the next step's wait
 
             // the gain page's Factory Mode divides by the factory gain points; its template is where
             // Download Factory Map looks (GetFactoryGainName: no compatible mode, not in the subset)

@@ -42,7 +42,6 @@ namespace iDetector.CorrectExUI.ViewModel
         {
             this.ProgressValueVisibility = true;
             this.ExProgressVisibility = true;
-            this.GenerateBtnVisibility = true;
             LoadImageFromFile = new DelegateCommand(OnLoadImageFromFile);
         }
 

@@ -25,7 +25,6 @@ namespace iDetector.CorrectExUI.ViewModel
         {
             SetOffsetType(true);
             CurGenerationType = GenerationType.Generation_Grid;
-            GenerateBtnVisibility = true;
             InitCheckDownload(1);
             LoadCfgParams();
         }
