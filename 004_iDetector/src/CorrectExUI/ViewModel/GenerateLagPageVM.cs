@@ -358,7 +358,8 @@ namespace iDetector.CorrectExUI.ViewModel
         private void OnStartAcquireDark(Object obj)
         {
             // The timer starts before the acquire call and keeps running even if the call does not
-            // return 1.
+            // return 1. A dark acquired again counts (and stops) from 0 as the first one.
+            DarkProgressSecond = 0;
             timer = new UITimer(1000, new Action(MonitorDarkTimeTick));
             timer.Start();
 
@@ -366,6 +367,7 @@ namespace iDetector.CorrectExUI.ViewModel
             if (1 == ret)
             {
                 EnableStartDarkBtn = false;
+                EnableStopDarkBtn = true;
                 EnableCreateButton = false;
             }
         }
