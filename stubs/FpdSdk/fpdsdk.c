@@ -1973,9 +1973,17 @@ static int DoCommand(Detector* det, int nCmd)
         for (i = 0; i < GetInt(det, ATTR_WIFI_CLIENT_LISTNUM) && i < 10; i++)
         {
             const char* ssid = det->vals[FindAttr(ATTR_WIFI_CLIENT_SSID_B + 2 * i)].val.strVal;
-            if (*ssid != '\0' && len < sizeof(text))
+            char name[FPD_MAX_STR_LEN * 5];
+            size_t n = 0;
+            /* the name as XML text (one with & or < would leave the page's list empty) */
+            for (name[0] = '\0'; *ssid != '\0'; ssid++)
             {
-                len += (size_t)snprintf(text + len, sizeof(text) - len, "<item><ssid>%s</ssid><signalLevel>%d</signalLevel></item>", ssid, -40 - 5 * i);
+                const char* esc = *ssid == '&' ? "&amp;" : *ssid == '<' ? "&lt;" : *ssid == '>' ? "&gt;" : NULL;
+                n += (size_t)(esc != NULL ? snprintf(name + n, sizeof(name) - n, "%s", esc) : snprintf(name + n, sizeof(name) - n, "%c", *ssid));
+            }
+            if (*name != '\0' && len < sizeof(text))
+            {
+                len += (size_t)snprintf(text + len, sizeof(text) - len, "<item><ssid>%s</ssid><signalLevel>%d</signalLevel></item>", name, -40 - 5 * i);
             }
         }
         if (len < sizeof(text))

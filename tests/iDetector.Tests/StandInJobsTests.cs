@@ -385,6 +385,12 @@ namespace iDetector.Tests
             Run(det, events, 2022);
             xml.LoadXml(events.Texts.Last());
             Assert.Equal(new[] { "Ward" }, xml.GetNodes("WifiScanList/item/ssid"));
+            // a name with & or < is listed as it is
+            SdkInterface.SetAttr(det.ID, (int)Enm_AttrId.WIFI_CLIENT_SSID_B, "A&E <2>");
+            Run(det, events, 2023);
+            Run(det, events, 2022);
+            xml.LoadXml(events.Texts.Last());
+            Assert.Equal(new[] { "A&E <2>" }, xml.GetNodes("WifiScanList/item/ssid"));
             Mgr.Destroy(det.ID);
         }
 

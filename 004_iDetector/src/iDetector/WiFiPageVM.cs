@@ -1343,6 +1343,8 @@ namespace iDetector
 
             //keep parameter and client UI synchronized
             WifiClient.LoadParam(WifiClientList, Instance);
+            // The reloaded page drops a selection not yet written, as it drops the list's edits.
+            SdkInterface.SetAttr(Instance.ID, 4511, Instance.Prop_Attr_Wifi_Client_CurrentSel);
 
             // The selection index from the detector is applied only when it falls within the
             // loaded list. An index at or beyond Count leaves CurWifiClient unchanged.
