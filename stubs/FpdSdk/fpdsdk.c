@@ -2375,6 +2375,7 @@ static void DoAcquire(Detector* det)
 static void DoFactoryRom(Detector* det, int nCmd)
 {
     int nID;
+    int i;
     FnCallback cb;
     pthread_mutex_lock(&g_lock);
     nID = det->nID;
@@ -2385,6 +2386,13 @@ static void DoFactoryRom(Detector* det, int nCmd)
         CopyPairs(det, "Attr_FROM_", 1);
     }
     RomCopy(det, "Attr_FROM_", nCmd == CMD_SRV_FROM_WRITE);
+    /* the image channel and its protocol as written (ImgChSetWnd: 8113, 8115) are what the
+       configuration page reads (2063, 2064) */
+    for (i = 0; i < 2 && nCmd == CMD_SRV_FROM_WRITE; i++)
+    {
+        SetInt(det, 2063 + i, GetInt(det, 8113 + 2 * i));
+        det->roms[FindAttr(2063 + i)] = det->vals[FindAttr(2063 + i)];
+    }
     CopyPairs(det, "Attr_FROM_", 0);
     det->bBusy = 0;
     SetInt(det, ATTR_CURRENTTASK, 0);

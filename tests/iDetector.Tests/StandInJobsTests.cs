@@ -210,13 +210,24 @@ namespace iDetector.Tests
             Detector x24 = Connect(other, TemplateWorkDir(Enm_ProdType.X24I_3, "DT0024"));
             Detector det = Connect(events, TemplateWorkDir(Enm_ProdType.ENM_PROD_MERCURY1717PLUS, "DT0256"));
             // RAM write takes the edit values (2x2 binning halves the image); reset restores what
-            // ROM holds.
+            // ROM holds. The page's rows hear of it: after DetPage's update on the RAM write, and
+            // when the page is shown again after a change made while it was hidden.
+            var changed = new List<int>();
+            det.AttrChangingMonitor.AttrValChangedEvent += (id, name) => changed.Add(id);
+            det.AttrChangingMonitor.AddRef(2018);
             SdkInterface.SetAttr(det.ID, 2505, 200);
             SdkInterface.SetAttr(det.ID, (int)Enm_AttrId.Attr_UROM_BinningMode_W, (int)Enm_Binning.BIN_2X2);
             Run(det, events, 8);
+            det.AttrChangingMonitor.Update(false);
+            Assert.Equal(new[] { 2018 }, changed);
             Assert.Equal(200, det.Prop_Attr_UROM_SequenceIntervalTime);
             Assert.Equal(det.Prop_Attr_Prod_FullWidth / 2, det.Prop_Attr_Width);
+            det.AttrChangingMonitor.ReleaseRef(2018);
             Run(det, events, 12);
+            det.AttrChangingMonitor.AddRef(2018);
+            Assert.Equal(new[] { 2018, 2018 }, changed);
+            Assert.Equal(100, det.AttrChangingMonitor.FindItem(2018).var.val.nVal);
+            det.AttrChangingMonitor.ReleaseRef(2018);
             Assert.Equal(100, det.Prop_Attr_UROM_SequenceIntervalTime);
             Assert.Equal(det.Prop_Attr_Prod_FullWidth, det.Prop_Attr_Width);
             SdkInterface.SetAttr(det.ID, 2505, 300);
@@ -236,6 +247,13 @@ namespace iDetector.Tests
                 Run(det, events, cmd);
             }
             Assert.Contains("SN=DT0256", File.ReadAllText(det.Prop_Attr_WorkDir + "DetectorLog.txt"));
+            // Set Image Channel (a factory ROM write) is what the page's Image Channel rows read, also after a reset.
+            SdkInterface.SetAttr(det.ID, SdkInterface.Attr_FROM_ImageIndexChannelMode_W_SetVal, 2);
+            SdkInterface.SetAttr(det.ID, SdkInterface.Attr_FROM_ImageIndexChannelProtocol_W_SetVal, 1);
+            Assert.Equal(1, SdkInterface.Invoke(det.ID, SdkInterface.Srv_FROM_Write, null, 0));
+            Assert.True(events.Wait(SdkInterface.Evt_FROM_CmdOk, SdkInterface.Srv_FROM_Write));
+            Run(det, events, 12);
+            Assert.Equal(new[] { 2, 1 }, new[] { 2063, 2064 }.Select(id => SdkInterface.GetAttrInt(det.ID, id)));
             Assert.Equal(25f, det.Prop_Attr_RdResult_T1);   // no frames taken yet: the panel is cold
 
             Run(det, events, 10001);

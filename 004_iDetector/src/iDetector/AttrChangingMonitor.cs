@@ -47,6 +47,9 @@ namespace iDetector
                 }
                 item.nRefCount++;
             }
+            // an item released keeps the value last reported: watched again (a page shown again),
+            // its rows hear of a change made meanwhile
+            Refresh(nAttrID, true);
         }
 
         public void AddRef(int[] nAttrIDs)
@@ -62,9 +65,9 @@ namespace iDetector
             lock (_items)
             {
                 AttrMonitorItem item;
-                if (_items.TryGetValue(nAttrID, out item) && --item.nRefCount <= 0)
+                if (_items.TryGetValue(nAttrID, out item) && item.nRefCount > 0)
                 {
-                    _items.Remove(nAttrID);
+                    item.nRefCount--;
                 }
             }
         }
@@ -86,14 +89,16 @@ namespace iDetector
             {
                 AttrMonitorItem item;
                 _items.TryGetValue(nAttrID, out item);
-                return item;
+                return item != null && item.nRefCount > 0 ? item : null;
             }
         }
 
         /// <summary>
-        /// Reads every watched attribute again; with bNotify false the new values are only stored.
+        /// Reads every watched attribute again and reports the ones that changed. DetPage passes
+        /// false after a connect or a RAM write: those changes are reported too, or the pages'
+        /// rows would keep showing the values from before.
         /// </summary>
-        public void Update(bool bNotify = true)
+        public void Update(bool bAfterTask = false)
         {
             int[] ids;
             lock (_items)
@@ -102,7 +107,7 @@ namespace iDetector
             }
             foreach (int nAttrID in ids)
             {
-                Refresh(nAttrID, bNotify);
+                Refresh(nAttrID, true);
             }
         }
 
