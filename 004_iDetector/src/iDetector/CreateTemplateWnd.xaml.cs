@@ -238,7 +238,7 @@ namespace iDetector
         {
             // The SDK calls back off the UI thread, so handling is marshalled to the dispatcher;
             // the native pointer is not forwarded because it may not outlive this call.
-            this.Dispatcher.BeginInvoke(this.SdkEventHandler, this, nEventID, nEventLevel, strMsg, nParam1, nParam2, nPtrParamLen, null);
+            this.Dispatcher.BeginInvoke(this.SdkEventHandler, sender, nEventID, nEventLevel, strMsg, nParam1, nParam2, nPtrParamLen, null);
         }
 
         private void ProcessEvent(Detector sender, int nEventID, int nEventLevel, String strMsg, int nParam1, int nParam2, int nPtrParamLen, Object pParam)
