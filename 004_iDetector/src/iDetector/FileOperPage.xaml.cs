@@ -239,6 +239,8 @@ namespace iDetector
                         xGicAfeBtn.Visibility = System.Windows.Visibility.Collapsed;
                     }
                     CorrectionInfo.Reset();
+                    // The processed frames kept by frame number belong to the last file: start anew.
+                    ImageViewCtrl.SetImageSize(ImageViewCtrl.ImgViewWidth, ImageViewCtrl.ImgViewHeight);
                 }
                 else
                 {
