@@ -824,14 +824,15 @@ static const EnumDesc g_enum_AcqMode[] =
     { 5, "AcqMode_Freesync" },
 };
 
+/* named as the post-process window shows them: it strips "ExpMode_" */
 static const EnumDesc g_enum_ExpMode[] =
 {
-    { 0, "Enm_ExpMode_Manual" },
-    { 1, "Enm_ExpMode_AEC" },
-    { 2, "Aecdual" },
-    { 3, "Enm_Exp_Mode_AED_AEC" },
-    { 4, "Dual_AEC" },
-    { 128, "Enm_ExpMode_SeqScan" },
+    { 0, "ExpMode_Manual" },
+    { 1, "ExpMode_AEC" },
+    { 2, "ExpMode_Aecdual" },
+    { 3, "ExpMode_AED_AEC" },
+    { 4, "ExpMode_Dual_AEC" },
+    { 128, "ExpMode_SeqScan" },
 };
 
 static const EnumDesc g_enum_TriggerMode[] =

@@ -119,7 +119,7 @@ extern "C" {
 #define CMD_EXIT_AUTO_SWAP          1023
 #define CMD_SLEEP                   1024
 #define CMD_WAKEUP                  1025
-#define CMD_POWER_OFF               1026
+#define CMD_POWER_OFF               1029
 #define CMD_REVERSE_TRANSFER        1027
 #define CMD_ABORT_TRANSFER          1028
 #define CMD_UPGRADE_FIRMWARE        2008    /* DetCfgPage, FirmwareUpgradeExWnd */

@@ -1060,13 +1060,14 @@ static void ApplySubsetMode(Detector* det, const char* pszSubset)
     {
         SetInt(det, ATTR_UROM_ZOOM, atoi(value));
     }
-    /* the exposure mode, named as the page compares it (Enm_ExpMode without "Enm_ExpMode_") */
+    /* the exposure mode, named as the page compares it (Enm_ExpMode without "Enm_ExpMode_", the
+       list's name without "ExpMode_") */
     if (XmlGet(mode, "ExpMode", value, sizeof(value)))
     {
         for (k = 0; k < sizeof(g_enum_ExpMode) / sizeof(g_enum_ExpMode[0]); k++)
         {
             const char* pszName = g_enum_ExpMode[k].pszName;
-            if (strcmp(strncmp(pszName, "Enm_ExpMode_", 12) == 0 ? pszName + 12 : pszName, value) == 0)
+            if (strcmp(pszName + 8, value) == 0)
             {
                 SetInt(det, ATTR_UROM_EXPMODE, g_enum_ExpMode[k].nVal);
             }

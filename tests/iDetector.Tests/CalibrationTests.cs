@@ -151,6 +151,8 @@ namespace iDetector.Tests
             Assert.Equal((int)SDK_Callback_Events.EVT_Cmn_ProcSucceeded, (int)ConstDefinition.CMD_WARNING);
             // the template page's success handler sends PrepAcq on StartAcqSucceeded: a subset switch's success is not that
             Assert.NotEqual((int)EM_DETECTOR_FUNC.DETECTOR_FUNC_SET_SUBSET, (int)SDK_Callback_Events.EVT_Dtor_StartAcqSucceeded);
+            // the static page's dual-energy acquisition (0x402) is no Power Off
+            Assert.NotEqual(0x402, (int)SDKCommand.PowerOff);
             // the static mode page's tasks carry their command's number
             Assert.Equal(new[] { SDK_INTERFACE.SDK_GET_TEMPLATE_FILE_LIST, SDK_INTERFACE.SDK_DOWNLOAD_FILE, SDK_INTERFACE.SDK_UPLOAD_FILE,
                     SDK_INTERFACE.SDK_ACTIVATE_FILE, SDK_INTERFACE.SDK_UPDATE_HW_OFFSET_TEMPLATE, SDK_INTERFACE.SDK_GEN_TFT_TEMPLATE,

@@ -153,6 +153,8 @@ namespace iDetector.Tests
             Assert.Equal(count, items.Count);
             Assert.Equal(items[1], SDKEnumCollector.GetItem(items, items[1].Val));
             Assert.Empty(SDKEnumCollector.LoadParam("Enm_NoSuchEnum"));
+            // the post-process window labels the exposure modes without "ExpMode_"
+            Assert.All(SDKEnumCollector.LoadParam("Enm_ExpMode"), i => Assert.StartsWith("ExpMode_", i.Label));
         }
 
         [Fact]

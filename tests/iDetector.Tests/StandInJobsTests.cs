@@ -198,6 +198,8 @@ namespace iDetector.Tests
             Assert.Equal(1, det.Prop_Attr_FsmState);
             Run(det, events, (int)SDKCommand.EnableReverseImageTransfer, 1);
             Assert.Equal(1, det.Prop_Cfg_RetransferImageEnable);
+            Run(det, events, (int)SDKCommand.PowerOff);
+            Assert.Equal((int)Enm_ConnectionState.Conn_BROKEN, det.Prop_Attr_ConnState);
             Mgr.Destroy(det.ID);
         }
 

@@ -2165,7 +2165,7 @@ namespace iDetector
         ExitAutoSwap = 1023,
         SleepDetector = 1024,
         WakeUpDetector = 1025,
-        PowerOff = 1026,
+        PowerOff = 1029,                    // 1026 (0x402) is the static calibration page's dual-energy acquisition
         EnableReverseImageTransfer = 1027,
         AbortImageTransfer = 1028,
     }
