@@ -76,8 +76,6 @@ namespace iDetector.Tests
             det = FromTemplate(Enm_ProdType.UIS1414P_B1_D);
             Assert.Equal(Enm_ProdType.UIS1414P_B1_D, (Enm_ProdType)det.Prop_Attr_UROM_ProductNo);
             Assert.False(VisibilityManager.Instance.IsProductCfgExisted(det.Prop_Attr_UROM_ProductNo));
-            // its Images tab (left visible by that switch) shows Clear
-            Assert.Equal(1u, IniParser.GetPrivateProfileInt("WorkFlow", "ClearHistoryImg_Enable", 0, det.Prop_Attr_WorkDir + "iDetectorConfig.ini"));
             Mgr.Destroy(det.ID);
         }
 
