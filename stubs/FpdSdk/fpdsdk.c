@@ -2567,9 +2567,13 @@ int Create(const char* pszWorkDir, FnCallback fpCallback, int* pnDetectorID)
     if (bKnown)
     {
         /* back in the default subset, in RAM only: its ROM stays as it was left (ConnectSubset,
-           as on a first connect, would write all of RAM there) */
-        SetStr(det, ATTR_CURRENTSUBSET, "");
-        SetStr(det, ATTR_CURRENTSUBSET, CurrentSubset(det));
+           as on a first connect, would write all of RAM there); one never connected has no
+           subset yet, so its first connect still writes the mode to ROM */
+        if (det->vals[FindAttr(ATTR_CURRENTSUBSET)].val.strVal[0] != '\0')
+        {
+            SetStr(det, ATTR_CURRENTSUBSET, "");
+            SetStr(det, ATTR_CURRENTSUBSET, CurrentSubset(det));
+        }
         ApplySubsetMode(det, CurrentSubset(det));
         SubsetTemplates(det);
         SaveModeList(det);

@@ -313,6 +313,9 @@ namespace iDetector.Tests
             string workDir = TemplateWorkDir(Enm_ProdType.X24I_3, "DT0024");
             Directory.CreateDirectory(Path.Combine(workDir, "Correct", "Default"));
             File.WriteAllBytes(Path.Combine(workDir, "Correct", "Default", "offset_3072x3072.off"), new byte[0]);
+            int id = 0;
+            Assert.Equal((int)ErrorCode.NO_ERROR, Mgr.Create(workDir, ref id));    // opened and closed before its first connect
+            Mgr.Destroy(id);
             Detector det = Connect(events, workDir);
             Assert.Equal("Default", det.Prop_Attr_CurrentSubset);
             Assert.Equal((int)Enm_ExpMode.Enm_ExpMode_SeqScan, det.Prop_Attr_UROM_ExpMode);
