@@ -65,6 +65,8 @@ namespace iDetector.PopupWnds
         public AutoTestCaseWnd(Detector instance)
         {
             this.Instance = instance;
+            // Set before InitializeComponent, whose Initialized handler subscribes to the SDK.
+            this.SdkEventHandler = new SdkCallbackEventHandler_WithImgParam(ProcessEvent);
 
             this.InitializeComponent();
 
@@ -78,8 +80,6 @@ namespace iDetector.PopupWnds
             // The log is opened per calendar day at creation time and appended to. It is written
             // in ASCII, so characters outside ASCII are lost.
             this.m_TxtLog = new System.IO.StreamWriter(path + file, true, System.Text.Encoding.ASCII);
-
-            this.SdkEventHandler = new SdkCallbackEventHandler_WithImgParam(ProcessEvent);
 
             this.m_nTimer = new UITimer(20, OnTimer);
             this.m_nTestCaseTimer = new UITimer(1000, OnTestCaseTimer);

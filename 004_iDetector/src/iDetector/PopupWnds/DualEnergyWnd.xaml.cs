@@ -24,10 +24,10 @@ namespace iDetector.PopupWnds
         public DualEnergyWnd(Detector instance)
         {
             this.Instance = instance;
+            // Set before InitializeComponent, whose Initialized handler subscribes to the SDK.
+            SdkEventHandler = this.ProcessEvent;
             InitializeComponent();
             this.Owner = Application.Current.MainWindow;
-            
-            SdkEventHandler = this.ProcessEvent;
 
             LoadLocalDualEnergySetting();
         }
