@@ -1309,7 +1309,7 @@ namespace iDetector
     public static class CECommand
     {
         public const int CE_CMD_F_IMAGE_ACQUISITION = 1004;
-        public const int CE_CMD_F_IMAGE_ACQUISITION_2 = 1002;
+        public const int CE_CMD_F_IMAGE_ACQUISITION_2 = 1006;       // SDKCommand.Acq2
         public const int CE_CMD_F_FLUORO_ACQ = 1007;
         public const int CE_CMD_F_SLEEP = 1024;
         public const int CE_CMD_F_WAKEUP = 1025;
