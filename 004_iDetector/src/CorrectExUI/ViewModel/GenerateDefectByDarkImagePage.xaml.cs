@@ -215,6 +215,7 @@ namespace iDetector.CorrectExUI.ViewModel
                 GeneratingInfo = "Abort failed ! Err=" + ErrorHelper.GetErrorDesp(ret);
                 return;
             }
+            PopbackContext();
             CancelGui();
         }
 
