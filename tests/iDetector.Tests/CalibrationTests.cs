@@ -366,6 +366,10 @@ namespace iDetector.Tests
             Step(events, det, 6509, 4);
             AcquisitionMode mode = AcquisitionMode.ParseAppModeList(list, true).Single();
             Assert.Equal(new[] { "Mode1", "in use" }, new[] { mode.Subset, mode.Activity });
+            SdkInterface.SetAttr(det.ID, (int)Enm_AttrId.Attr_UROM_PGA_W, 3);     // another PGA (RAM write, as after Mode2)
+            Step(events, det, 8, 4);
+            Step(events, det, 7, 4, "Mode1");                       // Active Mode1 applies the PGA its row shows
+            Assert.Equal(mode.PGA, det.Prop_Attr_UROM_PGA);
             det.Prop_Attr_AcqParam_PGA_W = 6;
             det.Prop_Attr_AcqParam_Binning_W = mode.Binning;       // Edit's OK, the binning box empty on 256
             det.Prop_Attr_AcqParam_Zoom_W = (int)Enm_Zoom.ZOOM_0;
