@@ -100,13 +100,12 @@ namespace iDetector.CorrectExUI
         private ListView _ModeList;
 
         /// <summary>
-        /// Events are handled only while the page is shown. Nothing happens until a current mode
-        /// has been found.
+        /// Events are handled only while the page is shown, also when no current mode was found
+        /// (a hidden page would answer another page's download with its own list query).
         /// </summary>
         private void VisibleChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
-            if ((null == Instance) ||
-                (null == _mCurMode))
+            if (null == Instance)
             {
                 return;
             }
