@@ -76,6 +76,7 @@ typedef struct
     int nAfeChSize;
     int nSubProductNo;          /* in user ROM with the configuration code (0 and "" if not given) */
     const char* pszConfigCode;
+    int nFacMapMethod;          /* factory map method, in user and factory ROM (0 if not given) */
 } ProdDesc;
 
 /* ---------- tables: mirror the C# enums (Enm_AttrId, SdkInterface.Attr_FROM_*, Enm_ProdType,
@@ -903,7 +904,8 @@ static const EnumListDesc g_enumLists[] =
    one has a 3072 x 3072 panel of 139 um, gates and AFE channels of 256 pixels and gate edges of 128
    pixels (sizes in pixels). 24 has more than one energy, 831 is in the configuration page's group
    with log upload and recover, 234, 256 and 296 open the static mode page's AEC, frequency
-   coefficient and (sub product 10, code letter 13 'I') TFT template buttons. */
+   coefficient and (sub product 10, code letter 13 'I') TFT template buttons; 234 has factory map
+   method 1 (Enm_FacMapMethod.ModeInMultiMode): its factory defect is downloaded with the gain. */
 static const ProdDesc g_prods[] =
 {
     { 3, "G32RID", 3072, 3072, 139, 256, 128, 256 },
@@ -915,7 +917,7 @@ static const ProdDesc g_prods[] =
     { 13, "MarsScan", 3072, 3072, 139, 256, 128, 256 },
     { 14, "SaturnK", 3072, 3072, 139, 256, 128, 256 },
     { 24, "X24I_3", 3072, 3072, 139, 256, 128, 256 },
-    { 234, "ENM_PROD_COMLIGENT1012BC", 3072, 3072, 139, 256, 128, 256 },
+    { 234, "ENM_PROD_COMLIGENT1012BC", 3072, 3072, 139, 256, 128, 256, 0, NULL, 1 },
     { 256, "ENM_PROD_MERCURY1717PLUS", 3072, 3072, 139, 256, 128, 256 },
     { 296, "ENM_PROD_VIDIUS2430", 3072, 3072, 139, 256, 128, 256, 10, "0000000000000I00" },
     { 831, "UIS1414P_B1_D", 3072, 3072, 139, 256, 128, 256 },
@@ -1205,6 +1207,10 @@ static void SetProduct(Detector* det, int nProdNo)
     SetStr(det, ATTR_UROM_CONFIGCODE, prod ? prod->pszConfigCode : NULL);
     det->roms[FindAttr(ATTR_UROM_SUBPRODUCTNO)] = det->vals[FindAttr(ATTR_UROM_SUBPRODUCTNO)];
     det->roms[FindAttr(ATTR_UROM_CONFIGCODE)] = det->vals[FindAttr(ATTR_UROM_CONFIGCODE)];
+    SetInt(det, ATTR_UROM_FACMAPMETHOD, prod ? prod->nFacMapMethod : 0);
+    SetInt(det, ATTR_FROM_FACMAPMETHOD, prod ? prod->nFacMapMethod : 0);
+    det->roms[FindAttr(ATTR_UROM_FACMAPMETHOD)] = det->vals[FindAttr(ATTR_UROM_FACMAPMETHOD)];
+    det->roms[FindAttr(ATTR_FROM_FACMAPMETHOD)] = det->vals[FindAttr(ATTR_FROM_FACMAPMETHOD)];
     SetInt(det, ATTR_PROD_FULLWIDTH, prod ? prod->nFullWidth : 1024);
     SetInt(det, ATTR_PROD_FULLHEIGHT, prod ? prod->nFullHeight : 1024);
     SetInt(det, ATTR_PROD_PIXELSIZE, prod ? prod->nPhysicalPixelSize : 139);

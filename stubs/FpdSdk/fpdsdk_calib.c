@@ -147,7 +147,6 @@
 #define ATTR_UROM_ZOOM          2014
 #define ATTR_UROM_SEQINTERVAL_HP 2129
 #define ATTR_UROM_ENERGYTYPE    2131
-#define ATTR_UROM_FACMAPMETHOD  2126
 #define ATTR_UROM_ENERGYTYPE_W  2569
 #define ATTR_CURRENTSUBSET      5011
 #define ATTR_ACQ_MODE_W         5201    /* Attr_AcqParam_Mode_W; Binning_W ... NumberOfFramesDiscarded..._W follow */
