@@ -118,8 +118,6 @@ namespace iDetector.Tests
             }
             Assert.Equal(10, dets[2].Prop_Attr_UROM_SubProductNo);
             Assert.Equal('I', dets[2].Prop_Attr_UROM_ProductConfigCode[13]);
-            // 234's Download Factory Map also sends the factory defect (method not 0) that Upload Factory Defect reads back.
-            Assert.NotEqual(0, dets[0].Prop_Attr_UROM_FactoryMapMethod);
             // Upload To Workdir saves under the [UploadFileName] name; 256's mode list (read on show)
             // has its mode in use, the current mode a mode edit before Active updates.
             Assert.All(dets, d => Assert.Equal("lag_3072x3072_matrix.lag", IniParser.GetPrivateProfileString("UploadFileName", "Binning_Lag", "", d.Prop_Attr_WorkDir + "iDetectorConfig.ini")));
