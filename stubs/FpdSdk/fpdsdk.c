@@ -2401,12 +2401,12 @@ static void DoFactoryRom(Detector* det, int nCmd)
         CopyPairs(det, "Attr_FROM_", 1);
     }
     RomCopy(det, "Attr_FROM_", nCmd == CMD_SRV_FROM_WRITE);
-    /* the image channel and its protocol as written (ImgChSetWnd: 8113, 8115) are what the
-       configuration page reads (2063, 2064) */
+    /* the image channel and its protocol as written (ImgChSetWnd) are what the configuration
+       page reads */
     for (i = 0; i < 2 && nCmd == CMD_SRV_FROM_WRITE; i++)
     {
-        SetInt(det, 2063 + i, GetInt(det, 8113 + 2 * i));
-        det->roms[FindAttr(2063 + i)] = det->vals[FindAttr(2063 + i)];
+        SetInt(det, ATTR_UROM_IMAGECHANNEL + i, GetInt(det, ATTR_FROM_IMAGECHANNEL_W + 2 * i));
+        det->roms[FindAttr(ATTR_UROM_IMAGECHANNEL + i)] = det->vals[FindAttr(ATTR_UROM_IMAGECHANNEL + i)];
     }
     CopyPairs(det, "Attr_FROM_", 0);
     det->bBusy = 0;

@@ -199,12 +199,14 @@ extern "C" {
 #define ATTR_UROM_PRODUCTNO         2001
 #define ATTR_UROM_TRIGGERMODE       2019
 #define ATTR_UROM_SERIALNO          2062
+#define ATTR_UROM_IMAGECHANNEL      2063    /* its protocol 2064 follows */
 #define ATTR_UROM_FACMAPMETHOD      2126
 #define ATTR_UROM_CONFIGCODE        2128
 #define ATTR_UROM_SUBPRODUCTNO      2130
 #define ATTR_UROM_IMAGE_ENERGY_TYPE 2131
 #define ATTR_FROM_PRODUCTNO         3001
 #define ATTR_FROM_SERIALNO          3002
+#define ATTR_FROM_IMAGECHANNEL_W    8113    /* its protocol 8115 follows */
 #define ATTR_FROM_FACMAPMETHOD      8160
 #define ATTR_WIFI_CLIENT_SSID_B     4012    /* client n: SSID 4012 + 2n, key 4013 + 2n */
 #define ATTR_WIFI_ENABLE            4500

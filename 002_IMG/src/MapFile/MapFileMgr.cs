@@ -169,8 +169,7 @@ namespace MapFile
                     SlotInfo info = mSlots[mOrder[i]];
                     if (info != null && info.Type == Enum_ItemType.CineImage)
                     {
-                        mSlots[mOrder[i]] = null;
-                        mOrder.RemoveAt(i);
+                        RemoveItem(i);
                         return;
                     }
                 }
