@@ -70,6 +70,7 @@ namespace Cinema
         public void SetControlSource(CinePlayerCtrl control)
         {
             mPlayerCtrl = control;
+            this.DataContext = control;
         }
 
         private void PlayBtn_Checked(object sender, RoutedEventArgs e)
