@@ -208,10 +208,10 @@ namespace Cinema
             // limit, 1999 frames fit.
             ulong maxFrames = mCineSave.GetMaxFileSize() / 
                 (ulong)(framesize + mCineSave.ImageHeaderSize());
-            int totalFrames = (int)Math.Min((ulong)TotalFrameNumber, 
-                maxFrames); 
-
             startIndex = Math.Max(0 , mRangePara.startIndex);
+            int totalFrames = (int)Math.Min((ulong)TotalFrameNumber, 
+                (ulong)startIndex + maxFrames); 
+
             // The requested end index is inclusive and the returned one is exclusive. For example,
             // 10..19 saves 10 frames, clipped to the total that fits.
             endIndex = Math.Min(totalFrames, mRangePara.endIndex + 1);
@@ -250,9 +250,9 @@ namespace Cinema
                 mDstPath.LastIndexOf(".") + 1, mDstPath.Length-
                 mDstPath.LastIndexOf(".") -1);
 
-            int startIndex = 0, endIndex = 0;
-            GetSaveRange(mImage.nWidth *  mImage.nHeight * 2, out startIndex,
-                out endIndex);
+            // Each frame goes to its own file, so the single-file size limit does not apply.
+            int startIndex = Math.Max(0, mRangePara.startIndex);
+            int endIndex = Math.Min(TotalFrameNumber, mRangePara.endIndex + 1);
 
             int saveFrames = endIndex - startIndex;
             for (int i = startIndex; i < endIndex; ++i)
