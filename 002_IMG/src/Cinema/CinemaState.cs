@@ -150,6 +150,11 @@ namespace Cinema
 
         private void Play()
         {
+            if (mTimer != null)
+            {
+                mTimer.Stop();
+                mTimer.Tick -= OnPlayCineTimer;
+            }
             mTimer = new System.Windows.Threading.DispatcherTimer();
             // Integer milliseconds per frame: 20 fps gives 50 ms, and 30 fps gives 33 ms.
             mTimer.Interval = TimeSpan.FromMilliseconds(1000 / mFrameRate);
