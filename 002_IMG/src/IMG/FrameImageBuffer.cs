@@ -69,7 +69,7 @@ namespace IMG
 
             // The dirty check outside the lock avoids locking when nothing new has arrived, and it
             // is checked again inside. Only the first reader after a push clears the flag. Other
-            // readers copy without the lock.
+            // readers copy under the lock.
             if (IsDataDirty)
             {
                 //考虑多消费者的获取数据，这里需要加锁。
@@ -85,7 +85,11 @@ namespace IMG
             }
             else
             {
-                Array.Copy(Gray16ImgData, outData, Gray16ImgData.Length);
+                lock (Locker)
+                {
+                    ushort[] src = Gray16ImgData;
+                    Array.Copy(src, outData, src.Length);
+                }
             }
             return true;
         }
