@@ -242,7 +242,7 @@ namespace IMG
 
             for (int i = 0; i < iCount; i++)
             {
-                verPos += totalHeight * nGateSize / nHeight;
+                verPos += stepH;
                 Line line = new Line();
                 line.X1 = horOffset;
                 line.Y1 = verPos + verOffset;
@@ -265,7 +265,7 @@ namespace IMG
                 stackPanel.Margin = new Thickness(0, pos.Y, 0, 0);
                 for (int i = 0; i < iCount; i++)
                 {   
-                    verPos += totalHeight * nGateSize / nHeight;
+                    verPos += stepH;
                     Label label = new Label();
                     if (nProdNo == 152 && i == 0)
                     {
@@ -287,7 +287,7 @@ namespace IMG
                     vPosPrev = verPos;
                     index++;
                 }
-                verPos += totalHeight * nGateSize / nHeight;
+                verPos += stepH;
                 Label label2 = new Label();
                 label2.Foreground = Brushes.Red;
                 label2.Content =index.ToString();
@@ -590,7 +590,25 @@ namespace IMG
             {
                 if (GetMousePos())
                 {
-                    int offset = mPosY * m_width + mPosX;
+                    // Maps the displayed (rotated) position back to the unrotated buffer.
+                    int srcX = mPosX;
+                    int srcY = mPosY;
+                    switch ((int)m_curAngle)
+                    {
+                        case 90:
+                            srcX = mPosY;
+                            srcY = m_height - 1 - mPosX;
+                            break;
+                        case 180:
+                            srcX = m_width - 1 - mPosX;
+                            srcY = m_height - 1 - mPosY;
+                            break;
+                        case 270:
+                            srcX = m_width - 1 - mPosY;
+                            srcY = mPosX;
+                            break;
+                    }
+                    int offset = srcY * m_width + srcX;
                         if (offset < OriGray16ImgBuffer.Length)
                         {
                             GrayValue = OriGray16ImgBuffer[offset];
@@ -801,6 +819,19 @@ namespace IMG
         {
             // Rotation is applied to the bitmap in Paint, not through the render transform.
             m_curAngle = angle;
+            if (bDispDefect && OriGray16ImgBuffer != null && m_width * m_height == OriGray16ImgBuffer.Length)
+            {
+                // 8-bit frames are shown directly as Gray8 without the LUT.
+                byte[] bytes = new byte[OriGray16ImgBuffer.Length];
+                for (int i = 0; i < bytes.Length; i++)
+                {
+                    bytes[i] = (byte)OriGray16ImgBuffer[i];
+                }
+                transform.Angle = m_curAngle;
+                NewImage = new TransformedBitmap(BitmapSource.Create(m_width, m_height, 96, 96, PixelFormats.Gray8,
+                    BitmapPalettes.BlackAndWhite, bytes, m_width), transform);
+                return;
+            }
             Paint();
             
         }
