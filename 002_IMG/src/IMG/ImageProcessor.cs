@@ -103,11 +103,11 @@ namespace IMG
                 int nPosChange = 0;
 
                 // For this width and block pair only, the first and last segments are 200 pixels
-                // wide and all others are 256, which takes two extra iterations.
+                // wide and all others are 256, which takes one extra iteration.
                 if (nWidth == 2448 && nAfeSize == 256)
                 {
                     nPosChange = 200;
-                    nCount += 2;
+                    nCount += 1;
                 }
                 else if (nWidth % nAfeSize != 0)
                 {
@@ -471,8 +471,8 @@ namespace IMG
                 if (this.transform.Angle != this.m_curAngle)
                     this.transform.Angle = this.m_curAngle;
 
-                // The TransformedBitmap is built once; after that only its source is swapped, and
-                // the rotation is applied through the shared RotateTransform.
+                // An initialized TransformedBitmap cannot be changed, so a new one is built for
+                // each frame, and the rotation is applied through the shared RotateTransform.
                 if (_tb == null)
                 {
                     _tb = new System.Windows.Media.Imaging.TransformedBitmap();
@@ -483,10 +483,10 @@ namespace IMG
                 }
                 else
                 {
-                    _tb.Source = this.WriteBitmapQ.GetWrittenBitmap();
+                    _tb = new System.Windows.Media.Imaging.TransformedBitmap(this.WriteBitmapQ.GetWrittenBitmap(), transform);
                 }
-                // The view gets a Freezable clone, so later source swaps on _tb do not change an
-                // image already on screen.
+                // The view gets a Freezable clone, so later frames do not change an image already
+                // on screen.
                 NewImage = _tb.Clone();
             }
             catch (Exception ex)
