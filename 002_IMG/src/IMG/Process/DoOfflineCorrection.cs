@@ -43,6 +43,10 @@ namespace IMG.Process
                 int Result = PostProcess.InitializeOfflineCorrection(ref mPrevOfflineParam, InstancePtr);
                 if (Result == 0)
                 {
+                    if (mInstancePtr != IntPtr.Zero)
+                    {
+                        PostProcess.UninitializeOfflineCorrection(mInstancePtr);
+                    }
                     mInstancePtr = instance.TargetAddr;
                 }
                 return Result;
