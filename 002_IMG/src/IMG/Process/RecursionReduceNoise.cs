@@ -31,11 +31,11 @@ namespace IMG.Process
 
         public override void Process(ushort[] data, int frameIndex)
         {
-            // The exponent is capped at 4, so the weights stop changing after the fifth frame. For
+            // The frame index in the exponents is capped at 4, so the weights stop changing after the fifth frame. For
             // example, with Coeff 0.5 and frame 0, k1 is 0 and k2 is 1, so the first frame passes
             // through unchanged.
             double k1 = Coeff * (1.0f - Math.Pow(Coeff, Math.Min(frameIndex, 4))) / (1.0f - Coeff);
-            double k2 = (1.0f - Coeff) / (1.0f - Math.Pow(Coeff, Math.Min(frameIndex + 1, 4)));
+            double k2 = (1.0f - Coeff) / (1.0f - Math.Pow(Coeff, Math.Min(frameIndex, 4) + 1));
 
             if (frameIndex == 0)
             {
