@@ -90,9 +90,12 @@ namespace IMG
             // Lock, AddDirtyRect and Unlock are needed for WPF to pick up changes written to the
             // back buffer.
             mWriteBitmap.Lock();
-            // dstRegion has the same size as the bitmap set in InitCompressor, so width * height
-            // bytes fill one frame.
-            System.Runtime.InteropServices.Marshal.Copy(dstRegion.pdata, 0, mWriteBitmap.BackBuffer, dstRegion.width * dstRegion.height);
+            // dstRegion has the same size as the bitmap set in InitCompressor; each row is copied
+            // to its place in the back buffer, whose rows may be padded.
+            for (int row = 0; row < dstRegion.height; row++)
+            {
+                System.Runtime.InteropServices.Marshal.Copy(dstRegion.pdata, row * dstRegion.stride, IntPtr.Add(mWriteBitmap.BackBuffer, row * mWriteBitmap.BackBufferStride), dstRegion.width);
+            }
             mWriteBitmap.AddDirtyRect(mImgRect);
             mWriteBitmap.Unlock();
         }
@@ -101,6 +104,8 @@ namespace IMG
         {
             compressor = null;
             dstRegion.pdata = null;
+            mImgRect = Int32Rect.Empty;
+            mWriteBitmap = null;
 
             mWriteBitmapQueue[0] = null;
             mWriteBitmapQueue[1] = null;
