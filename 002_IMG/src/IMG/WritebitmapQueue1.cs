@@ -100,10 +100,14 @@ namespace IMG
 
             //sourceGray8
             mWriteBitmap.Lock();
-            // Lock is needed before writing BackBuffer; the copy assumes back-buffer stride equals
-            // width, as with Gray8.
-            System.Runtime.InteropServices.Marshal.Copy(dstRegion.pdata,0, mWriteBitmap.BackBuffer,
-                                                            dstRegion.width * dstRegion.height);
+            // Lock is needed before writing BackBuffer; the copy goes row by row because the
+            // back-buffer stride may be padded beyond width.
+            for (int row = 0; row < dstRegion.height; row++)
+            {
+                System.Runtime.InteropServices.Marshal.Copy(dstRegion.pdata, row * dstRegion.stride,
+                    IntPtr.Add(mWriteBitmap.BackBuffer, row * mWriteBitmap.BackBufferStride),
+                    dstRegion.width);
+            }
             mWriteBitmap.AddDirtyRect(mImgRect);
             mWriteBitmap.Unlock();
 
@@ -113,6 +117,8 @@ namespace IMG
         {
             compressor = null;
             dstRegion.pdata = null;
+            mImgRect = Int32Rect.Empty;
+            mWriteBitmap = null;
             mWriteBitmapQueue[0] = null;
             mWriteBitmapQueue[1] = null;
             System.GC.Collect();
