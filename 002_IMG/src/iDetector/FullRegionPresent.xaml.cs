@@ -680,11 +680,11 @@ namespace iDetector
                 int posInRegionGDes = (gateIndex + 1) * AfeRegionCount + i;
                 if (RegionGroup[posInRegionG] != null)
                 {
-                    // Starts in columns 13 to 16, or from 30 on, take the wrap path: the block
+                    // Starts in columns 12 to 15, or from 28 on, take the wrap path: the block
                     // jumps four columns on with wrap-around, and the other blocks switch half.
-                    // With AfeRegionCount 32, a start of 30 lands on 2–5 and a start of 13 on
-                    // 17–20.
-                    if ((i >= 13 && i <= 16) || (i >= 30))
+                    // With AfeRegionCount 32, a start of 28 lands on 0–3 and a start of 12 on
+                    // 16–19; a start of 16 is already in the second half and steps by one.
+                    if ((i >= 12 && i <= 15) || (i >= 28))
                     {
                         for (int j = 0; j < 4; j++)
                         {
