@@ -174,7 +174,7 @@ namespace DebugPlugIn
                 return;
             }
             // Every press adds a subscription. It is removed only at the end of the upload chain
-            // or on a reject.
+            // or on a reject, or when the start fails.
             DetInstance.SubscribeCBEvent(new SdkCallbackEventHandler(OnSdkCallback));
             int nRst = DetInstance.Invoke((int)Enm_WorkStatus.WS_StartAcq);
             // Only Err_WaitACK schedules the stop. Err_OK neither stops acquisition nor reports
@@ -190,6 +190,7 @@ namespace DebugPlugIn
             }
             else if (nRst != (int)Enm_ErrorCode.Err_OK)
             {
+                DetInstance.UnSubscribeCBEvent(new SdkCallbackEventHandler(OnSdkCallback));
                 MessageBox.Show("StartAcq Failed! Err = " + ErrorHelper.GetErrorDesp(nRst));
             }
         }
