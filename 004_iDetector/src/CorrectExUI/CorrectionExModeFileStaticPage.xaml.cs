@@ -3186,9 +3186,12 @@ namespace iDetector.CorrectExUI
         }
         private void UpdateActiveSubset()
         {
-            // Needs a current mode. The only caller, the TASK_CHANGE_MODE success path, runs
-            // UpdateApplicationModeEx first.
-            _strActiveSubset = _mCurMode.Subset;
+            // Keeps the previous subset when no mode is current. The only caller, the
+            // TASK_CHANGE_MODE success path, runs UpdateApplicationModeEx first.
+            if (_mCurMode != null)
+            {
+                _strActiveSubset = _mCurMode.Subset;
+            }
         }
         public string GetActiveSubset()
         {
