@@ -146,7 +146,7 @@ namespace iDetector.CorrectExUI.ViewModel
                         else
                         {
                             kvlist[i] = IniParser.GetPrivateProfileString(sectionName, keyName, kvlist[i - 1], configFile);
-                            kvlist[i] = IniParser.GetPrivateProfileString("Gain4Static", keyName, kvlist[i - 1], configFile);
+                            kvlist[i] = IniParser.GetPrivateProfileString("Gain4Static", keyName, kvlist[i], configFile);
                         }
                     }
                     ExpectedGray = (int)IniParser.GetPrivateProfileInt(sectionName, "Gray", ExpectedGray, configFile);
