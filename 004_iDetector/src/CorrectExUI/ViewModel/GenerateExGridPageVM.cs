@@ -186,7 +186,7 @@ namespace iDetector.CorrectExUI.ViewModel
             SdkEventHandler = new SdkCallbackEventHandler_WithImgParam(ProcessEvent);
 
             AsyncInvokeMethod am = new AsyncInvokeMethod(AsyncInvokeGridInit);
-            am.Invoke();
+            am.BeginInvoke(null, null);
         }
 
         protected override int SelectImage(int frameIndex)
@@ -242,7 +242,8 @@ namespace iDetector.CorrectExUI.ViewModel
         private void AsyncInvokeGridInit()
         {
             // Waits for the detector to reach Run for at most 10 × 500 ms = 5 s. After that it
-            // carries on with init whatever the state.
+            // carries on with init whatever the state, on the UI thread (the cancel path closes
+            // the expose window).
             for (int i = 0; i < 10; i++)
             {
                 if ((int)ProdStatus.Run == DetInstance.Detector.Prop_Attr_State)
@@ -252,24 +253,27 @@ namespace iDetector.CorrectExUI.ViewModel
                 Thread.Sleep(500);
             }
 
-            trySetCallBack();
-
-            iDetector.Log.Instance().Write("Start GridInit");
-            InitForCreateTemplate((int)Enm_MsgID.AppMsg_Msg2UI_CorrectGrid, "GRID");
-            if (InitedStatus)
+            DetInstance.Shell.ParentUI.Dispatcher.Invoke(new Action(() =>
             {
-                InitFinished();
+                trySetCallBack();
 
-                PrepareForAcquire();
-                SetStageValue();
-                ExpectedValue = ExpectedGray.ToString();
-            }
-            else
-            {
-                base.InitFinished();
-                base.OnClickCancelBtn();
-                ClearGuiInitFailed();
-            }
+                iDetector.Log.Instance().Write("Start GridInit");
+                InitForCreateTemplate((int)Enm_MsgID.AppMsg_Msg2UI_CorrectGrid, "GRID");
+                if (InitedStatus)
+                {
+                    InitFinished();
+
+                    PrepareForAcquire();
+                    SetStageValue();
+                    ExpectedValue = ExpectedGray.ToString();
+                }
+                else
+                {
+                    base.InitFinished();
+                    base.OnClickCancelBtn();
+                    ClearGuiInitFailed();
+                }
+            }));
         }
 
         private void ProcessEvent(Detector sender, int nEventID, int nEventLevel, string strMsg, int nParam1, int nParam2, int nPtrParamLen, object pParam)
