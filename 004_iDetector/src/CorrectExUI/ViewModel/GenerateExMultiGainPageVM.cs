@@ -186,7 +186,7 @@ namespace iDetector.CorrectExUI.ViewModel
                     ExposeStage.Add(new MultiGainInfo
                     {
                         ExpedtedKV = expectedkv2,
-                        IndexOfFirstPoint = nStageindex - 1,
+                        IndexOfFirstPoint = nIndex,
                         PointNumber = items.Length,
                         LightsOfAllPoints = totalLights,
                         FramesOfAllPoints = totalLights + totalDarks,
