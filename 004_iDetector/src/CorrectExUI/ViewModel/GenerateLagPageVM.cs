@@ -278,6 +278,10 @@ namespace iDetector.CorrectExUI.ViewModel
         /// </summary>
         public void AbortCalibration()
         {
+            if (timer != null)
+            {
+                timer.Close();
+            }
             AbortFinished = new AutoResetEvent(false);
 
             DetInstance.Detector.Abort();
