@@ -327,10 +327,10 @@ namespace iDetector.CorrectExUI.ViewModel
                             case Enm_ProdType.X51I: // Venus3131
                                 nRet = DetInstance.InvokeProxy.Invoke((int)PROXY_TYPE.PROXY_ACQUIRE_GAINPLUSDEFECT_SOFTWARE);
                                 break;
-                            // Software-trigger products that are not listed issue no acquire call
-                            // here. nRet stays 0, so the code below still treats the attempt as
-                            // started.
+                            // Software-trigger products that are not listed use the plain image
+                            // acquire call.
                             default:
+                                nRet = DetInstance.InvokeProxy.Invoke((int)PROXY_TYPE.PROXY_ACQUIRE_IMAGE);
                                 break;
                         }
                         break;
