@@ -37,11 +37,11 @@ namespace CorrectUI.ViewModel
 
             // Builds one dose entry per frame, with each group's entry repeated Frames times. With
             // the default highestFrames of 5 this fills 1+1+1+5 = 8 entries. A larger configured
-            // value would run past defectCount.
+            // value is cut off at defectCount.
             int i = 0;
             for (int j = 0; j < GrayList.Count; j++)
             {
-                for (int k = 0; k < GrayList[j].Frames; k++)
+                for (int k = 0; k < GrayList[j].Frames && i < DefectDoseList.Length; k++)
                 {
                     DefectDoseList[i] = new DoseInfo(string.Format("{0}kV / {1}mAs", GrayList[j].KVValue,
                         this.DoseAlgorithm.GetDosemAs((uint)GrayList[j].KVValue, GrayList[j].GrayValue)));
