@@ -615,9 +615,8 @@ namespace CorrectUI.ViewModel
 
         protected virtual void UpdateValidLightImageStatus()
         {
-            // Measured from the baseline taken in AcquireLightImages. Dark acquisition starts only
-            // when the count hits exactly half the group. A count that jumps past half leaves the
-            // monitor polling with no further action.
+            // Measured from the baseline taken in AcquireLightImages. Dark acquisition starts once
+            // the count reaches half the group.
             int m_FramesReceived = DetInstance.Detector.Prop_Attr_DefectValidFrames - StartValidDftFrameNumber;
             UpdateProgress(m_FramesReceived);
 
@@ -625,7 +624,7 @@ namespace CorrectUI.ViewModel
             {
                 return;
             }
-            else if (OneGroupDefectImageNumber / 2 == m_FramesReceived)
+            else if (m_FramesReceived >= OneGroupDefectImageNumber / 2)
             {
                 // A later poll can arrive after the monitor was stopped, and this check keeps dark
                 // acquisition from starting twice.
@@ -647,7 +646,7 @@ namespace CorrectUI.ViewModel
 
         protected virtual void UpdateValidDarkImageStatus()
         {
-            // Bright and dark frames share one count, so the group is complete at exactly
+            // Bright and dark frames share one count, so the group is complete once it reaches
             // OneGroupDefectImageNumber, for example 10 of 10.
             int m_FramesReceived = DetInstance.Detector.Prop_Attr_DefectValidFrames - StartValidDftFrameNumber;
 
@@ -657,7 +656,7 @@ namespace CorrectUI.ViewModel
             {
                 return;
             }
-            else if (OneGroupDefectImageNumber == m_FramesReceived)
+            else if (m_FramesReceived >= OneGroupDefectImageNumber)
             {
                 ValidImageMonitor.StopTask();
                 // GroupAcquireFinished and the button flag are UI-bound, so the monitor callback
