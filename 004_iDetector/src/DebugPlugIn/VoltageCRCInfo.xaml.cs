@@ -61,7 +61,10 @@ namespace DebugPlugIn
                 case 5:
                     if (nParam1 == 10001)
                     {
-                        MessageBoxShow("ReadCRCInfo Failed! Err = " + ErrorHelper.GetErrorDesp(nParam2));
+                        this.Dispatcher.Invoke(new Action(() =>
+                        {
+                            MessageBoxShow("ReadCRCInfo Failed! Err = " + ErrorHelper.GetErrorDesp(nParam2));
+                        }));
                     }
                     break;
 
