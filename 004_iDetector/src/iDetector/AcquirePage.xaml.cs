@@ -2455,8 +2455,9 @@ namespace iDetector
                         return;
                     }
                     // Image events 1001, 1002 and 1012 arrive on the SDK thread. The payload is
-                    // copied into CurImage here, and only copies or the shared CurImage are sent
+                    // copied into CurImage here, and values copied from it are sent
                     // to the UI thread through Dispatcher.BeginInvoke.
+                    // Only copied values are sent to the UI thread, never the shared CurImage.
                     TelmeNiaImage image = (TelmeNiaImage)Marshal.PtrToStructure(pParam, typeof(TelmeNiaImage));
                     CurImage.Write(ref image);
                     CurImage.nPhysicalPixelSize = Instance.Prop_Attr_Prod_PhysicalPixelSize;
@@ -2491,24 +2492,27 @@ namespace iDetector
                     }
                     else
                     {
-                        Dispatcher.BeginInvoke(new Action<TelmeNiaImageData>((img) =>
+                        byte[] frameData = (byte[])CurImage.ImgData.Clone();
+                        var frameWidth = CurImage.nWidth;
+                        var frameHeight = CurImage.nHeight;
+                        Dispatcher.BeginInvoke(new Action(() =>
                         {
-                            if (img != null && ImageViewCtrl != null)
+                            if (ImageViewCtrl != null)
                             {
-                                ImageViewCtrl.DisplayImage(img.ImgData, img.nWidth, img.nHeight);
+                                ImageViewCtrl.DisplayImage(frameData, frameWidth, frameHeight);
                             }
-                        }), CurImage);
+                        }));
                     }
-                    Dispatcher.BeginInvoke(new Action<TelmeNiaImageData>((img) =>
+                    // Image tag 32796 equal to 1 shows the lock overlay. Any other value
+                    // hides it.
+                    int lockState = CurImage.GetImageAttr((Enm_ImageTag)32796);
+                    Dispatcher.BeginInvoke(new Action(() =>
                     {
-                        if (img != null && ImageViewCtrl != null)
+                        if (ImageViewCtrl != null)
                         {
-                            // Image tag 32796 equal to 1 shows the lock overlay. Any other value
-                            // hides it.
-                            int lockState = img.GetImageAttr((Enm_ImageTag)32796);
                             xLockImg.Visibility = 1 == lockState ? Visibility.Visible : Visibility.Collapsed;
                         }
-                    }), CurImage);
+                    }));
                     return;
                 case 2017:
                     // The region state is read from pParam before BeginInvoke. The pointer must
