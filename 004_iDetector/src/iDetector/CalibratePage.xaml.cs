@@ -257,7 +257,7 @@ namespace iDetector
                 {
                     bMeetCondition = true;
                 }
-                else if((1000 / nFreqMs) == (int)selMode.Freq)
+                else if(0 != nFreqMs && (1000 / nFreqMs) == (int)selMode.Freq)
                 {
                     bMeetCondition = true;
                 }
