@@ -201,7 +201,8 @@ namespace iDetector
         {
             // A list from the per-product view manager takes precedence over the list the SDK
             // reports for the enum type.
-            EnumItem[] enumItems = AttrVisibilityManager.EnumAttrViewManager.GetEnumItems(_objDetector.Prop_Attr_UROM_ProductNo, _nWriteAttrID);
+            int nAttrID = (_nReadAttrID > 0 && ReferenceEquals(item, FindDetectorAttrItem(_nReadAttrID))) ? _nReadAttrID : _nWriteAttrID;
+            EnumItem[] enumItems = AttrVisibilityManager.EnumAttrViewManager.GetEnumItems(_objDetector.Prop_Attr_UROM_ProductNo, nAttrID);
             if (enumItems != null)
             {
                 return enumItems;
