@@ -228,8 +228,15 @@ namespace iDetector
                 editInfo.Freq = Math.Round(freq, 3);
             }
 
-            // If no slot or mode is selected, nothing is written and the dialog stays open.
-            if (bChange && _comboIndex.SelectedIndex >= 0 && _comboAcqMode.SelectedIndex >= 0)
+            // If no slot or mode is selected, or a number field does not parse, nothing is
+            // written and the dialog stays open.
+            int setDelay = 0, preClrNum = 0, preSampNum = 0, numOfFrameDiscard = 0;
+            if (bChange && _comboIndex.SelectedIndex >= 0 && _comboAcqMode.SelectedIndex >= 0
+                && double.TryParse(_txtFreq.Text, out freq)
+                && int.TryParse(_txtSetDelay.Text, out setDelay)
+                && int.TryParse(_txtPreClrNum.Text, out preClrNum)
+                && int.TryParse(_txtPreSampNum.Text, out preSampNum)
+                && int.TryParse(_txtNumOfFrameDiscard.Text, out numOfFrameDiscard))
             {
                 Instance.Prop_Attr_AcqParam_Mode_W = (int)_comboAcqMode.SelectedValue;
                 Instance.Prop_Attr_AcqParam_Binning_W = editInfo.Binning;
@@ -244,15 +251,15 @@ namespace iDetector
                 // The frequency text becomes a sequence interval as 1000*1000/freq, truncated to
                 // int: 7.5 gives 133333, 10 gives 100000. A frequency of 0 writes an interval of 0
                 // instead of dividing by zero.
-                Instance.Prop_Attr_AcqParam_SequenceIntervalTime_HighPrecision_W = Convert.ToDouble(_txtFreq.Text) == 0 ? 0 : (int)(1000 * 1000 / Convert.ToDouble(_txtFreq.Text));
-                Instance.Prop_Attr_AcqParam_SetDelayTime_W = Convert.ToInt32(_txtSetDelay.Text);
+                Instance.Prop_Attr_AcqParam_SequenceIntervalTime_HighPrecision_W = freq == 0 ? 0 : (int)(1000 * 1000 / freq);
+                Instance.Prop_Attr_AcqParam_SetDelayTime_W = setDelay;
 
-                Instance.Prop_Attr_AcqParam_HWPreoffsetDiscardNumberBeforeAcq_W = Convert.ToInt32(_txtPreClrNum.Text);
-                Instance.Prop_Attr_AcqParam_HWPreoffsetAcqNumber_W = Convert.ToInt32(_txtPreSampNum.Text);
+                Instance.Prop_Attr_AcqParam_HWPreoffsetDiscardNumberBeforeAcq_W = preClrNum;
+                Instance.Prop_Attr_AcqParam_HWPreoffsetAcqNumber_W = preSampNum;
                 Instance.Prop_Attr_AcqParam_HWCorrectionEnable_W = _comboHwOffsetEn.SelectedIndex;
 
                 Instance.Prop_Attr_AcqParam_FluroSync_W = _comboFluroSync.SelectedIndex;
-                Instance.Prop_Attr_AcqParam_NumberOfFramesDiscardedInSequenceAcquire_W = Convert.ToInt32(_txtNumOfFrameDiscard.Text);
+                Instance.Prop_Attr_AcqParam_NumberOfFramesDiscardedInSequenceAcquire_W = numOfFrameDiscard;
 
                 switch (ProductNo)
                 {
