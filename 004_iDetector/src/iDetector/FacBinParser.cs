@@ -351,7 +351,7 @@ namespace iDetector
                             {
                                 //IP
                                 string[] result = strVal.Split('.'); //以“.”作为分隔符  
-                                if (result.Length == 0)
+                                if (result.Length < 4)
                                 {
                                     return;
                                 }
@@ -513,7 +513,7 @@ namespace iDetector
 
                                 // A valid address needs four numeric parts. When they do not all
                                 // parse, the field is left untouched.
-                                if (result.Length <= 0)
+                                if (result.Length < 4)
                                 {
                                     return;
                                 }
