@@ -35,6 +35,7 @@ namespace iDetector
         private bool bIsUpgradeFinish = false;
 
         Enm_FW_DeviceType eDeviceType = Enm_FW_DeviceType.Enm_FW_NULL;
+        Enm_FW_DeviceType ePacketVersionType = Enm_FW_DeviceType.Enm_FW_NULL;
 
         /// <summary>
         /// Timeout in seconds, measured from the last time progress advanced, not from the start of
@@ -209,6 +210,7 @@ namespace iDetector
             if (!_frmFile.Load(txtFullPath.Text))
             {
                 this.btnBrowse.IsEnabled = true;
+                this.btnStartUpgrade.IsEnabled = false;
                 MessageBox.Show("Upgrade file error!");
                 return;
             }
@@ -226,6 +228,7 @@ namespace iDetector
 
             // Cleared so a version from a previously loaded package cannot gate this one.
             strPacketVersionCheck = "";   // reset version check
+            ePacketVersionType = Enm_FW_DeviceType.Enm_FW_NULL;
 
             int nVer0 = _frmFile.Header.ucVerByte0;
             int nVer1 = _frmFile.Header.ucVerByte1;
@@ -302,14 +305,15 @@ namespace iDetector
                 string strSubDesc = subInfo[i].strDescription;
 
                 string strSubType = "";
-                // eDeviceType keeps the type of the last listed entry, and CheckPackFPDVersion
-                // relies on that value.
+                // eDeviceType keeps the type of the last listed entry; ePacketVersionType records
+                // which entry supplied strPacketVersionCheck for CheckPackFPDVersion.
                 eDeviceType = (Enm_FW_DeviceType)subInfo[i].ucDeviceType;
                 if (eDeviceType == Enm_FW_DeviceType.Enm_FW_FPGA)
                 {
                     strSubType = "MainFPGA";
                     // Joined like strFPGAVersionCheck so the two can be compared as strings.
                     strPacketVersionCheck = nVerSub0.ToString() + nVerSub1.ToString();  // set main FPGA version
+                    ePacketVersionType = eDeviceType;
                 }
                 else if (eDeviceType == Enm_FW_DeviceType.Enm_FW_FPGAREAD1)
                 {
@@ -336,12 +340,14 @@ namespace iDetector
                     // A later AllInOne or AEC entry drops the main FPGA check; for AllInOne the
                     // AEC box version from the header may replace it.
                     strPacketVersionCheck = "";  // previous entry may caught a main FPGA version for check
+                    ePacketVersionType = eDeviceType;
                     strSubType = "AllInOne";
                     GetSubDevicesVersionInfo();                    
                 }
                 else if (eDeviceType == Enm_FW_DeviceType.Enm_FW_AECBOX)
                 {
                     strPacketVersionCheck = "";  // previous entry may caught a main FPGA version for check
+                    ePacketVersionType = eDeviceType;
                     strSubType = "iAECBox";
                 }
                 else
@@ -618,9 +624,9 @@ namespace iDetector
         {
             if (strPacketVersionCheck != "")   // updating hardware maybe have no version info in update file
             {
-                // The main FPGA version is compared only when the last listed entry is a main
-                // FPGA; in every other case the DigitGenerator version is used.
-                string ver2Check = Enm_FW_DeviceType.Enm_FW_FPGA == this.eDeviceType ? strFPGAVersionCheck : strDgVersionCheck;
+                // The main FPGA version is compared only when the package version came from a main
+                // FPGA entry; in every other case the DigitGenerator version is used.
+                string ver2Check = Enm_FW_DeviceType.Enm_FW_FPGA == this.ePacketVersionType ? strFPGAVersionCheck : strDgVersionCheck;
                 if (ver2Check == strPacketVersionCheck)   // current version and package version are equal
                 {
                     return true;
