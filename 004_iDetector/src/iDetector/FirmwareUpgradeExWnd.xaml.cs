@@ -142,6 +142,7 @@ namespace iDetector
                 return;
             }
             this.btnBrowse.IsEnabled = false;
+            this.btnStartUpgrade.IsEnabled = false;
             if (!_frmFile.Load(this.txtFullPath.Text))
             {
                 this.btnBrowse.IsEnabled = true;
