@@ -150,10 +150,13 @@ namespace iDetector
             Array.Clear(this.nGateDataArray, 0, this.nGateDataArray.Length);
 
             int total = this.nGateIC * this.nAfe;
-            // Convert.ToSingle throws FormatException on empty or non-numeric text. The
-            // TextChanged filter only rejects added characters, so deleting everything leaves an
-            // empty box.
-            this.dwGateValue = Convert.ToSingle(this.GateValueTxt.Text);
+            // Empty or non-numeric text keeps the previous threshold. The TextChanged filter only
+            // rejects added characters, so deleting everything leaves an empty box.
+            float gateValue;
+            if (float.TryParse(this.GateValueTxt.Text, out gateValue))
+            {
+                this.dwGateValue = gateValue;
+            }
 
             int onestartHeight = 0;
             int otherHeight = 0;
