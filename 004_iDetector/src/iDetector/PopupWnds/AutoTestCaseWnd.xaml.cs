@@ -156,8 +156,8 @@ namespace iDetector.PopupWnds
                     {
                         this.m_nInitRunning = 1;
                         m_staNext = FPDSTATE.STA_SLEEP;
-                        // Only the sleep callback advances m_nInitRunning. A wakeup pre-command
-                        // never reaches state 2, so the test does not start after it.
+                        // The sleep or wakeup callback advances m_nInitRunning to 2, and the test
+                        // then starts from OnTimer.
                         InstanceInvoke(CECommand.CE_CMD_F_SLEEP);
                         break;
                     }
@@ -257,9 +257,12 @@ namespace iDetector.PopupWnds
 
                 if (!string.IsNullOrEmpty(Item.Current.GetAttribute("cycle", "")))
                 {
-                    // Attributes that are missing keep their earlier values, so cycle and precmd
-                    // can carry over from a case loaded before.
+                    // Attributes that are missing fall back to no cycle and no precmd.
                     m_nCrntCycle = Convert.ToInt32(Item.Current.GetAttribute("cycle", ""));
+                }
+                else
+                {
+                    m_nCrntCycle = 0;
                 }
                 if (!string.IsNullOrEmpty(Item.Current.GetAttribute("precmd", "")))
                 {
@@ -276,6 +279,10 @@ namespace iDetector.PopupWnds
                             m_PreCmd = EXECUCMD.WZD_EMPTY;
                             break;
                     }
+                }
+                else
+                {
+                    m_PreCmd = EXECUCMD.WZD_EMPTY;
                 }
 
                 m_nCrntExecuItemNum = 0;
@@ -578,7 +585,7 @@ namespace iDetector.PopupWnds
             this.m_nLastImageTransProgres = this.Instance.Prop_Attr_ImageTransProgress;
 
             // m_nInitRunning works as a small handshake. A value of 1 means a pre-command was sent
-            // from Run. A value of 2 means the sleep callback confirmed it. When the value is 2,
+            // from Run. A value of 2 means the sleep or wakeup callback confirmed it. When the value is 2,
             // the test starts here on the UI timer and the flag goes back to 0.
             if (this.m_nInitRunning == 2)
             {
@@ -720,11 +727,10 @@ namespace iDetector.PopupWnds
                                 this.m_cmdState = CMDSTATE.Proc_Succeed;
                                 if (m_CrntExecuItem[m_nCrntExecuItemPtr].cycle > 0)
                                 {
-                                    // TimeSpan.Milliseconds is only the 0–999 millisecond part of
-                                    // the interval, not the total. For example, 3.2 s after wakeup
-                                    // with cycle 20 gives 20000 - 200 = 19800. The result is never
-                                    // allowed below 10 s.
-                                    Int32 dis = (Int32)m_CrntExecuItem[m_nCrntExecuItemPtr].cycle * 1000 - (DateTime.Now - this.m_nWakeupEndTime).Milliseconds;
+                                    // The whole time elapsed since wakeup ended is subtracted. For
+                                    // example, 3.2 s after wakeup with cycle 20 gives 20000 - 3200 =
+                                    // 16800. The result is never allowed below 10 s.
+                                    Int32 dis = (Int32)(m_CrntExecuItem[m_nCrntExecuItemPtr].cycle * 1000 - (DateTime.Now - this.m_nWakeupEndTime).TotalMilliseconds);
                                     if (dis > 10 * 1000)
                                     {
                                         this.m_nExecuItemClock = DateTime.Now.AddMilliseconds(dis);
@@ -752,6 +758,11 @@ namespace iDetector.PopupWnds
                             // A wakeup completion sets the state to Proc_Failed, whatever its
                             // outcome.
                             this.m_cmdState = CMDSTATE.Proc_Failed;
+                            this.m_nWakeupEndTime = DateTime.Now;
+                            if (this.m_nInitRunning == 1)
+                            {
+                                this.m_nInitRunning = 2;
+                            }
                         }
                     }
                     break;
