@@ -51,7 +51,7 @@ namespace iDetector.PopupWnds
             {
                 fsFile = null;
             }
-            if (fsFile == null || fsFile.Length < FILE_HEADER_LENGTH + 3*16 + 2*1024)
+            if (fsFile == null || fsFile.Length < FILE_HEADER_LENGTH + 3*16)
             {
                 if (fsFile != null)
                     fsFile.Close();
@@ -376,7 +376,11 @@ namespace iDetector.PopupWnds
                     if (ErrorFlag) 
                         return;
                 }
-                ccf.Save(saveFileDialog.FileName);
+                if (!ccf.Save(saveFileDialog.FileName))
+                {
+                    MessageBox.Show("Save file failed");
+                    return;
+                }
                 MessageBox.Show("ICFG file saved");
             }
         }
