@@ -56,13 +56,13 @@ namespace iDetector.PopupWnds
             this.VerEdit.Height = 32.0;
             this._attrsCtrlBox.Children.Add(VerEdit);
 
-            // Passes true, like the read-only Version editor.
-            this.SignalEdit = new CtrCfgEditor("Trigger Signal", Enm_EditorType.EDIT_ENM, !false);
+            // Passes false, so the trigger editors can be changed before writing.
+            this.SignalEdit = new CtrCfgEditor("Trigger Signal", Enm_EditorType.EDIT_ENM, false);
             SignalEdit.Height = 32.0;
             SignalEdit.InitEnumList(Enm_SupportEnmType.Enm_TriggerSingal);
             this._attrsCtrlBox.Children.Add(SignalEdit);
 
-            this.VoltageEdit = new CtrCfgEditor("Trigger Voltage", Enm_EditorType.EDIT_ENM, !false);
+            this.VoltageEdit = new CtrCfgEditor("Trigger Voltage", Enm_EditorType.EDIT_ENM, false);
             VoltageEdit.Height = 32.0;
             VoltageEdit.InitEnumList(Enm_SupportEnmType.Enm_TriggerVoltage);
             this._attrsCtrlBox.Children.Add(VoltageEdit);
@@ -268,7 +268,10 @@ namespace iDetector.PopupWnds
             {
                 case (int)CmdName.IDC_EVT_REQUEST:
                     // Only request events carry a buffer pointer; other events pass null.
-                    objParam = pParam;
+                    if (((int)Enm_IDCRequest.Enm_IDCRequest_Internal_ReadCtrBoxCfgInfo == nParam1) && nParam2 == Marshal.SizeOf(typeof(IDCCtrlBoxParams)) && pParam != IntPtr.Zero)
+                    {
+                        objParam = Marshal.PtrToStructure(pParam, typeof(IDCCtrlBoxParams));
+                    }
                     break;
             }
 
@@ -304,9 +307,9 @@ namespace iDetector.PopupWnds
                     IDCCtrlBoxParams Params;
                     // The buffer is parsed only when its length matches the struct, so a
                     // mismatched payload is ignored.
-                    if (((int)Enm_IDCRequest.Enm_IDCRequest_Internal_ReadCtrBoxCfgInfo == nParam1) && nParam2 == Marshal.SizeOf(typeof(IDCCtrlBoxParams)))
+                    if (((int)Enm_IDCRequest.Enm_IDCRequest_Internal_ReadCtrBoxCfgInfo == nParam1) && nParam2 == Marshal.SizeOf(typeof(IDCCtrlBoxParams)) && pParam != null)
                     {
-                        Params = (IDCCtrlBoxParams)Marshal.PtrToStructure((IntPtr)pParam, typeof(IDCCtrlBoxParams));
+                        Params = (IDCCtrlBoxParams)pParam;
                         UpdateValueUI(Params);
                     }
                     break;
