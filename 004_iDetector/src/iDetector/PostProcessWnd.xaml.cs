@@ -151,22 +151,23 @@ namespace iDetector
         {
             if (null != SetPostProcessParaDel)
             {
-                PostCoeff.enableSuperostion = EnableSuperpostion.IsChecked == true;
-                PostCoeff.enableReduceNoise = EnableReduceNoise.IsChecked == true;
-                PostCoeff.maxAddFrames = FrameNumber.Value;
-                // On a parse failure, TryParse writes 0 into PostCoeff.noiseCoeff.
-                if (!float.TryParse(NoiseCoeff.Text, out PostCoeff.noiseCoeff))
+                float coeff;
+                // On a parse failure, nothing is stored in PostCoeff.
+                if (!float.TryParse(NoiseCoeff.Text, out coeff))
                 {
                     MessageBox.Show(Application.Current.MainWindow, "Please input a legal float!");
                     return;
                 }
-                // Out-of-range values are replaced with 0, and the handler is not called.
-                if (PostCoeff.noiseCoeff > 1 || PostCoeff.noiseCoeff < 0)
+                // Out-of-range values are rejected, and the handler is not called.
+                if (coeff > 1 || coeff < 0)
                 {
-                    PostCoeff.noiseCoeff = 0;
                     MessageBox.Show(Application.Current.MainWindow, "The coeff should be a float in [0, 1]!");
                     return;
                 }
+                PostCoeff.enableSuperostion = EnableSuperpostion.IsChecked == true;
+                PostCoeff.enableReduceNoise = EnableReduceNoise.IsChecked == true;
+                PostCoeff.maxAddFrames = FrameNumber.Value;
+                PostCoeff.noiseCoeff = coeff;
                 
                 // Highlights are cleared only after the handler has received the new values. Later
                 // edits are then compared against these values.
