@@ -293,28 +293,27 @@ namespace iDetector
             {
                 OperationType = Enm_SeqSettingtype.ProcessImg;
 
+                // The coefficient is checked first, so the shared settings are written only once
+                // every entry is valid.
+                float noiseCoeff;
+                if (!float.TryParse(this.xNoiseCoeff.Text, out noiseCoeff))
+                {
+                    MessageBox.Show("Please input a legal float!");
+                    return;
+                }
+                else if (noiseCoeff > 1.0f || noiseCoeff < 0)
+                {
+                    // An out-of-range value returns without setting Result.
+                    MessageBox.Show(Application.Current.MainWindow, "The coeff should be a float in [0, 1]!");
+                    return;
+                }
+
                 this.SeqSettings.EnableSuperpostion = this.EnableSuperpostion.IsChecked == true;
                 this.SeqSettings.EnableReduceNoise = this.EnableReduceNoise.IsChecked == true;
                 this.SeqSettings.EnableAverage = this.EnableAverage.IsChecked == true;
                 this.SeqSettings.MaxAddFrames = xMaxCompositeFrameNumber.Value;
                 this.SeqSettings.AvgFrames = xAverageNumber.Value;
-
-                // TryParse writes straight into the shared settings, and on failure it stores 0.
-                // The flags and frame counts above are already written by then, even if this check
-                // returns.
-                if (!float.TryParse(this.xNoiseCoeff.Text, out this.SeqSettings.NoiseCoeff))
-                {
-                    MessageBox.Show("Please input a legal float!");
-                    return;
-                }
-                else if (this.SeqSettings.NoiseCoeff > 1.0f || this.SeqSettings.NoiseCoeff < 0)
-                {
-                    // An out-of-range value is reset to 0 before the dialog returns without
-                    // setting Result.
-                    this.SeqSettings.NoiseCoeff = 0;
-                    MessageBox.Show(Application.Current.MainWindow, "The coeff should be a float in [0, 1]!");
-                    return;
-                }
+                this.SeqSettings.NoiseCoeff = noiseCoeff;
             }
             
             // Hide rather than Close, so OnClosing does not run and Result stays true for the
