@@ -258,9 +258,15 @@ namespace iDetector
                 MessageBox.Show("The tube ready time value can not be empty!");
                 return;
             }
-            // Convert.ToSingle throws on text it cannot parse and uses the current culture.
+            // Text that cannot be parsed is rejected; parsing uses the current culture.
             // Fractions are truncated, so 250.9 becomes 250.
-            int nReadyTime = (int)Convert.ToSingle(txtTubeReadyTime.Text);
+            float fReadyTime;
+            if (!float.TryParse(txtTubeReadyTime.Text, out fReadyTime))
+            {
+                MessageBox.Show("The tube ready time is error, the value is 0 ~ 10000ms!");
+                return;
+            }
+            int nReadyTime = (int)fReadyTime;
             // The device accepts 0 to 10000 ms inclusive.
             if (nReadyTime < 0 || nReadyTime > 10000)
             {
