@@ -315,6 +315,10 @@ namespace iDetector
         private void OnSelectFileType(object sender, SelectionChangedEventArgs e)
         {
             ListItem listItem = (ListItem)xFileType.SelectedItem;
+            if (listItem == null)
+            {
+                return;
+            }
             FileType = listItem.Value;
 
             // Replaces only the file name part after the last backslash, keeping the folder; when
