@@ -40,7 +40,9 @@ namespace iDetector
         {
             // Both indexes must be in 1 to 200 and start must not exceed end; a single image such
             // as 5 to 5 is allowed.
-            if (this.StartIndex < 1 || this.StartIndex > 200 || this.EndIndex < 1 || this.EndIndex > 200 || this.StartIndex > this.EndIndex)
+            int start, end;
+            if (!int.TryParse(xStartIndex.Text, out start) || !int.TryParse(xEndIndex.Text, out end) ||
+                start < 1 || start > 200 || end < 1 || end > 200 || start > end)
             {
                 MessageBox.Show("Index out of range!");
                 return;
