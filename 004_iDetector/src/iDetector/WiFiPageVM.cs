@@ -1690,8 +1690,10 @@ namespace iDetector
                           CountryCodeChannelProxy.ChangeLoadPath(Instance.Prop_Attr_WorkDir + "\\" + WifiChannelLoader.WIFI_CHANNEL_IN_DETECTOR);//与变量Instance 绑定
                       }
                       catch (Exception ) { }
-                      // Unlike FilterWifiChanelList, this database path has no catch. A bad
-                      // channel string throws inside the dispatched action.
+                      // As in FilterWifiChanelList, a bad channel string is logged and leaves the
+                      // channel list empty.
+                      try
+                      {
                       string channelin = CountryCodeChannelProxy.GetChannel(CurCountryCodeLetter, (Enm_Wifi_Frequency)CurWifiFreq.Val, (Enm_Wifi_BandWidth)CurWifiBand.Val);
                       string[] numchan = channelin.Split(new char[] { ',' });
                       if (numchan.Length > 0 && numchan[0] != "")
@@ -1708,6 +1710,13 @@ namespace iDetector
                       }
                       else
                       {
+                          WifiChannelList.Clear();
+                          CurWifiChannel = SDKEnumCollector.GetItem(WifiChannelList, Instance.Prop_Attr_Wifi_AP_ChannelSel);
+                      }
+                      }
+                      catch (Exception ex)
+                      {
+                          Log.Instance().Write("Load DataBase Channel Error:{0}", ex.Message);
                           WifiChannelList.Clear();
                           CurWifiChannel = SDKEnumCollector.GetItem(WifiChannelList, Instance.Prop_Attr_Wifi_AP_ChannelSel);
                       }
