@@ -1367,7 +1367,7 @@ namespace iDetector
                 Frequency = Enm_Wifi_Frequency._5_8G,
                 BandWidth = Enm_Wifi_BandWidth._80M,
                 Channels = new int[] { 
-                    36,44,153,161
+                    153,161
                 }
             },
 
@@ -2711,7 +2711,7 @@ namespace iDetector
                 Frequency = Enm_Wifi_Frequency._5_8G,
                 BandWidth = Enm_Wifi_BandWidth._80M,
                 Channels = new int[] { 
-                    36,44,153,161
+                    36,44
                 }
             },
 
