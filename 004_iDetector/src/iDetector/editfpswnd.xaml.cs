@@ -90,6 +90,7 @@ namespace iDetector
                 xEnergySelector.Visibility = Visibility.Visible;
                 _comboTft.ItemsSource = SDKEnumCollector.LoadEnumImageType(DetInstance);
                 _comboTft.SelectedIndex = 0;
+                _comboTft.SelectionChanged += (s, e) => _comboPGA.SelectedItem = SDKEnumCollector.GetItem(_comboPGA.ItemsSource as ObservableCollection<EnumDisplayItem>, modeinfo.PGAList[EnergyIndex - 1]);
             }
             if (modeinfo.NoZoom)
             {
