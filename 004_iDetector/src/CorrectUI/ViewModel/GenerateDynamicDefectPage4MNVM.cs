@@ -238,7 +238,7 @@ namespace CorrectUI.ViewModel
             {
                 return;
             }
-            else if (GrayList[groupIndex].Frames * 2 == m_FramesReceived)
+            else if (GrayList[groupIndex].Frames * 2 <= m_FramesReceived)
             {
                 StopCheckFramesMonitor();
 
