@@ -588,29 +588,32 @@ namespace iDetector.CorrectExUI.ViewModel
         private void AsyncInvokeGainInit()
         {
             // Waits at most 10 × 500 ms = 5 s for the detector to go idle, then starts the init
-            // whether or not it did.
+            // on the UI thread whether or not it did.
             for (int i = 0; i < 10; ++i)
             {
                 if ((int)Enm_DetectorState.Enm_State_Idle == DetInstance.Detector.Prop_Attr_State)
                     break;
                 Thread.Sleep(500);
             }
-            Log.Instance().Write("Start GainInit");
-            InitForCreateTemplate(FacModeIsChecked ? (int)Enm_DetectorFunMap.enm_Fun_Map_InitFactoryGain : (int)Enm_DetectorFunMap.enm_Fun_Map_InitGain2, "GAIN");
-            if (InitedStatus)
+            DetInstance.Shell.ParentUI.Dispatcher.Invoke(new Action(() =>
             {
-                InitList();
-                InitFinished();
-                SetDoseInfo(GainDose.GetDoseInfo());
-                ExpectedGray = GetExpectedGrayValue(DetInstance.Detector);
-                ExpectedValue = ExpectedGray.ToString();
-            }
-            else
-            {
-                base.InitFinished();
-                OnClickCancelBtn();
-                ClearGuiInitFailed();
-            }
+                Log.Instance().Write("Start GainInit");
+                InitForCreateTemplate(FacModeIsChecked ? (int)Enm_DetectorFunMap.enm_Fun_Map_InitFactoryGain : (int)Enm_DetectorFunMap.enm_Fun_Map_InitGain2, "GAIN");
+                if (InitedStatus)
+                {
+                    InitList();
+                    InitFinished();
+                    SetDoseInfo(GainDose.GetDoseInfo());
+                    ExpectedGray = GetExpectedGrayValue(DetInstance.Detector);
+                    ExpectedValue = ExpectedGray.ToString();
+                }
+                else
+                {
+                    base.InitFinished();
+                    OnClickCancelBtn();
+                    ClearGuiInitFailed();
+                }
+            }));
         }
 
 
@@ -623,12 +626,12 @@ namespace iDetector.CorrectExUI.ViewModel
                     break;
                 case (int)Enm_SdkEvent_Level1.Enm_SdkEvLevel1_ConnectionBreak:
                     // A connection break with nParam1 1005 is ignored. Any other break restarts
-                    // gain init synchronously on this thread.
+                    // gain init, waiting for idle off the UI thread.
                     if (1005 != nParam1)
                     {
                         CloseMessageBox();
                         AsyncInvokeMethod dh = new AsyncInvokeMethod(AsyncInvokeGainInit);
-                        dh.Invoke();
+                        dh.BeginInvoke(null, null);
                     }
                     break;
                 case (int)Enm_SdkEvent_Level1.Enm_SdkEvLevel1_InvokeResponse:
