@@ -572,7 +572,7 @@ namespace iDetector.CorrectExUI.ViewModel
         private void AsyncInvokeGainInit()
         {
             // The wait for the idle-inited state is at most 10 × 500 ms, or 5 seconds. Init
-            // proceeds after that whether or not the state was reached.
+            // proceeds after that on the UI thread whether or not the state was reached.
             for (int i = 0; i < 10; ++i)
             {
                 if ((int)Enm_State.State_IdleInited == DetInstance.Detector.Prop_Attr_State)
@@ -584,27 +584,30 @@ namespace iDetector.CorrectExUI.ViewModel
                     System.Threading.Thread.Sleep(500);
                 }
             }
-            Log.Instance().Write("Start CalibrationInit");
-            InitForCreateTemplate((int)PROXY_TYPE.PROXY_MothproofCalibrationInit, "CALIBRATION");
-            if (InitedStatus)
+            DetInstance.Shell.ParentUI.Dispatcher.Invoke(new Action(() =>
             {
-                InitList();
+                Log.Instance().Write("Start CalibrationInit");
+                InitForCreateTemplate((int)PROXY_TYPE.PROXY_MothproofCalibrationInit, "CALIBRATION");
+                if (InitedStatus)
+                {
+                    InitList();
 
-                InitFinished();
+                    InitFinished();
 
-                //设置建议kv
-                SetSuggestedKv(GainDose.GetDoseInfo());
+                    //设置建议kv
+                    SetSuggestedKv(GainDose.GetDoseInfo());
 
-                ExpectedGray = GetExpectedGrayValue(DetInstance.Detector);
-                ExpectedValue = ExpectedGray.ToString();
-            }
-            else
-            {
-                base.InitFinished();
-                base.OnClickCancelBtn();
+                    ExpectedGray = GetExpectedGrayValue(DetInstance.Detector);
+                    ExpectedValue = ExpectedGray.ToString();
+                }
+                else
+                {
+                    base.InitFinished();
+                    base.OnClickCancelBtn();
 
-                ClearGuiInitFailed();
-            }
+                    ClearGuiInitFailed();
+                }
+            }));
         }
 
         /// <summary>
@@ -620,7 +623,7 @@ namespace iDetector.CorrectExUI.ViewModel
                 case (int)ENM_Event.Error_RuningError:
                     {
                         // Running error 1005 is ignored. Any other running error closes the prompt
-                        // and reruns gain init synchronously on the calling thread.
+                        // and reruns gain init, waiting for idle off the UI thread.
                         if (1005 == nParam1)
                         {
                             break;
@@ -629,7 +632,7 @@ namespace iDetector.CorrectExUI.ViewModel
                         {
                             CloseMessageBox();
                             OptimizeGenerateGainDefectPageVM.AsyncInvokeMethod method = new OptimizeGenerateGainDefectPageVM.AsyncInvokeMethod(AsyncInvokeGainInit);
-                            method.Invoke();
+                            method.BeginInvoke(null, null);
                         }
                     }
                     break;
