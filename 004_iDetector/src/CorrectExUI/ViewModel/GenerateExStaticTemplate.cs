@@ -218,9 +218,12 @@ namespace iDetector.CorrectExUI.ViewModel
                                 case 0x34:
                                     retVal = base.DetInstance.InvokeProxy.Invoke(0x3eb, new object[0]);
                                     break;
+
+                                default:
+                                    // Products not listed above take the plain single acquisition.
+                                    retVal = base.DetInstance.InvokeProxy.Invoke(0x3ea, new object[0]);
+                                    break;
                             }
-                            // Products not listed in the inner switch invoke nothing, so retVal
-                            // stays 0 and is treated as a started acquisition.
                             break;
                         }
                         case 1:
