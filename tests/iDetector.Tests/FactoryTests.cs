@@ -55,6 +55,22 @@ namespace iDetector.Tests
         }
 
         [Fact]
+        public void SaveToBin_SkipsAnIpWithFewerThanFourParts()
+        {
+            FacBinParser parser = new FacBinParser(0);
+            parser.SetAttr(SdkInterface.Attr_FROM_SrcIP_W, Str("192.168.1"));
+            parser.SetAttr(3086, Int(7));
+
+            string path = Path.GetTempFileName();
+            parser.SaveToBin(path);
+            byte[] bin = File.ReadAllBytes(path);
+            File.Delete(path);
+
+            Assert.Equal(new byte[4], new ArraySegment<byte>(bin, 95, 4));
+            Assert.Equal(7, bin[40]);
+        }
+
+        [Fact]
         public void CtrlBoxParams_MarshalTo128BytesWithTheDetectorPortAt34()
         {
             IDCCtrlBoxParams rom = new IDCCtrlBoxParams();
