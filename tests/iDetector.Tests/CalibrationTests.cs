@@ -107,6 +107,19 @@ namespace iDetector.Tests
         }
 
         [Fact]
+        public void SmallCalibrationPackageLoads()
+        {
+            // one small file: a package under 3 KB
+            string icfg = Path.Combine(NewDir(), "CalibConfig.icfg");
+            CalibConfigFile package = new CalibConfigFile();
+            Assert.True(package.AddSection(".\\iDetectorConfig.ini", Encoding.ASCII.GetBytes("[System]\nCalibOptimizeMode_Enable=1\n")));
+            Assert.True(package.Save(icfg));
+            CalibConfigFile loaded = new CalibConfigFile();
+            Assert.True(loaded.Load(icfg));
+            Assert.Equal(3, loaded.GetDataSections().Count);
+        }
+
+        [Fact]
         public void DigitalGainTableWrittenAndReadBack()
         {
             string dir = NewDir();
