@@ -1111,6 +1111,18 @@ namespace IMG
         public void OnRotation(double angle)
         {
             this.DoRotate(angle);
+            if (this.bDispDefect)
+            {
+                // 8-bit frames are shown directly as Gray8 without the LUT, as ShowGray8Image does.
+                byte[] bytes = new byte[OriGray16ImgBuffer.Length];
+                for (int i = 0; i < bytes.Length; i++)
+                {
+                    bytes[i] = (byte)OriGray16ImgBuffer[i];
+                }
+                this.transform.Angle = m_curAngle;
+                this.NewImage = new System.Windows.Media.Imaging.TransformedBitmap(BitmapSource.Create(ImgViewWidth, ImgViewHeight, 96, 96, System.Windows.Media.PixelFormats.Gray8, BitmapPalettes.BlackAndWhite, bytes, ImgViewWidth), transform);
+                return;
+            }
             this.Paint();
         }
 
