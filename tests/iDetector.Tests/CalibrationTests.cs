@@ -218,7 +218,7 @@ namespace iDetector.Tests
             Directory.Delete(workDir, true);
         }
 
-        // ---------- the SDK stand-in's calibration commands (issue 21, item 10) ----------
+        // ---------- the SDK stand-in's calibration commands ----------
 
         // Sends a calibration command (numbers as the wizard's handlers wait for them) and waits
         // for the event that ends it.
