@@ -120,7 +120,7 @@ namespace iDetector
         {
             if (ROIViewPath == null) return;
 
-            ROIViewPath.StrokeThickness = (double)pyhViewWidth / (double)imageWidth;
+            ROIViewPath.StrokeThickness = pyhViewWidth / (double)imageWidth;
 
             if (imageScale < 0.5)
             {
@@ -423,7 +423,7 @@ namespace iDetector
             if (ROIViewPath == null) return;
 
             // Overwritten on the next line, so thickness is always 0.5.
-            ROIViewPath.StrokeThickness = (double)pyhViewWidth / (double)imageWidth;
+            ROIViewPath.StrokeThickness = pyhViewWidth / (double)imageWidth;
 
             ROIViewPath.StrokeThickness = 0.5;
         }

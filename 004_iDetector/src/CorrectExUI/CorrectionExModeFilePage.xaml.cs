@@ -707,7 +707,7 @@ namespace iDetector.CorrectExUI
                                     if (1 == _loadFileStatus)
                                     {
                                         _loadFileStatus = 0;
-                                        Enm_FileTypes fileType = (Enm_FileTypes)_downloadList[1].fileType;
+                                        Enm_FileTypes fileType = _downloadList[1].fileType;
                                         string fullPath = _downloadList[1].fullPath;
 
 
@@ -1183,7 +1183,7 @@ namespace iDetector.CorrectExUI
 
             EnableView(false);
             // The file type comes from the row's display label; the index is parsed from its text.
-            SdkInvokeProxy.Invoke((int)EM_DETECTOR_FUNC.DETECTOR_FUNC_ACTIVITE_CORRECTION_FILE, (int)type, Convert.ToInt32(correctList.Index));
+            SdkInvokeProxy.Invoke((int)EM_DETECTOR_FUNC.DETECTOR_FUNC_ACTIVITE_CORRECTION_FILE, type, Convert.ToInt32(correctList.Index));
         }
 
         /// <summary>

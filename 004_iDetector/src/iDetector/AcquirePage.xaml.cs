@@ -998,7 +998,7 @@ namespace iDetector
                 
                 // Factory managers see the HW correction radios when the calib layout allows it,
                 // overriding the config above.
-                if ((int)(Enm_Grade.EG_FACTORY_MANAGER) == (int)(Instance.Prop_Attr_Authority & (int)Enm_Grade.EG_FACTORY_MANAGER)
+                if ((int)(Enm_Grade.EG_FACTORY_MANAGER) == (Instance.Prop_Attr_Authority & (int)Enm_Grade.EG_FACTORY_MANAGER)
                     && VisibilityManager.Instance.IsCalibPageButtonVisible(Instance, "EnableHWDefectCorrectInFactoryMode"))
                 {
                     HWPreOffsetRB.Visibility = Visibility.Visible;
@@ -3553,12 +3553,12 @@ namespace iDetector
         /// </summary>
         private void MammoButtonControl()
         {
-            int mode        = (int)Instance.Prop_Attr_UROM_ExpMode;
-            int triggerMode = (int)Instance.Prop_Attr_UROM_TriggerMode;
-            int grade       = (int)Instance.Prop_Attr_Authority;
+            int mode        = Instance.Prop_Attr_UROM_ExpMode;
+            int triggerMode = Instance.Prop_Attr_UROM_TriggerMode;
+            int grade       = Instance.Prop_Attr_Authority;
             // The engineer bit adds sequence, stop and OQC controls on top of the exposure-mode
             // layout.
-            if (((int)Enm_Grade.EG_ENGINEER & (int)grade) != 0)
+            if (((int)Enm_Grade.EG_ENGINEER & grade) != 0)
             {
                 if (Enm_ExpMode.Enm_ExpMode_Manual == (Enm_ExpMode)(mode))
                 {

@@ -18,95 +18,95 @@ namespace iDetector
         /// </summary>
         public static Dictionary<Enm_ProdType, Dictionary<Enm_Binning, List<Enm_Zoom>>> biningzoomTable = new Dictionary<Enm_ProdType, Dictionary<Enm_Binning, List<Enm_Zoom>>>()
         {
-            {(Enm_ProdType)(int)Enm_ProdType.PT_1513AGx_Plus, new Dictionary<Enm_Binning, List<Enm_Zoom>>{
-                {(Enm_Binning)(int)Enm_Binning.BINNING_1, new List<Enm_Zoom>{(Enm_Zoom)(int)Enm_Zoom.ZOOM_0}},
-                {(Enm_Binning)(int)Enm_Binning.BINNING_2, new List<Enm_Zoom>{(Enm_Zoom)(int)Enm_Zoom.ZOOM_0}},
+            {Enm_ProdType.PT_1513AGx_Plus, new Dictionary<Enm_Binning, List<Enm_Zoom>>{
+                {Enm_Binning.BINNING_1, new List<Enm_Zoom>{Enm_Zoom.ZOOM_0}},
+                {Enm_Binning.BINNING_2, new List<Enm_Zoom>{Enm_Zoom.ZOOM_0}},
                  }
             },
-            {(Enm_ProdType)(int)Enm_ProdType.PT_1512AGx_Plus, new Dictionary<Enm_Binning, List<Enm_Zoom>>{
-                {(Enm_Binning)(int)Enm_Binning.BINNING_1, new List<Enm_Zoom>{(Enm_Zoom)(int)Enm_Zoom.ZOOM_0, (Enm_Zoom)(int)Enm_Zoom.ZOOM_9}},
-                {(Enm_Binning)(int)Enm_Binning.BINNING_2, new List<Enm_Zoom>{(Enm_Zoom)(int)Enm_Zoom.ZOOM_0, (Enm_Zoom)(int)Enm_Zoom.ZOOM_11}},
-                {(Enm_Binning)(int)Enm_Binning.BINNING_4, new List<Enm_Zoom>{(Enm_Zoom)(int)Enm_Zoom.ZOOM_0}},
+            {Enm_ProdType.PT_1512AGx_Plus, new Dictionary<Enm_Binning, List<Enm_Zoom>>{
+                {Enm_Binning.BINNING_1, new List<Enm_Zoom>{Enm_Zoom.ZOOM_0, Enm_Zoom.ZOOM_9}},
+                {Enm_Binning.BINNING_2, new List<Enm_Zoom>{Enm_Zoom.ZOOM_0, Enm_Zoom.ZOOM_11}},
+                {Enm_Binning.BINNING_4, new List<Enm_Zoom>{Enm_Zoom.ZOOM_0}},
                 } 
             },
             {(Enm_ProdType)210, new Dictionary<Enm_Binning, List<Enm_Zoom>>{
-                {(Enm_Binning)(int)Enm_Binning.BINNING_1, new List<Enm_Zoom>{(Enm_Zoom)(int)Enm_Zoom.ZOOM_0, (Enm_Zoom)(int)Enm_Zoom.ZOOM_9}},
-                {(Enm_Binning)(int)Enm_Binning.BINNING_2, new List<Enm_Zoom>{(Enm_Zoom)(int)Enm_Zoom.ZOOM_0, (Enm_Zoom)(int)Enm_Zoom.ZOOM_11}},
-                {(Enm_Binning)(int)Enm_Binning.BINNING_4, new List<Enm_Zoom>{(Enm_Zoom)(int)Enm_Zoom.ZOOM_0}},
-                {(Enm_Binning)(int)Enm_Binning.BINNING_8, new List<Enm_Zoom>{(Enm_Zoom)(int)Enm_Zoom.ZOOM_0}},
+                {Enm_Binning.BINNING_1, new List<Enm_Zoom>{Enm_Zoom.ZOOM_0, Enm_Zoom.ZOOM_9}},
+                {Enm_Binning.BINNING_2, new List<Enm_Zoom>{Enm_Zoom.ZOOM_0, Enm_Zoom.ZOOM_11}},
+                {Enm_Binning.BINNING_4, new List<Enm_Zoom>{Enm_Zoom.ZOOM_0}},
+                {Enm_Binning.BINNING_8, new List<Enm_Zoom>{Enm_Zoom.ZOOM_0}},
                 } 
             },
-            {(Enm_ProdType)(int)Enm_ProdType.PT_1613AGx_Plus, new Dictionary<Enm_Binning, List<Enm_Zoom>>{
-                {(Enm_Binning)(int)Enm_Binning.BINNING_1, new List<Enm_Zoom>{(Enm_Zoom)(int)Enm_Zoom.ZOOM_0, 
-                    (Enm_Zoom)(int)Enm_Zoom.ZOOM_9, (Enm_Zoom)(int)Enm_Zoom.ZOOM_12, (Enm_Zoom)(int)Enm_Zoom.ZOOM_13, (Enm_Zoom)(int)Enm_Zoom.ZOOM_14, (Enm_Zoom)(int)Enm_Zoom.ZOOM_15, (Enm_Zoom)(int)Enm_Zoom.ZOOM_16}},
-                {(Enm_Binning)(int)Enm_Binning.BINNING_2, new List<Enm_Zoom>{(Enm_Zoom)(int)Enm_Zoom.ZOOM_0, (Enm_Zoom)(int)Enm_Zoom.ZOOM_11 }},
-                {(Enm_Binning)(int)Enm_Binning.BINNING_4, new List<Enm_Zoom>{(Enm_Zoom)(int)Enm_Zoom.ZOOM_0}},
+            {Enm_ProdType.PT_1613AGx_Plus, new Dictionary<Enm_Binning, List<Enm_Zoom>>{
+                {Enm_Binning.BINNING_1, new List<Enm_Zoom>{Enm_Zoom.ZOOM_0, 
+                    Enm_Zoom.ZOOM_9, Enm_Zoom.ZOOM_12, Enm_Zoom.ZOOM_13, Enm_Zoom.ZOOM_14, Enm_Zoom.ZOOM_15, Enm_Zoom.ZOOM_16}},
+                {Enm_Binning.BINNING_2, new List<Enm_Zoom>{Enm_Zoom.ZOOM_0, Enm_Zoom.ZOOM_11 }},
+                {Enm_Binning.BINNING_4, new List<Enm_Zoom>{Enm_Zoom.ZOOM_0}},
                 } 
             },
-            {(Enm_ProdType)(int)Enm_ProdType.PT_3543DX_Real, new Dictionary<Enm_Binning, List<Enm_Zoom>>{
-                {(Enm_Binning)(int)Enm_Binning.BINNING_1, null},
-                {(Enm_Binning)(int)Enm_Binning.BINNING_2, null},
-                {(Enm_Binning)(int)Enm_Binning.BINNING_4, null},
-                {(Enm_Binning)(int)Enm_Binning.BINNING_8, null},
+            {Enm_ProdType.PT_3543DX_Real, new Dictionary<Enm_Binning, List<Enm_Zoom>>{
+                {Enm_Binning.BINNING_1, null},
+                {Enm_Binning.BINNING_2, null},
+                {Enm_Binning.BINNING_4, null},
+                {Enm_Binning.BINNING_8, null},
                 } 
             },
-            {(Enm_ProdType)(int)Enm_ProdType.PT_1616DX_Real, new Dictionary<Enm_Binning, List<Enm_Zoom>>{
-                {(Enm_Binning)(int)Enm_Binning.BINNING_1, new List<Enm_Zoom>{(Enm_Zoom)(int)Enm_Zoom.ZOOM_0 } },
-                {(Enm_Binning)(int)Enm_Binning.BINNING_2, new List<Enm_Zoom>{(Enm_Zoom)(int)Enm_Zoom.ZOOM_0}},
-                {(Enm_Binning)(int)Enm_Binning.BINNING_8, new List<Enm_Zoom>{(Enm_Zoom)(int)Enm_Zoom.ZOOM_0}},
+            {Enm_ProdType.PT_1616DX_Real, new Dictionary<Enm_Binning, List<Enm_Zoom>>{
+                {Enm_Binning.BINNING_1, new List<Enm_Zoom>{Enm_Zoom.ZOOM_0 } },
+                {Enm_Binning.BINNING_2, new List<Enm_Zoom>{Enm_Zoom.ZOOM_0}},
+                {Enm_Binning.BINNING_8, new List<Enm_Zoom>{Enm_Zoom.ZOOM_0}},
                 } 
             },
-            {(Enm_ProdType)(int)Enm_ProdType.PT_3543AGx, new Dictionary<Enm_Binning, List<Enm_Zoom>>{
-                {(Enm_Binning)(int)Enm_Binning.BINNING_1, null},
-                {(Enm_Binning)(int)Enm_Binning.BINNING_2, null},
+            {Enm_ProdType.PT_3543AGx, new Dictionary<Enm_Binning, List<Enm_Zoom>>{
+                {Enm_Binning.BINNING_1, null},
+                {Enm_Binning.BINNING_2, null},
                 } 
             },
-            {(Enm_ProdType)(int)Enm_ProdType.PT_4336DX, new Dictionary<Enm_Binning, List<Enm_Zoom>>{
-                {(Enm_Binning)(int)Enm_Binning.BINNING_1, null},
-                {(Enm_Binning)(int)Enm_Binning.BINNING_2, null},
-                {(Enm_Binning)(int)Enm_Binning.BINNING_EVEN, null},
+            {Enm_ProdType.PT_4336DX, new Dictionary<Enm_Binning, List<Enm_Zoom>>{
+                {Enm_Binning.BINNING_1, null},
+                {Enm_Binning.BINNING_2, null},
+                {Enm_Binning.BINNING_EVEN, null},
                 } 
             },
-            {(Enm_ProdType)(int)Enm_ProdType.PT_2329J_Plus, new Dictionary<Enm_Binning, List<Enm_Zoom>>{
-                {(Enm_Binning)(int)Enm_Binning.BINNING_1, null},
-                {(Enm_Binning)(int)Enm_Binning.BINNING_2, null},
-                {(Enm_Binning)(int)Enm_Binning.BINNING_4, null},
-                {(Enm_Binning)(int)Enm_Binning.BINNING_8, null},
+            {Enm_ProdType.PT_2329J_Plus, new Dictionary<Enm_Binning, List<Enm_Zoom>>{
+                {Enm_Binning.BINNING_1, null},
+                {Enm_Binning.BINNING_2, null},
+                {Enm_Binning.BINNING_4, null},
+                {Enm_Binning.BINNING_8, null},
                  } 
             },
-            {(Enm_ProdType)(int)Enm_ProdType.PT_23130, new Dictionary<Enm_Binning, List<Enm_Zoom>>{
-                {(Enm_Binning)(int)Enm_Binning.BINNING_1, null},
-                {(Enm_Binning)(int)Enm_Binning.BINNING_2, null},
-                {(Enm_Binning)(int)Enm_Binning.BINNING_4, null},
-                {(Enm_Binning)(int)Enm_Binning.BINNING_8, null},
-                {(Enm_Binning)(int)Enm_Binning.BINNING_SF_ASYM, null},
+            {Enm_ProdType.PT_23130, new Dictionary<Enm_Binning, List<Enm_Zoom>>{
+                {Enm_Binning.BINNING_1, null},
+                {Enm_Binning.BINNING_2, null},
+                {Enm_Binning.BINNING_4, null},
+                {Enm_Binning.BINNING_8, null},
+                {Enm_Binning.BINNING_SF_ASYM, null},
                  } 
             },
-            { (Enm_ProdType)(int)Enm_ProdType.PT_1923AGx_Plus, new Dictionary<Enm_Binning, List<Enm_Zoom>>{
-                {  (Enm_Binning)(int)Enm_Binning.BINNING_1, new List<Enm_Zoom>{ (Enm_Zoom)(int)Enm_Zoom.ZOOM_0, (Enm_Zoom)(int)Enm_Zoom.ZOOM_8, (Enm_Zoom)(int)Enm_Zoom.ZOOM_9}},
-                {  (Enm_Binning)(int)Enm_Binning.BINNING_2, new List<Enm_Zoom>{ (Enm_Zoom)(int)Enm_Zoom.ZOOM_0, (Enm_Zoom)(int)Enm_Zoom.ZOOM_11}},
-                {  (Enm_Binning)(int)Enm_Binning.BINNING_4, new List<Enm_Zoom>{ (Enm_Zoom)(int)Enm_Zoom.ZOOM_0}},
-                { (Enm_Binning)(int)Enm_Binning.BINNING_8, new List<Enm_Zoom>{     (Enm_Zoom)(int)Enm_Zoom.ZOOM_0}},
-                { (Enm_Binning)(int)Enm_Binning.BINNING_SF_ASYM, new List<Enm_Zoom>{     (Enm_Zoom)(int)Enm_Zoom.ZOOM_0}},
+            { Enm_ProdType.PT_1923AGx_Plus, new Dictionary<Enm_Binning, List<Enm_Zoom>>{
+                {  Enm_Binning.BINNING_1, new List<Enm_Zoom>{ Enm_Zoom.ZOOM_0, Enm_Zoom.ZOOM_8, Enm_Zoom.ZOOM_9}},
+                {  Enm_Binning.BINNING_2, new List<Enm_Zoom>{ Enm_Zoom.ZOOM_0, Enm_Zoom.ZOOM_11}},
+                {  Enm_Binning.BINNING_4, new List<Enm_Zoom>{ Enm_Zoom.ZOOM_0}},
+                { Enm_Binning.BINNING_8, new List<Enm_Zoom>{     Enm_Zoom.ZOOM_0}},
+                { Enm_Binning.BINNING_SF_ASYM, new List<Enm_Zoom>{     Enm_Zoom.ZOOM_0}},
                 }
             },
-            {(Enm_ProdType)(int)Enm_ProdType.PT_1923CT_40_Plus, new Dictionary<Enm_Binning, List<Enm_Zoom>>{
-                {(Enm_Binning)(int)Enm_Binning.BINNING_1, new List<Enm_Zoom>{(Enm_Zoom)(int)Enm_Zoom.ZOOM_0, (Enm_Zoom)(int)Enm_Zoom.ZOOM_8}},
-                {(Enm_Binning)(int)Enm_Binning.BINNING_2, new List<Enm_Zoom>{(Enm_Zoom)(int)Enm_Zoom.ZOOM_0, (Enm_Zoom)(int)Enm_Zoom.ZOOM_11}},
-                {(Enm_Binning)(int)Enm_Binning.BINNING_4, new List<Enm_Zoom>{ (Enm_Zoom)(int)Enm_Zoom.ZOOM_0, (Enm_Zoom)(int)Enm_Zoom.ZOOM_11}},
-                {(Enm_Binning)(int)Enm_Binning.BINNING_8, new List<Enm_Zoom>{     (Enm_Zoom)(int)Enm_Zoom.ZOOM_0}},
-                {(Enm_Binning)(int)Enm_Binning.BINNING_16, new List<Enm_Zoom>{     (Enm_Zoom)(int)Enm_Zoom.ZOOM_0}},
+            {Enm_ProdType.PT_1923CT_40_Plus, new Dictionary<Enm_Binning, List<Enm_Zoom>>{
+                {Enm_Binning.BINNING_1, new List<Enm_Zoom>{Enm_Zoom.ZOOM_0, Enm_Zoom.ZOOM_8}},
+                {Enm_Binning.BINNING_2, new List<Enm_Zoom>{Enm_Zoom.ZOOM_0, Enm_Zoom.ZOOM_11}},
+                {Enm_Binning.BINNING_4, new List<Enm_Zoom>{ Enm_Zoom.ZOOM_0, Enm_Zoom.ZOOM_11}},
+                {Enm_Binning.BINNING_8, new List<Enm_Zoom>{     Enm_Zoom.ZOOM_0}},
+                {Enm_Binning.BINNING_16, new List<Enm_Zoom>{     Enm_Zoom.ZOOM_0}},
                 }
             },
-            {(Enm_ProdType)(int)Enm_ProdType.PT_2520VZ_MED_Plus, new Dictionary<Enm_Binning, List<Enm_Zoom>>{
-                {(Enm_Binning)(int)Enm_Binning.BINNING_1, null},
-                {(Enm_Binning)(int)Enm_Binning.BINNING_2, null},
+            {Enm_ProdType.PT_2520VZ_MED_Plus, new Dictionary<Enm_Binning, List<Enm_Zoom>>{
+                {Enm_Binning.BINNING_1, null},
+                {Enm_Binning.BINNING_2, null},
                 }
             },
-                {(Enm_ProdType)(int)Enm_ProdType.X255I, new Dictionary<Enm_Binning, List<Enm_Zoom>>{
-                {(Enm_Binning)(int)Enm_Binning.BINNING_1, null},
-                {(Enm_Binning)(int)Enm_Binning.BINNING_2, null},
-                {(Enm_Binning)(int)Enm_Binning.BINNING_4, null},
+                {Enm_ProdType.X255I, new Dictionary<Enm_Binning, List<Enm_Zoom>>{
+                {Enm_Binning.BINNING_1, null},
+                {Enm_Binning.BINNING_2, null},
+                {Enm_Binning.BINNING_4, null},
                 }
             },
 

@@ -530,8 +530,8 @@ namespace iDetector
                 }
                 else if (var.vt == TELMENIA_VAR_TYPE.eFloatType)
                 {
-                    float fMin = (float)info.fMinValue;
-                    float fMax = (float)info.fMaxValue;
+                    float fMin = info.fMinValue;
+                    float fMax = info.fMaxValue;
                     // The range is inclusive at both ends. A value equal to the minimum or the
                     // maximum passes.
                     if (var.val.fVal > fMax || var.val.fVal < fMin)

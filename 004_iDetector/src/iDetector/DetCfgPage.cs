@@ -134,7 +134,7 @@ namespace iDetector
                 {
                     lock (LoadPanelLocker)
                     {
-                        AttrVisibilityManager.EnumAttrViewManager.InitEnumAttrViewManager((int)Instance.Prop_Cfg_ProductNo, Instance.Prop_Attr_WorkDir);
+                        AttrVisibilityManager.EnumAttrViewManager.InitEnumAttrViewManager(Instance.Prop_Cfg_ProductNo, Instance.Prop_Attr_WorkDir);
                     }
                 })).Start();
         }
@@ -429,7 +429,7 @@ namespace iDetector
                     // Models not listed above take their tab visibility from the product
                     // configuration file. When there is no entry, the images and Wi-Fi tabs are
                     // hidden.
-                    if (AttrVisibilityManager.VisibilityManager.Instance.IsProductCfgExisted((int)Instance.Prop_Attr_UROM_ProductNo))
+                    if (AttrVisibilityManager.VisibilityManager.Instance.IsProductCfgExisted(Instance.Prop_Attr_UROM_ProductNo))
                     {
                         _imagesTab.Visibility = AttrVisibilityManager.VisibilityManager.Instance.IsDetPageButtonVisible(Instance, _imagesTab.Name) ? Visibility.Visible : Visibility.Collapsed;
                         _wifiTab.Visibility = AttrVisibilityManager.VisibilityManager.Instance.IsDetPageButtonVisible(Instance, _wifiTab.Name) ? Visibility.Visible : Visibility.Collapsed;
@@ -576,7 +576,7 @@ namespace iDetector
                     _sensorPanel.Children.Add(itemBattery2);
                     break;
                 default:
-                    if (AttrVisibilityManager.VisibilityManager.Instance.IsProductCfgExisted((int)Instance.Prop_Attr_UROM_ProductNo) && AttrVisibilityManager.VisibilityManager.Instance.IsDetPageButtonVisible(Instance,"EnableHallSensor"))
+                    if (AttrVisibilityManager.VisibilityManager.Instance.IsProductCfgExisted(Instance.Prop_Attr_UROM_ProductNo) && AttrVisibilityManager.VisibilityManager.Instance.IsDetPageButtonVisible(Instance,"EnableHallSensor"))
                     {
                         AddHallSensor();
                     }
@@ -1042,7 +1042,7 @@ namespace iDetector
         /// </summary>
         private int GetResetTimeoutSeconds()
         {
-            int nTimeoutSecs = (int)(Instance.Prop_Cfg_ResetTimeout); 
+            int nTimeoutSecs = Instance.Prop_Cfg_ResetTimeout; 
             double dbNeedSecsOfResetApplicationMode = 0d;
             List<ApplicationMode> modes = ApplicationMode.ParseIni(Instance.Prop_Attr_WorkDir);
             foreach (var item in modes)

@@ -498,7 +498,7 @@ namespace iDetector
                             // The window length comes from the configured time divided by 1000 and
                             // truncated, so 5500 gives 5. It is replaced by the event's delay when
                             // PrepCapMode is 1 or the current task is 1002.
-                            nDelayTime = (int)(Instance.Prop_Attr_UROM_ExpWindowTime / 1000);
+                            nDelayTime = Instance.Prop_Attr_UROM_ExpWindowTime / 1000;
                             if (1 == Instance.Prop_Attr_UROM_PrepCapMode ||
                                 1002 == Instance.Prop_Attr_CurrentTask)
                             {

@@ -142,7 +142,7 @@ namespace iDetector
                 int freq = Instance.Prop_Attr_UROM_SequenceIntervalTime == 0 ? 0 : 1000 / Instance.Prop_Attr_UROM_SequenceIntervalTime;
                 _txtFreq.Text = freq.ToString();
                 _comboBinning.SelectedItem = SDKEnumCollector.GetItem(_comboBinning.ItemsSource as ObservableCollection<EnumDisplayItem>, Instance.Prop_Attr_UROM_BinningMode);
-                _txtZoom.Text = ((Enm_Zoom)((int)Instance.Prop_Attr_UROM_ZoomMode)).ToString();
+                _txtZoom.Text = ((Enm_Zoom)Instance.Prop_Attr_UROM_ZoomMode).ToString();
                 _txtROI.Text = "";
                 // New modes start with 4 pre-offset discards, 2 pre-offset acquisitions, hardware
                 // offset at index 1 and no frames discarded.

@@ -150,15 +150,15 @@ namespace iDetector
                 return;
             }
             // The header has eight product slots; the detector must match at least one of them.
-            int product0 = (int)_frmFile.Header.arrProducts[0];
-            int product1 = (int)_frmFile.Header.arrProducts[1];
-            int product2 = (int)_frmFile.Header.arrProducts[2];
-            int product3 = (int)_frmFile.Header.arrProducts[3];
-            int product4 = (int)_frmFile.Header.arrProducts[4];
+            int product0 = _frmFile.Header.arrProducts[0];
+            int product1 = _frmFile.Header.arrProducts[1];
+            int product2 = _frmFile.Header.arrProducts[2];
+            int product3 = _frmFile.Header.arrProducts[3];
+            int product4 = _frmFile.Header.arrProducts[4];
 
-            int product5 = (int)_frmFile.Header.arrProducts[5];
-            int product6 = (int)_frmFile.Header.arrProducts[6];
-            int product7 = (int)_frmFile.Header.arrProducts[7];
+            int product5 = _frmFile.Header.arrProducts[5];
+            int product6 = _frmFile.Header.arrProducts[6];
+            int product7 = _frmFile.Header.arrProducts[7];
 
             int nProductNo = _det.Prop_Attr_UROM_ProductNo;
             if ((nProductNo != product0) && (nProductNo != product1) && (nProductNo != product2) && (nProductNo != product3) && (nProductNo != product4) && (nProductNo != product5) && (nProductNo != product6) && (nProductNo != product7))
@@ -453,7 +453,7 @@ namespace iDetector
         /// </summary>
         public void UpdateCallback()
         {
-            int nState = (int)(100);
+            int nState = 100;
             updateProgressBar.Value = nState;
             txtProgressBar.Content = nState.ToString() + "%";
             // nUpdateCur is zero-based and nUpdateCount is a count, so this is true right after

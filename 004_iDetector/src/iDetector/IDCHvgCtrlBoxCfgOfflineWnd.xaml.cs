@@ -621,7 +621,7 @@ namespace iDetector {
             Log.Instance().Write("Process EvtID:{0}, P1:{1}, P2:{2}", nEventID, nParam1, nParam2);
 
             if ((int)RAYEVT_DEVICE_TASK_RESULT.RAYEVT_CTRLB_TASK == nEventID) {
-                int result = (int)nParam1;
+                int result = nParam1;
                 switch (result) {
                     case (int)RAYEVT_TASK_RESULT_VALUE.TASK_RESULT_IDLE:
                         break;

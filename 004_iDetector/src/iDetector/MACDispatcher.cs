@@ -288,7 +288,7 @@ namespace iDetector
 
             //写表
             TBOperatorRecord tb = new TBOperatorRecord();
-            tb.FkNUserID = (byte)curLogonUserInfo.PKNUserID;
+            tb.FkNUserID = curLogonUserInfo.PKNUserID;
             tb.FkNmaCID = MAC;
             tb.DTopTime = System.DateTime.Now;
             tb.NoPType = (sbyte)3;
@@ -314,7 +314,7 @@ namespace iDetector
         public int SetWritedMAC2Table(long MAC)
         {
             TBOperatorRecord tb = new TBOperatorRecord();
-            tb.FkNUserID = (byte)curLogonUserInfo.PKNUserID;
+            tb.FkNUserID = curLogonUserInfo.PKNUserID;
             tb.FkNmaCID = MAC;
             tb.NoPType = (sbyte)4;
             tb.DTopTime = System.DateTime.Now;
@@ -779,7 +779,7 @@ namespace iDetector
             }
             //向数据库写工作记录
             TBOperatorRecord tbRecord = new TBOperatorRecord();
-            tbRecord.FkNUserID = (byte)curLogonUserInfo.PKNUserID;
+            tbRecord.FkNUserID = curLogonUserInfo.PKNUserID;
             tbRecord.FkNmaCID = tbAvailable.PKNmaCID;
             tbRecord.NoPType = (sbyte)OperationType.OP_USEMAC;
             tbRecord.DTopTime = System.DateTime.Now;
@@ -817,7 +817,7 @@ namespace iDetector
             {
                 foreach (var serverID in serverIDs)
                 {
-                    var items = from x in availableMACList where x.FkSServerID == (int)serverID select x.PKNmaCID;
+                    var items = from x in availableMACList where x.FkSServerID == serverID select x.PKNmaCID;
                     List<long> freqs = items.ToList();
                     freqs.Sort();
                     var item = (from tb in DBMacDispatch.TBServerInfo where tb.PKSServerID == serverID select tb).First();

@@ -192,7 +192,7 @@ namespace iDetector.CorrectExUI.ViewModel
         protected override int SelectImage(int frameIndex)
         {
             iDetector.Log.Instance().Write("Condition ready for grid generate.");
-            return (int)0x01;
+            return 0x01;
         }
 
         protected override void SetDoseInfo(int frameIndex)

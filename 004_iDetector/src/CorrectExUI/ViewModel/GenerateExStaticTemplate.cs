@@ -43,7 +43,7 @@ namespace iDetector.CorrectExUI.ViewModel
             }
             else
             {
-                switch (((int) base.DetInstance.Detector.Prop_Attr_UROM_TriggerMode))
+                switch (base.DetInstance.Detector.Prop_Attr_UROM_TriggerMode)
                 {
                     case 0:
                     case 3:
@@ -127,7 +127,7 @@ namespace iDetector.CorrectExUI.ViewModel
             {
                 return (detector.Prop_Attr_UROM_ExpMode < 0x80);
             }
-            switch (((int) detector.Prop_Attr_UROM_ProductNo))
+            switch (detector.Prop_Attr_UROM_ProductNo)
             {
                 case 0x6f:
                 case 0x92:
@@ -174,12 +174,12 @@ namespace iDetector.CorrectExUI.ViewModel
                 }
                 else
                 {
-                    switch (((int) base.DetInstance.Detector.Prop_Attr_UROM_TriggerMode))
+                    switch (base.DetInstance.Detector.Prop_Attr_UROM_TriggerMode)
                     {
                         case 0:
                         case 3:
                         {
-                            switch (((int) base.DetInstance.Detector.Prop_Attr_UROM_ProductNo))
+                            switch (base.DetInstance.Detector.Prop_Attr_UROM_ProductNo)
                             {
                                 case 0x2d:
                                     retVal = base.DetInstance.InvokeProxy.Invoke(0xbcf, new object[0]);
@@ -228,7 +228,7 @@ namespace iDetector.CorrectExUI.ViewModel
                         }
                         case 1:
                         {
-                            switch (((int) base.DetInstance.Detector.Prop_Attr_UROM_ProductNo))
+                            switch (base.DetInstance.Detector.Prop_Attr_UROM_ProductNo)
                             {
                                 case 0x29:
                                 case 0x33:
@@ -278,7 +278,7 @@ namespace iDetector.CorrectExUI.ViewModel
                         }
                         case 2:
                         {
-                            switch (((int) base.DetInstance.Detector.Prop_Attr_UROM_ProductNo))
+                            switch (base.DetInstance.Detector.Prop_Attr_UROM_ProductNo)
                             {
                                 case 0x98:
                                     retVal = base.DetInstance.InvokeProxy.Invoke(0x3ea, new object[0]);
@@ -386,7 +386,7 @@ namespace iDetector.CorrectExUI.ViewModel
             {
                 return (((double) base.DetInstance.Detector.Prop_Cfg_ClearAcqParam_DelayTime) / 1000.0);
             }
-            switch (((int) base.DetInstance.Detector.Prop_Attr_UROM_TriggerMode))
+            switch (base.DetInstance.Detector.Prop_Attr_UROM_TriggerMode)
             {
                 case 0:
                 case 3:
@@ -495,7 +495,7 @@ namespace iDetector.CorrectExUI.ViewModel
                         base.StartExposeWindowTimerNoCancel(prop_Cfg_ClearAcqParam_DelayTime);
                     }
                     int num2 = 0;
-                    switch (((int) base.DetInstance.Detector.Prop_Attr_UROM_TriggerMode))
+                    switch (base.DetInstance.Detector.Prop_Attr_UROM_TriggerMode)
                     {
                         case 0:
                         case 3:
@@ -529,7 +529,7 @@ namespace iDetector.CorrectExUI.ViewModel
                                 // 2900 ms window.
                                 num2 = nCallbackDelayTime + 0x384;
                             }
-                            switch (((int) base.DetInstance.Detector.Prop_Attr_UROM_ProductNo))
+                            switch (base.DetInstance.Detector.Prop_Attr_UROM_ProductNo)
                             {
                                 case 0x3d:
                                 case 0x62:

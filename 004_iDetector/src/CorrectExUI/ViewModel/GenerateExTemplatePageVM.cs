@@ -1613,10 +1613,10 @@ namespace iDetector.CorrectExUI.ViewModel
             int ushCentralFrameAvgVal = 0;
             foreach (TelmeNiaVariantMapItem item in image.Params)
             {
-                TelmeNiaVariantMapItem mapItem = (TelmeNiaVariantMapItem)item;
+                TelmeNiaVariantMapItem mapItem = item;
                 if (mapItem.nMapKey == (int)MapKeys.MKEY_Dtor_CenterRegionAvgVal)
                 {
-                    ushCentralFrameAvgVal = (int)mapItem.varMapVal.val.nVal;
+                    ushCentralFrameAvgVal = mapItem.varMapVal.val.nVal;
                     break;
                 }
             }

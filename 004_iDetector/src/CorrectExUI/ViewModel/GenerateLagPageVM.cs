@@ -295,7 +295,7 @@ namespace iDetector.CorrectExUI.ViewModel
         private void OnGenerate(Object obj)
         {
             // Generate
-            int value = (int)DetInstance.Detector.Invoke((int)Enm_Operation.Opt_Calib_LagWrite);
+            int value = DetInstance.Detector.Invoke((int)Enm_Operation.Opt_Calib_LagWrite);
             if ((int)Enm_Error.EC_OK == value)
             {
                 SucceedMessage("Create Lag succeed");

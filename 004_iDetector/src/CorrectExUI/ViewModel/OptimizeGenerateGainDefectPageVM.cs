@@ -645,7 +645,7 @@ namespace iDetector.CorrectExUI.ViewModel
                         {
                             ConnectStateTimer = null;
                             MessageColor = WarningColor;
-                            MessageInfo = "Set correction failed! Err=" + ErrorHelper.GetErrorDesp((int)nParam2);
+                            MessageInfo = "Set correction failed! Err=" + ErrorHelper.GetErrorDesp(nParam2);
                         }
                     }
                     break;

@@ -114,7 +114,7 @@ namespace CorrectUI.ViewModel
         protected override double GetExposeWindowLength()
         {
             // Unlike the two methods above, this does not check for a null Detector first.
-            switch ((int)DetInstance.Detector.Prop_Attr_UROM_TriggerMode)
+            switch (DetInstance.Detector.Prop_Attr_UROM_TriggerMode)
             {
                 case (int)Enm_TriggerMode.Internal:  
                 case (int)Enm_TriggerMode.AED: //AED = int/AED hybrid

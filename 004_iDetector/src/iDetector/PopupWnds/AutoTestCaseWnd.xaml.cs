@@ -645,7 +645,7 @@ namespace iDetector.PopupWnds
                     {
                         TelmeNiaImage info = (TelmeNiaImage)Marshal.PtrToStructure(pParam, typeof(TelmeNiaImage));
                         TelmeNiaImageData data = new TelmeNiaImageData(ref info);
-                        this.Dispatcher.BeginInvoke(this.SdkEventHandler, sender, nEventID, nEventLevel, strMsg, nParam1, nParam2, nPtrParamLen, (TelmeNiaImageData)data);
+                        this.Dispatcher.BeginInvoke(this.SdkEventHandler, sender, nEventID, nEventLevel, strMsg, nParam1, nParam2, nPtrParamLen, data);
                         break;
                     }
                 default:

@@ -26,7 +26,7 @@ namespace iDetector.PopupWnds
             {
                 // Falls back to 0 when the key or the file is missing, which keeps the custom
                 // memory controls hidden. Any positive value turns them on.
-                uint u32Read = (uint)IniParser.GetPrivateProfileInt("WorkFlow", "CustomRom_Enable", 0, strIniFilePath);
+                uint u32Read = IniParser.GetPrivateProfileInt("WorkFlow", "CustomRom_Enable", 0, strIniFilePath);
                 if (u32Read > 0)
                 {
                     bCfgReadWriteCustomRom_Ena = true;
