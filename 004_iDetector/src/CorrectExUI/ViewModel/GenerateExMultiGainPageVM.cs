@@ -4,7 +4,6 @@ using System.Linq;
 using System.Windows;
 using iDetector;
 using System.Collections.ObjectModel;
-using IPC = System.Runtime.InteropServices.Marshal;
 
 
 using System.Runtime.Remoting.Messaging;

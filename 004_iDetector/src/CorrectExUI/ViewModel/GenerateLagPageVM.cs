@@ -2,7 +2,6 @@ using System;
 using System.Windows;
 using iDetector;
 
-using IPC = System.Runtime.InteropServices.Marshal;
 using System.Threading;
 using System.Runtime.Remoting.Messaging;
 
