@@ -120,31 +120,31 @@ namespace iDetector.CorrectExUI
             add
             {
                 SdkCallbackEventHandler_WithImgParam handler = _mainPageDetSdkCbEventHdr; 
-                SdkCallbackEventHandler_WithImgParam handler2;
+                SdkCallbackEventHandler_WithImgParam snapshot;
                 // Lock-free add. Combine with a snapshot of the field and swap the result in only
                 // if the field still holds that snapshot. If another thread changed it in between,
                 // retry with the new value, so no handler is lost without taking a lock.
                 do
                 {
-                    handler2 = handler;
-                    SdkCallbackEventHandler_WithImgParam handler3 = (SdkCallbackEventHandler_WithImgParam)Delegate.Combine(handler2,value);
+                    snapshot = handler;
+                    SdkCallbackEventHandler_WithImgParam combined = (SdkCallbackEventHandler_WithImgParam)Delegate.Combine(snapshot,value);
                     handler = System.Threading.Interlocked.CompareExchange(
-                        ref _mainPageDetSdkCbEventHdr, handler3, handler2);
-                } while (handler != handler2);
+                        ref _mainPageDetSdkCbEventHdr, combined, snapshot);
+                } while (handler != snapshot);
             }
             remove
             {
                 SdkCallbackEventHandler_WithImgParam handler = _mainPageDetSdkCbEventHdr;
-                SdkCallbackEventHandler_WithImgParam handler2;
+                SdkCallbackEventHandler_WithImgParam snapshot;
                 // Same retry loop for removal. Delegate.Remove returns null once the last handler
                 // is gone.
                 do
                 {
-                    handler2 = handler;
-                    SdkCallbackEventHandler_WithImgParam handler3 = (SdkCallbackEventHandler_WithImgParam)Delegate.Remove(handler2, value);
+                    snapshot = handler;
+                    SdkCallbackEventHandler_WithImgParam remaining = (SdkCallbackEventHandler_WithImgParam)Delegate.Remove(snapshot, value);
                     handler = System.Threading.Interlocked.CompareExchange(
-                        ref _mainPageDetSdkCbEventHdr, handler3, handler2);
-                } while (handler != handler2);
+                        ref _mainPageDetSdkCbEventHdr, remaining, snapshot);
+                } while (handler != snapshot);
             }
         }
         private Action _updateDetPageParamsAct = null;
@@ -157,26 +157,26 @@ namespace iDetector.CorrectExUI
             add
             {
                 Action handler = _updateDetPageParamsAct;
-                Action handler2;
+                Action snapshot;
                 do
                 {
-                    handler2 = handler;
-                    Action handler3 = (Action)Delegate.Combine(handler2, value);
+                    snapshot = handler;
+                    Action combined = (Action)Delegate.Combine(snapshot, value);
                     handler = System.Threading.Interlocked.CompareExchange(
-                        ref _updateDetPageParamsAct, handler3, handler2);
-                } while (handler != handler2);
+                        ref _updateDetPageParamsAct, combined, snapshot);
+                } while (handler != snapshot);
             }
             remove
             {
                 Action handler = _updateDetPageParamsAct;
-                Action handler2;
+                Action snapshot;
                 do
                 {
-                    handler2 = handler;
-                    Action handler3 = (Action)Delegate.Remove(handler2, value);
+                    snapshot = handler;
+                    Action remaining = (Action)Delegate.Remove(snapshot, value);
                     handler = System.Threading.Interlocked.CompareExchange(
-                        ref _updateDetPageParamsAct, handler3, handler2);
-                } while (handler != handler2);
+                        ref _updateDetPageParamsAct, remaining, snapshot);
+                } while (handler != snapshot);
             }
         }
         public Action<bool> IsDynamicModeSelected;

@@ -665,9 +665,9 @@ namespace iDetector
                     break;
                 }
             }
-            foreach (TelmeNiaVariantMapItem item2 in image.Params)
+            foreach (TelmeNiaVariantMapItem param in image.Params)
             {
-                Enm_ImageTag eTag = (Enm_ImageTag)item2.nMapKey;
+                Enm_ImageTag eTag = (Enm_ImageTag)param.nMapKey;
                 if (!PropertyMap.ContainsKey(eTag))
                 {
                     continue;
@@ -684,19 +684,19 @@ namespace iDetector
                     // HWPre, bit 1 HWPost, 0x10000 SWPre, 0x20000 SWPost. Gain and defect prefer
                     // SW over HW.
                     case Enm_ImageTag.CorrectOffset:
-                        if ((item2.varMapVal.val.nVal & 1) != 0)
+                        if ((param.varMapVal.val.nVal & 1) != 0)
                         {
                             list.Value = "HWPre";
                         }
-                        else if ((item2.varMapVal.val.nVal & 2) != 0)
+                        else if ((param.varMapVal.val.nVal & 2) != 0)
                         {
                             list.Value = "HWPost";
                         }
-                        else if ((item2.varMapVal.val.nVal & 0x10000) != 0)
+                        else if ((param.varMapVal.val.nVal & 0x10000) != 0)
                         {
                             list.Value = "SWPre";
                         }
-                        else if ((item2.varMapVal.val.nVal & 0x20000) != 0)
+                        else if ((param.varMapVal.val.nVal & 0x20000) != 0)
                         {
                             list.Value = "SWPost";
                         }
@@ -705,11 +705,11 @@ namespace iDetector
                             list.Value = "Off";
                         }
                         list = PropertyMap[Enm_ImageTag.SsbfStatus];
-                        if ((item2.varMapVal.val.nVal & 0x40000) != 0)
+                        if ((param.varMapVal.val.nVal & 0x40000) != 0)
                         {
                             list.Value = "SW";
                         }
-                        else if ((item2.varMapVal.val.nVal & 4) != 0)
+                        else if ((param.varMapVal.val.nVal & 4) != 0)
                         {
                             list.Value = "HW";
                         }
@@ -718,11 +718,11 @@ namespace iDetector
                             list.Value = "Off";
                         }
                         list = PropertyMap[Enm_ImageTag.DetectStatus];
-                        if ((item2.varMapVal.val.nVal & 0x100000) != 0)
+                        if ((param.varMapVal.val.nVal & 0x100000) != 0)
                         {
                             list.Value = "SW";
                         }
-                        else if ((item2.varMapVal.val.nVal & 0x10) != 0)
+                        else if ((param.varMapVal.val.nVal & 0x10) != 0)
                         {
                             list.Value = "HW";
                         }
@@ -733,28 +733,28 @@ namespace iDetector
                         break;
                     case Enm_ImageTag.CurrentFrameNo:
                     case Enm_ImageTag.XRayWindow:
-                        list.Value = item2.varMapVal.val.nVal.ToString();
+                        list.Value = param.varMapVal.val.nVal.ToString();
                         break;
                     case Enm_ImageTag.Maker:
                     case Enm_ImageTag.DetectType:
-                        list.Value = item2.varMapVal.val.strVal;
+                        list.Value = param.varMapVal.val.strVal;
                         break;
                     case Enm_ImageTag.CorrectBinning:
                         // Values under 128 mean a square binning n+1. For example 1 gives "2X2".
                         // Otherwise bits 4-6 and 0-3 give separate factors; for example 0x91 gives
                         // "2X2".
-                        if (item2.varMapVal.val.nVal < 128)
+                        if (param.varMapVal.val.nVal < 128)
                         {
-                            list.Value = $"{item2.varMapVal.val.nVal + 1}X{item2.varMapVal.val.nVal + 1}";
+                            list.Value = $"{param.varMapVal.val.nVal + 1}X{param.varMapVal.val.nVal + 1}";
                         }
                         else
                         {
-                            list.Value = $"{((item2.varMapVal.val.nVal & 0x7F) >> 4) + 1}X{(item2.varMapVal.val.nVal & 0xF) + 1}";
+                            list.Value = $"{((param.varMapVal.val.nVal & 0x7F) >> 4) + 1}X{(param.varMapVal.val.nVal & 0xF) + 1}";
                         }
                         break;
                     case Enm_ImageTag.DetectorTemp:
                     case Enm_ImageTag.RealFramePerSecond:
-                        list.Value = item2.varMapVal.val.fVal.ToString("0.0");
+                        list.Value = param.varMapVal.val.fVal.ToString("0.0");
                         break;
                 }
             }

@@ -439,25 +439,25 @@ namespace iDetector.CorrectExUI.ViewModel
                 base.DetInstance.Shell.ParentUI.Dispatcher.Invoke((Action) delegate {
                     // Selection runs on the UI dispatcher because its results update bound
                     // properties.
-                    int num = this.SelectImage(this.ImageSelectedIndex);
+                    int errcode = this.SelectImage(this.ImageSelectedIndex);
                     // 0 accepts the image and 1 leaves the view unchanged. 0xbbb keeps the preview
                     // and shows an exposure-line warning, while 0xbbc returns to the expose view
                     // for another exposure.
-                    if (num == 0)
+                    if (errcode == 0)
                     {
                         this.SelectImageSucceed();
                     }
-                    else if (1 != num)
+                    else if (1 != errcode)
                     {
                         this.SelectImageFailed();
-                        if (0xbbb == num)
+                        if (0xbbb == errcode)
                         {
                             string str = StringResource.FindString("ExpLineErrorInfo");
                             base.MessageInfo = str;
                             base.MessageColor = base.WarningColor;
                             base.CurrentValueColor = base.ErrorCurrentValueColor;
                         }
-                        else if (0xbbc == num)
+                        else if (0xbbc == errcode)
                         {
                             this.EnterExposeView();
                         }
@@ -494,7 +494,7 @@ namespace iDetector.CorrectExUI.ViewModel
                         int prop_Cfg_ClearAcqParam_DelayTime = base.DetInstance.Detector.Prop_Cfg_ClearAcqParam_DelayTime;
                         base.StartExposeWindowTimerNoCancel(prop_Cfg_ClearAcqParam_DelayTime);
                     }
-                    int num2 = 0;
+                    int nDelayTimeMs = 0;
                     switch (base.DetInstance.Detector.Prop_Attr_UROM_TriggerMode)
                     {
                         case 0:
@@ -521,13 +521,13 @@ namespace iDetector.CorrectExUI.ViewModel
                                 // window, so the second callback starts no new timer.
                                 return;
                             }
-                            num2 = base.DetInstance.Detector.Prop_Attr_UROM_ExpWindowTime;
+                            nDelayTimeMs = base.DetInstance.Detector.Prop_Attr_UROM_ExpWindowTime;
                             if (1 == base.DetInstance.Detector.Prop_Attr_UROM_PrepCapMode)
                             {
                                 // With PrepCapMode 1 the window is the callback delay plus 900 ms
                                 // instead of ExpWindowTime. For example, a 2000 ms delay gives a
                                 // 2900 ms window.
-                                num2 = nCallbackDelayTime + 0x384;
+                                nDelayTimeMs = nCallbackDelayTime + 0x384;
                             }
                             switch (base.DetInstance.Detector.Prop_Attr_UROM_ProductNo)
                             {
@@ -544,10 +544,10 @@ namespace iDetector.CorrectExUI.ViewModel
                                 case 0x120:
                                     // For these product numbers the delay-plus-900 ms rule holds
                                     // in either PrepCapMode, overriding ExpWindowTime.
-                                    num2 = nCallbackDelayTime + 0x384;
+                                    nDelayTimeMs = nCallbackDelayTime + 0x384;
                                     break;
                             }
-                            base.StartExposeWindowTimerNoCancel(num2);
+                            base.StartExposeWindowTimerNoCancel(nDelayTimeMs);
                             return;
                         }
                         case 5:

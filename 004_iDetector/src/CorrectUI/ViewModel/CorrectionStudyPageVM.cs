@@ -805,10 +805,10 @@ namespace CorrectUI.ViewModel
                 uint nKVValue = IniParser.GetPrivateProfileInt("Study", strKeyName, 0, strinipath);
                 // The key names are built from DoseUnit, so a derived class that overrides
                 // InitDoseUint also changes which Study keys are read.
-                string str1 = DoseUnit + (i + 1) + "_1";
-                double dPara1 = IniParser.GetPrivateProfileDouble("Study", str1, 0.0, strinipath);
-                string str2 = DoseUnit + (i + 1) + "_2";
-                double dPara2 = IniParser.GetPrivateProfileDouble("Study", str2, 0.0, strinipath);
+                string strPara1Name = DoseUnit + (i + 1) + "_1";
+                double dPara1 = IniParser.GetPrivateProfileDouble("Study", strPara1Name, 0.0, strinipath);
+                string strPara2Name = DoseUnit + (i + 1) + "_2";
+                double dPara2 = IniParser.GetPrivateProfileDouble("Study", strPara2Name, 0.0, strinipath);
 
                 string strCoeffName = "Coeff" + (i + 1);
                 double dCoeff = IniParser.GetPrivateProfileDouble(AlgorithmSectionName, strCoeffName, 0.0, strinipath);
