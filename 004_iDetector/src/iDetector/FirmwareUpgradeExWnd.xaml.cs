@@ -619,8 +619,7 @@ namespace iDetector
         {
             byte[] input = new byte[8];
             Array.Copy(_input, startIndex, input, 4, 4);
-            double double1 = BitConverter.ToDouble(input, 0);
-            return (float)double1;
+            return (float)BitConverter.ToDouble(input, 0);
         }
     }
 

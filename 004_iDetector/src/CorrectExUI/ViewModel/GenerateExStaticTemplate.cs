@@ -452,8 +452,7 @@ namespace iDetector.CorrectExUI.ViewModel
                         this.SelectImageFailed();
                         if (0xbbb == errcode)
                         {
-                            string str = StringResource.FindString("ExpLineErrorInfo");
-                            base.MessageInfo = str;
+                            base.MessageInfo = StringResource.FindString("ExpLineErrorInfo");
                             base.MessageColor = base.WarningColor;
                             base.CurrentValueColor = base.ErrorCurrentValueColor;
                         }
@@ -491,8 +490,7 @@ namespace iDetector.CorrectExUI.ViewModel
                     // may also start the standard timer.
                     if ((base.DetInstance.Detector.Prop_Attr_UROM_TriggerMode == 3) || (base.DetInstance.Detector.Prop_Attr_UROM_TriggerMode == 5))
                     {
-                        int prop_Cfg_ClearAcqParam_DelayTime = base.DetInstance.Detector.Prop_Cfg_ClearAcqParam_DelayTime;
-                        base.StartExposeWindowTimerNoCancel(prop_Cfg_ClearAcqParam_DelayTime);
+                        base.StartExposeWindowTimerNoCancel(base.DetInstance.Detector.Prop_Cfg_ClearAcqParam_DelayTime);
                     }
                     int nDelayTimeMs = 0;
                     switch (base.DetInstance.Detector.Prop_Attr_UROM_TriggerMode)

@@ -1613,10 +1613,9 @@ namespace iDetector.CorrectExUI.ViewModel
             int ushCentralFrameAvgVal = 0;
             foreach (TelmeNiaVariantMapItem item in image.Params)
             {
-                TelmeNiaVariantMapItem mapItem = item;
-                if (mapItem.nMapKey == (int)MapKeys.MKEY_Dtor_CenterRegionAvgVal)
+                if (item.nMapKey == (int)MapKeys.MKEY_Dtor_CenterRegionAvgVal)
                 {
-                    ushCentralFrameAvgVal = mapItem.varMapVal.val.nVal;
+                    ushCentralFrameAvgVal = item.varMapVal.val.nVal;
                     break;
                 }
             }
