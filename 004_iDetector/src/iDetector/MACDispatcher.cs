@@ -291,7 +291,7 @@ namespace iDetector
             tb.FkNUserID = curLogonUserInfo.PKNUserID;
             tb.FkNmaCID = MAC;
             tb.DTopTime = System.DateTime.Now;
-            tb.NoPType = (sbyte)3;
+            tb.NoPType = (sbyte)Enum_MACState.enum_state_inProcess;
             DBMacDispatch.TBOperatorRecord.InsertOnSubmit(tb);
 
             try
@@ -316,7 +316,7 @@ namespace iDetector
             TBOperatorRecord tb = new TBOperatorRecord();
             tb.FkNUserID = curLogonUserInfo.PKNUserID;
             tb.FkNmaCID = MAC;
-            tb.NoPType = (sbyte)4;
+            tb.NoPType = (sbyte)Enum_MACState.enum_state_used;
             tb.DTopTime = System.DateTime.Now;
 
             int isError = Connect();
@@ -441,7 +441,7 @@ namespace iDetector
                 if (3 == index)
                 {
                     //判断是否读取正确
-                    if (tmp.FkNmaCID == 0 || tmp.FkNUserID == 0 || tmp.NoPType != 4)
+                    if (tmp.FkNmaCID == 0 || tmp.FkNUserID == 0 || tmp.NoPType != (sbyte)Enum_MACState.enum_state_used)
                     {
                         isValid = false;
                     }
