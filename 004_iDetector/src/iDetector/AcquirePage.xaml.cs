@@ -2455,9 +2455,8 @@ namespace iDetector
                         return;
                     }
                     // Image events 1001, 1002 and 1012 arrive on the SDK thread. The payload is
-                    // copied into CurImage here, and values copied from it are sent
-                    // to the UI thread through Dispatcher.BeginInvoke.
-                    // Only copied values are sent to the UI thread, never the shared CurImage.
+                    // copied into CurImage here, and only values copied from it, never the shared
+                    // CurImage, are sent to the UI thread through Dispatcher.BeginInvoke.
                     TelmeNiaImage image = (TelmeNiaImage)Marshal.PtrToStructure(pParam, typeof(TelmeNiaImage));
                     CurImage.Write(ref image);
                     CurImage.nPhysicalPixelSize = Instance.Prop_Attr_Prod_PhysicalPixelSize;
