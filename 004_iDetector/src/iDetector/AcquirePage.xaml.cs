@@ -2502,9 +2502,9 @@ namespace iDetector
                             }
                         }));
                     }
-                    // Image tag 32796 equal to 1 shows the lock overlay. Any other value
-                    // hides it.
-                    int lockState = CurImage.GetImageAttr((Enm_ImageTag)32796);
+                    // The lock flag tag equal to 1 shows the lock overlay. Any other value hides
+                    // it.
+                    int lockState = CurImage.GetImageAttr(Enm_ImageTag.TAG_LOCK_FLAG);
                     Dispatcher.BeginInvoke(new Action(() =>
                     {
                         if (ImageViewCtrl != null)
