@@ -427,7 +427,12 @@ namespace iDetector.CorrectExUI.ViewModel
                     DefectData = SpliceCorrect.CrateDefectByDarkImage(_ParamsForDefect, GetB0FullSizeDefectFilePath(), _DarkImageData);
 
                     // Update Current Defect Data
-                    UpdateCurrentDefectData(DefectData);
+                    int ret = UpdateCurrentDefectData(DefectData);
+                    if (ret != (int)SdkEventErrorCode.ErrorNone)
+                    {
+                        GenerateFailed(ret);
+                        return;
+                    }
 
                     GenerateSucceed();
 
