@@ -448,6 +448,7 @@ namespace iDetector.CorrectExUI.ViewModel
                 catch (Exception ex)
                 {
                     Log.Instance().Write("Generate defect by dark failed, err:{0}", ex.Message);
+                    GenerateFailed(ex.HResult);
                     return;
                 }
             }));
