@@ -506,7 +506,7 @@ namespace iDetector.CorrectExUI.ViewModel
             Marshal.Copy(data, 0, pDefectBuf, nImageWidth * nImageHeight);
 
             // Save And Close
-            SdkInterface.SaveDefectTemplateFile(pDefectDll);
+            ret = SdkInterface.SaveDefectTemplateFile(pDefectDll);
             SdkInterface.CloseDefectTemplateFile(pDefectDll);
             return ret;
 
