@@ -143,10 +143,10 @@ namespace iDetector.CorrectExUI.ViewModel
                 if (PrepareTime-- == 0)
                 {
                     timer.Stop();
-                    CompletePrepare();
-
                     IsCancelAbort = true;
                     IsCancelOK = 1;
+
+                    CompletePrepare();
                 }
             }
         }
@@ -171,8 +171,8 @@ namespace iDetector.CorrectExUI.ViewModel
             timer.Stop();
             StartProgressBarRoll = false;
 
-            // IsCancelAbort is set only after the countdown has sent the create command; before
-            // that, stopping the timer is enough.
+            // IsCancelAbort is set only when the countdown ends and sends the create command (a
+            // failed send clears it again); before that, stopping the timer is enough.
             if (IsCancelAbort)
             {
                 //返回0：操作成功，返回1：需等待，其余返回值为出错。
