@@ -581,7 +581,8 @@ namespace iDetector.CorrectExUI.ViewModel
             Thread thread = new Thread(delegate()
             {
                 // The primary command (nCurGenCmd) goes first, followed by the follow-up commands
-                // queued in SetGenTemplateInfo, for example CreatTemplate then GenDefect.
+                // queued in SetGenTemplateInfo, for example CreatTemplate then GenDefect. A failed
+                // primary command empties the queue, so nothing follows it.
                 int nRetCode = DetInstance.Detector.Invoke(_genTempInfo.nCurGenCmd);
                 DetInstance.Shell.ParentUI.Dispatcher.Invoke((Action)(() =>
                 {
@@ -597,6 +598,7 @@ namespace iDetector.CorrectExUI.ViewModel
                     }
                     else if (RetCode.RetCode_ActionRunning != (RetCode)nRetCode)
                     {
+                        genTempCMDs.Clear();
                         GenerateTempalteFailed(nRetCode);
                     }
                 }));
