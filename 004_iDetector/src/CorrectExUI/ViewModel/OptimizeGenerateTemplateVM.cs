@@ -1856,6 +1856,8 @@ namespace iDetector.CorrectExUI.ViewModel
 
                     if (RetCode.RetCode_ActionRunning != (RetCode)nRetCode && nRetCode != (int)RetCode.RetCode_OK)
                     {
+                        // A message box, since the caller's CancelGuiStatus clears MessageInfo.
+                        MessageBox.Show("Download failed! Err = " + ErrorHelper.GetErrorDesp(nRetCode));
                     }
                     else
                     {
