@@ -33,12 +33,13 @@ namespace IMG
 
         public bool PushData(byte[] data)
         {
-            // A change in frame size reallocates the ring and drops all earlier frames, but
-            // WriteOffset and ValidBytesOfBuffer are kept.
+            // A change in frame size reallocates the ring and drops all earlier frames, so
+            // WriteOffset and ValidBytesOfBuffer start again at 0.
             if (ImageBuffer == null || (data.Length * CineCoeff) != ImageBuffer.Length)
             {
                 int Size = data.Length * CineCoeff;
                 ImageBuffer = new byte[Size];
+                WriteOffset = ValidBytesOfBuffer = 0;
             }
             int remainLength = ImageBuffer.Length - WriteOffset;
             if (remainLength >= data.Length)
