@@ -287,7 +287,8 @@ namespace CorrectUI.ViewModel
             InitDoseUint();
 
             // For the listed products with FluroSync equal to 1, coefficients use the
-            // SyncInAlgorithm section. Otherwise the section stays Algorithm.
+            // SyncInAlgorithm section, with 2 the SyncOutAlgorithm section. Otherwise the section
+            // stays Algorithm.
             switch((Enm_ProdType)DetInstance.Detector.Prop_Attr_UROM_ProductNo)
             {
                 //线阵
@@ -335,7 +336,7 @@ namespace CorrectUI.ViewModel
                     {
                         AlgorithmSectionName = "SyncInAlgorithm";
                     }
-                    else if (1 == DetInstance.Detector.Prop_Attr_UROM_FluroSync)
+                    else if (2 == DetInstance.Detector.Prop_Attr_UROM_FluroSync)
                     {
                         AlgorithmSectionName = "SyncOutAlgorithm";
                     }
