@@ -30,10 +30,10 @@ namespace CorrectUI.ViewModel
             // At least one slot, so KVList[0] exists for the dose text even when the detector
             // reports zero gain frames.
             KVList = new string[Math.Max(this.DetInstance.Detector.Prop_Attr_GainTotalFrames, 1)];
-            LoadKVList(KVList);
-            // Runs after LoadKVList, so the product table wins over any "Gray" value read from the
-            // settings file.
+            // Runs before LoadKVList, so a "Gray" value in the settings file wins over the
+            // product table.
             ExpectedGray = GetExpectedGrayValue(detInstance.Detector);
+            LoadKVList(KVList);
             // Uses only the first voltage; with KV1 missing this reads "70KV / <mAs>", where the
             // mAs comes from DoseAlgorithm for 70 kV and the expected grey. A non-numeric KV1
             // makes Convert.ToUInt32 throw here.
