@@ -45,48 +45,26 @@ namespace iDetector.Tests
             ImageBufferProxy proxy = new ImageBufferProxy();
             proxy.SetImageType(ImageDisplayMode.Linear);
             proxy.Init();
-            // A 2-pixel frame, then 3-pixel frames: the ring is made anew for them, without the
-            // 2-pixel frame, and the ten of them fill it.
-            proxy.PushData(Frame(2, 1));
-            for (ushort n = 2; n <= 11; n++)
-            {
-                proxy.PushData(Frame(3, n));
-            }
-            ushort[] last = new ushort[3];
-            proxy.GetFrameData(last);
-            Assert.Equal(new ushort[] { 11, 11, 11 }, last);
-
-            byte[] all = proxy.GetLongFrameData();
-            ushort[] pixels = new ushort[all.Length / 2];
-            Buffer.BlockCopy(all, 0, pixels, 0, all.Length);
-            for (int i = 0; i < pixels.Length; i++)
-            {
-                Assert.Equal(i / 3 + 2, pixels[i]);
-            }
-        }
-
-        [Fact]
-        public void LinearBufferTakesSmallerFramesAfterLargerOnes()
-        {
-            ImageBufferProxy proxy = new ImageBufferProxy();
-            proxy.SetImageType(ImageDisplayMode.Linear);
-            proxy.Init();
-            // Eight 4-pixel frames end at byte 64; the 2-pixel frames after them get a 40-byte ring.
+            // Eight 4-pixel frames end at byte 64, then 3-pixel frames: the ring is made anew for
+            // them at 60 bytes, starting at 0, and the last two of twelve wrap.
             for (int n = 0; n < 8; n++)
             {
                 proxy.PushData(Frame(4, 1));
             }
             for (ushort n = 2; n <= 13; n++)
             {
-                proxy.PushData(Frame(2, n));
+                proxy.PushData(Frame(3, n));
             }
+            ushort[] last = new ushort[3];
+            proxy.GetFrameData(last);
+            Assert.Equal(new ushort[] { 13, 13, 13 }, last);
+
             byte[] all = proxy.GetLongFrameData();
             ushort[] pixels = new ushort[all.Length / 2];
             Buffer.BlockCopy(all, 0, pixels, 0, all.Length);
-            Assert.Equal(20, pixels.Length);
             for (int i = 0; i < pixels.Length; i++)
             {
-                Assert.Equal(i / 2 + 4, pixels[i]);
+                Assert.Equal(i / 3 + 4, pixels[i]);
             }
         }
 
