@@ -973,7 +973,8 @@ namespace iDetector
         /// with "Enm_Prd_" removed. The work folder is named "&lt;product&gt;_&lt;SN&gt;", e.g.
         /// product "ProdA" and SN "123" give "ProdA_123", or "&lt;product&gt;_new" when the SN is
         /// empty. The template is copied in and the SN written to config.ini. A folder that cannot
-        /// be created skips only that detector; any exception ends the whole pass silently.
+        /// be created, or a product with no template folder, skips only that detector; any exception
+        /// ends the whole pass silently.
         /// </summary>
         private void ShowScanResultInDisplayList()
         {
@@ -1015,6 +1016,10 @@ namespace iDetector
                             List<string> productDirs = Utility.QuerySubFolders(strParentTmpDir);
 							string prdname = ((Enm_ProdType)(scanProfile.nProdNo)).ToString().Replace("Enm_Prd_", "");
                             string productDir = productDirs.Where(item1 => item1.ToLower().Equals(prdname.ToLower())).FirstOrDefault<string>();
+                            if (productDir == null)
+                            {
+                                continue;
+                            }
 
                             string dirname = string.Empty == scanProfile.strSN ? string.Format("{0}_new", productDir) : string.Format("{0}_{1}", productDir, scanProfile.strSN);
                             string strWorkdir = string.Format("{0}\\{1}", strParentDir, dirname);
