@@ -668,7 +668,8 @@ namespace iDetector
         private void LoadCalibrationItems4NDTSerialFPD(bool isDyanmic)
         {
             // All four acquisition pages are cleared on every choice, so only the pair initialized
-            // below is active afterwards.
+            // below is active afterwards. Each pair of tabs comes and goes together, and a pair
+            // already shown is not added again.
             _genGainPage.Clear();
             _genDefectPage.Clear();
             _genDynamicGainAcqPage.Clear();
@@ -681,8 +682,11 @@ namespace iDetector
 
                 _tabCalibration.Items.Remove(_tabItemGain);
                 _tabCalibration.Items.Remove(_tabItemDefect);
-                _tabCalibration.Items.Add(_tabItemDynaGain);
-                _tabCalibration.Items.Add(_tabItemDynaDefect);
+                if (!_tabCalibration.Items.Contains(_tabItemDynaGain))
+                {
+                    _tabCalibration.Items.Add(_tabItemDynaGain);
+                    _tabCalibration.Items.Add(_tabItemDynaDefect);
+                }
             }
             else
             {
@@ -691,8 +695,11 @@ namespace iDetector
 
                 _tabCalibration.Items.Remove(_tabItemDynaGain);
                 _tabCalibration.Items.Remove(_tabItemDynaDefect);
-                _tabCalibration.Items.Add(_tabItemGain);
-                _tabCalibration.Items.Add(_tabItemDefect);
+                if (!_tabCalibration.Items.Contains(_tabItemGain))
+                {
+                    _tabCalibration.Items.Add(_tabItemGain);
+                    _tabCalibration.Items.Add(_tabItemDefect);
+                }
             }
         }
 
