@@ -635,7 +635,10 @@ namespace iDetector
                 {
                     _tabCalibration.Items.Remove(_tabItemDynaGain);
                 }
-                if (Enm_CalibrationFlow.CF_UnionLookup == (Enm_CalibrationFlow)Instance.Prop_Cfg_CalibrationFlow)
+                // Under the union-lookup flow a repeated 1x1 choice finds the all-templates tab gone
+                // and the gain tab shown, so neither branch runs again.
+                if (Enm_CalibrationFlow.CF_UnionLookup == (Enm_CalibrationFlow)Instance.Prop_Cfg_CalibrationFlow
+                    && _tabCalibration.Items.Contains(_AllTemplatesTabItem))
                 {//融合一张合格率图模式
                     _genGainPage.Initialize();
                     _genDefectPage.Initialize();
