@@ -413,7 +413,7 @@ namespace iDetector {
             // empty text gives "", so nothing is copied and the field stays zero. A pair that is
             // not hex, such as one containing 'G', which IsValidSN accepts, becomes byte 0.
             string dqh = Hex2Str(value.val.strVal);
-            Byte[] dgsn_r = System.Text.Encoding.Default.GetBytes(dqh);
+            Byte[] dgsn_r = System.Text.Encoding.GetEncoding("iso-8859-1").GetBytes(dqh);
             set.strDgSN = new Byte[CBX_DG_SN_LEN];
             ReverseCopy(ref dgsn_r, ref set.strDgSN, true);
 
@@ -724,7 +724,7 @@ namespace iDetector {
 
             Byte[] dgsn_r = new Byte[CBX_DG_SN_LEN];
             ReverseCopy(ref m_CtrlboxRom.strDgSN, ref dgsn_r, COPY_START_LEFT);
-            string dgsn = System.Text.Encoding.Default.GetString(dgsn_r);
+            string dgsn = System.Text.Encoding.GetEncoding("iso-8859-1").GetString(dgsn_r);
             // Shown as hex rather than text, after the zero padding is trimmed, so 0x41 followed
             // by seven zero bytes shows as "41".
             string dqh = Str2Hex(dgsn.TrimEnd(new char[1] { '\0' }));
@@ -791,13 +791,13 @@ namespace iDetector {
         }
 
         /// <summary>
-        /// Two upper-case hex digits per byte of the default code page encoding, with no
-        /// separators: "AB" gives "4142".
+        /// Two upper-case hex digits per byte of the Latin-1 encoding, one byte per character, with
+        /// no separators: "AB" gives "4142".
         /// </summary>
         public static string Str2Hex(string str) {
             Byte[] ptMsg = System.Text.Encoding.Default.GetBytes(str);
             System.BitConverter.ToString(ptMsg);
-            string msgHexStr = System.BitConverter.ToString(System.Text.Encoding.Default.GetBytes(str)).Replace("-", "");
+            string msgHexStr = System.BitConverter.ToString(System.Text.Encoding.GetEncoding("iso-8859-1").GetBytes(str)).Replace("-", "");
             return msgHexStr;
         }
 
@@ -813,8 +813,8 @@ namespace iDetector {
 
         /// <summary>
         /// Spaces are removed first; empty or odd-length input returns "". Each pair parses as one
-        /// byte and a pair that does not parse becomes 0. The bytes are decoded with the default
-        /// code page, the same one btnWrite_Click uses to encode them again.
+        /// byte and a pair that does not parse becomes 0. The bytes are decoded with Latin-1, one
+        /// character per byte, the same encoding btnWrite_Click uses to get them back unchanged.
         /// </summary>
         public static string Hex2Str(string hex) {
             hex = hex.Replace(" ", "");
@@ -829,7 +829,7 @@ namespace iDetector {
                 }
             }
 
-            return Encoding.Default.GetString(bytes);
+            return Encoding.GetEncoding("iso-8859-1").GetString(bytes);
         }
     }
 }
