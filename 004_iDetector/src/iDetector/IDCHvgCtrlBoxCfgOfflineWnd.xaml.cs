@@ -246,42 +246,47 @@ namespace iDetector {
 
             // CtrlBoxSNList is updated here on the callback's thread, while CtrlBoxList only grows
             // once the queued add runs; checking both keeps a box reported twice in quick
-            // succession from being listed twice.
-            bool exist = FindCtrlBoxSN(strSN);
-            CtrlBoxListItem item = FindCtrlBox(strSN);
-            if (exist || item != null) {
-                if (null != item) {
-                    // A box seen again keeps its row and index; only its address is refreshed, on
-                    // the UI thread.
-                    this.Dispatcher.BeginInvoke(new Action(() => {
-                        item.DeviceType = "CTRLBOX";
-                        item.CurIPAddress = strIP;
-                    }));
+            // succession from being listed twice. Both lists are read or changed only under the
+            // lock on CtrlBoxSNList, here and on the UI thread.
+            lock (CtrlBoxSNList) {
+                bool exist = FindCtrlBoxSN(strSN);
+                CtrlBoxListItem item = FindCtrlBox(strSN);
+                if (exist || item != null) {
+                    if (null != item) {
+                        // A box seen again keeps its row and index; only its address is refreshed, on
+                        // the UI thread.
+                        this.Dispatcher.BeginInvoke(new Action(() => {
+                            item.DeviceType = "CTRLBOX";
+                            item.CurIPAddress = strIP;
+                        }));
+                    }
+                    return;
                 }
-                return;
-            }
-            else {
-                CtrlBoxSNList.Add(strSN);
-                item = new CtrlBoxListItem {
-                    Index = CtrlBoxList.Count + 1,
-                    DeviceType = "CTRLBOX",
-                    SN = strSN,
-                    CurIPAddress = strIP,
-                    HintColor = NormalColor
-                };
+                else {
+                    CtrlBoxSNList.Add(strSN);
+                    item = new CtrlBoxListItem {
+                        Index = CtrlBoxList.Count + 1,
+                        DeviceType = "CTRLBOX",
+                        SN = strSN,
+                        CurIPAddress = strIP,
+                        HintColor = NormalColor
+                    };
 
-                Log.Instance().Write("Scan item Index:{0}, DevType:{1}, SN:{2}, IP:{3}",
-                    item.Index, item.DeviceType, item.SN, item.CurIPAddress);
+                    Log.Instance().Write("Scan item Index:{0}, DevType:{1}, SN:{2}, IP:{3}",
+                        item.Index, item.DeviceType, item.SN, item.CurIPAddress);
 
-                this.Dispatcher.BeginInvoke(new Action(() => {
-                    try {
-                        CtrlBoxList.Add(item);
-                    }
-                    catch (Exception ex) {
-                        Log.Instance().Write("Add scan result failed, message: {0}", ex.Message);
-                    }
-                }));
-                return;
+                    this.Dispatcher.BeginInvoke(new Action(() => {
+                        try {
+                            lock (CtrlBoxSNList) {
+                                CtrlBoxList.Add(item);
+                            }
+                        }
+                        catch (Exception ex) {
+                            Log.Instance().Write("Add scan result failed, message: {0}", ex.Message);
+                        }
+                    }));
+                    return;
+                }
             }
         }
 
@@ -527,8 +532,10 @@ namespace iDetector {
 
         private void Button_Scan(object sender, RoutedEventArgs e) {
             // Both lists are cleared together so the duplicate check in ScanResult starts empty.
-            CtrlBoxList.Clear();
-            CtrlBoxSNList.Clear();
+            lock (CtrlBoxSNList) {
+                CtrlBoxList.Clear();
+                CtrlBoxSNList.Clear();
+            }
 
             // A nonzero return means the scan did not start; boxes are delivered to ScanResult,
             // not returned here.
