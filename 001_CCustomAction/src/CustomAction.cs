@@ -120,7 +120,7 @@ namespace CCustomAction
         private void SetEnvPath()
         {
             //set environment path
-            string oldEnvPath = System.Environment.GetEnvironmentVariable("Path");
+            string oldEnvPath = System.Environment.GetEnvironmentVariable("Path", System.EnvironmentVariableTarget.Machine);
             string binPath = WorkDir + "bin\\x86";
             string twainPath = "C:\\Windows\\twain_32\\telmeNia Intraorals";
 
