@@ -32,6 +32,27 @@ namespace iDetector.Tests
         }
 
         [Fact]
+        public void AnInvalidDefaultDatabaseStillLetsAnotherFileLoad()
+        {
+            // The singleton opens CountryChannels.db of the current directory when first made.
+            string dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            File.WriteAllText(Path.Combine(dir, "CountryChannels.db"), "not a database");
+            string oldDir = Directory.GetCurrentDirectory();
+            Directory.SetCurrentDirectory(dir);
+            try
+            {
+                var db = (CountryChannelsDatabaseSingleton)Activator.CreateInstance(typeof(CountryChannelsDatabaseSingleton), true);
+                Assert.False(db.Loaded());
+                Assert.True(db.ChangeLoadPath(Path.Combine(oldDir, "CountryChannels.db")));
+            }
+            finally
+            {
+                Directory.SetCurrentDirectory(oldDir);
+            }
+        }
+
+        [Fact]
         public void ChannelsFromTheBuiltInTable()
         {
             Assert.Equal(new[] { 1, 2, 3, 4, 5, 6, 7, 8, 9, 10, 11, 12, 13 },

@@ -101,7 +101,7 @@ namespace iDetector
                         bDBLoaded = false;
                         SQLitePath = "";
 
-                        throw ex;
+                        Log.Instance().Write("Load Run Path DataBase File Error:{0}", ex.Message);
                     }
                 }
         }
