@@ -92,6 +92,14 @@ namespace iDetector.Tests
         }
 
         [Fact]
+        public void Logon_StoresTheAddressOfANetworkCard_NotOfTheLoopback()
+        {
+            dispatcher.Init("alice", "secret1");
+            Assert.Equal(0, dispatcher.ValidateUserInfo());
+            Assert.NotEqual(0, Count("SELECT lCurPCMAC FROM tb_user_info WHERE pk_nuser_id = 7"));
+        }
+
+        [Fact]
         public void WrongPassword_IsRefused()
         {
             dispatcher.Init("alice", "wrong-one");

@@ -517,7 +517,7 @@ namespace iDetector
                 {
                     //成功
                     NetworkInterface[] ni = NetworkInterface.GetAllNetworkInterfaces();
-                    foreach (var element in ni)//获取主机多个物理地址
+                    foreach (var element in ni.Where(n => n.NetworkInterfaceType != NetworkInterfaceType.Loopback && n.GetPhysicalAddress().GetAddressBytes().Length == 6))//获取主机多个物理地址
                     {
                         PC_MAC = element.GetPhysicalAddress().GetAddressBytes();
                         break;
