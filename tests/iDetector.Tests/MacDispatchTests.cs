@@ -100,6 +100,26 @@ namespace iDetector.Tests
         }
 
         [Fact]
+        public void WrittenRecordThatFailedOnce_IsStoredOnce()
+        {
+            File.Delete("MysqlAbnormalData.txt");
+            dispatcher.Init("alice", "secret1");
+            Assert.Equal(0, dispatcher.ValidateUserInfo());
+            Sql("RENAME TABLE tb_operator_record TO tb_operator_record_away");
+            try
+            {
+                dispatcher.SetWritedMAC2Table(RangeA + 1);   // fails: the record goes to the file
+            }
+            finally
+            {
+                Sql("RENAME TABLE tb_operator_record_away TO tb_operator_record");
+            }
+            dispatcher.SetWritedMAC2Table(RangeA + 2);       // succeeds, then replays the file
+            File.Delete("MysqlAbnormalData.txt");
+            Assert.Equal(1, Count("SELECT COUNT(*) FROM tb_operator_record WHERE fk_nmac_id = @p0", RangeA + 1));
+        }
+
+        [Fact]
         public void WrongPassword_IsRefused()
         {
             dispatcher.Init("alice", "wrong-one");

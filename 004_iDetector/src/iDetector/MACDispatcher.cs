@@ -331,6 +331,7 @@ namespace iDetector
                 catch (Exception)
                 {
                     Log.Instance().Write("SubmitChanges OperatorRecordTable failed");
+                    DBMacDispatch.TBOperatorRecord.DeleteOnSubmit(tb);
                     SetExceptionRecord(ref tb);
                 }
             }
@@ -475,6 +476,7 @@ namespace iDetector
                 catch (Exception)
                 {
                     reader.Close();
+                    Lists.ForEach(DBMacDispatch.TBOperatorRecord.DeleteOnSubmit);
                     Log.Instance().Write("SubmitChanges OperatorRecordTable failed");
                 }
             }
