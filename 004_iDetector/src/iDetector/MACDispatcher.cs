@@ -110,13 +110,13 @@ namespace iDetector
         private MaCDispatchSchema DBMacDispatch;
         private TBUserInfo curLogonUserInfo;//当前登录的用户信息
         private bool bConnectionStatus;//连接状态
-        private MMTimer UpdateTimestamp;
+        private UITimer UpdateTimestamp;
         private readonly int HeartbeatInterval = 30000;
         private readonly int HeartbeatTimeoutSecond = 120;
 
         private CMACDispatchDatabaseSingleton()
         {
-            UpdateTimestamp = new MMTimer(HeartbeatInterval, UpdateTimestamp2DB);
+            UpdateTimestamp = new UITimer(HeartbeatInterval, UpdateTimestamp2DB);
         }
 
         private void UpdateTimestamp2DB()

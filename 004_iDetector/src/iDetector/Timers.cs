@@ -73,7 +73,7 @@ namespace iDetector
             _timer.Change(Timeout.Infinite, Timeout.Infinite);
         }
 
-        // Stops the timer; a later Start runs it again (the MAC dispatcher closes and restarts it).
+        // Stops the timer; a later Start runs it again (MonitorTask closes and restarts it).
         public void Close()
         {
             Stop();
