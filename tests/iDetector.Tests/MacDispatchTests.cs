@@ -120,6 +120,22 @@ namespace iDetector.Tests
         }
 
         [Fact]
+        public void LogonAgain_WhileTheTimestampCannotBeWritten_DoesNotThrow()
+        {
+            dispatcher.Init("alice", "secret1");
+            Assert.Equal(0, dispatcher.ValidateUserInfo());
+            Sql("CREATE TRIGGER refuse_update BEFORE UPDATE ON tb_user_info FOR EACH ROW SIGNAL SQLSTATE '45000'");
+            try
+            {
+                Assert.Equal(0, dispatcher.ValidateUserInfo());   // online on this PC: only the timestamp is written
+            }
+            finally
+            {
+                Sql("DROP TRIGGER refuse_update");
+            }
+        }
+
+        [Fact]
         public void WrongPassword_IsRefused()
         {
             dispatcher.Init("alice", "wrong-one");

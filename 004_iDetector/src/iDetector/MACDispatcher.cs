@@ -126,7 +126,14 @@ namespace iDetector
                 return;
             }
             curLogonUserInfo.Timestamp = System.DateTime.Now.Ticks;
-            DBMacDispatch.SubmitChanges();
+            try
+            {
+                DBMacDispatch.SubmitChanges();
+            }
+            catch (Exception)
+            {
+                // The change stays pending; the next heartbeat or submit writes it.
+            }
         }
         
         private bool IslongtimeNoOp(long lasttimestamp)
