@@ -105,18 +105,36 @@ namespace iDetector.Tests
             File.Delete("MysqlAbnormalData.txt");
             dispatcher.Init("alice", "secret1");
             Assert.Equal(0, dispatcher.ValidateUserInfo());
+            WriteWhileTheRecordTableIsAway(RangeA + 1);   // fails: the record goes to the file
+            dispatcher.SetWritedMAC2Table(RangeA + 2);    // succeeds, then replays the file
+            File.Delete("MysqlAbnormalData.txt");
+            Assert.Equal(1, Count("SELECT COUNT(*) FROM tb_operator_record WHERE fk_nmac_id = @p0", RangeA + 1));
+        }
+
+        [Fact]
+        public void FailedWrite_AfterTheFileWasEmptiedByAReplay_IsKeptInTheFile()
+        {
+            File.WriteAllText("MysqlAbnormalData.txt", "");   // as a replay leaves it
+            dispatcher.Init("alice", "secret1");
+            Assert.Equal(0, dispatcher.ValidateUserInfo());
+            dispatcher.SetWritedMAC2Table(RangeA + 1);
+            WriteWhileTheRecordTableIsAway(RangeA + 2);
+            string kept = File.ReadAllText("MysqlAbnormalData.txt");
+            File.Delete("MysqlAbnormalData.txt");
+            Assert.Contains("FkNmaCID=" + (RangeA + 2), kept);
+        }
+
+        void WriteWhileTheRecordTableIsAway(long mac)
+        {
             Sql("RENAME TABLE tb_operator_record TO tb_operator_record_away");
             try
             {
-                dispatcher.SetWritedMAC2Table(RangeA + 1);   // fails: the record goes to the file
+                dispatcher.SetWritedMAC2Table(mac);
             }
             finally
             {
                 Sql("RENAME TABLE tb_operator_record_away TO tb_operator_record");
             }
-            dispatcher.SetWritedMAC2Table(RangeA + 2);       // succeeds, then replays the file
-            File.Delete("MysqlAbnormalData.txt");
-            Assert.Equal(1, Count("SELECT COUNT(*) FROM tb_operator_record WHERE fk_nmac_id = @p0", RangeA + 1));
         }
 
         [Fact]

@@ -469,6 +469,7 @@ namespace iDetector
                 }
                 ++i;
             }//while
+            reader.Close();
             if (Lists.Count != 0)
             {
                 DBMacDispatch.TBOperatorRecord.InsertAllOnSubmit(Lists);
