@@ -594,14 +594,19 @@ namespace iDetector.CorrectExUI.ViewModel
 
                     }
                 }
+                // The list is empty when the file was missing or the lookup threw, and the dialog
+                // reads its first entry, so nothing is offered then.
+                if (downloadNameList.Count == 0)
+                {
+                    return;
+                }
 
                 DownloadToFpdWnd downloadwnd = new DownloadToFpdWnd(downloadNameList);
                 bool? dlgret = downloadwnd.ShowDialog();
                 // The second check is redundant, since true already implies non-null.
                 if ((dlgret == true) && dlgret != null)
                 {
-                    // Uses the first list entry; the list is empty when the file was missing or
-                    // the lookup threw, and indexing it then throws.
+                    // Uses the first list entry.
                     Instance.Detector.Invoke((int)SdkCallbackEventType.SdkCallbackEventDownloadSoftwareStart,
                      (int)downloadNameList[0].fileType, downloadNameList[0].index, downloadNameList[0].fullPath, downloadNameList[0].desc);
                     _progressBar = new DownloadCorrProgressWnd(Instance.Detector, "downloading defect...");
