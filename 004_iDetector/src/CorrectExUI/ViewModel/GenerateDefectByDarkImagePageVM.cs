@@ -186,13 +186,17 @@ namespace iDetector.CorrectExUI.ViewModel
             try
             {
                 // One contiguous buffer holds all frames back to back: width*height*ExpectFrames
-                // shorts. If allocation fails the error is only logged and collection still
-                // starts, leaving the previous buffer (or null) in place.
+                // shorts. If allocation fails nothing is started: the page shows the failure and
+                // leaves the generating state, with no correction context to restore yet.
                 _DarkImageData = new short[Instance.Detector.Prop_Attr_Width * Instance.Detector.Prop_Attr_Height * ExpectFrames];
             }
             catch (Exception ex)
             {
                 Log.Instance().Write("Alloc buffer failed,err:{0}", ex.Message);
+                CancelGui();
+                StartProgressBarRoll = false;
+                GeneratingInfo = FailedInfo;
+                return;
             }
 
             // 开始生成缺陷
