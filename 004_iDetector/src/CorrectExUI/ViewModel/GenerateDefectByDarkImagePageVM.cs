@@ -704,6 +704,7 @@ namespace iDetector.CorrectExUI.ViewModel
                         {
                             if (bCorrectTemplating == true)
                             {
+                                PopbackContext();
                                 CancelGui();
                             }
                             break;
